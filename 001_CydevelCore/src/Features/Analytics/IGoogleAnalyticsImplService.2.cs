@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+
+namespace Cydevel.Core.Features.Analytics
+{
+    /// <summary>
+    /// Two LogTiming overloads are offered, with and without a variable name.
+    /// </summary>
+    public interface IGoogleAnalyticsImplService
+    {
+        void LogEvent(string category, string action, string label, long value);
+        /// <summary>
+        /// Labels an event with custom dimensions, keyed by GoogleAnalyticsDimension.
+        /// </summary>
+        void LogEvent(string category, string action, string label, IReadOnlyDictionary<GoogleAnalyticsDimension, string> dimensions);
+        void LogEvent(string category, string action, string label);
+        void LogException(string description, bool fatal);
+        void LogTiming(string category, long intervalMillis, string variable, string label);
+        void LogTiming(string category, long intervalMillis, string label);
+    }
+
+    // Пользовательские аспекты определяются с учетом проекта 
+    public enum GoogleAnalyticsDimension
+    {
+        /// <summary>
+        /// Dimension numbers start at 1 and must match the custom dimension indices set up for the
+        /// project.
+        /// </summary>
+        SaleId = 1,
+        SaleBody = 2,
+        SaleSellTime = 3,
+        WithBonusCard = 4,
+        ItemDiscountType = 5,
+        ItemId = 6,
+        StocktakeId = 7
+    }
+}

@@ -1,0 +1,11 @@
+namespace Cydevel.Core.Features.Settings
+{
+    /// <summary>
+    /// UCS terminal hardware model.
+    /// </summary>
+    public enum UcsTerminalModel
+    {
+        Verifone,
+        Ingenico,
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Cydevel.Core.Helpers.DependencyInjection
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public sealed class InjectAttribute : Attribute
+    {
+    }
+}

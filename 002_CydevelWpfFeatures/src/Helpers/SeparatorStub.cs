@@ -1,0 +1,9 @@
+namespace Cydevel.Wpf.Features.Helpers
+{
+    /// <summary>
+    /// Empty placeholder type.
+    /// </summary>
+    internal class SeparatorStub
+    {
+    }
+}

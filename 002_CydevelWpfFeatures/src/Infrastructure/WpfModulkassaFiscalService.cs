@@ -1,0 +1,12 @@
+using Fiscal;
+using Fiscal.Modulkassa;
+
+namespace Cydevel.Wpf.Features.Infrastructure
+{
+    /// <summary>
+    /// Реализация <see cref="IModulkassaFiscalService"/>.
+    /// </summary>
+    internal sealed class WpfModulkassaFiscalService : NullFiscalService, IModulkassaFiscalService
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Fiscal;
+using Fiscal.Multisoft;
+
+namespace Cydevel.Wpf.Features.Infrastructure
+{
+    /// <summary>
+    /// Реализация <see cref="IMultisoftFiscalService"/>.
+    /// </summary>
+    internal sealed class WpfMultisoftFiscalService : NullFiscalService, IMultisoftFiscalService
+    {
+    }
+}

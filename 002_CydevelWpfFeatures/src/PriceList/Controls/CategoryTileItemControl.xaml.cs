@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using Cydevel.Wpf.Features.Helpers.Controls;
+
+namespace Cydevel.Wpf.Features.PriceList.Controls
+{
+    /// <summary>
+    /// Логика взаимодействия для CategoryTileItemControl.xaml
+    /// </summary>
+    public partial class CategoryTileItemControl : UserControl
+    {
+        /// <summary>
+        /// A category tile holding only a cached ItemImage, with no behaviour in code.
+        /// </summary>
+        public CategoryTileItemControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

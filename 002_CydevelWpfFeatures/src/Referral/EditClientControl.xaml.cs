@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using ConfirmDialogButton = Cydevel.Core.Helpers.ViewModel.ConfirmDialogButton;
+using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.Referral;
+using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Resources.Strings;
+using Cydevel.Wpf.Features.Helpers;
+using Cydevel.Wpf.Features.Helpers.Dialogs;
+using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Statistics;
+using Cydevel.Wpf.Helpers.Controls;
+using Cydevel.Wpf.Helpers.PreviewTextBox;
+using Cydevel.Wpf.Properties;
+
+namespace Cydevel.Wpf.Features.Referral
+{
+	public partial class EditClientControl
+		: ConfirmDialog.IOnConfirmDialogResultListener,
+			INotifyPropertyChanged,
+			DatePickerControl.IOnDatePickerDialogResultListener
+	{
+		public event EventHandler<ReferralViewModelCloseArgs> OnCloseRequested;
+
+		private readonly Disposable _binds = new Disposable();
+		private readonly ReferralEditClientViewModel _viewModel;
+		private readonly AccountContext _accountContext;
+		private NavigationWindow _navigationWindow = null;
+		private ObservableCollection<string> _cardStrategies;
+		private ObservableCollection<string> _genders;
+
+		private readonly Regex _regexForNumbers = new Regex("[^0-9]+");
+		private readonly Regex _regexForPhoneNumbers = new Regex("[^0-9+-]+");
+
+		public EditClientControl(AccountContext accountContext, Core.Features.Sale.Domain.Referral referral = null)
+		{
+			_accountContext = accountContext;
+			_viewModel = accountContext.Resolver.Resolve<ReferralEditClientViewModel>();
+			InitializeComponent();
+			// This must follow InitializeComponent, which creates Snackbar. Each message shows for
+			// 1500 ms.
+			Snackbar.MessageQueue = new MaterialDesignThemes.Wpf
+				.SnackbarMessageQueue(TimeSpan.FromMilliseconds(1500));
+			Loaded += OnLoaded;
+			Unloaded += OnUnloaded;
+			// A null referral starts a new card; otherwise the given one is edited.
+			if (referral == null)
+			{
+				_viewModel.InitFillClientInfo();
+			}
+			else
+			{
+				_viewModel.InitEditCard(referral);
+			}
+			_viewModel.CreateCommand();
+			ApplyLocalization();
+			// XAML bindings for CardStrategies and Genders resolve against this control, not the
+			// view model.
+			DataContext = this;
+		}
+
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			// The cast throws if the host window is of another type.
+			_navigationWindow = (NavigationWindow)Window.GetWindow(this);
+
+			CardNumber.PreviewTextChanged += OnCardNumberTextChanged;
+			Phone.PreviewTextChanged += OnPhoneNumberTextChanged;
+			// Passing IsFocused gives the view model true on focus gain and false on loss.
+			UserEmail.GotFocus += (o, a) => { _viewModel.EmailFocusChangedCommand(UserEmail.IsFocused); };
+			Phone.GotFocus += (o, a) => { _viewModel.PhoneFocusChangedCommand(Phone.IsFocused); };
+			UserEmail.LostFocus += (o, a) => { _viewModel.EmailFocusChangedCommand(UserEmail.IsFocused); };
+			Phone.LostFocus += (o, a) => { _viewModel.PhoneFocusChangedCommand(Phone.IsFocused); };
+			// BirthDate is read-only, so focusing it opens the picker.
+			BirthDate.GotFocus += (o, a) => { InitDatePicker(); };
+
+			BindViewModel();
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			_binds.Dispose();
+		}
+
+		private void OnCardNumberTextChanged(object sender, PreviewTextChangedEventArgs e)
+		{
+			if (string.IsNullOrEmpty(e.Text))
+			{
+				e.Handled = false;
+				return;
+			}
+			var regex = _regexForNumbers;
+			// Handled is true when e.Text has any non-digit, so a chunk such as "12a3" is judged
+			// as a whole.
+			e.Handled = regex.IsMatch(e.Text);
+		}
+
+		private void OnPhoneNumberTextChanged(object sender, PreviewTextChangedEventArgs e)
+		{
+			if (string.IsNullOrEmpty(e.Text))
+			{
+				e.Handled = false;
+				return;
+			}
+			var regex = _regexForPhoneNumbers;
+			// Same as the card number, but '+' and '-' are also allowed, so "+7-900" passes.
+			e.Handled = regex.IsMatch(e.Text);
+		}
+
+		public ObservableCollection<string> CardStrategies
+		{
+			get => _cardStrategies;
+			set
+			{
+				_cardStrategies = value;
+				OnPropertyChanged();
+			}
+		}
+
+		public ObservableCollection<string> Genders
+		{
+			get => _genders;
+			set
+			{
+				_genders = value;
+				OnPropertyChanged();
+			}
+		}
+
+		private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs args)
+		{
+			// Without a negative label, the positive label is dropped too and only tag and message
+			// are passed.
+			var dialog = new ConfirmDialog(
+				args.NegativeButtonLabel == null
+					? new ConfirmDialogRequestedArgs(args.Tag, args.Message)
+					: new ConfirmDialogRequestedArgs(
+						args.Tag,
+						args.Message,
+						null,
+						args.PositiveButtonLabel,
+						args.NegativeButtonLabel
+					),
+				this
+			);
+			SetDialogAboveCurrent(dialog);
+			MainContainerGrid.Children.Add(dialog);
+		}
+
+		private void ViewModelOnWindowCloseRequested(ReferralViewModelCloseArgs args)
+		{
+			OnCloseRequested?.Invoke(this, args);
+		}
+
+		private void ViewModelOnToastRequested(string message)
+		{
+			// Enqueue goes through the dispatcher so toasts raised off the UI thread still reach
+			// the snackbar.
+			Application.Current.Dispatcher.RunOnUiThread(() =>
+			{
+				Snackbar.MessageQueue.Enqueue(message);
+			});
+		}
+
+		private void ViewModelOnCardNumberCameraScannerRequested()
+		{
+		}
+
+		private void ViewModelOnConfirmSessionRequest(ConfirmSessionArgs args)
+		{
+			var confirmSessionDialog = new ConfirmSessionControl(_accountContext, args.Session);
+			confirmSessionDialog.OnConfirmSessionResult += (o, e) =>
+			{
+				// The view model gets the result before the dialog leaves the grid.
+				_viewModel.ConfirmSessionRequestResultCommand(args.Tag, e.Cancelled, e.Session);
+				MainContainerGrid.Children.Remove(confirmSessionDialog);
+			};
+
+			SetDialogAboveCurrent(confirmSessionDialog);
+			MainContainerGrid.Children.Add(confirmSessionDialog);
+		}
+
+		private void ApplyLocalization()
+		{
+			ToolBarTitle.Content = ReferralResources.IssueBonusCard;
+			CardTypesTitle.Content = ReferralResources.CardType;
+			LeftButton.Content = CommonResources.common_cancel.ToUpper();
+			RightButton.Content = CommonResources.common_ok.ToUpper();
+			GenderTitle.Content = CommonResources.Gender;
+		}
+
+		private void BackButtonOnClick(object sender, RoutedEventArgs e)
+		{
+			_viewModel.CancelCommand();
+		}
+
+		private void LeftButtonOnClick(object sender, RoutedEventArgs e)
+		{
+			_viewModel.CancelCommand();
+		}
+
+		private void RightButtonOnClick(object sender, RoutedEventArgs e)
+		{
+			_viewModel.ApplyCommand();
+		}
+
+		private void RemoveBirthdateOnClick(object sender, RoutedEventArgs e)
+		{
+			_viewModel.ClearBirthDateCommand();
+		}
+
+		private void InitDatePicker()
+		{
+			// Year minus 150 is never a leap year, so 29 Feb is moved to the 28th to keep the
+			// constructor from throwing. For example, 29 Feb 2024 gives a minimum of 28 Feb 1874.
+			var now = DateTime.Now;
+			var minimumDate = new DateTime(
+				now.Year - 150,
+				now.Month,
+				now.Month == 2 && now.Day == 29 ? 28 : now.Day
+			);
+			var year = _viewModel.BirthDate?.Year ?? now.Year - 30;
+			var month = _viewModel.BirthDate?.Month ?? now.Month;
+			var day = _viewModel.BirthDate?.Day ?? now.Day;
+			// With no birth date set, year is now minus 30, which is never a leap year, so 29 Feb
+			// would throw. A stored 29 Feb birthday also opens on the 28th.
+			if (month == 2 && day == 29)
+			{
+				day -= 1;
+			}
+			var dialog = DatePickerControl.InitDatePicker(
+				new DateTime(year, month, day),
+				minimumDate,
+				now,
+				this
+			);
+			SetDialogAboveCurrent(dialog);
+			MainContainerGrid.Children.Add(dialog);
+		}
+
+		public void OnDialogResult(ConfirmDialog dialog, string tag, DialogButton button)
+		{
+			_viewModel.ConfirmDialogResultCommand(
+				tag,
+				button == Helpers.Dialogs.DialogButton.Positive
+					? ConfirmDialogButton.Positive
+					: ConfirmDialogButton.Negative
+			);
+			MainContainerGrid.Children.Remove(dialog);
+		}
+
+		private void SetDialogAboveCurrent(UIElement dialog)
+		{
+			// The span of 3 covers every row of MainContainerGrid, so the dialog overlays the
+			// toolbar, form and buttons.
+			Grid.SetRow(dialog, 0);
+			Grid.SetRowSpan(dialog, 3);
+		}
+
+		public void OnDialogResult(DatePickerControl dialog, DateTime selectedDate)
+		{
+			_viewModel.BirthDate = selectedDate;
+			MainContainerGrid.Children.Remove(dialog);
+		}
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		[NotifyPropertyChangedInvocator]
+		protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		private void KeyboardButtonOnClick(object sender, RoutedEventArgs e)
+		{
+			global::Fiscal.Atol10.Windows.WindowsAtolConfigurator.StartKeyboard();
+		}
+	}
+}

@@ -1,0 +1,210 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using Cydevel.Core.Api.Cydevel.Data;
+using Cydevel.Core.Features.Infrastructure;
+using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.Refund;
+using Cydevel.Core.Features.Sale.ViewModels;
+using Cydevel.Core.Helpers;
+using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Resources.Strings;
+using Cydevel.Wpf.Features.Helpers.Dialogs;
+using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Sale;
+using Cydevel.Wpf.Helpers.PreviewTextBox;
+
+namespace Cydevel.Wpf.Features.Refund
+{
+    public partial class RefundAllWindow
+    {
+        private readonly Disposable _propertyBinds = new Disposable();
+        private NavigationWindow _navigationWindow;
+
+        public RefundAllWindow(AccountContext accountContext, StatisticSale sale, Api.Cydevel.Data.Refund refund)
+        {
+            ViewModel = accountContext.Resolver.Resolve<RefundAllViewModel>();
+            DataContext = ViewModel;
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+            ViewModel.InitNew(sale, refund);
+
+            InitializeComponent();
+        }
+
+        private RefundAllViewModel ViewModel { get; }
+
+        public event EventHandler<Maybe<StatisticSale>> OnRefunded;
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // This throws InvalidCastException if the host window isn't a NavigationWindow. The
+            // acquiring dialog and toasts need this field, so they must not be requested before
+            // Loaded.
+            _navigationWindow = (NavigationWindow)Window.GetWindow(this);
+            ApplyLocalization();
+            CashRefund.PreviewTextChanged += OnCashRefundTextChanged;
+            CashlessRefund.PreviewTextChanged += OnCashlessRefundTextChanged;
+
+            ElectronCheckEditText.PreviewTextChanged += OnElectronicCheckTextChanged;
+            // PreviewTextChanged fires only on edits, so the hint's starting state has to be set
+            // here.
+            ElectronicCheckEditTextHint.Visibility = string.IsNullOrEmpty(ElectronCheckEditText.Text) ? Visibility.Visible : Visibility.Collapsed;
+
+            // Binds are created before StartCommand so the view model starts with the view already
+            // subscribed.
+            CreatePropertyBinds();
+            ViewModel.StartCommand();
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            CashRefund.PreviewTextChanged -= OnCashRefundTextChanged;
+            CashlessRefund.PreviewTextChanged -= OnCashlessRefundTextChanged;
+
+            ElectronCheckEditText.PreviewTextChanged -= OnElectronicCheckTextChanged;
+            ViewModel.StopCommand();
+
+            // This pairs with the subscriptions made in OnLoaded.
+            _propertyBinds.Dispose();
+        }
+
+        private void OnElectronicCheckTextChanged(object sender, PreviewTextChangedEventArgs e)
+        {
+            ElectronicCheckEditTextHint.Visibility = ElectronicCheckEditTextHint.Visibility = string.IsNullOrEmpty(e.Text) ? Visibility.Visible : Visibility.Collapsed;
+            ViewModel.ElectronicCheckEmailOrPhoneTextChangedCommand();
+        }
+
+        private void OnCashlessRefundTextChanged(object sender, PreviewTextChangedEventArgs e)
+        {
+            // Convert.ToChar throws unless the culture's group separator is exactly one character.
+            // Code 160 is the no-break space; it is mapped to a plain space so a typed space is
+            // caught by the check below.
+            var currency = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
+            if (currency == 160) currency = ' ';
+            // Text holding a group separator is refused before parsing, so "1 000" can't be
+            // entered even if it would parse as a price.
+            if (e.Text.Contains(currency))
+            {
+                e.Handled = true;
+                return;
+            }
+
+            // Text that doesn't parse as a price is refused. Only text that parses goes on to the
+            // view model's check, which also sees the other refund box's current text.
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
+            e.Handled = e.Handled ? e.Handled : !ViewModel.ValidateCashField(CashRefund.Text, e.Text);
+        }
+
+        private void OnCashRefundTextChanged(object sender, PreviewTextChangedEventArgs e)
+        {
+            var currency = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
+            if (currency == 160) currency = ' ';
+            if (e.Text.Contains(currency))
+            {
+                e.Handled = true;
+                return;
+            }
+
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
+            e.Handled = e.Handled ? e.Handled : !ViewModel.ValidateCashlessField(CashlessRefund.Text, e.Text);
+        }
+
+        private void ViewModelOnSelectAcquiringTypeRequested()
+        {
+            var saleSelectAcuiringType = new SelectAcuiringDialog();
+            saleSelectAcuiringType.AcquiringTypeSelected += (o, args) => { ViewModel.AcquiringSelectedCommand(args); };
+            // Unlike the other dialogs, this one goes into the navigation window's host grid
+            // rather than this control's grid. It is not removed here.
+            _navigationWindow.HostGrid.Children.Add(saleSelectAcuiringType);
+        }
+
+        private void ViewModelOnEnterUcsTransactionNumberRequested()
+        {
+            var transactionNumberDialog = new TransactionNumberControl(ViewModel.SoftKeyboardOn);
+            transactionNumberDialog.OnCloseRequested += (s, a) => MainContainerGrid.Children.Remove(transactionNumberDialog);
+            // OK passes the entered number on before the dialog is removed. Close only removes it.
+            transactionNumberDialog.OnOkRequested += (sender, s) =>
+            {
+                ViewModel.UcsTransactionNumberEnteredCommand(s);
+                MainContainerGrid.Children.Remove(transactionNumberDialog);
+            };
+            MainContainerGrid.Children.Add(transactionNumberDialog);
+        }
+
+        private void ViewModelOnEnterTransactionNumberRequested()
+        {
+            var transactionNumberDialog = new TransactionNumberControl(ViewModel.SoftKeyboardOn);
+            transactionNumberDialog.OnCloseRequested += (s, a) => MainContainerGrid.Children.Remove(transactionNumberDialog);
+            transactionNumberDialog.OnOkRequested += (sender, s) =>
+            {
+                ViewModel.TransactionNumberEnteredCommand(s);
+                MainContainerGrid.Children.Remove(transactionNumberDialog);
+            };
+            MainContainerGrid.Children.Add(transactionNumberDialog);
+        }
+
+        private void ViewModelOnToastRequested(ToastRequestedArgs e)
+        {
+            _navigationWindow.Snackbar.MessageQueue.Enqueue(e.Message);
+        }
+
+        /// <summary>
+        /// The control removes itself only when its parent is a Grid; a null parent is skipped.
+        /// OnRefunded is raised after removal in both cases.
+        /// </summary>
+        private void ViewModelOnWindowCloseRequested(Maybe<StatisticSale> obj)
+        {
+            ((Grid)Parent)?.Children.Remove(this);
+            OnRefunded?.Invoke(this, obj);
+        }
+
+        private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs obj)
+        {
+            var dialog = new ConfirmDialog(obj);
+            dialog.ConfirmDialogResulted += args =>
+            {
+                // Any button other than Positive, including a dismissal, is reported as Negative.
+                ViewModel.ConfirmDialogResultCommand(args.Tag, args.Button == DialogButton.Positive ? ConfirmDialogButton.Positive : ConfirmDialogButton.Negative);
+                MainContainerGrid.Children.Remove(dialog);
+            };
+            MainContainerGrid.Children.Add(dialog);
+        }
+
+        private void ApplyLocalization()
+        {
+            CashRefundLabel.Content = FromAndroidResources.sale_cash;
+            CashlessRefundLabel.Content = FromAndroidResources.sale_cashless;
+            SaleTotalPaymentLabel.Content = $"{FromAndroidResources.sale_paid_by_check}:";
+            SaleBonusRefundLabel.Content = $"{FromAndroidResources.sale_bonuses} ({CommonResources.will_not_refunded})";
+            SaleBonusPaymentLabel.Content = $"{FromAndroidResources.sale_bonuses}:";
+            LeftButton.Content = CommonResources.common_cancel.ToUpper();
+            RightButton.Content = CommonResources.sale_register.ToUpper();
+            SaleTotalRefundLabel.Content = $"{FromAndroidResources.refunded_text}:";
+        }
+
+        private void LeftButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            ViewModel.LeftButtonClickCommand();
+        }
+
+        private void RightButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            ViewModel.RightButtonClickCommandAsync();
+        }
+
+        private void FillCashButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            ViewModel.SetFullCashRefundCommand();
+        }
+
+        private void FillCashlessButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            ViewModel.SetFullCashlessRefundCommand();
+        }
+    }
+}

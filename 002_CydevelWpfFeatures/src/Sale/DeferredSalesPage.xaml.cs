@@ -1,0 +1,200 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using Cydevel.Core.Database.AccountDatabase.Entities;
+using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.Sale.ViewModels.Deferred;
+using Cydevel.Core.Features.Sale.ViewModels.Item;
+using Cydevel.Core.Features.Tenant;
+using Cydevel.Core.Get.ViewModels.Web;
+using Cydevel.Core.Get.ViewModels.Web.Report;
+using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Item.ViewModels.Sale.Features;
+using Cydevel.Core.Web.Reporting.Requests;
+using Cydevel.Wpf.Features.Helpers;
+using Cydevel.Wpf.Features.Infrastructure;
+using JetBrains.Annotations;
+
+namespace Cydevel.Wpf.Features.Sale
+{
+	public partial class DeferredSalesPage : Page
+	{
+		public NavigationWindow NavigationWindow { get; private set; }
+
+		private readonly Core.Helpers.Mvvm.Disposable _binds = new Core.Helpers.Mvvm.Disposable();
+		public ObservableCollection<object> Items2 { get; } = new ObservableCollection<object>();
+
+		private readonly DeferredViewModel _viewModel;
+
+		private SaleWindow _deferredSale;
+
+		private AccountContext _accountContext;
+		private TenantContext _tenantContext;
+		
+		public DeferredSalesPage(AccountContext accountContext, TenantContext tenantContext)
+		{
+			_accountContext = accountContext;
+			_tenantContext = tenantContext;
+			_viewModel = accountContext.Resolver.Resolve<DeferredViewModel>();
+			
+
+			// The page is its own DataContext so that the Items2 binding in XAML resolves. It is
+			// set before InitializeComponent so that the bindings find it when they are created.
+			DataContext = this;
+			InitializeComponent();
+			Loaded += OnLoaded;
+			Unloaded += OnUnloaded;
+		}
+
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			SetupNavigationButtons();
+			BindViewModel();
+			_viewModel.StartCommand();
+			UnsentSaleLabel.Content = Core.Resources.Strings.CommonResources.statistics_second_screen_title;
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			// This undoes the search view hiding done on load.
+			if (NavigationWindow?.ToolbarSearchView != null)
+				NavigationWindow.ToolbarSearchView.Visibility = Visibility.Visible;
+
+			NavigationWindow = null;
+			_viewModel.StopCommand();
+			_binds.Dispose();
+		}
+
+		private void BindViewModel()
+		{
+			var vm = _viewModel;
+			vm.RefreshListRequested += ViewModelOnRefreshListRequested;
+			
+			vm.OnShowSaleRequested += ViewModelOnShowSaleRequested;
+			vm.StartSyncRequested += ViewModelOnStartSyncRequested;
+			
+			vm.Bind(() => vm.ExcelExportButtonEnabled, b => NavigationWindow.ExcelSaveButtonEnabled = b);
+			
+			
+			vm.Bind(() => vm.Inactive, a=>Inactive.Visibility = (vm.Inactive) ? Visibility.Visible : Visibility.Collapsed);
+			
+			vm.ToastRequested += e =>
+				Snackbar.MessageQueue.Enqueue(e.Message);
+			
+			vm.Bind(() => vm.ExplanatoryInfo, a => {
+				if(vm.ExplanatoryInfo != null)
+					ExplanatoryControl.Show(vm.ExplanatoryInfo.Title, vm.ExplanatoryInfo.Description, vm.ExplanatoryInfo.ButtonText, null, vm.ExplanatoryInfo.Tag, vm.ExplanatoryInfo.MessageType);
+				else
+				{
+					ExplanatoryControl.Visibility = Visibility.Hidden;
+				}
+			});
+			
+			vm.Bind(() => vm.Title, 
+				a => NavigationWindow.ToolbarTitle = vm.Title);
+			
+			vm.Bind(() => vm.Subtitle, a => 
+				NavigationWindow.ToolbarSubtitle = vm.Subtitle);
+		}
+
+		private void RefreshItemsList()
+		{
+			// Items2 feeds the UI, so it is only changed on the UI thread.
+			Application.Current.Dispatcher.RunOnUiThread(() =>
+			{
+				// Old sale rows are unhooked before clearing so that discarded rows stop routing
+				// clicks to this page.
+				foreach (var i in Items2)
+				{
+					if (i is SaleListElementViewModel s)
+						s.Clicked -= StatisticsElementOnClicked;
+				}
+				
+				Items2.Clear();
+				
+				// Items2 is flat: each sale row is followed by its item rows and a separator. For
+				// example, sales with 2 and 1 items give 4 + 3 = 7 entries.
+				foreach (var x in _viewModel.DeferredSales)
+				{
+					var sale = new SaleListElementViewModel(_viewModel.TimeConverter, _viewModel.PriceList, false, false) {Sale = x};
+
+					sale.SetWarningImageVisibleCommand(true);
+					sale.Clicked += StatisticsElementOnClicked;
+					Items2.Add(sale);
+
+					foreach (var i in sale.SaleItems)
+					{
+						Items2.Add(i);
+					}
+					Items2.Add(new SeparatorStub());
+				}
+			});
+		}
+
+		private void StatisticsElementOnClicked([CanBeNull] object sender, Core.Database.AccountDatabase.Entities.Sale e)
+		{
+			
+			_viewModel.ShowSaleCommand(e, false);
+		}
+		
+		private void SetupNavigationButtons()
+		{
+			// The host window is only known once the page is loaded. It is looked up here on every
+			// load.
+			NavigationWindow = (NavigationWindow)Window.GetWindow(this);
+			NavigationWindow?.ToolbarButtons.Clear();
+
+			if (NavigationWindow?.ToolbarSearchView != null)
+				NavigationWindow.ToolbarSearchView.Visibility = Visibility.Hidden;
+		}
+
+		private void ViewModelOnRefreshListRequested(object e)
+		{
+			RefreshItemsList();
+		}
+
+		private void OnStatisticsSaleClosed(object sender, EventArgs e)
+		{
+			// The handler is detached first so that the closed panel keeps no reference to this
+			// page.
+			_deferredSale.OnClosed -= OnStatisticsSaleClosed;
+			
+			_viewModel.SaleClosedCommand();
+			
+			UnsentSaleScreen.Children.Remove(_deferredSale);
+			
+			_deferredSale = null;
+			
+			UnsentSaleScreen.Visibility = Visibility.Hidden;
+		}
+
+		private void ViewModelOnStartSyncRequested(object e)
+		{
+			NavigationWindow.StartSynchronization();
+		}
+
+		private void ViewModelOnShowSaleRequested(Guid obj)
+		{
+			// Only one sale panel exists at a time. A previous panel is dropped without notifying
+			// the view model that it closed.
+			if (_deferredSale != null)
+			{
+				UnsentSaleScreen.Children.Remove(_deferredSale);
+				_deferredSale.OnClosed -= OnStatisticsSaleClosed;
+				_deferredSale = null;
+			}
+
+			_deferredSale = new SaleWindow(_accountContext, _tenantContext, obj, false);
+			_deferredSale.OnClosed += OnStatisticsSaleClosed;
+			UnsentSaleScreen.Children.Add(_deferredSale);
+			UnsentSaleScreen.Visibility = Visibility.Visible;
+		}
+
+		private void ExplanatoryControl_OnButtonClicked(object sender, EventArgs e)
+		{
+			// The tag tells the view model which notice the button belongs to.
+			_viewModel.ExplanatoryButtonClickedCommand(ExplanatoryControl.ExplanatoryTag);
+		}
+	}
+}

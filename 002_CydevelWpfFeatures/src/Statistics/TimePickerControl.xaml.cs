@@ -1,0 +1,40 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Cydevel.Core.Resources.Strings;
+
+namespace Cydevel.Wpf.Features.Statistics
+{
+    /// <summary>
+    /// Логика взаимодействия для TimePickerControl.xaml
+    /// </summary>
+    public partial class TimePickerControl
+    {
+        private readonly IOnTimePickerDialogResultListener _datePickerDialogListener;
+
+        /// <summary>
+        /// The listener is stored before InitializeComponent, so it is in place before any control
+        /// event can fire.
+        /// </summary>
+        public TimePickerControl(DateTime selectedTime, IOnTimePickerDialogResultListener datePickerDialogListener) {
+            _datePickerDialogListener = datePickerDialogListener;
+            InitializeComponent();
+            TimeClock.Time = selectedTime;
+            CancelButton.Content = CommonResources.common_cancel;
+            ConfirmButton.Content = CommonResources.common_ok;
+        }
+
+        /// <summary>
+        /// Only OK reports a time. Cancel closes the host through CloseDialogCommand without
+        /// calling the listener.
+        /// </summary>
+        private void ConfirmButtonClicked(object sender, RoutedEventArgs e) {
+            _datePickerDialogListener.OnDialogResult(this, TimeClock.Time);
+        }
+        
+        public interface IOnTimePickerDialogResultListener
+        {
+            void OnDialogResult(TimePickerControl dialog, DateTime selectedTime);
+        }
+    }
+}

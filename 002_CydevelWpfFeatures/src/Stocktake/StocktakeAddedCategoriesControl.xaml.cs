@@ -1,0 +1,191 @@
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using Cydevel.Core.Database;
+using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.Stocktake;
+using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Wpf.Core.MVVM;
+using Cydevel.Wpf.Features.Helpers;
+using Cydevel.Wpf.Features.Helpers.Dialogs;
+using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Products;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+
+namespace Cydevel.Wpf.Features.Stocktake
+{
+    public partial class StocktakeAddedCategoriesControl : UserControl
+    {
+        private readonly CurrentStocktakeCategoriesViewModel _viewModel;
+
+        private readonly Disposable _binds = new Disposable();
+
+        private NavigationWindow _navigationWindow = null;
+
+        public ObservableCollection<StocktakeAddedCategoryViewModel> StocktakeCategories { get; } =
+            new ObservableCollection<StocktakeAddedCategoryViewModel>();
+
+        #region Constructor
+
+        /// <summary>
+        /// Resolves the view model from the account's resolver and runs its Init before the XAML is
+        /// built.
+        /// </summary>
+        public StocktakeAddedCategoriesControl(AccountContext accountContext, bool forceTitle = false)
+        {
+            _viewModel = accountContext.Resolver.Resolve<CurrentStocktakeCategoriesViewModel>();
+            // The control is its own DataContext, so the XAML binds StocktakeCategories on this
+            // class, not on the view model.
+            DataContext = this;
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+            _viewModel.Init();
+
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region Events
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Looked up on Loaded because the control has no host window before then. The host
+            // must be a NavigationWindow; dialogs and the progress bar go through it.
+            _navigationWindow = (NavigationWindow) Window.GetWindow(this);
+            BindViewModel();
+            _viewModel.StocktakeCategories.CollectionChanged += (o, a) =>
+            {
+                ReloadStocktakeCategoriesList();
+            };
+
+            _viewModel.StartCommand();
+        }
+
+        /// <summary>
+        /// Unloading disposes the bindings and stops the view model.
+        /// </summary>
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            _binds.Dispose();
+            _viewModel.StopCommand();
+        }
+
+        private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs e)
+        {
+            Application.Current.Dispatcher.RunOnUiThread(() =>
+            {
+                var dialog = new ConfirmDialog(e);
+                dialog.ConfirmDialogResulted += (args) =>
+                {
+                    // Any button other than Positive is reported as Cancel. The Tag goes back so
+                    // the view model can tell which confirmation was answered.
+                    _viewModel.DialogConfirmClickedCommand(args.Tag, args.Button ==  DialogButton.Positive ? Cydevel.Core.Helpers.ViewModel.ConfirmDialogButton.Positive : Cydevel.Core.Helpers.ViewModel.ConfirmDialogButton.Cancel);
+                    _navigationWindow.HostGrid.Children.Remove(dialog);
+                };
+                _navigationWindow.HostGrid.Children.Add(dialog);
+            });
+        }
+
+        /// <summary>
+        /// Runs the rebuild on a pool thread; the rebuild marshals its list changes to the UI
+        /// thread itself.
+        /// </summary>
+        private async void NeedReloadStocktakeItems()
+        {
+            await Task.Factory.StartNew(ReloadStocktakeCategoriesList);
+        }
+
+        private void OnInactiveChanged(PropertyChangedEventArgs args)
+        {
+            Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void OnTitleChanged(PropertyChangedEventArgs args)
+        {
+            ToolBarTitle.Content = _viewModel.Title;
+        }
+
+        private void OnProgressBarChanged(PropertyChangedEventArgs args)
+        {
+            // A value shows the window's progress bar with its text; null hides it.
+            if (_viewModel.ProgressBar.HasValue)
+            {
+                _navigationWindow.ShowProgressBar(_viewModel.ProgressBar.Value.Text);
+                return;
+            }
+            _navigationWindow.HideProgressBar();
+        }
+
+        private void OnIsClosedChanged(PropertyChangedEventArgs args)
+        {
+            if (!_viewModel.IsClosed)
+                return;
+
+            ((Grid) Parent)?.Children.Remove(this);
+        }
+
+        private void OnStocktakeCategoriesChanged(PropertyChangedEventArgs args)
+        {
+            NeedReloadStocktakeItems();
+        }
+
+        #endregion
+
+        #region Public
+
+        public void RefreshData()
+        {
+            ReloadStocktakeCategoriesList();
+        }
+
+        #endregion
+
+
+        #region Private methods
+
+        /// <summary>
+        /// Rebuilds the bound list from the view model, with one display wrapper per category. The
+        /// bound collection is only changed through the dispatcher. A null source leaves the list
+        /// empty.
+        /// </summary>
+        private void ReloadStocktakeCategoriesList()
+        {
+            Application.Current.Dispatcher.RunOnUiThread(() =>
+            {
+                StocktakeCategories.Clear();
+            });
+            
+            if (_viewModel.StocktakeCategories == null)
+                return;
+            
+            foreach (var stocktakeItem in _viewModel.StocktakeCategories)
+            {
+                var vm = new StocktakeAddedCategoryViewModel()
+                {
+                    ItemName = stocktakeItem.Title,
+                    ItemDescription = stocktakeItem.Description,
+                    PictureUrl = stocktakeItem.PictureUrl
+                };
+                Application.Current.Dispatcher.RunOnUiThread(() =>
+                {
+                    StocktakeCategories.Add(vm);
+                });
+            }
+        }
+        #endregion
+
+        private void LeftButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.CancelButtonClickedCommand();
+        }
+
+        private void RightButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.ConfirmButtonClickedCommand();
+        }
+    }
+}

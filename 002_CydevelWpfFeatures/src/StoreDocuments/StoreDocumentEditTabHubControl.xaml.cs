@@ -1,0 +1,143 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.StoreDocuments.ViewModels;
+using Cydevel.Core.Helpers;
+using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Wpf.Features.Helpers.Dialogs;
+using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Scales;
+
+namespace Cydevel.Wpf.Features.StoreDocuments
+{
+   	public partial class StoreDocumentEditTabHubControl: UserControl, ConfirmDialog.IOnConfirmDialogResultListener
+    {
+        private StoreDocumentEditTabHubViewModel _viewModel;
+        private readonly Disposable _binds = new Disposable();
+        private NavigationWindow _navigationWindow;
+
+        private StoreDocumentEditInfoControl _documentInfoControl;
+        private StoreDocumentItemsControl _documentItemsControl;
+        
+        public StoreDocumentEditTabHubControl(AccountContext accountContext, Guid documentId)
+        {
+            _viewModel = accountContext
+                .Resolver
+                .Resolve<StoreDocumentEditTabHubViewModel>();
+
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+
+            InitializeComponent();
+
+            // InitCommand hands over the document id before CreateCommand runs.
+            _viewModel.InitCommand(documentId);
+            _viewModel.CreateCommand();
+
+            // Both child controls are built once and stay in ContentFrame. Switching tabs only
+            // toggles their Visibility, so neither is unloaded and each keeps its state.
+            _documentInfoControl = new StoreDocumentEditInfoControl(accountContext, documentId);
+            _documentItemsControl = new StoreDocumentItemsControl(accountContext, documentId);
+            
+            ContentFrame.Children.Add(_documentItemsControl);
+            ContentFrame.Children.Add(_documentInfoControl);
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            _viewModel.StopCommand();
+            _binds.Dispose();
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // GetWindow needs the control to be in a visual tree. Confirm dialogs are overlaid on
+            // the NavigationWindow's HostGrid.
+            _navigationWindow = (NavigationWindow)Window.GetWindow(this);
+
+            TabControl.SelectionChanged += TabControl_OnSelected;
+
+            // SelectionChanged fires only when the index actually changes. The explicit call
+            // ensures the visibilities are applied even when index 0 was already selected. Running
+            // the handler twice is harmless.
+            TabControl.SelectedIndex = 0;
+            TabControl_OnSelected(TabControl, new RoutedEventArgs());
+
+            BindViewModel();
+            _viewModel.StartCommand();
+        }
+
+        private void TabControl_OnSelected(object sender, RoutedEventArgs e)
+        {
+            // Index 0 is the document tab and index 1 is the items tab. Any other index leaves
+            // visibility as it was.
+            switch (TabControl.SelectedIndex)
+            {
+                case 0 :
+                {
+                    _documentItemsControl.Visibility = Visibility.Collapsed;
+                    _documentInfoControl.Visibility = Visibility.Visible;
+                    break;
+                }
+                case 1:
+                {
+                    _documentInfoControl.Visibility = Visibility.Collapsed;
+                    _documentItemsControl.Visibility = Visibility.Visible;
+                    break;
+                }
+            }
+        }
+
+        private void ViewModelOnCloseRequested()
+        {
+
+        }
+
+        private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs obj)
+        {
+            var dialog = new ConfirmDialog(obj, this)
+            {
+                Dialog = {CloseOnClickAway = true}
+            };
+            _navigationWindow.HostGrid.Children.Add(dialog);
+        }
+        
+        private void ExplanatoryControl_OnButtonClicked(object sender, EventArgs e)
+        {
+            _viewModel.ExplanatoryActionButtonClickCommand(ExplanatoryControl.ExplanatoryTag);
+        }
+
+        private void DeleteButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.DeleteButtonClickedCommand();
+        }
+
+        private void ApplyButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.ApplyButtonClickedCommand();
+        }
+
+        private void DraftButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.SaveButtonClickedCommand();
+        }
+
+        /// <summary>
+        /// Only the positive button counts as OK. Every other button maps to Cancel. The tag tells
+        /// the view model which confirmation is being answered.
+        /// </summary>
+        public void OnDialogResult(ConfirmDialog dialog, string tag, DialogButton button)
+        {
+            _viewModel
+                .ConfirmDialogResultCommand(
+                    tag, 
+                    button == DialogButton.Positive 
+                        ? ConfirmDialogButton.Ok 
+                        : ConfirmDialogButton.Cancel);
+            
+            _navigationWindow.HostGrid.Children.Remove(dialog);
+        }
+    }
+}

@@ -1,0 +1,270 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Windows;
+using System.Windows.Input;
+using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.StoreDocuments.ViewModels;
+using Cydevel.Core.Features.Infrastructure;
+using Cydevel.Core.Helpers;
+using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Resources.Strings;
+
+using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Helpers.PreviewTextBox;
+
+using MaterialDesignThemes.Wpf;
+
+namespace Cydevel.Wpf.Features.StoreDocuments
+{
+    public partial class StoreDocumentItemInfoControl
+    {
+        private StoreDocumentItemViewModel _viewModel;
+
+        public event EventHandler WindowClosed;
+
+        /// <summary>
+        /// Opens the screen in edit mode for an existing document line; the amount is required.
+        /// </summary>
+        public static StoreDocumentItemInfoControl NewInstanceForEditing(
+            AccountContext accountContext,
+            Guid productServerId,
+            Guid storeDocumentId,
+            decimal amount,
+            Guid storeDocumentItemId)
+        {
+            return new StoreDocumentItemInfoControl(accountContext, productServerId, storeDocumentId, amount, storeDocumentItemId);
+        }
+
+        /// <summary>
+        /// Opens the screen in add mode; the amount may be null.
+        /// </summary>
+        public static StoreDocumentItemInfoControl NewInstanceForAdding(
+            AccountContext accountContext,
+            Guid productServerId,
+            Guid storeDocumentId,
+            decimal? amount)
+        {
+            return new StoreDocumentItemInfoControl(accountContext, productServerId, storeDocumentId, amount);
+        }
+
+        private StoreDocumentItemInfoControl(
+            AccountContext accountContext,
+            Guid productServerId,
+            Guid storeDocumentId,
+            decimal amount,
+            Guid storeDocumentItemId)
+        {
+            _viewModel = accountContext.Resolver.Resolve<StoreDocumentItemViewModel>();
+            DataContext = _viewModel;
+
+            _viewModel.Init(
+                StoreDocumentItemViewModel.Mode.EditDocumentItem,
+                storeDocumentId,
+                productServerId,
+                amount,
+                storeDocumentItemId == Guid.Empty ? null : (Guid?)storeDocumentItemId);
+
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+
+            // InitializeComponent creates the named elements, so Snackbar can only be set up after
+            // this call.
+            InitializeComponent();
+            _viewModel.StartCommand();
+
+            // Each snackbar message stays for 1500 ms.
+            Snackbar.MessageQueue = new SnackbarMessageQueue(TimeSpan.FromMilliseconds(1500));            
+        }
+
+        private StoreDocumentItemInfoControl(
+            AccountContext accountContext,
+            Guid productServerId,
+            Guid storeDocumentId,
+            decimal? amount)
+        {
+            _viewModel = accountContext.Resolver.Resolve<StoreDocumentItemViewModel>();
+            DataContext = _viewModel;
+
+            _viewModel.Init(
+                StoreDocumentItemViewModel.Mode.AddDocumentItem,
+                storeDocumentId,
+                productServerId,
+                amount);
+
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+
+            InitializeComponent();
+            _viewModel.StartCommand();
+
+            Snackbar.MessageQueue = new SnackbarMessageQueue(TimeSpan.FromMilliseconds(1500));
+        }
+
+        /// <summary>
+        /// Disposed in OnUnloaded.
+        /// </summary>
+        private readonly Disposable _binds = new Disposable();
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // On work areas 768 px high or less, fixed smaller sizes keep the form and keyboard on
+            // screen.
+            if (SystemParameters.WorkArea.Height <= 768)
+            {
+                HostGrid.Height = 550;
+                KeyboardGrid.Height = 200;
+                KeyboardGrid.Width = 400;
+            }
+
+            // Input handlers are attached on load and detached in OnUnloaded.
+            AmountEditText.PreviewTextChanged += OnAmountTextChanged;
+            UnitRatio.PreviewTextInput += UnitRatioOnPreviewTextInput;
+            Price.PreviewTextInput += PriceOnPreviewTextInput;
+            TotalPrice.PreviewTextInput += PriceOnPreviewTextInput;
+            TextKeyboardGrid.IsVisibleChanged += TextKeyboardGridOnIsVisibleChanged;
+            SetupBinds();
+            _viewModel.StartCommand();            
+        }
+
+        /// <summary>
+        /// The text keyboard needs a wider form, 800 px; when it hides, the width goes back to the
+        /// 550 px set in the markup.
+        /// </summary>
+        private void TextKeyboardGridOnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool) e.NewValue)
+            {
+                HostGrid.MaxWidth = 800;
+                return;
+            }
+
+            HostGrid.MaxWidth = 550;
+        }
+
+        private void PriceOnPreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            // The current culture's currency group separator is read; a no-break space (0xA0) is
+            // swapped for a plain space so that a typed space is caught too. Any input holding it
+            // is rejected before parsing.
+            char decimalSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
+            if (decimalSeparator == 0xA0)
+            {
+                decimalSeparator = ' ';
+            }
+
+            if (e.Text.Contains(decimalSeparator))
+            {
+                e.Handled = true;
+                return;
+            }
+
+            decimal price;
+            // Setting Handled to true drops the typed text, so input survives only if it parses as
+            // a price and the view model accepts it.
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out price);
+            e.Handled = e.Handled || !_viewModel.ValidatePriceTextField(AmountEditText.Text, e.Text);
+        }
+
+        private void UnitRatioOnPreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            char decimalSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
+            if (decimalSeparator == 0xA0)
+            {
+                decimalSeparator = ' ';
+            }
+
+            if (e.Text.Contains(decimalSeparator))
+            {
+                e.Handled = true;
+                return;
+            }
+
+            decimal amount;
+            e.Handled = !ValuesConverter.TryParseAmount(e.Text, out amount);
+            e.Handled = e.Handled || !_viewModel.ValidateAmountTextField(AmountEditText.Text, e.Text);
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            AmountEditText.PreviewTextChanged -= OnAmountTextChanged;
+            UnitRatio.PreviewTextInput -= UnitRatioOnPreviewTextInput;
+            Price.PreviewTextInput -= PriceOnPreviewTextInput;
+            TotalPrice.PreviewTextInput -= PriceOnPreviewTextInput;
+            _viewModel.StopCommand();
+            _binds.Dispose();
+        }
+
+        private void OnAmountTextChanged(object sender, PreviewTextChangedEventArgs e)
+        {
+            char decimalSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
+            if (decimalSeparator == 0xA0)
+            {
+                decimalSeparator = ' ';
+            }
+
+            if (e.Text.Contains(decimalSeparator))
+            {
+                e.Handled = true;
+                return;
+            }
+
+            decimal amount;
+            e.Handled = !ValuesConverter.TryParseAmount(e.Text, out amount);
+            // The edit is kept only when the amount filter, applied to the full resulting text,
+            // returns the inserted text unchanged; any trimming or rewriting by the filter rejects
+            // the keystroke.
+            e.Handled = e.Handled || _viewModel.AmountFilter(FilterFieldData.ChangeFullText(AmountEditText.Text, e.Text)).WillBe != e.Text;
+        }
+
+        private void ViewModelOnShowMessageRequested(ToastRequestedArgs obj)
+        {
+            Snackbar.MessageQueue.Enqueue(obj.Message);
+        }        
+
+        private void BackButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.BackClickedCommand();
+        }
+
+        private void ProductImage_OnMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            // Opens a separate window with the full-size image for the current product.
+            var detailed = new WpfItemFullsizeImageControl(_viewModel.UrlImage, _viewModel.ItemName);
+            detailed.Show();
+        }
+
+        private void UnitInfoButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            // The unit explanation comes from the view model and is shown as a snackbar message.
+            Snackbar.MessageQueue.Enqueue(_viewModel.UnitBlockDescription);
+        }
+
+        private void MinusButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.DecreaseAmountClickedCommand();
+        }
+
+        private void PlusButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.IncreaseAmountClickedCommand();
+        }
+
+        private void HandlePreviewKeyDown(object sender, KeyEventArgs e)
+        {
+        }
+
+        private void LeftButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.CancelButtonClickedCommand();
+        }
+
+        private void RightButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.ConfirmButtonClickedCommand();
+        }        
+    }
+}
