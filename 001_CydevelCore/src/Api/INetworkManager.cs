@@ -137,8 +137,8 @@ namespace Cydevel.Core.Api
         /// </summary>
         Task<Result<RefundTemplate>> GetRefundTemplate(
             Guid saleId,
-            long? itemId,
-            decimal? amount);
+            long? itemId = null,
+            decimal? amount = null);
 
         Task<Result> PostRefund(
             Refund refund);

@@ -6,7 +6,7 @@ using Cydevel.Core.Api.Cydevel.Rest;
 using Cydevel.Core.Database.AccountDatabase.Entities;
 using Cydevel.Core.Database.TenantDatabase.Entities;
 using Cydevel.Core.Features.Login;
-using Cydevel.Core.Features.Login.LoginMode.Logout;
+using static Cydevel.Core.Features.Login.LoginMode.Logout;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Features.StoreDocuments.Models;
 using Cydevel.Core.Features.StoreDocuments.Models.Attachments;
@@ -473,7 +473,7 @@ namespace Cydevel.Core.Api
         }
 
         public async Task<Result<List<StoreDocumentAttachment>>> PostStoreDocumentFiles(Guid storeDocumentId,
-            (string name, string base64file)[] files)
+            (string name, string file)[] files)
         {
             var dataPackage = await _restApi.PostStoreDocumentFiles(storeDocumentId, files).ConfigureAwait(false);
             return ApplicationNetworkManager.DataPackageToResult(dataPackage, t => t, HandleGlobalErrors);

@@ -14,6 +14,11 @@ namespace Cydevel.Core.Helpers
         {
             return (Maybe<T>) value;
         }
+
+        public static Maybe<T> None<T>() where T : class
+        {
+            return default(Maybe<T>);
+        }
     }
 
     /// <summary>
@@ -48,6 +53,11 @@ namespace Cydevel.Core.Helpers
         /// lazyOr is invoked only when there is no value.
         /// </summary>
         public T LazyValueOr(Func<T> lazyOr) => HasValue ? _value : lazyOr();
+
+        /// <summary>
+        /// A Maybe with no value, the same as default(Maybe&lt;T&gt;).
+        /// </summary>
+        public static Maybe<T> Empty => default(Maybe<T>);
 
         public bool HasValue => _value != null;
         public bool HasNoValue => !HasValue;

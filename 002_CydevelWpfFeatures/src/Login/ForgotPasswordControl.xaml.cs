@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Cydevel.Core;
 using Cydevel.Core.Features.Login;
-using Cydevel.Core.Helpers.Enumerable;
-using Cydevel.Core.Helpers.Extension;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Wpf.Features.Helpers.Dialogs;

@@ -10,7 +10,6 @@ using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.PriceList.ViewModels;
 using Cydevel.Core.Features.Tenant;
-using Cydevel.Core.Helpers.Functions.Command;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;

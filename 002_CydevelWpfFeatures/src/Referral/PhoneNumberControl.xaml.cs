@@ -9,7 +9,6 @@ using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
-using Cydevel.Core.Helpers.ViewModel.Fields;
 using Cydevel.Wpf.Features.Errors;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using System.Text.RegularExpressions;

@@ -8,7 +8,6 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.StoreDocuments.Models.Post;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
 using Cydevel.Core.Helpers.DataList;
-using Cydevel.Core.Helpers.Exceptions;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;

@@ -4,7 +4,6 @@ using Database.Mobile;
 using Database.Mobile.Sqlite;
 using Cydevel.Core.Database.AccountDatabase.Entities;
 using Cydevel.Core.Database.AccountDatabase.Migrations;
-using Cydevel.Core.Database.AccountDatabase.Migrations.AccountDatabaseMigrationBase;
 using Cydevel.Core.Database.TenantDatabase;
 using Cydevel.Core.Api.Cydevel.Data;
 using SQLite.Net;

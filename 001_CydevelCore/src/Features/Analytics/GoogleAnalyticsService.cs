@@ -238,7 +238,7 @@ namespace Cydevel.Core.Features.Analytics
                                             [GoogleAnalyticsDimension.SaleId] = sale.Id.ToString(),
                                             [GoogleAnalyticsDimension.SaleBody] =
                                                 JsonConvert.SerializeObject(EntityConverter.ToEntity(sale, true)),
-                                            [GoogleAnalyticsDimension.SaleTime] = sale.SellTimeUTC?.ToString("s"),
+                                            [GoogleAnalyticsDimension.SaleSellTime] = sale.SellTimeUTC?.ToString("s"),
                                             [GoogleAnalyticsDimension.WithBonusCard] = withBonusCard ? "Yes" : "No"
                                         });
         }
@@ -260,7 +260,7 @@ namespace Cydevel.Core.Features.Analytics
                                             [GoogleAnalyticsDimension.SaleId] = sale.Id.ToString(),
                                             [GoogleAnalyticsDimension.SaleBody] =
                                                 JsonConvert.SerializeObject(EntityConverter.ToEntity(sale, true)),
-                                            [GoogleAnalyticsDimension.SaleTime] = sale.SellTimeUTC?.ToString("s"),
+                                            [GoogleAnalyticsDimension.SaleSellTime] = sale.SellTimeUTC?.ToString("s"),
                                             [GoogleAnalyticsDimension.WithBonusCard] = withBonusCard ? "Yes" : "No"
                                         });
         }

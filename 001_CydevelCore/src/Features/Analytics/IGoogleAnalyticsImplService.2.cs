@@ -5,17 +5,10 @@ namespace Cydevel.Core.Features.Analytics
     /// <summary>
     /// Two LogTiming overloads are offered, with and without a variable name.
     /// </summary>
-    public interface IGoogleAnalyticsImplService
+    public partial interface IGoogleAnalyticsImplService
     {
         void LogEvent(string category, string action, string label, long value);
-        /// <summary>
-        /// Labels an event with custom dimensions, keyed by GoogleAnalyticsDimension.
-        /// </summary>
-        void LogEvent(string category, string action, string label, IReadOnlyDictionary<GoogleAnalyticsDimension, string> dimensions);
-        void LogEvent(string category, string action, string label);
-        void LogException(string description, bool fatal);
         void LogTiming(string category, long intervalMillis, string variable, string label);
-        void LogTiming(string category, long intervalMillis, string label);
     }
 
     // Пользовательские аспекты определяются с учетом проекта 

@@ -5,7 +5,7 @@ namespace Cydevel.Core.Features.Analytics
     /// <summary>
     /// Backend sending events, exceptions and timings, each tagged with a login string.
     /// </summary>
-    public interface IGoogleAnalyticsImplService
+    public partial interface IGoogleAnalyticsImplService
     {
         void LogException(string description, bool fatal);
 

@@ -7,7 +7,6 @@ using Fiscal;
 using Fiscal.Data;
 using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
-using Cydevel.Core.Features.Fiscal.Helpers;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.PriceList;
@@ -17,10 +16,11 @@ using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.Mvvm;
-using Cydevel.Core.Logger;
 using Cydevel.Core.Resources.Strings;
 using PilotNt;
 using Ucs;
+using Payment = Fiscal.Data.Payment;
+using PaymentType = Fiscal.Data.PaymentType;
 
 namespace Cydevel.Core.Features.Fiscal
 {

@@ -1,18 +1,17 @@
 using Fiscal.Data;
 using Cydevel.Core.Features.Analytics;
 using Cydevel.Core.Features.Infrastructure;
-using Cydevel.Core.Features.Shift.Helpers;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
-using Cydevel.Core.Model.Generated;
 using Cydevel.Core.Resources.Strings;
 using MethodBoundaryAspect.Fody.Attributes;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Tools;
+using Payment = Fiscal.Data.Payment;
 
 namespace Cydevel.Core.Features.Fiscal
 {

@@ -45,12 +45,12 @@ namespace Cydevel.Core.Features.Fiscal
         /// </summary>
         private SwitchItem<OperatingMode>[] _operatingMode =
           {
-            SwitchItem.Create(OperatingMode.Cryptography, "Шифрование"),
-            SwitchItem.Create(OperatingMode.Autonomous, "Автономный режим"),
-            SwitchItem.Create(OperatingMode.Auto, "Автоматический режим"),
-            SwitchItem.Create(OperatingMode.Services, "Применение в сфере услуг"),
-            SwitchItem.Create(OperatingMode.GamblingBSO, "Режим БСО (иначе – режим чеков)"),
-            SwitchItem.Create(OperatingMode.Internet, "Применение в Интернет")
+            SwitchItem.Create(global::Fiscal.Data.OperatingMode.Cryptography, "Шифрование"),
+            SwitchItem.Create(global::Fiscal.Data.OperatingMode.Autonomous, "Автономный режим"),
+            SwitchItem.Create(global::Fiscal.Data.OperatingMode.Auto, "Автоматический режим"),
+            SwitchItem.Create(global::Fiscal.Data.OperatingMode.Services, "Применение в сфере услуг"),
+            SwitchItem.Create(global::Fiscal.Data.OperatingMode.GamblingBSO, "Режим БСО (иначе – режим чеков)"),
+            SwitchItem.Create(global::Fiscal.Data.OperatingMode.Internet, "Применение в Интернет")
           };
 
         [ItemCanBeNull] private Maybe<ProgressBarInfo> _progressBar;
@@ -118,7 +118,7 @@ namespace Cydevel.Core.Features.Fiscal
             {
             try
                 {
-                _analyticsService.Error(args.Exception);
+                _analyticsService.Error(args.Exception, false);
                 _globalAlertDialogService.ShowDialog(args.Exception?.ToString());
                 }
             catch
@@ -148,7 +148,7 @@ namespace Cydevel.Core.Features.Fiscal
                                      Inn = Inn,
                                      RegistrationNumber = RegistrationNumber,
                                      TaxSystem = TaxSystem.Aggregate(TaxCode.None, (code, item) => code | item.Item),
-                                     OperatingMode = OperatingMode.Aggregate(OperatingMode.None, (code, item) => code | item.Item),
+                                     OperatingMode = OperatingMode.Aggregate(global::Fiscal.Data.OperatingMode.None, (code, item) => code | item.Item),
                                      Gambling = Gambling,
                                      Lottery = Lottery,
                                      Agent = Agent.Aggregate(AgentTag.None, (code, item) => code | item.Item)
@@ -183,7 +183,7 @@ namespace Cydevel.Core.Features.Fiscal
                                      Inn = Inn,
                                      RegistrationNumber = RegistrationNumber,
                                      TaxSystem = TaxSystem.Aggregate(TaxCode.None, (code, item) => code | item.Item),
-                                     OperatingMode = OperatingMode.Aggregate(OperatingMode.None, (code, item) => code | item.Item),
+                                     OperatingMode = OperatingMode.Aggregate(global::Fiscal.Data.OperatingMode.None, (code, item) => code | item.Item),
                                      Gambling = Gambling,
                                      Lottery = Lottery,
                                      Agent = Agent.Aggregate(AgentTag.None, (code, item) => code | item.Item),
@@ -192,7 +192,7 @@ namespace Cydevel.Core.Features.Fiscal
                                        .GetValue(SelectedCorrectionReason)
                                      };
 
-                Result result = await _cydevelFiscalService.FiscalModeRegister(fiscalData);
+                Result result = await _cydevelFiscalService.FiscalModeCorrectRegistration(fiscalData);
                 if (result.Failure)
                     ConfirmDialogRequest
                       .OnNext(new ConfirmDialogRequestedArgs(nameof(CorrectionCommand), result.Error,
@@ -226,6 +226,44 @@ namespace Cydevel.Core.Features.Fiscal
             }
 
         public void CloseCommand() => CloseRequest.OnNext();
+
+        /// <summary>
+        /// Checks the entered INN (10 or 12 digits with its control digits) and registration
+        /// number (16 digits). A wrong value raises the same retry dialog as the commands, so the
+        /// user can correct it and check again.
+        /// </summary>
+        public void CheckNumberCommand()
+            {
+            string error = null;
+            if (!IsValidInn(Inn))
+                error = "Неверный ИНН";
+            else if (string.IsNullOrEmpty(RegistrationNumber) || RegistrationNumber.Length != 16 || !RegistrationNumber.All(char.IsDigit))
+                error = "Регистрационный номер должен состоять из 16 цифр";
+
+            if (error != null)
+                ConfirmDialogRequest
+                  .OnNext(new ConfirmDialogRequestedArgs(nameof(CheckNumberCommand), error,
+                     null, CommonResources.common_repeat, CommonResources.common_cancel));
+            }
+
+        /// <summary>
+        /// A 10-digit INN has one control digit, a 12-digit INN two; each is the weighted digit
+        /// sum modulo 11, then modulo 10.
+        /// </summary>
+        private static bool IsValidInn(string inn)
+            {
+            if (string.IsNullOrEmpty(inn) || !inn.All(char.IsDigit) || (inn.Length != 10 && inn.Length != 12))
+                return false;
+
+            int ControlDigit(int[] weights) =>
+                weights.Select((weight, index) => weight * (inn[index] - '0')).Sum() % 11 % 10;
+
+            if (inn.Length == 10)
+                return ControlDigit(new[] { 2, 4, 10, 3, 5, 9, 4, 6, 8 }) == inn[9] - '0';
+
+            return ControlDigit(new[] { 7, 2, 4, 10, 3, 5, 9, 4, 6, 8 }) == inn[10] - '0'
+                   && ControlDigit(new[] { 3, 7, 2, 4, 10, 3, 5, 9, 4, 6, 8 }) == inn[11] - '0';
+            }
 
         /// <summary>
         /// Handles the answer from a dialog raised through ConfirmDialogRequest. The tag is the

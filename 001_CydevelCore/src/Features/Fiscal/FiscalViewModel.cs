@@ -12,6 +12,7 @@ using Fiscal;
 using Cydevel.Core.Features.Statistics;
 using Cydevel.Core.Resources.Strings;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
+using PrinterDriver = Fiscal.PrinterDriver;
 
 namespace Cydevel.Core.Features.Fiscal
 {

@@ -9,8 +9,6 @@ using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Helpers.Mvvm;
-using Cydevel.Core.Helpers.Threading;
-using Cydevel.Core.Helpers.Threading.Message;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
 using Cydevel.Core.Features.User;

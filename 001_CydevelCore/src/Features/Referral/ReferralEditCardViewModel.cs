@@ -75,7 +75,7 @@ namespace Cydevel.Core.Features.Referral
         {
             try
             {
-                _analyticsService.Error(args.Exception);
+                _analyticsService.Error(args.Exception, false);
                 _globalAlertDialogService.ShowDialog(args.Exception?.ToString());
             }
             catch

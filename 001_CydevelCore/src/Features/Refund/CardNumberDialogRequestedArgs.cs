@@ -9,9 +9,9 @@ namespace Cydevel.Core.Features.Refund
     {
         public bool Canceled { get; set; }
 
-        public Referral Result { get; set; }
+        public Sale.Domain.Referral Result { get; set; }
 
-        public CardNumberDialogRequestedArgs(bool canceled, Referral result)
+        public CardNumberDialogRequestedArgs(bool canceled, Sale.Domain.Referral result)
         {
             Canceled = canceled;
             Result = result;

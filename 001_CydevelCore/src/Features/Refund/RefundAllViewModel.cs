@@ -11,6 +11,7 @@ using Cydevel.Core.Features.Analytics;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Features.Sale.ViewModels;
+using Cydevel.Core.Features.Sale.ViewModels.SaleView;
 using Cydevel.Core.Features.Settings;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.Mvvm;
@@ -127,7 +128,7 @@ namespace Cydevel.Core.Features.Refund
         {
             try
             {
-                _analyticsService.Error(args.Exception);
+                _analyticsService.Error(args.Exception, false);
                 _globalAlertDialogService.ShowDialog(args.Exception?.ToString());
             }
             catch

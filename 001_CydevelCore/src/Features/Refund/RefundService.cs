@@ -13,6 +13,7 @@ namespace Cydevel.Core.Features.Refund
     using Cydevel.Core.Features.Sale.Domain;
     using Cydevel.Core.Features.User;
     using ILogger = Cydevel.Core.Features.Analytics.ILogger;
+    using Payment = Cydevel.Core.Features.Sale.Domain.Payment;
 
     internal sealed class RefundService : IRefundService
     {
@@ -171,7 +172,7 @@ namespace Cydevel.Core.Features.Refund
             });
         }
 
-        public Sale.Domain.Sale GetRefundDomainSaleForFiscal(StatisticSale sale, StatisticItem item, Refund refund,
+        public Features.Sale.Domain.Sale GetRefundDomainSaleForFiscal(StatisticSale sale, StatisticItem item, Refund refund,
             List<SaleItemComponent> components)
         {
             // The item's discount is scaled by the refunded share of the quantity. For example,
@@ -180,7 +181,7 @@ namespace Cydevel.Core.Features.Refund
             var itemRefundRatio = refund.Amount.Value / item.Amount;
             var discount = ValuesConverter.RoundPrice(item.Discount * itemRefundRatio);
 
-            return new Sale.Domain.Sale(
+            return new Features.Sale.Domain.Sale(
                 Guid.NewGuid(),
                 sale.OutletId,
                 sale.SellerId,
@@ -212,14 +213,15 @@ namespace Cydevel.Core.Features.Refund
                     refund.Payment.Cashless,
                     decimal.Zero,
                     refund.Payment.Other,
-                    refund.Payment.OtherPaymentType));
+                    refund.Payment.OtherPaymentType,
+                    null));
         }
 
-        public Sale.Domain.Sale GetRefundDomainSaleForFiscal(StatisticSale sale, Refund refund)
+        public Features.Sale.Domain.Sale GetRefundDomainSaleForFiscal(StatisticSale sale, Refund refund)
         {
-            // The Sale.Domain.Sale built here carries the refund, not a new sale. It gets a fresh
+            // The Features.Sale.Domain.Sale built here carries the refund, not a new sale. It gets a fresh
             // Guid and a zero sale-level discount.
-            return new Sale.Domain.Sale(
+            return new Features.Sale.Domain.Sale(
                 Guid.NewGuid(), 
                 sale.OutletId, 
                 sale.SellerId, 
@@ -231,7 +233,8 @@ namespace Cydevel.Core.Features.Refund
                     refund.Payment.Cashless,
                     decimal.Zero,
                     refund.Payment.Other,
-                    refund.Payment.OtherPaymentType));
+                    refund.Payment.OtherPaymentType,
+                    null));
         }
 
         public void SetCashRefund(Refund refund, decimal cashRefund)

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cydevel.Core.Database.AccountDatabase;
 using Cydevel.Core.Database.AccountDatabase.Entities;
-using Cydevel.Core.Features.DemoMode.DemoData;
+using static Cydevel.Core.Features.DemoMode.DemoData;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Sale.Domain;
 using Microsoft.Extensions.Logging;

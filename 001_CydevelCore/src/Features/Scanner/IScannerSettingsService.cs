@@ -1,6 +1,5 @@
 using System;
 using Cydevel.Core.Helpers;
-using Cydevel.Core.Helpers.Log;
 using Microsoft.Extensions.Logging;
 using Cydevel.Core.Features.Settings;
 

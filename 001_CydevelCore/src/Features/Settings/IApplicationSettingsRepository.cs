@@ -2,7 +2,6 @@ using System;
 using Database.Mobile;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Helpers;
-using Cydevel.Core.Helpers.Log;
 
 namespace Cydevel.Core.Features.Settings
 {

@@ -15,6 +15,7 @@ using Cydevel.Core.Helpers;
 using Newtonsoft.Json;
 using Nito.AsyncEx;
 using SQLite.Net;
+using PrinterDriver = Fiscal.PrinterDriver;
 
 namespace Cydevel.Core.Features.Settings
 {

@@ -5,7 +5,6 @@ namespace Cydevel.Core.Features.StartupWizard
     using Cydevel.Core.Features.Sale.ViewModels.SaleView;
     using Cydevel.Core.Features.Settings;
     using Cydevel.Core.Helpers.Mvvm;
-    using Helpers.Services;
     using Resources.Strings;
     using System.Collections.Generic;
     using System.Linq;

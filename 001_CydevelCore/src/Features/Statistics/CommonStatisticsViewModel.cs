@@ -6,7 +6,6 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Statistics.OxyPlot;
 using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Features.User;
-using Cydevel.Core.Features.User.Data;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
@@ -537,7 +536,7 @@ namespace Cydevel.Core.Features.Statistics
 		private async Task<Result<PaymentType>> GetPaymentTypesDataByType(Tuple<DateTime, DateTime> interval)
 		{
 			
-				return _salesType == SalesType.Local
+				return _salesType == SalesType.SalesByMe
 					? await _salesStatisticsService
 							.GetMyPaymentTypes(_timeConverter.ToUtc(interval.Item1), _timeConverter.ToUtc(interval.Item2),
 											   _userService.User.Id, _userService.CurrentDepartment.Id, _userService.User.PartnerId)
@@ -699,7 +698,7 @@ namespace Cydevel.Core.Features.Statistics
 		{
 			// Same Local/outlet split as the payment type fetch, with the bounds converted to UTC;
 			// the returned block times are converted back to local time for the charts.
-			return _salesType == SalesType.Local
+			return _salesType == SalesType.SalesByMe
 				? _salesStatisticsService.GetMyTimeSeries(_timeConverter.ToUtc(interval.Item1), _timeConverter.ToUtc(interval.Item2),
 														  _userService.User.Id, _userService.CurrentDepartment.Id, _userService.User.PartnerId)
 				: _salesStatisticsService.GetOutletTimeSeries(_timeConverter.ToUtc(interval.Item1), _timeConverter.ToUtc(interval.Item2),

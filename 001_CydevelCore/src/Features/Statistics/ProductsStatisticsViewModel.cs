@@ -773,7 +773,7 @@ namespace Cydevel.Core.Features.Statistics
                         await _cydevelFiscalService.PrintParameterWithValue(CommonResources.products_print_other,
                                                     $"{ValuesConverter.GetFormatPrice(_pieChartResult.Sales.Values.Sum(t => t.PaymentType == PieChartPaymentType.Other && 
                                                                                                                        (t.OtherPaymentType == OtherPaymentType.Advance || t.OtherPaymentType == OtherPaymentType.CardToCardTransfer ||
-                                                                                                                        t.OtherPaymentType == OtherPaymentType.Credit || t.OtherPaymentType == OtherPaymentType.Empty || t.OtherPaymentType == OtherPaymentType.Other) ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
+                                                                                                                        t.OtherPaymentType == OtherPaymentType.Credit || t.OtherPaymentType == OtherPaymentType.Regular || t.OtherPaymentType == OtherPaymentType.Other) ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
                     }
                     // Each named service gets its own line, and only when it has a positive amount
                     // in this section.
@@ -827,7 +827,7 @@ namespace Cydevel.Core.Features.Statistics
                         await _cydevelFiscalService.PrintParameterWithValue(CommonResources.products_print_other,
                                                     $"{ValuesConverter.GetFormatPrice(_pieChartResult.Refunds.Values.Sum(t => t.PaymentType == PieChartPaymentType.Other &&
                                                                                                                        (t.OtherPaymentType == OtherPaymentType.Advance || t.OtherPaymentType == OtherPaymentType.CardToCardTransfer ||
-                                                                                                                        t.OtherPaymentType == OtherPaymentType.Credit || t.OtherPaymentType == OtherPaymentType.Empty || t.OtherPaymentType == OtherPaymentType.Other) ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
+                                                                                                                        t.OtherPaymentType == OtherPaymentType.Credit || t.OtherPaymentType == OtherPaymentType.Regular || t.OtherPaymentType == OtherPaymentType.Other) ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
                     }
                     if (_pieChartResult.Refunds.Values.Any(t => t.PaymentType == PieChartPaymentType.Other && t.OtherPaymentType == OtherPaymentType.YandexEda && t.Amount > 0))
                     {
@@ -879,7 +879,7 @@ namespace Cydevel.Core.Features.Statistics
                         await _cydevelFiscalService.PrintParameterWithValue(CommonResources.products_print_other,
                                                     $"{ValuesConverter.GetFormatPrice(_pieChartResult.Total.Values.Sum(t => t.PaymentType == PieChartPaymentType.Other &&
                                                                                                                        (t.OtherPaymentType == OtherPaymentType.Advance || t.OtherPaymentType == OtherPaymentType.CardToCardTransfer ||
-                                                                                                                        t.OtherPaymentType == OtherPaymentType.Credit || t.OtherPaymentType == OtherPaymentType.Empty || t.OtherPaymentType == OtherPaymentType.Other) ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
+                                                                                                                        t.OtherPaymentType == OtherPaymentType.Credit || t.OtherPaymentType == OtherPaymentType.Regular || t.OtherPaymentType == OtherPaymentType.Other) ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
                     }
                     if (_pieChartResult.Total.Values.Any(t => t.PaymentType == PieChartPaymentType.Other && t.OtherPaymentType == OtherPaymentType.YandexEda && t.Amount > 0))
                     {
@@ -934,7 +934,7 @@ namespace Cydevel.Core.Features.Statistics
                         await _cydevelFiscalService.PrintParameterWithValue(CommonResources.products_print_other,
                                                     $"{ValuesConverter.GetFormatPrice(_pieChartResult.Total.Values.Sum(t => t.PaymentType == PieChartPaymentType.Other && 
                                                                                                                        (t.OtherPaymentType == OtherPaymentType.Advance || t.OtherPaymentType == OtherPaymentType.CardToCardTransfer ||
-                                                                                                                        t.OtherPaymentType == OtherPaymentType.Credit || t.OtherPaymentType == OtherPaymentType.Empty || t.OtherPaymentType == OtherPaymentType.Other) ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
+                                                                                                                        t.OtherPaymentType == OtherPaymentType.Credit || t.OtherPaymentType == OtherPaymentType.Regular || t.OtherPaymentType == OtherPaymentType.Other) ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
                     }
                     if (_pieChartResult.Total.Values.Any(t => t.PaymentType == PieChartPaymentType.Other && t.OtherPaymentType == OtherPaymentType.YandexEda && t.Amount > 0))
                     {

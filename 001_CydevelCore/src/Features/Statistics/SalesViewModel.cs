@@ -81,7 +81,7 @@ namespace Cydevel.Core.Features.Statistics
                 {
                     case SalesType.SalesByMe:
                         return CydevelView.MySales;
-                    case SalesType.TradePointSales:
+                    case SalesType.SalesByTradePoint:
                         return CydevelView.TradePointsSales;
                     default:
                         return CydevelView.TradePointsSales;

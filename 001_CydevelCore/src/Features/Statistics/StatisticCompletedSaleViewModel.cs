@@ -4,7 +4,6 @@ using Cydevel.Core.Database.AccountDatabase.Entities.Logic;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Features.Analytics;
 using Cydevel.Core.Features.Infrastructure;
-using Cydevel.Core.Features.Statistics.ItemList;
 using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
@@ -78,7 +77,7 @@ namespace Cydevel.Core.Features.Statistics
         {
             try
             {
-                _analyticsService.Error(args.Exception);
+                _analyticsService.Error(args.Exception, false);
                 _globalAlertDialogService.ShowDialog(args.Exception?.ToString());
             }
             catch

@@ -220,11 +220,11 @@ namespace Cydevel.Core.Features.Statistics
             ReloadSalesRequested?.OnNext();
         }
 
-        public CydevelView CydevelView => _salesType == SalesType.MySales ? CydevelView.MySales : CydevelView.TradePointsSales;
+        public CydevelView CydevelView => _salesType == SalesType.SalesByMe ? CydevelView.MySales : CydevelView.TradePointsSales;
 
         private void SetActionBarTitle()
         {
-            var actionBarTitle = _salesType == SalesType.MySales
+            var actionBarTitle = _salesType == SalesType.SalesByMe
                 ? Resources.Strings.FromAndroidResources.my_sales_title
                 : Resources.Strings.FromAndroidResources.sales_title;
             string actionBarSubtitle;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
-using Ucs.NT11.FR;
 
 namespace Cydevel.Core.Features.Stocktake
 {

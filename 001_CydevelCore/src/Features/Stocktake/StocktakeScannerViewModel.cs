@@ -60,7 +60,7 @@ namespace Cydevel.Core.Features.Stocktake
         {
             try
             {
-                _analyticsService.Error(args.Exception);
+                _analyticsService.Error(args.Exception, false);
                 _globalAlertDialogService.ShowDialog(args.Exception?.ToString());
             }
             catch { }

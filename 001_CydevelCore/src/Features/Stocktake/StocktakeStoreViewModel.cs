@@ -8,14 +8,12 @@ using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Database.TenantDatabase.Entities;
 using Cydevel.Core.Features.Analytics;
 using Cydevel.Core.Features.Fiscal;
-using Cydevel.Core.Features.Fiscal.Barcode;
-using Cydevel.Core.Features.Goods;
+using static Cydevel.Core.Features.Fiscal.Barcode;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.PriceList.ViewModels;
 using Cydevel.Core.Features.PriceList.ViewModels.Common;
-using Cydevel.Core.Features.Sell;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
@@ -534,7 +532,7 @@ namespace  Cydevel.Core.Features.Stocktake
                 {
                     if (_userService.ApplicationSettings.ItemAddedAlertOn)
                     {
-                        _beepService.ItemAddedBeep(forceBeep: false);
+                        _beepService.ItemAddedBeep(false);
                     }
 
                     _stocktakeService.AddStocktakeItem(priceListItem.Id, (barcodeScannedArgs.Barcode as Weight)?.Amount ?? decimal.One);
@@ -625,7 +623,8 @@ namespace  Cydevel.Core.Features.Stocktake
                     priceListItem.AccountingUnit.Title,
                     priceListItem.TryGetPriceForUnit(priceListItem.AccountingUnit),
                     priceListItem.AccountingUnit.BaseToUnitRatio,
-                    _accountContext));
+                    _accountContext,
+                    null));
         }
 
         public void PriceListItemClickCommand(Guid id)
@@ -646,7 +645,7 @@ namespace  Cydevel.Core.Features.Stocktake
                 {
                     if (_userService.ApplicationSettings.ItemAddedAlertOn)
                     {
-                        _beepService.ItemAddedBeep(forceBeep: false);
+                        _beepService.ItemAddedBeep(false);
                     }
 
                     _stocktakeService.AddStocktakeItem(priceListItem.Id, decimal.One);
@@ -666,7 +665,8 @@ namespace  Cydevel.Core.Features.Stocktake
                     priceListItem.AccountingUnit.Title,
                     priceListItemPriceForAccountingUnit,
                     priceListItem.AccountingUnit.BaseToUnitRatio,
-                    _accountContext));
+                    _accountContext,
+                    null));
         }
 
         public void ItemClosedCommand()
@@ -823,7 +823,7 @@ namespace  Cydevel.Core.Features.Stocktake
                 new SingleChoiseRequestedArgs(
                     _sortSigleChoiseTag,
                     _priceListSortModeRadioItems.Select(t => t.ItemTitle).ToArray(),
-                    selectedItemIndex: sortedStocktakePriceModeIndex));
+                    sortedStocktakePriceModeIndex));
         }
 
         public async void SingleChoiseResultCommand(string tag, int which)

@@ -1,4 +1,3 @@
-using Database.Mobile.ApplicationDatabase.Entities;
 using Cydevel.Core.Api.Cydevel;
 
 namespace Cydevel.Core.Features.Tenant

@@ -9,7 +9,7 @@ namespace Cydevel.Core.Helpers.DataList
     public interface ISyncListData<T> : IListData<T>
     {
         bool IsSynchronized { get; }
-        (bool, int) Synchronization { get; }
+        (bool state, int percents) Synchronization { get; }
         /// <summary>
         /// Fires when Synchronization or IsSynchronized changes.
         /// </summary>

@@ -1,11 +1,17 @@
 namespace Cydevel.Core.Helpers.ViewModel
 {
     /// <summary>
-    /// Button the user picked in a confirmation dialog.
+    /// Button the user picked in a confirmation dialog. Positive, Yes, Accept and Ok name the
+    /// confirming button and Negative the cancelling one, so they equal Confirm and Cancel.
     /// </summary>
     public enum ConfirmDialogButton
     {
         Confirm,
-        Cancel
+        Cancel,
+        Positive = Confirm,
+        Yes = Confirm,
+        Accept = Confirm,
+        Ok = Confirm,
+        Negative = Cancel
     }
 }

@@ -21,7 +21,6 @@ using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Helpers.Mvvm;
-using Cydevel.Core.Helpers.System;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;

@@ -14,6 +14,7 @@ using Tools;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
+using SaleItem = Cydevel.Core.Database.AccountDatabase.Entities.SaleItem;
 
 namespace Cydevel.Core.Api.Cydevel.Data
 {
@@ -294,7 +295,7 @@ namespace Cydevel.Core.Api.Cydevel.Data
             // FirstOrDefault on a list of value tuples returns a default tuple whose Envelope is
             // null when no price matches the unit, so the null-conditional yields null rather than
             // throwing. Null here means "no price for this unit".
-            return ProductPriceProvider.Prices.FirstOrDefault(t => t.Envelope.UnitId == unit.Id).Envelope?.Value;
+            return Prices.FirstOrDefault(t => t.Envelope.UnitId == unit.Id).Envelope?.Value;
         }
 
         [Ignore]

@@ -5,8 +5,6 @@ using Cydevel.Core.Features.Infrastructure;
 using JetBrains.Annotations;
 using SQLite.Net;
 
-using V16DiscountType = Cydevel.Core.Database.TenantDatabase.Migrations.TenantDatabaseMigrationBase.V16Entities.DiscountType;
-
 namespace Cydevel.Core.Database.TenantDatabase.Migrations
 {
     /// <summary>
@@ -164,14 +162,14 @@ namespace Cydevel.Core.Database.TenantDatabase.Migrations
         /// <summary>
         /// Any discount type other than Absolute or Percent throws, which aborts the migration.
         /// </summary>
-        private decimal NetPrice(V16DiscountType discountType, decimal discount, decimal amount, decimal sellPricePerUnit)
+        private decimal NetPrice(V16Entities.DiscountType discountType, decimal discount, decimal amount, decimal sellPricePerUnit)
         {
             switch (discountType)
             {
-                case V16DiscountType.Absolute:
+                case V16Entities.DiscountType.Absolute:
                     return FinalPriceForAbsoluteDiscount(discount, amount, sellPricePerUnit);
 
-                case V16DiscountType.Percent:
+                case V16Entities.DiscountType.Percent:
                     return FinalPriceForPercentDiscount(discount, amount, sellPricePerUnit);
 
                 default:

@@ -3,8 +3,6 @@ using Cydevel.Core.Features.Infrastructure;
 using JetBrains.Annotations;
 using SQLite.Net;
 
-using V16DiscountType = Cydevel.Core.Database.TenantDatabase.Migrations.TenantDatabaseMigrationBase.V16Entities.DiscountType;
-
 namespace Cydevel.Core.Database.TenantDatabase.Migrations
 {
     internal sealed class TenantDatabaseMigrationToVersion22 : TenantDatabaseMigrationBase

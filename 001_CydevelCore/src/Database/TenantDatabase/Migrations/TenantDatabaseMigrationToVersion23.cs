@@ -3,7 +3,6 @@ using System.Linq;
 using Database.Mobile.Sqlite;
 using JetBrains.Annotations;
 using SQLite.Net;
-using V16DiscountType = Cydevel.Core.Database.TenantDatabase.Migrations.TenantDatabaseMigrationBase.V16Entities.DiscountType;
 
 namespace Cydevel.Core.Database.TenantDatabase.Migrations
 {

@@ -2,7 +2,6 @@ using System;
 using Database.Mobile.Sqlite;
 using JetBrains.Annotations;
 using SQLite.Net;
-using V16DiscountType = Cydevel.Core.Database.TenantDatabase.Migrations.TenantDatabaseMigrationBase.V16Entities.DiscountType;
 
 namespace Cydevel.Core.Database.TenantDatabase.Migrations
 {

@@ -2,8 +2,6 @@ using Database.Mobile.Sqlite;
 using JetBrains.Annotations;
 using SQLite.Net;
 
-using V16DiscountType = Cydevel.Core.Database.TenantDatabase.Migrations.TenantDatabaseMigrationBase.V16Entities.DiscountType;
-
 namespace Cydevel.Core.Database.TenantDatabase.Migrations
 {
     internal sealed class TenantDatabaseMigrationToVersion25 : TenantDatabaseMigrationBase
@@ -32,7 +30,7 @@ namespace Cydevel.Core.Database.TenantDatabase.Migrations
                     BonusPayment = old.BonusPayment,
                     GoSwiffTransactionNumber = old.GoSwiffTransactionNumber,
                     GoSwiffTransactionRef = old.GoSwiffTransactionRef,
-                    DiscountType = V16DiscountType.Percent,
+                    DiscountType = V16Entities.DiscountType.Percent,
                     Discount = old.ReferralDiscountEnabled && old.Referral != null ? old.Referral.CardStrategy.InternalDiscount : decimal.Zero,
                     CustomerEmailOrPhone = string.Empty,
                     Referral = old.Referral

@@ -1,5 +1,4 @@
 using System;
-using Cydevel.Core.Database.TenantDatabase.QueryResults;
 
 namespace Cydevel.Core.Features.PriceList.ViewModels
 {

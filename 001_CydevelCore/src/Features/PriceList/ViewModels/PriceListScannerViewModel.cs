@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Helpers.Mvvm;
-using Cydevel.Core.Helpers.Services;
 using Cydevel.Core.Features.Analytics;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.Infrastructure;

@@ -1138,8 +1138,8 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 
         public void OnCategoriesOrderModeClick()
         {
-            // Category ordering requires grouping to be off.
-            if (_userService.PartnerSettings.ProductsGroupByMode != ProductsGroupByMode.Dont)
+            // Category ordering requires grouping by category.
+            if (_userService.PartnerSettings.ProductsGroupByMode != Database.TenantDatabase.Entities.ProductsGroupByMode.ByCategory)
             {
                 ToastRequested.OnNext(
                     new ToastRequestedArgs(CommonResources.error_enable_categories_mode));

@@ -141,7 +141,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			_currentSaleService.SaleChanged += CurrentSaleServiceOnSaleChanged;
 			// The sale handler is removed through the disposable rather than directly in
 			// StopCommand.
-			new Block (() => {
+			new Block (() => { }, () => {
 					_currentSaleService.SaleChanged -= CurrentSaleServiceOnSaleChanged;
 				})
 				.AttachTo (_startCommandDisposable);
@@ -399,14 +399,14 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 
 		/// <summary>
 		/// Categories are ordered by a fractional TruePosition, so moving one changes only its own
-		/// value. Reordering is allowed only when there is no grouping and the list has more than
+		/// value. Reordering is allowed only when grouping by category and the list has more than
 		/// one element.
 		/// </summary>
 		private void PutCategoryToPositionCommand (int fromPosition, int toPosition)
 		{
 			const int positionShift = 1;
 
-			if (_userService.PartnerSettings.ProductsGroupByMode != ProductsGroupByMode.None || PriceListElements.Count <= 1) {
+			if (_userService.PartnerSettings.ProductsGroupByMode != ProductsGroupByMode.ByCategory || PriceListElements.Count <= 1) {
 				return;
 			}
 			var folders = Categories.GetList ();
@@ -939,7 +939,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 					} else {
 						if (_appDeviceService.IsSplitScreenMode && _appDeviceService.IsLandscapeOrientation) {
 							if (_userService.ApplicationSettings.PriceListAreaWidth !=
-							    PriceListAreaWidth.Auto) {
+							    PriceListAreaWidth.Medium) {
 								return _appDeviceService.DeviceSize == DeviceSize.BigTablet ? 7 : 5;
 							} else {
 								return _appDeviceService.DeviceSize == DeviceSize.BigTablet ? 5 : 4;

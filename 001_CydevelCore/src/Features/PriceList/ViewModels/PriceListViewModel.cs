@@ -19,7 +19,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         private readonly IApplicationSettingsService applicationSettingsService;
         private bool _currentSaleVisible;
         private bool _saleScreenEnabled;
-        private PriceListAreaWidth _priceListAreaWidth;
+        private TabletModePriceListAreaWidth _priceListAreaWidth;
         private readonly Disposable _startCommandDisposable = new Disposable();
         private ExplanatoryInfo _explanatoryInfo;
         private bool _leftHandedMode;
@@ -150,8 +150,8 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         private void ApplyPriceListView()
         {
             PriceListAreaWidth = _appDeviceService.IsSplitScreenMode && _appDeviceService.IsLandscapeOrientation
-                ? applicationSettingsService.ApplicationSettings.PriceListAreaWidth
-                : PriceListAreaWidth.Full;
+                ? (TabletModePriceListAreaWidth)applicationSettingsService.ApplicationSettings.PriceListAreaWidth
+                : TabletModePriceListAreaWidth.Full;
         }
 
         public bool SecondScreenVisible => _appDeviceService.IsSplitScreenMode;
@@ -181,7 +181,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             CurrentSaleVisible = currentSaleVisible;
         }
 
-        public PriceListAreaWidth PriceListAreaWidth
+        public TabletModePriceListAreaWidth PriceListAreaWidth
         {
             get => _priceListAreaWidth;
             set => Set(ref _priceListAreaWidth, value);

@@ -10,6 +10,7 @@ using OxyPlot.Series;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Series = OxyPlot.Series.Series;
 
 namespace Cydevel.Core.Features.Statistics.OxyPlot
 {

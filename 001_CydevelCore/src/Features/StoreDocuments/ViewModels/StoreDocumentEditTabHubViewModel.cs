@@ -7,8 +7,6 @@ using Cydevel.Core.Features.StoreDocuments.Models.Post;
 using Cydevel.Core.Features.StoreDocuments.Services;
 using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Helpers;
-using Cydevel.Core.Helpers.Extensions;
-using Cydevel.Core.Helpers.Logging;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using CommonResources = Cydevel.Core.Resources.Strings.CommonResources;

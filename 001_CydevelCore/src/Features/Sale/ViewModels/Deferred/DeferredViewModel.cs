@@ -9,7 +9,6 @@ using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
-using Cydevel.Core.Helpers.ViewModel.ListElementEventArgs;
 using Cydevel.Core.Resources.Strings;
 using Db = Cydevel.Core.Database.AccountDatabase.Entities;
 

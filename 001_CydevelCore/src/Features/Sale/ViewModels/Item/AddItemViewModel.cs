@@ -12,7 +12,6 @@ using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers;
-using Cydevel.Core.Helpers.Mvvm.NotifyObject;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
 using Scale1CConnector;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.Mvvm;
-using Cydevel.Core.Helpers.Mvvm.Commands;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Item.ViewModels.Sale.Features;
 using System.ComponentModel;

@@ -39,7 +39,7 @@ namespace Cydevel.Core.Features.StoreDocuments.Models.Get
         /// </summary>
         [IgnoreAttribute]
         [JsonIgnore]
-        public Tenant Tenant { get; set; }
+        public Database.ApplicationDatabase.Entities.Tenant Tenant { get; set; }
 
         /// <summary>
         /// Formats as count, " x ", price per unit and currency symbol, so an amount of 2 at 15

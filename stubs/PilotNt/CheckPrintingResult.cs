@@ -1,0 +1,13 @@
+// Stand-in for PilotNt's CheckPrintingResult: how printing the bank slip went.
+namespace PilotNt
+{
+    public sealed class CheckPrintingResult
+    {
+        public bool CheckPrintingSuccess { get; set; }
+
+        /// <summary>
+        /// Whatever the printing callback wants to hand back, such as the printer's own result.
+        /// </summary>
+        public object CheckPrintingData { get; set; }
+    }
+}
