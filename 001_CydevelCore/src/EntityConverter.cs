@@ -86,22 +86,22 @@ namespace Cydevel.Core
                 userServerId: statisticSale.SellerId,
                 discount: decimal.Zero,
                 discountType: Domain.DiscountType.Absolute,
-                saleItems: statisticSale.Items.Select(ToDomain),
+                items: statisticSale.Items.Select(ToDomain),
                 payment: new Domain.Payment(
                     cash: statisticSale.PaymentCash,
                     cashless: statisticSale.PaymentCashless,
                     bonus: statisticSale.PaymentBonus,
                     other: statisticSale.PaymentOther,
-                    other_payment_type: statisticSale.PaymentOtherPaymentType,
+                    otherPaymentType: statisticSale.PaymentOtherPaymentType,
                     transactionInfo: !string.IsNullOrEmpty(statisticSale.PaymentTransactionNumber)
                         ? new TransactionInfo(
-                            transactionId: statisticSale.PaymentTransactionNumber,
+                            transactionNumber: statisticSale.PaymentTransactionNumber,
                             transactionRef: null)
                         : null),
                 referral: null,
-                saleDate: statisticSale.SoldOn,
+                sellTimeUtc: statisticSale.SoldOn,
                 isDeferred: false,
-                deferTimeUTC: null,
+                deferTimeUtc: null,
                 customerEmailOrPhone: statisticSale.CustomerEmailOrPhone);
         }
 
@@ -156,7 +156,7 @@ namespace Cydevel.Core
                 cashless: saleEntity.CashlessPayment,
                 bonus: saleEntity.BonusPayment,
                 other: saleEntity.OtherPayment,
-                other_payment_type: saleEntity.OtherPaymentType.ToDomain(),
+                otherPaymentType: saleEntity.OtherPaymentType.ToDomain(),
                 transactionInfo: saleEntity.IsCompleted && !string.IsNullOrEmpty(saleEntity.TransactionNumber)
                     ? new TransactionInfo(saleEntity.TransactionNumber, saleEntity.TransactionRef)
                     : null);

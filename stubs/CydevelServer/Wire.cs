@@ -222,8 +222,9 @@ namespace CydevelServer
             if (value == null || value.Type == JTokenType.Null) return null;
             if (value.Type == JTokenType.Date)
             {
+                // Times in bodies are UTC (Sale.SoldOn says so); one without an offset is taken as UTC.
                 var dt = value.Value<DateTime>();
-                return dt.Kind == DateTimeKind.Utc ? dt : dt.ToUniversalTime();
+                return dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : DateTime.SpecifyKind(dt, DateTimeKind.Utc);
             }
 
             return ParseDate(value.ToString());

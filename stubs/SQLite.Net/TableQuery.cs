@@ -51,6 +51,19 @@ namespace SQLite.Net
             return Then(rows => rows.OrderByDescending(compiled));
         }
 
+        /// <summary>
+        /// Orders rows that OrderBy or OrderByDescending ranked equal; it must follow one of them.
+        /// </summary>
+        public TableQuery<T> ThenBy<TValue>(Expression<Func<T, TValue>> orderExpression)
+        {
+            if (orderExpression == null)
+                throw new ArgumentNullException(nameof(orderExpression));
+            var compiled = orderExpression.Compile();
+            return Then(rows => rows is IOrderedEnumerable<T> ordered
+                ? ordered.ThenBy(compiled)
+                : throw new InvalidOperationException("ThenBy must follow OrderBy or OrderByDescending."));
+        }
+
         public TableQuery<T> Take(int n)
         {
             return Then(rows => rows.Take(n));

@@ -2,10 +2,10 @@ using Database.Mobile.Sqlite;
 
 namespace Cydevel.Core.Database.TenantDatabase
 {
-	/// <summary>
-	/// The tenant database file, opened and migrated on the first use of its connection.
-	/// </summary>
-	public interface ITenantDatabase : ISqliteDatabase
-	{
-	}
+    /// <summary>
+    /// The tenant database file, opened and migrated on the first use of its connection.
+    /// </summary>
+    public interface ITenantDatabase : ISqliteDatabase
+    {
+    }
 }

@@ -7,7 +7,7 @@ namespace Cydevel.Core.Features.Analytics
     public interface IAnalyticsService
     {
         void BaseCleared();
-        void Error(Exception exception, bool fatal);
+        void Error(Exception exception, bool fatal = false);
         void IncorrectSale(string sale);
 
         // Событие логгируется после чтении штрихкода прайс листа при отсутвии этого товара на рабочем столе Электронном помощнике

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using Cydevel.Core.Resources.Strings;
+using OtherPaymentType = Cydevel.Core.Features.Sale.Domain.OtherPaymentType;
 
 namespace Cydevel.Core.Features.DemoMode
 {

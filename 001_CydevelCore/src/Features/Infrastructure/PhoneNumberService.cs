@@ -31,6 +31,8 @@ namespace Cydevel.Core.Features.Infrastructure
                 return null;
             }
 
+            phone = phone.Trim();
+
             var allowed = phone.All(c => char.IsDigit(c) || c == '+' || c == ' ' || c == '(' || c == ')' || c == '-');
             // A plus is only allowed in front.
             if (!allowed || phone.LastIndexOf('+') > 0)
@@ -39,7 +41,7 @@ namespace Cydevel.Core.Features.Infrastructure
             }
 
             var digits = new string(phone.Where(char.IsDigit).ToArray());
-            if (phone.TrimStart().StartsWith("+"))
+            if (phone.StartsWith("+"))
             {
                 return digits.Length == _nationalLength + 1 && digits[0] == '7' ? digits.Substring(1) : null;
             }

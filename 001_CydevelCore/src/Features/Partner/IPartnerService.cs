@@ -19,7 +19,7 @@ namespace Cydevel.Core.Features.Partner
     {
         Api.Cydevel.Data.Partner Partner { get; }
 
-        Tenant Tenant { get; }
+        Database.ApplicationDatabase.Entities.Tenant Tenant { get; }
 
         IReadOnlyList<Api.Cydevel.Data.Outlet> Departments { get; }
 

@@ -111,7 +111,7 @@ namespace Cydevel.Core.Features.Referral
             }
 
             Inactive = true;
-            CardNumberEnterDialogRequest.OnNext();
+            CardNumberEnterDialogRequest.OnNext(null);
         }
 
         /// <summary>

@@ -10,10 +10,10 @@ namespace Cydevel.Core.Features.Referral
         public bool Cancelled { get; set; }
         public Cydevel.Core.Features.Sale.Domain.Referral Result { get; set; }
 
-        public ReferralViewModelCloseArgs(bool cancelled, Cydevel.Core.Features.Sale.Domain.Referral result)
+        public ReferralViewModelCloseArgs(bool cancelled, Cydevel.Core.Features.Sale.Domain.Referral referral = null)
         {
             Cancelled = cancelled;
-            Result = result;
+            Result = referral;
         }
     }
 }

@@ -7,20 +7,20 @@ using Cydevel.Core.Database.AccountDatabase.Entities;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Helpers.Mvvm;
-using Cydevel.Core.Extensions;
 using Cydevel.Core.Api;
 using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Features.Analytics;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
-using Cydevel.Core.Features.Order;
 using Cydevel.Core.Features.PriceList;
-using Cydevel.Core.Features.Print;
 using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Features.User;
 using Tools;
 using Entities = Cydevel.Core.Database.AccountDatabase.Entities;
+using DiscountType = Cydevel.Core.Features.Sale.Domain.DiscountType;
+using OtherPaymentType = Cydevel.Core.Features.Sale.Domain.OtherPaymentType;
+using SaleItem = Cydevel.Core.Features.Sale.Domain.SaleItem;
 
 namespace Cydevel.Core.Features.Sale
 {
@@ -151,7 +151,7 @@ namespace Cydevel.Core.Features.Sale
             // The null-conditional operators let the log line be written even when no user or
             // department is set any more.
             _logger.Log("AccountContextOnLoggedOut ",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["UserId"] = _userService?.User?.Id,
                     ["UserDepartmentId"] = _userService?.CurrentDepartment?.Id 
                     });
@@ -167,7 +167,7 @@ namespace Cydevel.Core.Features.Sale
         private void CurrentDepartmentServiceOnCurrentDepartmentChanged(object sender, AccountContext args)
         {
             _logger.Log("CurrentDepartmentServiceOnCurrentDepartmentChanged ",
-                properties: new System.Collections.Generic.Dictionary<string, object> 
+                objectParams: new System.Collections.Generic.Dictionary<string, object> 
                     {
                         ["UserId"] = args.Account.User.Id,
                         ["UserDepartmentId"] = _userService?.CurrentDepartment?.Id 
@@ -196,7 +196,7 @@ namespace Cydevel.Core.Features.Sale
             _currentSale = new Lazy<Domain.Sale>(() => _saleRepository.CreateSale(_userService.CurrentDepartment.Id,
                 _userService.User.Id));
             _logger.Log("ResetSaleToEmpty ",
-                properties: new System.Collections.Generic.Dictionary<string, object> { ["UserId"] = _userService?.User?.Id, ["UserDepartmentId"] = _userService?.CurrentDepartment?.Id });
+                objectParams: new System.Collections.Generic.Dictionary<string, object> { ["UserId"] = _userService?.User?.Id, ["UserDepartmentId"] = _userService?.CurrentDepartment?.Id });
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Cydevel.Core.Features.Sale
             _currentSale = new Lazy<Domain.Sale>(() => _saleRepository.GetOrCreateCurrentSale(_userService.CurrentDepartment.Id,
                 _userService.User.Id));
             _logger.Log("ResetSale ",
-                properties: new System.Collections.Generic.Dictionary<string, object> { ["UserId"] = _userService?.User?.Id, ["UserDepartmentId"] = _userService?.CurrentDepartment?.Id });
+                objectParams: new System.Collections.Generic.Dictionary<string, object> { ["UserId"] = _userService?.User?.Id, ["UserDepartmentId"] = _userService?.CurrentDepartment?.Id });
         }
         #endregion
 
@@ -261,7 +261,7 @@ namespace Cydevel.Core.Features.Sale
             using (await _objectMutex.LockAsync().ConfigureAwait(false))
             {
                 _logger.Log("AddItemToSale STARTED ",
-                    properties: new System.Collections.Generic.Dictionary<string, object> {
+                    objectParams: new System.Collections.Generic.Dictionary<string, object> {
                         ["SaleId"] = sale.Id,
                         ["ServerProductId"] = saleItem.ServerProductId,
                         ["SaleItemId"] = saleItem.Id,
@@ -345,7 +345,7 @@ namespace Cydevel.Core.Features.Sale
                 }
 
                 _logger.Log("AddItemToSale FINISHED",
-                    properties: new System.Collections.Generic.Dictionary<string, object> {
+                    objectParams: new System.Collections.Generic.Dictionary<string, object> {
                         ["SaleId"] = sale.Id,
                         ["ServerProductId"] = saleItem.ServerProductId,
                         ["SaleItemId"] = saleItem.Id,
@@ -487,7 +487,7 @@ namespace Cydevel.Core.Features.Sale
                 LastSaleIdAfterSending = sale.Id;
 
                 _logger.Log("RegisterSale-CompleteSale",
-                    properties: new System.Collections.Generic.Dictionary<string, object> { ["sale"] = EntityConverter.ToApiData(sale) });
+                    objectParams: new System.Collections.Generic.Dictionary<string, object> { ["sale"] = EntityConverter.ToApiData(sale) });
 
                 // A completed current sale is replaced by a brand-new empty sale. A deferred sale
                 // is only removed from the cached list.
@@ -522,7 +522,7 @@ namespace Cydevel.Core.Features.Sale
             using (await _objectMutex.LockAsync().ConfigureAwait(false))
             {
                 _logger.Log("SetCashPaymentForSale STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["cashPayment"] = cashPayment
                 });
@@ -556,7 +556,7 @@ namespace Cydevel.Core.Features.Sale
             using (await _objectMutex.LockAsync().ConfigureAwait(false))
             {
                 _logger.Log("SetCashlessPaymentForSale STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["cashlessPayment"] = cashlessPayment
                 });
@@ -590,7 +590,7 @@ namespace Cydevel.Core.Features.Sale
             {
 
                 _logger.Log("SetBonusPaymentForSale STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["bonusPayment"] = bonusPayment
                 });
@@ -625,7 +625,7 @@ namespace Cydevel.Core.Features.Sale
             {
 
                 _logger.Log("SetOtherPaymentForSale STARTED",
-               properties: new System.Collections.Generic.Dictionary<string, object> {
+               objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["otherPayment"] = otherPayment
                });
@@ -663,7 +663,7 @@ namespace Cydevel.Core.Features.Sale
             {
 
                 _logger.Log("SetDiscountForSale STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["discount"] = discount,
                     ["DiscountType"] = sale.DiscountType.ToString()
@@ -700,7 +700,7 @@ namespace Cydevel.Core.Features.Sale
             using (await _objectMutex.LockAsync().ConfigureAwait(false))
             {
                 _logger.Log("SetDiscountTypeForSale STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["discountType"] = discountType.ToString()
                 });
@@ -740,7 +740,7 @@ namespace Cydevel.Core.Features.Sale
             using (await _objectMutex.LockAsync().ConfigureAwait(false))
             {
                 _logger.Log("UpdateItemInSale STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["ServerProductId"] = saleItem.ServerProductId,
                     ["SaleItemId"] = saleItem.Id,
@@ -807,7 +807,7 @@ namespace Cydevel.Core.Features.Sale
             {
 
                 _logger.Log("RemoveItemFromSale STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["saleItemId"] = saleItemId
                 });
@@ -865,7 +865,7 @@ namespace Cydevel.Core.Features.Sale
             {
 
                 _logger.Log("SetCustomerEmailOrPhone STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                     ["SaleId"] = sale.Id,
                     ["customerEmailOrPhone"] = customerEmailOrPhone
                 });
@@ -901,7 +901,7 @@ namespace Cydevel.Core.Features.Sale
             using (await _objectMutex.LockAsync().ConfigureAwait(false))
             {
                 _logger.Log("SetBonusCardForSale STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                         ["SaleId"] = sale.Id,
                     ["BonusCardNumber"] = bonusCard.Let(t => t.HasValue ? t.Value.Card.Number : "remove bonus card")
                 });
@@ -964,7 +964,7 @@ namespace Cydevel.Core.Features.Sale
             using (await _objectMutex.LockAsync().ConfigureAwait(false))
             {
                 _logger.Log("SetBonusCardGiftProducts STARTED",
-                properties: new System.Collections.Generic.Dictionary<string, object> {
+                objectParams: new System.Collections.Generic.Dictionary<string, object> {
                         ["SaleId"] = sale.Id,
                     ["BonusCardNumber"] = bonusCard.Let(t => t.HasValue ? t.Value.Card.Number : "remove bonus card")
                 });
@@ -1140,7 +1140,7 @@ namespace Cydevel.Core.Features.Sale
                 LastSaleIdAfterSending = sale.Id;
 
                 _logger.Log("RegisterSale-CompleteSale",
-                    properties: new System.Collections.Generic.Dictionary<string, object> { ["sale"] = EntityConverter.ToApiData(sale) });
+                    objectParams: new System.Collections.Generic.Dictionary<string, object> { ["sale"] = EntityConverter.ToApiData(sale) });
 
                 if (sale.Id == CurrentSale.Id)
                 {

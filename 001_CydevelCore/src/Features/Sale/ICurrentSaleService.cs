@@ -5,6 +5,8 @@ using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Api.Cydevel.Data;
+using DiscountType = Cydevel.Core.Features.Sale.Domain.DiscountType;
+using OtherPaymentType = Cydevel.Core.Features.Sale.Domain.OtherPaymentType;
 
 namespace Cydevel.Core.Features.Sale
 {

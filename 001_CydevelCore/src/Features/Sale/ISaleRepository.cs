@@ -33,7 +33,7 @@ namespace Cydevel.Core.Features.Sale
         /// isDeferred stores the sale as deferred, and rewriteSaleItems replaces all of its stored
         /// items.
         /// </summary>
-        Task InsertOrUpdateSale(Domain.Sale sale, bool rewriteSaleItems, bool isDeferred = false);
+        Task InsertOrUpdateSale(Domain.Sale sale, bool rewriteSaleItems = false, bool isDeferred = false);
 
         Task Clean();
     }

@@ -2,7 +2,6 @@ using System.Dynamic;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DependencyInjection;
 using Cydevel.Core.Features.Infrastructure;
-using Technology.IO;
 using Entities = Cydevel.Core.Database.ApplicationDatabase.Entities;
 
 namespace Cydevel.Core.Features.Tenant

@@ -17,6 +17,7 @@ using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Resources.Strings;
 using Nito.AsyncEx;
+using PrinterDriver = Fiscal.PrinterDriver;
 
 namespace Cydevel.Core.Features.User
 {
@@ -804,7 +805,7 @@ namespace Cydevel.Core.Features.User
 		/// </summary>
 		public bool IsPrintingByRequest()
 			=> ApplicationSettings.PrintReceiptMode == PrintReceiptMode.PrintOnRequest
-				&& (_appDeviceService.DeviceType == DeviceType.Desktop || _appDeviceService.DeviceType == DeviceType.Sigma)
+				&& (_appDeviceService.DeviceType == DeviceType.Regular || _appDeviceService.DeviceType == DeviceType.Sigma)
 				&& ApplicationSettings.PrinterDriver == PrinterDriver.Atol10
 				&& ApplicationSettings.CheckPrintingEnabled;
 

@@ -2,6 +2,7 @@ using Cydevel.Core.Features.Login;
 using System;
 using System.ComponentModel;
 using Cydevel.Core.Api.Cydevel.Data;
+using Component = Cydevel.Core.Api.Cydevel.Data.Component;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.PriceList.ViewModels.Common;
 using Cydevel.Core.Helpers;
@@ -26,7 +27,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         Maybe<ProgressBarInfo> ProgressBar { get; }
         string PrimaryColor { get; }
         string PrimaryColorDark { get; }
-        (bool needShow, int current, int total, string subText) SyncProgress { get; }
+        (bool inProgress, int progress, int total, string percentageString) SyncProgress { get; }
         bool ScannerButtonVisible { get; }
         string WindowSubTitle { get; }
         string WindowTitle { get; }
@@ -54,7 +55,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         /// through ProductByBarcodeSelectedCommand.
         /// </summary>
         ViewRequest<(Product[] priceListItems, BarcodeArgs barcodeArgs)> ProductsByBarcodeSelectionRequest { get; }
-        ViewRequest<(string serializedSaleItem, string markingCode)> ScanMarkingCodeRequest { get; }
+        ViewRequest<(string title, string serializedSaleItem)> ScanMarkingCodeRequest { get; }
         string[] TabNames { get; }
         void OnSaleBarClick();
         void OnScannerClick();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Cydevel.Core.Api.Cydevel.Data;
+using Component = Cydevel.Core.Api.Cydevel.Data.Component;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Features.PriceList.ViewModels.Common;
 using Cydevel.Core.Helpers;
@@ -86,7 +87,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         /// The answer comes back through MarkingCodeScannedCommand with the same serialized sale
         /// item.
         /// </summary>
-        ViewRequest<(string markingCode, string serializedSaleItem)> ScanMarkingCodeRequest { get; }
+        ViewRequest<(string title, string serializedSaleItem)> ScanMarkingCodeRequest { get; }
         ViewRequest ReloadRecyclerViewRequest { get; }
         void SelectionModeEnabledCommand(bool enabled);
         void SetSelectedItemsHiddenCommand(bool hidden);

@@ -957,15 +957,15 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
                             ProgressBar = new ProgressBarInfo(FiscalResources.ReportZPrinting,
                                                 ProgressBarInfo.ProgressBarType.Dialog);
 
-                            var closeShiftResult =
+                            var reportZResult =
                                 await _cydevelFiscalService.ReportZ(true);
                             _logger.Log("Report-Z from PriceListTabHubViewModel");
-                            if (closeShiftResult.Failure)
+                            if (reportZResult.Failure)
                             {
                                 _logger.Log("Report-Z from PriceListTabHubViewModel FAILED");
                                 ConfirmDialogRequested.OnNext(
                                     new ConfirmDialogRequestedArgs(
-                                        "_cydevelFiscalService", closeShiftResult.Error));
+                                        "_cydevelFiscalService", reportZResult.Error));
                             }
                             else
                             {

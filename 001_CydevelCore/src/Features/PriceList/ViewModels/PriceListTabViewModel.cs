@@ -8,11 +8,9 @@ using Cydevel.Core.Database.TenantDatabase.Entities;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.PriceList.ViewModels.Common;
-using Cydevel.Core.Features.Quotation.Domain;
 using Cydevel.Core.Features.Sale;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Features.User;
-using Cydevel.Core.Features.WeightMeasurement;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
@@ -70,7 +68,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		public ViewRequest<Tuple<string[], bool, Product>> SelectUnitRequest { get; } = new ViewRequest<Tuple<string[], bool, Product>> ();
 		public ViewRequest<(Component[], Guid)> ShowCompositeCreationRequested { get; } = new ViewRequest<(Component[], Guid)> ();
 		public ViewRequest<int> UpdateItemInPositionRequested { get; } = new ViewRequest<int> ();
-		public ViewRequest<(string saleItemSerialized, string markingCode)> ScanMarkingCodeRequest { get; } = new ViewRequest<(string saleItemSerialized, string markingCode)> ();
+		public ViewRequest<(string title, string serializedSaleItem)> ScanMarkingCodeRequest { get; } = new ViewRequest<(string title, string serializedSaleItem)> ();
 
 		protected PriceListTabViewModel (
 			AccountContext accountContext,
@@ -658,7 +656,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 				}
 
 				if (_userService.ApplicationSettings.ItemAddedAlertOn) {
-					_beepService.ItemAddedBeep ();
+					_beepService.ItemAddedBeep(false);
 				}
 				await _currentSaleService.AddItemToSale(_currentSaleService.CurrentSale, saleItem);
 			}
@@ -686,7 +684,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			saleItem.SetMarkingCode(markingCode);
 
 			if (_userService.ApplicationSettings.ItemAddedAlertOn) {
-				_beepService.ItemAddedBeep();
+				_beepService.ItemAddedBeep(false);
 			}
 
 			// The add starts first and the toast is shown without waiting for it. The await
@@ -718,7 +716,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 					return;
 				}
 				if (_userService.ApplicationSettings.ItemAddedAlertOn) {
-					_beepService.ItemAddedBeep ();
+					_beepService.ItemAddedBeep(false);
 				}
 				var saleItemId = Guid.NewGuid ();
 				var productId = product.Id;

@@ -8,7 +8,7 @@ namespace Cydevel.Core.Features.Sale.Domain
     /// </summary>
     public sealed class TransactionInfo: IEquatable<TransactionInfo>
     {
-        public TransactionInfo(string transactionNumber, string transactionRef)
+        public TransactionInfo(string transactionNumber, string transactionRef = null)
         {
             // The number is required; the reference may be null, and two null references count as
             // equal.

@@ -32,7 +32,7 @@ namespace Cydevel.Core.Features.StoreDocuments.Services
         /// <summary>
         /// Returns header, items and attachments together.
         /// </summary>
-        Task<Result<(Models.Get.StoreDocumentGet, List<Models.Get.StoreDocumentItemFullGet>, List<StoreDocumentAttachment>)>> GetStoreDocument(
+        Task<Result<(Models.Get.StoreDocumentGet Document, List<Models.Get.StoreDocumentItemFullGet> Items, List<StoreDocumentAttachment> Attachments)>> GetStoreDocument(
             Guid id);
 
         Task<Result<List<Models.Get.StoreDocumentVersion>>> GetStoreDocumentVersions(Guid id);
@@ -40,7 +40,7 @@ namespace Cydevel.Core.Features.StoreDocuments.Services
         /// <summary>
         /// Loads the document as it was at the given version snapshot.
         /// </summary>
-        Task<Result<(Models.Get.StoreDocumentGet, List<Models.Get.StoreDocumentItemFullGet>, List<StoreDocumentAttachment>)>> GetStoreDocumentWithSnapshot(Guid id, Guid snapshotId);
+        Task<Result<(Models.Get.StoreDocumentGet Document, List<Models.Get.StoreDocumentItemFullGet> Items, List<StoreDocumentAttachment> Attachments)>> GetStoreDocumentWithSnapshot(Guid id, Guid snapshotId);
 
         /// <summary>
         /// Each tuple is a file name and its full path.
@@ -61,7 +61,7 @@ namespace Cydevel.Core.Features.StoreDocuments.Services
         /// </summary>
         StoreDocument CreateStoreDocument(StoreDocumentType type);
 
-        StoreDocument EditStoreDocument((Models.Get.StoreDocumentGet, List<Models.Get.StoreDocumentItemFullGet>, List<StoreDocumentAttachment>) storeDocument);
+        StoreDocument EditStoreDocument((Models.Get.StoreDocumentGet Document, List<Models.Get.StoreDocumentItemFullGet> Items, List<StoreDocumentAttachment> Files) storeDocument);
 
         void AttachFilesToEditingStoreDocument(StoreDocument storeDocument, (string fileName, string fileFullName)[] filePaths);
 

@@ -8,7 +8,6 @@ using Cydevel.Core.Features.StoreDocuments.Services;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
-using Cydevel.Core.Features.StoreDocuments.Models.PriceList;
 using Cydevel.Core.Features.StoreDocuments.Models.Post;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Database.ApplicationDatabase;

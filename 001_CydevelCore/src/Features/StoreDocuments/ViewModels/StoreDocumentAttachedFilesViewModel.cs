@@ -61,7 +61,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         /// Each entry pairs a display name with a path on the device; the view calls this after the
         /// picker opened by SelectFilesCommand closes.
         /// </summary>
-        public abstract void SelectFilesResultCommand((string FileName, string FilePath)[] files);
+        public abstract void SelectFilesResultCommand((string fileName, string filePath)[] files);
 
         public void SelectFilesCommand()
         {

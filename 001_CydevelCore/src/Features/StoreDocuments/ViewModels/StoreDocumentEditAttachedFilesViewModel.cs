@@ -60,7 +60,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                     {
                         _storeDocument = local.Document;
                     }
-                }, null)
+                })
                 .AttachTo(_startDisposable);
 
             _storeDocument = StoreDocumentService.GetEditingStoreDocument(_storeDocumentId);

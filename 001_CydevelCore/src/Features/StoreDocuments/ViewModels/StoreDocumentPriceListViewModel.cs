@@ -7,7 +7,7 @@ using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Database.TenantDatabase.Entities;
 using Cydevel.Core.Features.Analytics;
 using Cydevel.Core.Features.Fiscal;
-using Cydevel.Core.Features.Fiscal.Barcode;
+using static Cydevel.Core.Features.Fiscal.Barcode;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.PriceList;
@@ -586,7 +586,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                     item.AccountingUnit.Title,
                     item.TryGetPriceForUnit(item.AccountingUnit),
                     item.AccountingUnit.BaseToUnitRatio,
-                    this._accountContext));
+                    this._accountContext,
+                    null));
             }
         }
 
@@ -610,7 +611,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 product.AccountingUnit.Title,
                 product.TryGetPriceForUnit(product.AccountingUnit),
                 product.AccountingUnit.BaseToUnitRatio,
-                this._accountContext));
+                this._accountContext,
+                null));
         }
 
         public void ItemClosedCommand()

@@ -199,7 +199,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             // add of the last unit is blocked here too.
             if (!UserService.CurrentDepartment.IsAllowSubzeroSalesForProduct(PriceListItem) && PriceListItem.AmountForAddingToSale(BaseToUnitRatio, CurrentSaleService.CurrentSale, Components) <= 0)
             {
-                ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(_subzeroSalesNotAllowedDialogTag, CommonResources.subzero_sales_not_allowed, IsCancelable: true));
+                ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(_subzeroSalesNotAllowedDialogTag, CommonResources.subzero_sales_not_allowed, cancelable: true));
                 return;
             }
 

@@ -9,7 +9,7 @@ using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Features.Analytics;
 using Cydevel.Core.Features.Fiscal;
-using Cydevel.Core.Features.Fiscal.Barcode;
+using static Cydevel.Core.Features.Fiscal.Barcode;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Features.Tenant;

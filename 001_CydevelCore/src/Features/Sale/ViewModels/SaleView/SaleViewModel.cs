@@ -30,6 +30,8 @@ using Cydevel.Core.Features.Tenant;
 using MethodBoundaryAspect.Fody.Attributes;
 using PrintCheckResult = Cydevel.Core.Features.Fiscal.PrintCheckResult;
 using SaleItem = Cydevel.Core.Database.AccountDatabase.Entities.SaleItem;
+using DiscountType = Cydevel.Core.Features.Sale.Domain.DiscountType;
+using OtherPaymentType = Cydevel.Core.Features.Sale.Domain.OtherPaymentType;
 using Ucs;
 
 namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
@@ -369,15 +371,15 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 					else
 					{
 						ProgressBar = new ProgressBarInfo(FiscalResources.ReportZPrinting, ProgressBarInfo.ProgressBarType.Dialog);
-						var resultReportZ = await _cydevelFiscalService.ReportZ(true);
+						var reportZResult = await _cydevelFiscalService.ReportZ(true);
 						_logger.Log("Report-Z from SaleViewModel - _fiscalOverSessionDialogTag");
-						if (resultReportZ.Failure)
+						if (reportZResult.Failure)
 						{
 							_logger.Log("Report-Z from SaleViewModel - _fiscalOverSessionDialogTag FAILED");
 							ConfirmDialogRequested.OnNext(
 								new ConfirmDialogRequestedArgs(
 									_fiscalReportZErrorDialog,
-									resultReportZ.Error,
+									reportZResult.Error,
 									cancelable: true));
 						}
 						else
@@ -758,12 +760,12 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 		{
 			SaleItems = _useCurrentSale ? new ListDataProxy<SaleItem>(
 				() => _currentSaleService
-					.SaleItems.Select(x => x.ToEntity())
+					.SaleItems.Select(x => x.ToEntity(_currentSaleService.CurrentSale.Id))
 					.ToList(),
 				handler => _currentSaleService.SaleItems.CollectionChanged += handler,
 				handler => _currentSaleService.SaleItems.CollectionChanged -= handler)
 				: new ListDataProxy<SaleItem>(
-					() => _trueSale.Items.Select(x => x.ToEntity()).ToList(),
+					() => _trueSale.Items.Select(x => x.ToEntity(_trueSale.Id)).ToList(),
 					handler => DeferredSaleItemsCollectionChanged += handler,
 					handler => DeferredSaleItemsCollectionChanged -= handler);
 		}
@@ -886,11 +888,11 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 				var percentDiscount = ToMoneyField(sale.PercentDiscount * 100);
 				switch (sale.DiscountType)
 				{
-					// Every type except Money shows percent first, with the absolute amount in
+					// Every type except Absolute shows percent first, with the absolute amount in
 					// brackets.
 					default:
 						return $"{percentDiscount} {CommonResources.common_percent_sign} ({absoluteDiscount} {_tenantContext.Tenant.GetCurrencySymbol()})";
-					case DiscountType.Money:
+					case DiscountType.Absolute:
 						return $"{absoluteDiscount} {_tenantContext.Tenant.GetCurrencySymbol()} ({percentDiscount} {CommonResources.common_percent_sign})";
 				}
 			}
@@ -1467,7 +1469,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 			// Inactive stays set until the info dialog answers through
 			// ReferralCardInfoRequestResult.
 			Inactive = true;
-			ShowBonusCardInfoRequested.OnNext(new BonusCardInfoArgs(referral.Value, cancelable: true));
+			ShowBonusCardInfoRequested.OnNext(new BonusCardInfoArgs(referral.Value, removeButtonEnabled: true));
 		}
 
 		public void ShowBonusCardInfoCommand()
@@ -1483,7 +1485,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 			if (referral.HasNoValue)
 				return;
 
-			ShowBonusCardInfoRequested.OnNext(new BonusCardInfoArgs(referral.Value, cancelable: true));
+			ShowBonusCardInfoRequested.OnNext(new BonusCardInfoArgs(referral.Value, removeButtonEnabled: true));
 		}
 
 		public string ElectronCheckTitle => ElectronicCheckEnabled
@@ -1675,8 +1677,8 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 						tag: _evotorActivityCanceledTag,
 						message: "ВАЖНО! Была проведена оплата несколькими типами?",
 						cancelable: false,
-						confirmButtonText: "Да, оплачено",
-						cancelButtonText: "Отмена"
+						confirmText: "Да, оплачено",
+						cancelText: "Отмена"
 					));
 			}
 		}
@@ -1710,7 +1712,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 						// Same as the Evotor branch in ToZeroPaymentCommand, but here the cash
 						// assignment is not awaited before the sale is opened.
 						_currentSaleService.SetCashPaymentForSale(_trueSale, _trueSale.Payment.Total - _trueSale.Payment.Bonus);
-						OpenEvotorSaleRequest?.OnNext(_trueSale.GetSaleWithMergedDiscountItems());
+						OpenEvotorSaleRequest?.OnNext(_trueSale.GetSaleWithMergedDiscountItems(true));
 					}
 					else
 						SendSaleCommand();
@@ -1869,7 +1871,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 				InactiveFor3Seconds();
 				await _currentSaleService.SetCashPaymentForSale(_trueSale, _trueSale.Payment.Total - _trueSale.Payment.Bonus)
 					.ConfigureAwait(false);
-				OpenEvotorSaleRequest?.OnNext(_trueSale.GetSaleWithMergedDiscountItems());
+				OpenEvotorSaleRequest?.OnNext(_trueSale.GetSaleWithMergedDiscountItems(true));
 			}
 			else
 				SendSaleCommand();

@@ -1,0 +1,9 @@
+namespace Cydevel.Core.Features.PriceList.ViewModels
+{
+    /// <summary>
+    /// The view model of the favourites tab; the container resolves each tab by its own interface.
+    /// </summary>
+    public interface IPriceListFavoritesTabViewModel : IPriceListTabViewModel
+    {
+    }
+}
