@@ -10,7 +10,7 @@ namespace Cydevel.Core.Helpers
         /// </summary>
         private static readonly Regex _emailRegex = new Regex(@"^[^@\s]+@[^@\s.]+(\.[^@\s.]+)+$", RegexOptions.Compiled);
 
-        public static bool IsValidEMail(string email)
+        public static bool IsValidEMail(this string email)
         {
             return !string.IsNullOrWhiteSpace(email) && _emailRegex.IsMatch(email.Trim());
         }

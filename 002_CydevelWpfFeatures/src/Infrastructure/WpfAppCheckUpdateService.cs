@@ -34,7 +34,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
             {
                 return new CurrentVersionInfo
                 {
-                    Status = CurrentVersionInfo.VersionStatus.Expiring,
+                    Status = CurrentVersionInfo.VersionStatus.Expires,
                     Expires = response.Value.Current.Expires.Value,
                     DaysToExpires = (response.Value.Current.Expires.Value - DateTime.Now).Days
                 };
@@ -47,7 +47,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
                 && !string.IsNullOrWhiteSpace(response.Value.Latest.Version)
                 && CompareVersions(_appVersionService.Version, response.Value.Latest.Version) == -1)
             {
-                return new CurrentVersionInfo { Status = CurrentVersionInfo.VersionStatus.NewVersionAvailable };
+                return new CurrentVersionInfo { Status = CurrentVersionInfo.VersionStatus.UpdateNeeded };
             }
 
             return new CurrentVersionInfo { Status = CurrentVersionInfo.VersionStatus.None };

@@ -8,11 +8,11 @@ namespace Cydevel.Wpf.Features.Infrastructure
     internal sealed class WpfAppDeviceService : IAppDeviceService
     {
         public bool IsTablet => true;
-        public DeviceSize DeviceSize => DeviceSize.Large;
+        public DeviceSize DeviceSize => DeviceSize.BigTablet;
         public bool IsSplitScreenMode => true;
         public bool HasCamera => false;
-        public Platform Platform => Platform.iOS;
-        public DeviceType DeviceType => DeviceType.Phone;
+        public Platform Platform => Platform.Windows;
+        public DeviceType DeviceType => DeviceType.Regular;
 
         public bool IsLandscapeOrientation => true;
     }

@@ -1,3 +1,4 @@
+using Cydevel.Core.Features.Fiscal;
 using Fiscal;
 using Fiscal.Modulkassa;
 
@@ -8,5 +9,8 @@ namespace Cydevel.Wpf.Features.Infrastructure
     /// </summary>
     internal sealed class WpfModulkassaFiscalService : NullFiscalService, IModulkassaFiscalService
     {
+        public WpfModulkassaFiscalService() : base(PrinterDriver.Modulkassa)
+        {
+        }
     }
 }

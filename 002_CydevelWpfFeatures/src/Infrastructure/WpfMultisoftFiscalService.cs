@@ -1,3 +1,4 @@
+using Cydevel.Core.Features.Fiscal;
 using Fiscal;
 using Fiscal.Multisoft;
 
@@ -8,5 +9,8 @@ namespace Cydevel.Wpf.Features.Infrastructure
     /// </summary>
     internal sealed class WpfMultisoftFiscalService : NullFiscalService, IMultisoftFiscalService
     {
+        public WpfMultisoftFiscalService() : base(PrinterDriver.Multisoft)
+        {
+        }
     }
 }

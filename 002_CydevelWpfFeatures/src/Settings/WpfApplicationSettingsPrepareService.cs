@@ -34,6 +34,9 @@ namespace Cydevel.Wpf.Features.Settings
         public override async Task<ApplicationSettings> PrepareApplicationSettings(ApplicationSettings applicationSettings)
         {
             applicationSettings = await base.PrepareApplicationSettings(applicationSettings).ConfigureAwait(false);
+
+            await PreparePortsForSberbankTerminal(applicationSettings).ConfigureAwait(false);
+            await PreparePortsForAtolPrinter(applicationSettings).ConfigureAwait(false);
             
             return applicationSettings;
         }
@@ -68,7 +71,7 @@ namespace Cydevel.Wpf.Features.Settings
         {
             var atolIsAlive = await WindowsAtolConfigurator.IsAtolPrinterConnected().ConfigureAwait(false);
 
-            if (atolIsAlive && applicationSettings.CheckPrintingEnabled && applicationSettings.PrinterDriver == PrinterDriver.Atol10)
+            if (atolIsAlive && applicationSettings.CheckPrintingEnabled && applicationSettings.PrinterDriver == global::Fiscal.PrinterDriver.Atol10)
             {
                 TryCloseForm();
                 // Dropping the old reference means a later close cannot reach a window that has

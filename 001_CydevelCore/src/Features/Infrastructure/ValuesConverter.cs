@@ -17,21 +17,34 @@ namespace Cydevel.Core.Features.Infrastructure
         /// <summary>
         /// Rounds to kopecks, halves away from zero: 1.005 gives 1.01.
         /// </summary>
-        public static decimal RoundPrice(decimal price)
+        public static decimal RoundPrice(this decimal price)
         {
             return Math.Round(price, _priceDecimals, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
+        /// Rounds down to a multiple of step: 1.239 to 0.01 gives 1.23, 47 to 10 gives 40.
+        /// </summary>
+        public static decimal FloorTo(this decimal value, decimal step)
+        {
+            return Math.Floor(value / step) * step;
+        }
+
+        public static double FloorTo(this double value, double step)
+        {
+            return Math.Floor(value / step) * step;
         }
 
         /// <summary>
         /// 1234.5 gives "1 234.50" for display and "1234.50" for editing (separators as the
         /// culture has them).
         /// </summary>
-        public static string GetFormatPrice(decimal price, bool forEdit = false)
+        public static string GetFormatPrice(this decimal price, bool forEdit = false)
         {
             return RoundPrice(price).ToString(forEdit ? "0.00" : "#,0.00", CultureInfo.CurrentCulture);
         }
 
-        public static string GetFormatPriceWithCurrency(decimal price, string currencySymbol)
+        public static string GetFormatPriceWithCurrency(this decimal price, string currencySymbol)
         {
             return string.IsNullOrEmpty(currencySymbol)
                 ? GetFormatPrice(price)
@@ -42,7 +55,7 @@ namespace Cydevel.Core.Features.Infrastructure
         /// Trailing zeros are dropped: 2 gives "2", 1.250 gives "1.25", 1234 gives "1 234" for
         /// display and "1234" for editing.
         /// </summary>
-        public static string GetFormatCount(decimal amount, bool forEdit = false)
+        public static string GetFormatCount(this decimal amount, bool forEdit = false)
         {
             return amount.ToString(forEdit ? "0.###" : "#,0.###", CultureInfo.CurrentCulture);
         }
@@ -67,7 +80,7 @@ namespace Cydevel.Core.Features.Infrastructure
             return GetFormatAmountOfItems(itemsCount) + ", " + GetFormatPriceWithCurrency(price, currencySymbol);
         }
 
-        public static string GetItemNameWithUnit(string title, string unitTitle)
+        public static string GetItemNameWithUnit(this string title, string unitTitle)
         {
             return string.IsNullOrEmpty(unitTitle) ? title : title + ", " + unitTitle;
         }
@@ -85,7 +98,7 @@ namespace Cydevel.Core.Features.Infrastructure
         /// <summary>
         /// Accepts a non-negative number with at most two decimals.
         /// </summary>
-        public static bool TryParsePrice(string text, out decimal price)
+        public static bool TryParsePrice(this string text, out decimal price)
         {
             return TryParse(text, _priceDecimals, out price);
         }

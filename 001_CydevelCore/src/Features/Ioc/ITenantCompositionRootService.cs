@@ -8,6 +8,6 @@ namespace Cydevel.Core.Features.Ioc
         /// <summary>
         /// Builds a tenant container on top of the application resolver.
         /// </summary>
-        IResolver CreateAndConfigureContainer(IResolver applicationResolver, Tenant tenant);
+        IResolver CreateAndConfigureContainer(IResolver applicationResolver, Database.ApplicationDatabase.Entities.Tenant tenant);
     }
 }

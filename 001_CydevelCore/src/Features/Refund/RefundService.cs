@@ -367,7 +367,8 @@ namespace Cydevel.Core.Features.Refund
             if (!_priceList.IsSynchronized)
                 return;
 
-            var priceListItem = await _priceList.GetReadyPriceListItemByServerId(saleItem.ProductId);
+            await _priceList.GetReadyList();
+            var priceListItem = _priceList.GetPriceListItemByServerId(saleItem.ProductId);
 
             // The quantity is converted to base units with BaseToUnitRatio. A product missing from
             // the price list is skipped.
@@ -381,9 +382,10 @@ namespace Cydevel.Core.Features.Refund
 
             // For a full refund, only lines not already refunded are returned to stock, matching
             // the receipt built for the whole sale.
+            await _priceList.GetReadyList();
             foreach (var saleItem in sale.Items.Where(t => !t.IsRefunded))
             {
-                var priceListItem = await _priceList.GetReadyPriceListItemByServerId(saleItem.ProductId);
+                var priceListItem = _priceList.GetPriceListItemByServerId(saleItem.ProductId);
 
                 // Unlike the single-item path, Amount is added without BaseToUnitRatio.
                 priceListItem?.IncreaseAmount(saleItem.Amount, saleItem.Components);

@@ -3,6 +3,7 @@ using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Resources.Strings;
@@ -23,7 +24,7 @@ namespace Cydevel.Core.Features.Stocktake
         private bool _isStocktakeCheckVisible;
         private string _title;
         private bool _isClosed;
-        private PriceListAreaWidth _priceListAreaWidth;
+        private TabletModePriceListAreaWidth _priceListAreaWidth;
         public bool IsTablet => _appDeviceService.IsTablet;
 
         public bool IsStocktakeCheckVisible
@@ -44,7 +45,7 @@ namespace Cydevel.Core.Features.Stocktake
             private set => Set(ref _isClosed, value);
         }
 
-        public PriceListAreaWidth PriceListAreaWidth
+        public TabletModePriceListAreaWidth PriceListAreaWidth
         {
             get => _priceListAreaWidth;
             set => Set(ref _priceListAreaWidth, value);
@@ -66,7 +67,7 @@ namespace Cydevel.Core.Features.Stocktake
             // The saved price-list width applies only in split-screen landscape; every other
             // layout uses the full width.
             PriceListAreaWidth = _appDeviceService.IsSplitScreenMode && _appDeviceService.IsLandscapeOrientation ?
-                (PriceListAreaWidth)_userService.ApplicationSettings.PriceListAreaWidth : PriceListAreaWidth.Full;
+                (TabletModePriceListAreaWidth)_userService.ApplicationSettings.PriceListAreaWidth : TabletModePriceListAreaWidth.Full;
         }
 
         public void InitWithStocktaking(Guid stocktakeId)

@@ -1,8 +1,8 @@
 namespace Cydevel.Core.Helpers.ViewModel
 {
     /// <summary>
-    /// Button the user picked in a confirmation dialog. Positive, Yes, Accept and Ok name the
-    /// confirming button and Negative the cancelling one, so they equal Confirm and Cancel.
+    /// Button the user picked in a confirmation dialog. Positive, Yes, Accept, Ok and Right name the
+    /// confirming button and Negative and Left the cancelling one, so they equal Confirm and Cancel.
     /// </summary>
     public enum ConfirmDialogButton
     {
@@ -12,6 +12,8 @@ namespace Cydevel.Core.Helpers.ViewModel
         Yes = Confirm,
         Accept = Confirm,
         Ok = Confirm,
-        Negative = Cancel
+        Right = Confirm,
+        Negative = Cancel,
+        Left = Cancel
     }
 }

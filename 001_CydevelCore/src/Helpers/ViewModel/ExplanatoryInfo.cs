@@ -8,19 +8,31 @@ namespace Cydevel.Core.Helpers.ViewModel
     /// </summary>
     public sealed class ExplanatoryInfo
     {
-        public ExplanatoryInfo(string title,
-                               string description,
+        /// <remarks>
+        /// Callers name the same values in other words: message for the description,
+        /// actionButtonTitle or buttonMessage for the button text, match or actionButtonTag for the
+        /// tag, and messageType or type for the message type.
+        /// </remarks>
+        public ExplanatoryInfo(string title = null,
+                               string description = null,
                                string buttonText = null,
                                Action buttonAction = null,
                                string tag = null,
-                               ExplanatoryMessageType explanatoryMessageType = ExplanatoryMessageType.None)
+                               ExplanatoryMessageType explanatoryMessageType = ExplanatoryMessageType.None,
+                               string message = null,
+                               string actionButtonTitle = null,
+                               string buttonMessage = null,
+                               string match = null,
+                               string actionButtonTag = null,
+                               ExplanatoryMessageType? messageType = null,
+                               ExplanatoryMessageType? type = null)
         {
             Title = title;
-            Description = description;
-            ButtonText = buttonText;
+            Description = description ?? message;
+            ButtonText = buttonText ?? actionButtonTitle ?? buttonMessage;
             ButtonAction = buttonAction;
-            Tag = tag;
-            MessageType = explanatoryMessageType;
+            Tag = tag ?? match ?? actionButtonTag;
+            MessageType = messageType ?? type ?? explanatoryMessageType;
         }
 
         public ExplanatoryInfo(string title, ExplanatoryMessageType explanatoryMessageType)

@@ -333,7 +333,7 @@ namespace Cydevel.Core.Api.Cydevel.Data
             return ProductAmountProvider.Amount / baseToUnitRatio;
         }
 
-        public decimal AmountForAddingToSale(decimal baseToUnitRatio, IReadOnlySale sale, List<SaleItemComponent> selectedComponents)
+        public decimal AmountForAddingToSale(decimal baseToUnitRatio, IReadOnlySale sale, List<SaleItemComponent> selectedComponents = null)
         {
             // Stock left to add equals store stock minus what the sale already holds, converted to
             // the chosen unit and floored at zero. For example, 10 base units in store, 4 already

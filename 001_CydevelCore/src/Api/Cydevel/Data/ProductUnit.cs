@@ -1,4 +1,5 @@
 using System;
+using Cydevel.Core.Features.Infrastructure;
 
 namespace Cydevel.Core.Api.Cydevel.Data
 {

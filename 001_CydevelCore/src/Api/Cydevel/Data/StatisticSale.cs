@@ -15,7 +15,7 @@ namespace Cydevel.Core.Api.Cydevel.Data
         /// <summary>
         /// Receipt number given by the server.
         /// </summary>
-        public long Number { get; set; }
+        public long? Number { get; set; }
 
         public Guid OutletId { get; set; }
 

@@ -81,5 +81,20 @@ namespace Cydevel.Core.Database.AccountDatabase.Entities
 
         [Ignore]
         public List<SaleItem> Items { get; set; } = new List<SaleItem>();
+
+        /// <summary>
+        /// What has been paid back for this sale; not a column. Refunds are made only of sales the
+        /// server has, so a stored sale has none and this stays null.
+        /// </summary>
+        [Ignore]
+        public Helpers.Payment Refund { get; set; }
+
+        /// <summary>
+        /// What has been paid back in money (bonuses left out), as StatisticSale counts it.
+        /// </summary>
+        public decimal GetRefundsPrice()
+        {
+            return Refund == null ? decimal.Zero : Refund.Cash + Refund.Cashless + Refund.Other;
+        }
     }
 }

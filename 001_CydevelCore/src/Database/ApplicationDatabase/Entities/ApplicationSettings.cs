@@ -133,6 +133,14 @@ namespace Cydevel.Core.Database.ApplicationDatabase.Entities
 
         public bool BarcodeScannerEnabled { get; set; }
 
+        /// <summary>
+        /// Whether the fiscal storage sends its documents to the OFD through the program (Atol's
+        /// exchange over transport), so the fiscal screen may offer to send unsent documents. No
+        /// layout up to V71 has this column, so it is not stored and starts off.
+        /// </summary>
+        [Ignore]
+        public bool IsOfdAtolEoT { get; set; }
+
         [Ignore]
         [JsonIgnore]
         public Cliche Cliche

@@ -4,6 +4,7 @@ using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.StoreDocuments.Services;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers.ViewModel;
@@ -27,7 +28,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         private bool _isStocktakeCheckVisible;
         private string _title;
         private bool _isClosed;
-        private PriceListAreaWidth _priceListAreaWidth;
+        private TabletModePriceListAreaWidth _priceListAreaWidth;
         private Guid _storeDocumentId;
 
         private readonly Disposable _startCommandDisposable = new Disposable();
@@ -66,7 +67,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             private set => this.Set(ref _isClosed, value);
         }
 
-        public PriceListAreaWidth PriceListAreaWidth
+        public TabletModePriceListAreaWidth PriceListAreaWidth
         {
             get => _priceListAreaWidth;
             set => this.Set(ref _priceListAreaWidth, value);
@@ -76,11 +77,11 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
 
         /// <summary>
         /// The price list area is shown only in split-screen landscape mode; in every other layout
-        /// it is None.
+        /// it is Full.
         /// </summary>
         private void ApplyPriceListView() => PriceListAreaWidth = _appDeviceService.IsSplitScreenMode && _appDeviceService.IsLandscapeOrientation
-            ? _userService.ApplicationSettings.PriceListAreaWidth
-            : PriceListAreaWidth.None;
+            ? (TabletModePriceListAreaWidth)_userService.ApplicationSettings.PriceListAreaWidth
+            : TabletModePriceListAreaWidth.Full;
 
         public void Init(Guid storeDocumentId)
         {

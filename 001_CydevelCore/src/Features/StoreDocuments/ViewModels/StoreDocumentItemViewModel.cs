@@ -528,8 +528,9 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
 
         public void ConfirmDialogResult(string tag, ConfirmDialogButton button)
         {
-            // Only the left button of the scale error dialog turns the scale off in the settings.
-            if (tag == _errorGettingScaleTag && button == ConfirmDialogButton.Left)
+            // Only the confirming (disable) button of the scale error dialog turns the scale off in
+            // the settings.
+            if (tag == _errorGettingScaleTag && button == ConfirmDialogButton.Positive)
             {
                 _userService.SetScaleOn(false);
             }

@@ -214,7 +214,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                     // 5 columns, or 7 on a big tablet. A narrow area gets 4, or 5 on a big tablet.
                     if (_appDeviceService.IsSplitScreenMode && _appDeviceService.IsLandscapeOrientation)
                     {
-                        if (_userService.ApplicationSettings.PriceListAreaWidth == TabletModePriceListAreaWidth.Wide)
+                        if (_userService.ApplicationSettings.PriceListAreaWidth == PriceListAreaWidth.Large)
                         {
                             if (_appDeviceService.DeviceSize != DeviceSize.BigTablet)
                             {
@@ -717,7 +717,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             // Switching flips between the linear and grid views. The new mode is saved to the
             // tablet or phone setting according to the split-screen state, and the change comes
             // back through the view-changed subscriptions.
-            var displayMode = PriceListViewMode == PriceListView.Linear ? PriceListView.Grid : PriceListView.Linear;
+            var displayMode = PriceListViewMode == PriceListView.List ? PriceListView.Thumbnail : PriceListView.List;
 
             if (_appDeviceService.IsSplitScreenMode)
             {

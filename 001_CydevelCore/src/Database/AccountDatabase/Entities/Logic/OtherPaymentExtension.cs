@@ -6,6 +6,14 @@ namespace Cydevel.Core.Database.AccountDatabase.Entities.Logic
     public static class OtherPaymentExtension
     {
         /// <summary>
+        /// The name shown for an additional payment kind of a sale or refund being made.
+        /// </summary>
+        public static string GetOtherPaymentTypeName(this Features.Sale.Domain.OtherPaymentType otherPaymentType)
+        {
+            return otherPaymentType.ToEntity().GetOtherPaymentTypeName();
+        }
+
+        /// <summary>
         /// The name shown for an additional payment kind.
         /// </summary>
         public static string GetOtherPaymentTypeName(this OtherPaymentType otherPaymentType)

@@ -3,8 +3,6 @@ using System;
 using Database.Mobile.Sqlite;
 
 using Cydevel.Core.Database.ApplicationDatabase.Migrations;
-using V30Entities = Cydevel.Core.Database.ApplicationDatabase.Migrations.ApplicationDatabaseMigrationBase.V30Entities;
-using V31Entities = Cydevel.Core.Database.ApplicationDatabase.Migrations.ApplicationDatabaseMigrationBase.V31Entities;
 
 using Fiscal.Windows;
 
@@ -58,7 +56,7 @@ namespace Cydevel.Wpf.Database.ApplicationDatabase.Migrations
                 ShtrihSettings = FiscalSettingsStorage.Default.ShtrihConnectSettings,
 
                 PrintDocumentOnOpenSession = FiscalSettingsStorage.Default.PrintDocumentOnOpenSession,
-                PrinterDriver = FiscalSettingsStorage.Default.PrinterDriver,
+                PrinterDriver = (V31Entities.PrinterDriver)FiscalSettingsStorage.Default.PrinterDriver,
                 PrinterName = FiscalSettingsStorage.Default.PrinterName,
                 ClicheSerialized = string.IsNullOrWhiteSpace(FiscalSettingsStorage.Default.Cliche)
                     ? JsonConvert.SerializeObject(Fiscal.Data.Cliche.GetDefaultCliche())

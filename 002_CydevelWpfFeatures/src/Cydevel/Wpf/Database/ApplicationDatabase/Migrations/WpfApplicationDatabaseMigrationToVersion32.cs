@@ -52,14 +52,14 @@ namespace Cydevel.Wpf.Database.ApplicationDatabase.Migrations
                     ItemAddedAlertOn = true,
                     FastPhoneItemAdding = false,
                     TabletMode = default,
-                    TabletModePriceListView = V30Entities.PriceListView.BigImagesView,
-                    PhoneModePriceListView = V30Entities.PriceListView.ListView,
+                    TabletModePriceListView = V30Entities.PriceListView.Thumbnail,
+                    PhoneModePriceListView = V30Entities.PriceListView.List,
                     KeepScreenOn = false,
 
                     AtolSettings = FiscalSettingsStorage.Default.AtolConnectSettings,
                     ShtrihSettings = FiscalSettingsStorage.Default.ShtrihConnectSettings,
                     PrintDocumentOnOpenSession = FiscalSettingsStorage.Default.PrintDocumentOnOpenSession,
-                    PrinterDriver = FiscalSettingsStorage.Default.PrinterDriver,
+                    PrinterDriver = (V31Entities.PrinterDriver)FiscalSettingsStorage.Default.PrinterDriver,
                     PrinterName = FiscalSettingsStorage.Default.PrinterName,
                     ClicheSerialized = string.IsNullOrWhiteSpace(FiscalSettingsStorage.Default.Cliche)
                         ? JsonConvert.SerializeObject(Cliche.GetDefaultCliche())
@@ -90,7 +90,7 @@ namespace Cydevel.Wpf.Database.ApplicationDatabase.Migrations
                     AtolSettings = FiscalSettingsStorage.Default.AtolConnectSettings,
                     ShtrihSettings = FiscalSettingsStorage.Default.ShtrihConnectSettings,
                     PrintDocumentOnOpenSession = FiscalSettingsStorage.Default.PrintDocumentOnOpenSession,
-                    PrinterDriver = FiscalSettingsStorage.Default.PrinterDriver,
+                    PrinterDriver = (V31Entities.PrinterDriver)FiscalSettingsStorage.Default.PrinterDriver,
                     PrinterName = FiscalSettingsStorage.Default.PrinterName,
                     ClicheSerialized = string.IsNullOrWhiteSpace(FiscalSettingsStorage.Default.Cliche)
                         ? JsonConvert.SerializeObject(Cliche.GetDefaultCliche())
