@@ -1,14 +1,10 @@
 using System.Windows;
-using Cydevel.Core.Features.Login;
 using Cydevel.Core.Helpers.DependencyInjection;
-using Cydevel.Wpf.Features.Ioc;
-using Cydevel.Wpf.Features.Login;
 
 namespace Cydevel.Wpf
 {
     /// <summary>
-    /// The program's start: builds the application container and opens the login window, which
-    /// signs in at once when the current account is still signed in.
+    /// The program's start.
     /// </summary>
     public partial class App : Application
     {
@@ -21,9 +17,12 @@ namespace Cydevel.Wpf
         {
             base.OnStartup(e);
 
-            Resolver = new WpfSimpleInjectorApplicationCompositionRoot().CreateAndConfigureResolver();
-
-            new LoginWindow(new LoginMode.Login.Start(true)).Show();
+            Start();
         }
+
+        /// <summary>
+        /// Builds the application container and opens the login window (App.Start.cs).
+        /// </summary>
+        partial void Start();
     }
 }

@@ -1,5 +1,6 @@
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Resources.Strings;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.Infrastructure;
 using System.Windows;
@@ -10,7 +11,6 @@ namespace Cydevel.Wpf.Features.Fiscal
     using Cydevel.Core.Features.Fiscal;
     using Cydevel.Core.Helpers.Mvvm;
     using Cydevel.Core.Helpers.ViewModel;
-    using Cydevel.Wpf.Helpers.Extensions;
     
     
     /// <summary>
@@ -57,6 +57,17 @@ namespace Cydevel.Wpf.Features.Fiscal
             // Runs after CreateBindings so that values the view model sets during init reach the
             // controls.
             _viewModel.InitCommand();
+        }
+
+        private void CreateBindings()
+        {
+            Bind.CreateBuilder(_viewModel, _disposable, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CloseDayTitle), OnCloseDayTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ShortReportTitle), OnShortReportTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.FullReportTitle), OnFullReportTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CheckCopyTitle), OnCheckCopyTitleChanged)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
         }
 
         private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs e)

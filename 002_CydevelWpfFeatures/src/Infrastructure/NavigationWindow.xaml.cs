@@ -202,7 +202,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             ViewModel.StartCommand();
-            ViewModel.ShowCydevelScreenCommand(CydevelScreenId.Home);
+            ViewModel.ShowCydevelScreenCommand(CydevelScreenId.PriceList);
             _timer.Elapsed += TimerOnElapsed;
 
             ToolbarSearchView.SearchTextBox.GotFocus += ToolbarSearchViewOnGotFocus;
@@ -266,6 +266,28 @@ namespace Cydevel.Wpf.Features.Infrastructure
                 _userName = value;
                 OnPropertyChanged();
             }
+        }
+
+        #endregion
+
+        #region Bindings
+
+        private void CreateBindings()
+        {
+            NavigationPanel.ScreenSelected += screen => ViewModel.ShowCydevelScreenCommand(screen);
+
+            Bind.CreateBuilder(ViewModel, _disposable, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(ViewModel.UserName), OnUserNameChanged)
+                .ReadOnlyProperty(nameof(ViewModel.IsMainWindowMaximizeToggle), OnMainWindowMaximizeToggleChanged)
+                .Subscribe(ViewModel.ShowCydevelScreenRequested, request => NavigationPanel.Navigate(request.Item1, request.Item2))
+                .Subscribe(ViewModel.ReloadScreenRequested, request => NavigationPanel.Navigate(request.Item1, request.Item2))
+                .Subscribe(ViewModel.ConfirmDialogRequested, ShowConfirmDialog)
+                .Subscribe(ViewModel.ShowStartupWizardRequested, ShowStartupWizard)
+                .Subscribe(ViewModel.LoginRequested, ShowLoginWindow)
+                .Subscribe<object>(ViewModel.GoToNewVersionRequested, DownloadUpdate)
+                .Subscribe(ViewModel.CloseLeftDrawerRequested, () => DrawerHost.IsLeftDrawerOpen = false);
+
+            Unloaded += (o, a) => _disposable.Dispose();
         }
 
         #endregion

@@ -73,9 +73,11 @@ namespace Cydevel.Wpf.Features.Ioc
             container.RegisterSingleton<IAnalyticsService, GoogleAnalyticsService>();
 
             // The settings migrations to versions 31 and 32 read the fiscal settings Windows kept
-            // for earlier versions.
+            // for earlier versions; they replace the Core's own registrations of these two steps.
+            container.Options.AllowOverridingRegistrations = true;
             container.RegisterSingleton<ApplicationDatabaseMigrationToVersion31, WpfApplicationDatabaseMigrationToVersion31>();
             container.RegisterSingleton<ApplicationDatabaseMigrationToVersion32, WpfApplicationDatabaseMigrationToVersion32>();
+            container.Options.AllowOverridingRegistrations = false;
 
             // Registered through a factory delegate, which the container calls once to create the
             // single Win32 SQLite platform instance.

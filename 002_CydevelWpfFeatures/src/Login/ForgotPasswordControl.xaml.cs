@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -8,6 +9,7 @@ using Cydevel.Core;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Wosk;
 using MessageBox = System.Windows.MessageBox;
@@ -162,6 +164,26 @@ namespace Cydevel.Wpf.Features.Login
         private void OnCloseRequested(object args)
         {
             ForgotPasswordDialogClosed?.Invoke();
+        }
+
+        private void CreatePropertyBinds()
+        {
+            ToolBarTitle.Content = _viewModel.Title;
+
+            Bind.CreateBuilder(_viewModel, _disposable, Dispatcher.RunOnUiThread)
+                .TwoWay(nameof(_viewModel.Tenant), OnTenantChanged, (TextChangedEventArgs args) => OnTenantTextChanged(args),
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      SubscribeTenantTextChanged, UnsubscribeTenantTextChanged)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(_viewModel.Email), OnEmailChanged, (TextChangedEventArgs args) => OnEmailTextChanged(args),
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      SubscribeEmailTextChanged, UnsubscribeEmailTextChanged)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+                .Subscribe(_viewModel.ConfirmDialogRequest, OnConfirmDialogRequested)
+                .Subscribe<object>(_viewModel.CloseRequest, OnCloseRequested);
+
+            Unloaded += (o, args) => _disposable.Dispose();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -15,7 +16,6 @@ using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Wpf.Features.Settings;
 using Cydevel.Wpf.Helpers.Controls;
-using Cydevel.Wpf.Helpers.Execute;
 using Wosk;
 
 
@@ -301,6 +301,34 @@ namespace Cydevel.Wpf.Features.Login
         private void OnCustomUrlModeChanged(PropertyChangedEventArgs args)
         {
             CydevelComLabel.Text = ViewModel.CustomUrlMode ? "Custom URL" : ".vendor.example";
+        }
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(ViewModel, _disposable, Dispatcher.RunOnUiThread)
+                .TwoWay(nameof(ViewModel.Tenant),
+                        _ => Tenant.Text = ViewModel.Tenant,
+                        (TextChangedEventArgs _) => ViewModel.Tenant = Tenant.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => Tenant.TextChanged += h,
+                                      h => Tenant.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(ViewModel.Email),
+                        _ => Email.Text = ViewModel.Email,
+                        (TextChangedEventArgs _) => ViewModel.Email = Email.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => Email.TextChanged += h,
+                                      h => Email.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(ViewModel.ProgressBar), OnProgressBarChanged)
+                .ReadOnlyProperty(nameof(ViewModel.Version), OnVersionChanged)
+                .ReadOnlyProperty(nameof(ViewModel.CustomUrlMode), OnCustomUrlModeChanged)
+                .Subscribe(ViewModel.OpenAppRequested, ViewModelOnOpenAppRequsted)
+                .Subscribe<object>(ViewModel.NewAppVersionRequested, ViewModelOnNewAppVersionRequested)
+                .Subscribe(ViewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(ViewModel.SendLogsRequested, ViewModelOnSendLogsRequested)
+                .Subscribe(ViewModel.DemoModeDialogRequested, ViewModelOnDemoModeDialogRequested)
+                .Subscribe(ViewModel.ShowForgotPasswordDialogRequested, ViewModelOnShowForgotPasswordDialogRequested);
         }
     }
 }

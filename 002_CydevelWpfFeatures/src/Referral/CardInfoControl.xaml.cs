@@ -6,7 +6,6 @@ using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Resources.Strings;
-using Cydevel.Wpf.Common.Binder;
 
 namespace Cydevel.Wpf.Features.Referral
 {

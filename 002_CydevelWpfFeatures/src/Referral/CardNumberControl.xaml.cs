@@ -1,4 +1,6 @@
 using System;
+using System.Windows.Controls;
+using System.Reactive.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
@@ -7,6 +9,7 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Helpers.Controls;
 using Cydevel.Wpf.Helpers.PreviewTextBox;
@@ -81,6 +84,27 @@ namespace Cydevel.Wpf.Features.Referral
         {
             // Releases the bindings made in OnLoaded.
             _subscriptions.Dispose();
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _subscriptions, Dispatcher.RunOnUiThread)
+                .TwoWay(nameof(_viewModel.CardKey),
+                        _ => CardNumber.Text = _viewModel.CardKey,
+                        (TextChangedEventArgs _) => _viewModel.CardKey = CardNumber.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => CardNumber.TextChanged += h,
+                                      h => CardNumber.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), _ =>
+                {
+                    ProgressBarControl.Description = _viewModel.ProgressBar.Message;
+                    ProgressBarControl.Visibility = _viewModel.ProgressBar.Visible ? Visibility.Visible : Visibility.Collapsed;
+                })
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), _ => IsEnabled = !_viewModel.Inactive)
+                .Subscribe(_viewModel.ConfirmSessionRequest, ViewModelOnConfirmSessionRequest)
+                .Subscribe(_viewModel.ConfirmDialogRequest, ViewModelOnAlertDialogRequest)
+                .Subscribe(_viewModel.CloseRequest, ViewModelOnCloseRequest);
         }
 
         private void ViewModelOnConfirmSessionRequest(ConfirmSessionArgs args)

@@ -1,4 +1,6 @@
 using System;
+using System.Reactive.Linq;
+using System.Windows.Controls;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
@@ -7,6 +9,7 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Helpers.Controls;
 using Cydevel.Wpf.Helpers.PreviewTextBox;
@@ -68,6 +71,25 @@ namespace Cydevel.Wpf.Features.Referral
         {
             // Releases the bindings made in OnLoaded.
             _binds.Dispose();
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .TwoWay(nameof(_viewModel.ConfirmationCode),
+                        _ => ConfirmationCode.Text = _viewModel.ConfirmationCode,
+                        (TextChangedEventArgs _) => _viewModel.ConfirmationCode = ConfirmationCode.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => ConfirmationCode.TextChanged += h,
+                                      h => ConfirmationCode.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), _ =>
+                {
+                    ProgressBarControl.Description = _viewModel.ProgressBar.Message;
+                    ProgressBarControl.Visibility = _viewModel.ProgressBar.Visible ? Visibility.Visible : Visibility.Collapsed;
+                })
+                .Subscribe(_viewModel.AlertDialogRequest, ViewModelOnAlertDialogRequest)
+                .Subscribe(_viewModel.CloseRequest, ViewModelOnCloseRequest);
         }
 
         private void OnConfirmationCodeTextChanged(object sender,

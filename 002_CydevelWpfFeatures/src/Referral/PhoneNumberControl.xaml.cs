@@ -1,15 +1,15 @@
 using System;
+using System.Reactive.Linq;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Cydevel.Core.Features.Errors;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
-using Cydevel.Wpf.Features.Errors;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using System.Text.RegularExpressions;
 using UserControl = System.Windows.Controls.UserControl;
@@ -64,7 +64,7 @@ namespace Cydevel.Wpf.Features.Referral
         /// Setting Handled to true blocks the typed text. So a non-empty text is let through only
         /// if every character is a digit, '+' or '-'.
         /// </summary>
-        private void OnPhoneNumberTextChanged(object sender, Helpers.PreviewTextBox.PreviewTextChangedEventArgs e)
+        private void OnPhoneNumberTextChanged(object sender, Cydevel.Wpf.Helpers.PreviewTextBox.PreviewTextChangedEventArgs e)
         {
             // Empty text has nothing to reject, so it always passes.
             if (string.IsNullOrEmpty(e.Text))
@@ -81,6 +81,27 @@ namespace Cydevel.Wpf.Features.Referral
         /// result handler forwards the tag, removes that control and reopens the dialog, so only
         /// one of the two shows at a time.
         /// </summary>
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .TwoWay(nameof(_viewModel.CardKey),
+                        _ => PhoneNumber.Text = _viewModel.CardKey,
+                        (TextChangedEventArgs _) => _viewModel.CardKey = PhoneNumber.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => PhoneNumber.TextChanged += h,
+                                      h => PhoneNumber.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), _ =>
+                {
+                    ProgressBarControl.Description = _viewModel.ProgressBar.Message;
+                    ProgressBarControl.Visibility = _viewModel.ProgressBar.Visible ? Visibility.Visible : Visibility.Collapsed;
+                })
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), _ => IsEnabled = !_viewModel.Inactive)
+                .Subscribe(_viewModel.ConfirmSessionRequest, ViewModelOnConfirmSessionRequest)
+                .Subscribe(_viewModel.ConfirmDialogRequest, ViewModelOnAlertDialogRequest)
+                .Subscribe(_viewModel.CloseRequest, ViewModelOnCloseRequest);
+        }
+
         private void ViewModelOnConfirmSessionRequest(ConfirmSessionArgs args)
         {
             var confirmSessionDialog = new ConfirmSessionControl(_accountContext, args.Session);

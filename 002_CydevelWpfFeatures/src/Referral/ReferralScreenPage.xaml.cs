@@ -1,12 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Cydevel.Core.Features.Errors;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers.Mvvm;
-using Cydevel.Wpf.Features.Errors;
 using Cydevel.Wpf.Features.Infrastructure;
 
 namespace Cydevel.Wpf.Features.Referral

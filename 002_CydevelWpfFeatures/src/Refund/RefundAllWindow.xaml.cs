@@ -25,7 +25,7 @@ namespace Cydevel.Wpf.Features.Refund
         private readonly Disposable _propertyBinds = new Disposable();
         private NavigationWindow _navigationWindow;
 
-        public RefundAllWindow(AccountContext accountContext, StatisticSale sale, Api.Cydevel.Data.Refund refund)
+        public RefundAllWindow(AccountContext accountContext, StatisticSale sale, Cydevel.Core.Api.Cydevel.Data.Refund refund)
         {
             ViewModel = accountContext.Resolver.Resolve<RefundAllViewModel>();
             DataContext = ViewModel;

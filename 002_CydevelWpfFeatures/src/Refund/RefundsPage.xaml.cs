@@ -402,9 +402,9 @@ namespace Cydevel.Wpf.Features.Refund
             var rangeDatePickerDialog = new RangeDatePickerDialog(t.StartRange, t.FinishRange);
             rangeDatePickerDialog.ChangeDateHandler += (dialog, dateTimeBegin, dateTimeEnd, isRange) =>
             {
-                // A range choice maps to CustomRange and a single day to CustomDate; both send
+                // A range choice maps to ByDateRange and a single day to ByDate; both send
                 // begin and end.
-                _viewModel.DateRangeSelectedCommand(isRange ? SalesRangeType.CustomRange : SalesRangeType.CustomDate, dateTimeBegin, dateTimeEnd);
+                _viewModel.DateRangeSelectedCommand(isRange ? SalesRangeType.ByDateRange : SalesRangeType.ByDate, dateTimeBegin, dateTimeEnd);
                 NavigationWindow.HostGrid.Children.Remove(dialog);
             };
             rangeDatePickerDialog.RangeDatePickerCanceled += () =>

@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Cydevel.Core.Features.Login;
-using Cydevel.Core.Features.Sale.Events;
 using Cydevel.Core.Features.Sale.ViewModels.Item;
 using Cydevel.Core.Item.ViewModels.Sale.Features;
-using Cydevel.Core.Project.ViewModels;
 using Cydevel.Wpf.Properties;
 
 namespace Cydevel.Wpf.Features.Sale

@@ -9,6 +9,7 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Features.Sale.ViewModels.Item;
 using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Wpf.Features.Helpers;
 
 #endregion
 
@@ -70,6 +71,16 @@ namespace Cydevel.Wpf.Features.Sale
         /// Forwards the view model's multi-code result to subscribers. With no subscriber the list
         /// is dropped.
         /// </summary>
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _propertyBinds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Title), OnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ErrorName), OnErrorNameChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProductName), OnProductNameChanged)
+                .Subscribe(_viewModel.CloseRequest, ViewModelOnCloseRequest)
+                .Subscribe(_viewModel.CloseMultipleRequest, ViewModelOnCloseMultipleRequest);
+        }
+
         private void ViewModelOnCloseMultipleRequest(List<string> obj)
         {
             ScanDialogMultipleClosed?.Invoke(this, obj);

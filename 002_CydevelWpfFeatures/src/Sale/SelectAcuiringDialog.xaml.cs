@@ -1,4 +1,5 @@
 using System;
+using Cydevel.Core.Features.Sale.ViewModels.SaleView;
 using System.Windows;
 using System.Windows.Controls;
 using Cydevel.Core.Features.Sale.ViewModels;
@@ -12,7 +13,7 @@ namespace Cydevel.Wpf.Features.Sale
         /// Raised once per button click with the chosen provider; nothing is raised if no handler
         /// is attached, and the dialog does not close itself.
         /// </summary>
-        public event EventHandler<SaleView.AcquiringType> AcquiringTypeSelected;
+        public event EventHandler<AcquiringType> AcquiringTypeSelected;
 
         public SelectAcuiringDialog()
         {
@@ -29,12 +30,12 @@ namespace Cydevel.Wpf.Features.Sale
 
         private void UcsClicked(object sender, RoutedEventArgs e)
         {
-            AcquiringTypeSelected?.Invoke(this, SaleView.AcquiringType.Ucs);
+            AcquiringTypeSelected?.Invoke(this, AcquiringType.Ucs);
         }
 
         private void SberbankClicked(object sender, RoutedEventArgs e)
         {
-            AcquiringTypeSelected?.Invoke(this, SaleView.AcquiringType.Sber);
+            AcquiringTypeSelected?.Invoke(this, AcquiringType.Sberbank);
         }
     }
 }

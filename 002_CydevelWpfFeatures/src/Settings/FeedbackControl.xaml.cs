@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Reactive.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -137,6 +139,57 @@ namespace Cydevel.Wpf.Features.Settings
                 KeyboardGrid.Children.Add(_keyboard);
                 KeyboardGrid.Visibility = Visibility.Visible;
             }
+        }
+
+        private void BindViewModel()
+        {
+            ToolBarTitle.Content = _viewModel.Title;
+            MessageEditTextHint.Text = _viewModel.MessageHint;
+            PhoneEditTextHint.Text = _viewModel.PhoneHint;
+            SendButton.Content = _viewModel.SendButtonTitle;
+            CancelButton.Content = _viewModel.CancelButtonTitle;
+
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .TwoWay(nameof(_viewModel.Message),
+                        _ => MessageEditText.Text = _viewModel.Message,
+                        (TextChangedEventArgs _) => _viewModel.Message = MessageEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => MessageEditText.TextChanged += h,
+                                      h => MessageEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(_viewModel.PhoneNumber),
+                        _ => PhoneNumber.Text = _viewModel.PhoneNumber,
+                        (TextChangedEventArgs _) => _viewModel.PhoneNumber = PhoneNumber.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => PhoneNumber.TextChanged += h,
+                                      h => PhoneNumber.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(_viewModel.PhoneError), OnPhoneErrorChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+                .Subscribe(_viewModel.ToastRequested, args => Snackbar.MessageQueue.Enqueue(args.Message))
+                .Subscribe(_viewModel.CloseRequest, () => FeedbackDialogClosed?.Invoke());
+
+            Unloaded += (o, args) => _binds.Dispose();
+        }
+
+        private void OnPhoneErrorChanged(PropertyChangedEventArgs args)
+        {
+            FeedbackPhoneError.Visibility = string.IsNullOrEmpty(_viewModel.PhoneError)
+                ? Visibility.Collapsed
+                : Visibility.Visible;
+            FeedbackPhoneError.ToolTip = _viewModel.PhoneError;
+        }
+
+        private void OnProgressBarChanged(PropertyChangedEventArgs args)
+        {
+            if (_viewModel.ProgressBar.HasValue)
+            {
+                ProgressBarControl.Description = _viewModel.ProgressBar.Value.Text;
+                ProgressBarControl.Visibility = Visibility.Visible;
+                return;
+            }
+
+            ProgressBarControl.Visibility = Visibility.Collapsed;
         }
     }
 }

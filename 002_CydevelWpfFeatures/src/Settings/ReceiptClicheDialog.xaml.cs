@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -6,6 +7,7 @@ using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Resources.Strings;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Helpers.PreviewTextBox;
 using Wosk;
 
@@ -44,6 +46,29 @@ namespace Cydevel.Wpf.Features.Settings
         {
             _binds.Dispose();
             _viewModel.StopCommand();
+        }
+
+        #endregion
+
+        #region Bindings
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .TwoWay(nameof(_viewModel.Header),
+                        _ => CheckHeaderEditText.Text = _viewModel.Header,
+                        (TextChangedEventArgs _) => _viewModel.Header = CheckHeaderEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => CheckHeaderEditText.TextChanged += h,
+                                      h => CheckHeaderEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(_viewModel.Footer),
+                        _ => CheckFooterEditText.Text = _viewModel.Footer,
+                        (TextChangedEventArgs _) => _viewModel.Footer = CheckFooterEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => CheckFooterEditText.TextChanged += h,
+                                      h => CheckFooterEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs));
         }
 
         #endregion

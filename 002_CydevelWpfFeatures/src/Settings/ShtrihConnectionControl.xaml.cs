@@ -1,4 +1,6 @@
 using System;
+using System.Reactive.Linq;
+using System.Windows.Controls;
 using System.Windows;
 using Fiscal.Atol10.Windows;
 using Cydevel.Core.Features.Login;
@@ -44,6 +46,61 @@ namespace Cydevel.Wpf.Features.Settings
             _viewModel.StopCommand();
         }
 
+
+        private void BindViewModel()
+        {
+            ToolBarTitle.Content = _viewModel.Title;
+            PortTitle.Text = _viewModel.PortTypeTitle;
+            SerialPortTitle.Text = _viewModel.SerialPortTitle;
+            MacAddressTitle.Text = _viewModel.MacAddressTitle;
+            SocketAddressTitle.Text = _viewModel.SocketPortNameTitle;
+            ProtocolTitle.Text = _viewModel.ProtocolTypeTitle;
+            BaudRateTitle.Text = _viewModel.BaudRateTitle;
+            SearchByPortTitle.Text = _viewModel.SearchByPortTitle;
+            SearchByBaudRateTitle.Text = _viewModel.SearchByBaudRateTitle;
+
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.SelectedPortType), _ => PortSubtitle.Text = ItemAt(_viewModel.PortTypes, _viewModel.SelectedPortType))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedSerialPortName), _ => SerialPortSubtitle.Text = ItemAt(_viewModel.SerialPortNames, _viewModel.SelectedSerialPortName))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedProtocolType), _ => ProtocolSubtitle.Text = ItemAt(_viewModel.ProtocolTypes, _viewModel.SelectedProtocolType))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedBaudRate), _ => BaudRateSubtitle.Text = ItemAt(_viewModel.BaudRates, _viewModel.SelectedBaudRate))
+                .ReadOnlyProperty(nameof(_viewModel.SerialPortNameVisible), _ => SerialPortGrid.Visibility = ToVisibility(_viewModel.SerialPortNameVisible))
+                .ReadOnlyProperty(nameof(_viewModel.BluetoothPortNameVisible), _ => BluetoothPortGrid.Visibility = ToVisibility(_viewModel.BluetoothPortNameVisible))
+                .ReadOnlyProperty(nameof(_viewModel.SocketPortNameVisible), _ => SocketPortGrid.Visibility = ToVisibility(_viewModel.SocketPortNameVisible))
+                .ReadOnlyProperty(nameof(_viewModel.BaudRateVisible), _ => BaudRateGrid.Visibility = ToVisibility(_viewModel.BaudRateVisible))
+                .ReadOnlyProperty(nameof(_viewModel.SearchByPortVisible), _ => SearchByPortGrid.Visibility = ToVisibility(_viewModel.SearchByPortVisible))
+                .ReadOnlyProperty(nameof(_viewModel.SearchByBaudRateVisible), _ => SearchByBaudRateGrid.Visibility = ToVisibility(_viewModel.SearchByBaudRateVisible))
+                .ReadOnlyProperty(nameof(_viewModel.SearchByPortEnabled), _ => SearchByPortToggleButton.IsChecked = _viewModel.SearchByPortEnabled)
+                .ReadOnlyProperty(nameof(_viewModel.SearchByBaudRateEnabled), _ => SearchByBaudRateToggleButton.IsChecked = _viewModel.SearchByBaudRateEnabled)
+                .TwoWay(nameof(_viewModel.BluetoothPortName),
+                        _ => MacAddressEditText.Text = _viewModel.BluetoothPortName,
+                        (TextChangedEventArgs _) => _viewModel.BluetoothPortName = MacAddressEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => MacAddressEditText.TextChanged += h,
+                                      h => MacAddressEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(_viewModel.SocketPortName),
+                        _ => SocketAddressEditText.Text = _viewModel.SocketPortName,
+                        (TextChangedEventArgs _) => _viewModel.SocketPortName = SocketAddressEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => SocketAddressEditText.TextChanged += h,
+                                      h => SocketAddressEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .Subscribe(_viewModel.DialogRequest, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.CloseRequest, () => ShtrihControlClosed?.Invoke());
+
+            Unloaded += (o, a) => _binds.Dispose();
+        }
+
+        private static string ItemAt(string[] items, int index)
+        {
+            return items != null && index >= 0 && index < items.Length ? items[index] : string.Empty;
+        }
+
+        private static Visibility ToVisibility(bool visible)
+        {
+            return visible ? Visibility.Visible : Visibility.Collapsed;
+        }
 
         #region DialogHost
 

@@ -54,6 +54,30 @@ namespace Cydevel.Wpf.Features.Settings
             _binds.Dispose();
         }
 
+        private void BindViewModel()
+        {
+            ComPortTitle.Text = _viewModel.SelectComPortTitle;
+
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.SelectedComPort), _ =>
+                {
+                    var names = _viewModel.ComPortsDevicesNames;
+                    ComPortSubtitle.Text = names != null && _viewModel.SelectedComPort >= 0 && _viewModel.SelectedComPort < names.Length
+                        ? names[_viewModel.SelectedComPort]
+                        : string.Empty;
+                })
+                .TwoWay(nameof(_viewModel.EnteredComPort),
+                        _ => EnterComPortEditText.Text = _viewModel.EnteredComPort,
+                        (TextChangedEventArgs _) => _viewModel.EnteredComPort = EnterComPortEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => EnterComPortEditText.TextChanged += h,
+                                      h => EnterComPortEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .Subscribe(_viewModel.CloseRequested, () => VikiPrintControlClosed?.Invoke())
+                .Subscribe(_viewModel.ComProxyWebPageRequested, ViewModelOnComProxyWebPageRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+        }
+
         private void NumberValidationTextBox(object sender, TextCompositionEventArgs e)
         {
             // Typed text containing any non-digit is rejected, so "3" passes while "a" or "-" is

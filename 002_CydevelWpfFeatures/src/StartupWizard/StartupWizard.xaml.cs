@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using Cydevel.Core.Features.StartupWizard;
 using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.StartupWizard;
 
@@ -48,5 +49,22 @@ public partial class StartupWizard
     private void CloseClick(object sender, RoutedEventArgs e)
     {
         StartupWizardFinishedEventHandler?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void CreateBindings()
+    {
+        Bind.CreateBuilder(_viewModel, _disposable, Dispatcher.RunOnUiThread)
+            .ReadOnlyProperty(nameof(_viewModel.StepCounterText), _ => StepCounterText.Text = _viewModel.StepCounterText)
+            .ReadOnlyProperty(nameof(_viewModel.StepDescriptionText), _ => StepDescriptionText.Text = _viewModel.StepDescriptionText)
+            .ReadOnlyProperty(nameof(_viewModel.CurrentVm), _ => ContentControl.Content = _viewModel.CurrentVm)
+            .Subscribe<object>(_viewModel.CloseDialogRequested, FinishWizard);
+
+        Loaded += (o, a) => _viewModel.StartCommand();
+        Unloaded += (o, a) =>
+        {
+            _viewModel.StopCommand();
+            _disposable.Dispose();
+        };
+        _viewModel.CreateCommand();
     }
 }

@@ -33,10 +33,10 @@ namespace Cydevel.Wpf.Features.Statistics
         }
 
         /// <summary>
-        /// The "today" choice is reported as AllDay.
+        /// The "today" choice reports Today.
         /// </summary>
         private void OnTodayClicked(object sender, RoutedEventArgs e) {
-            SalesRangeTypeSelected?.Invoke(this, SalesRangeType.AllDay);
+            SalesRangeTypeSelected?.Invoke(this, SalesRangeType.Today);
         }
         
         private void OnYesterdayClicked(object sender, RoutedEventArgs e) {

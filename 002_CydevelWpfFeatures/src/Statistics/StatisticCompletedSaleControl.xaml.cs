@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
-using Cydevel.Core.Features.Printing.Enums;
 using Cydevel.Core.Features.Sale.ViewModels.Item;
 using Cydevel.Core.Features.Statistics;
 using Cydevel.Core.Features.Tenant;

@@ -7,10 +7,8 @@ using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Statistics;
-using Cydevel.Core.Features.Statistics.Models;
 using Cydevel.Core.Features.Tenant;
 using Cydevel.Wpf.Features.Infrastructure;
-using Cydevel.Wpf.Features.Infrastructure.Helpers;
 using Cydevel.Wpf.Helpers;
 using MaterialDesignThemes.Wpf;
 

@@ -7,11 +7,9 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Stocktake;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
-using Cydevel.Wpf.Core.MVVM;
 using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.Infrastructure;
-using Cydevel.Wpf.Features.Products;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 

@@ -141,7 +141,7 @@ namespace Cydevel.Wpf.Features.Stocktake
             _navigationWindow.ToolbarButtons.Add(_sortToolbarButton);
             _navigationWindow.ToolbarButtons.Add(_viewModeToolbarButton);
 
-            _searcherProvider.WrappedSearcher = Maybe<ISearcher>.With(_navigationWindow.ToolbarSearchView);
+            _searcherProvider.WrappedSearcher = _navigationWindow.ToolbarSearchView;
             // Called only after the buttons and the searcher are in place.
             _viewModel.OnOptionsCreatedCommand();
         }

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Stocktake;
-using Cydevel.Core.Features.Sunmi;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Features.Login;
-using Cydevel.Core.Features.StoreDocuments.ApplicationServices;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Wpf.Features.Infrastructure;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using Cydevel.Core.Extensions;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.StoreDocuments.Models.Attachments;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;

@@ -8,7 +8,6 @@ using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.Infrastructure;
-using Cydevel.Wpf.Features.Scales;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
 {

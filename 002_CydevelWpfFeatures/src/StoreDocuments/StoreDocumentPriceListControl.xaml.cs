@@ -23,8 +23,8 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
     using Core.Resources.Strings;
     using Wpf.Helpers;
     using Helpers.Dialogs;
-    using Helpers.Dialogs.ConfirmDialog;
-    using Helpers.Dialogs.RadioDialog;
+    using static Helpers.Dialogs.ConfirmDialog;
+    using static Helpers.Dialogs.RadioDialog;
     using Infrastructure;
     using MaterialDesignThemes.Wpf;
     using Sale;

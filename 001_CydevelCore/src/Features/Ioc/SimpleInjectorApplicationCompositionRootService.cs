@@ -80,6 +80,9 @@ namespace Cydevel.Core.Features.Ioc
 	        container.RegisterSingleton<IApplicationSettingsRepository, SQLiteApplicationSettingsRepository>();
 	        
 	        container.RegisterSingleton<ISberbankPaymentService, SberbankPaymentService>();
+	        container.RegisterSingleton<Ucs.IUcsService, Ucs.UcsService>();
+	        container.Register(() => new System.Lazy<Ucs.IUcsService>(container.GetInstance<Ucs.IUcsService>));
+	        container.Register(() => new System.Lazy<IFiscalService>(container.GetInstance<IFiscalService>));
 	        // Application-level scale service. An account container resolves its own instance
 	        // instead, because it registers IScale1CService itself.
 	        container.RegisterSingleton<IScale1CService, Scale1CService>();
@@ -105,6 +108,8 @@ namespace Cydevel.Core.Features.Ioc
 	            container.RegisterSingleton<ApplicationDatabaseMigrationToVersion35>();
 	            container.RegisterSingleton<ApplicationDatabaseMigrationToVersion34>();
 	            container.RegisterSingleton<ApplicationDatabaseMigrationToVersion33>();
+	            container.RegisterSingleton<ApplicationDatabaseMigrationToVersion32>();
+	            container.RegisterSingleton<ApplicationDatabaseMigrationToVersion31>();
 	            container.RegisterSingleton<ApplicationDatabaseMigrationToVersion30>();
 	            container.RegisterSingleton<ApplicationDatabaseMigrationToVersion29>();
 	            container.RegisterSingleton<ApplicationDatabaseMigrationToVersion28>();

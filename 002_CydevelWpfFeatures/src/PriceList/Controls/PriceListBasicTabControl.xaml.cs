@@ -24,12 +24,10 @@ using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
-using Cydevel.Wpf.Features.Images;
 using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Wpf.Features.Sale;
 using Cydevel.Wpf.Helpers.Controls;
 using MaterialDesignThemes.Wpf;
-using MaterialDesignThemes.Wpf.Transitions;
 using Path = System.IO.Path;
 
 namespace Cydevel.Wpf.Features.PriceList.Controls
@@ -539,7 +537,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         }
 
         private void ViewModelOnShowCompositeCreationRequested(
-            (Component[] itemComponents, Guid itemId) obj)
+            (Cydevel.Core.Api.Cydevel.Data.Component[] itemComponents, Guid itemId) obj)
         {
             var compositeItemsControl = new CompositeCreationControl(_accountContext, obj.itemComponents, obj.itemId);
 

@@ -3,7 +3,7 @@ using System.Windows;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.PriceList.ViewModels;
 using Cydevel.Core.Features.Tenant;
-using Cydevel.Core.Helpers.Mvvm.Bind;
+using static Cydevel.Core.Helpers.Mvvm.Bind;
 
 namespace Cydevel.Wpf.Features.PriceList.Controls
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Cydevel.Wpf.Features.Helpers.Controls;
 
 namespace Cydevel.Wpf.Features.PriceList.Controls
 {

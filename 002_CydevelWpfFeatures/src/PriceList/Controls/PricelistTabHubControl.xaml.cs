@@ -9,26 +9,21 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using Dragablz;
 using Cydevel.Core.Api.Cydevel.Data;
-using Cydevel.Core.Features.Cash.ViewModels;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.Login;
-using Cydevel.Core.Features.Options.ViewModels;
 using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
 using Cydevel.Core.Features.PriceList.ViewModels;
 using Cydevel.Core.Features.PriceList.ViewModels.Common;
-using Cydevel.Core.Utils;
 using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.Infrastructure;
-using Cydevel.Wpf.Features.Receipt.Controls;
 using Cydevel.Wpf.Features.Sale;
 using Cydevel.Wpf.Helpers;
 using Cydevel.Wpf.Helpers.Controls;
 using MaterialDesignThemes.Wpf;
-using Cydevel.Core.Features.Settings.SettingsItemConstants;
 
 namespace Cydevel.Wpf.Features.PriceList.Controls
 {
@@ -41,7 +36,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
 
         private readonly AccountContext _accountContext;
         private readonly TenantContext _tenantContext;
-        private NavigationWindow NavigationWindow { get; set; }
+        private Infrastructure.NavigationWindow NavigationWindow { get; set; }
 
         private readonly Disposable _binds = new Disposable();
 
@@ -303,7 +298,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                     MaterialDesignThemes.Wpf.PackIconKind.Printer, () => _viewModel.OnPrintClick()));
         }
 
-        private void ViewModelOnShowCompositeCreationRequested(Tuple<Component[], Guid> obj)
+        private void ViewModelOnShowCompositeCreationRequested(Tuple<Cydevel.Core.Api.Cydevel.Data.Component[], Guid> obj)
         {
             var compositeItemsControl =
                 new CompositeCreationControl(_accountContext, obj.Item1, obj.Item2);

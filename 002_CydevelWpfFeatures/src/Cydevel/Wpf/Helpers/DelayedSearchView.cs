@@ -11,7 +11,7 @@ namespace Cydevel.Wpf.Helpers
     /// The toolbar's search box: <see cref="SearchCalled"/> is raised once typing has paused for
     /// <see cref="Delay"/>, or at once when Enter is pressed or the icon clicked.
     /// </summary>
-    public class DelayedSearchView : UserControl
+    public class DelayedSearchView : UserControl, ISearcher
     {
         public static readonly TimeSpan Delay = TimeSpan.FromMilliseconds(500);
 

@@ -15,11 +15,11 @@ namespace Cydevel.Wpf.Helpers
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public ToolbarButtonModel(int id, string name, PackIconKind icon, Action action)
+        public ToolbarButtonModel(int id, string text, PackIconKind imageName, Action action)
         {
             Id = id;
-            _name = name;
-            _icon = icon;
+            _name = text;
+            _icon = imageName;
             Action = action ?? throw new ArgumentNullException(nameof(action));
         }
 

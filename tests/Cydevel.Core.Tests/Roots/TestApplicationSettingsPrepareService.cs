@@ -1,0 +1,8 @@
+using Cydevel.Core.Features.Settings;
+
+namespace Cydevel.Core.Tests.Roots
+{
+    public sealed class TestApplicationSettingsPrepareService : ApplicationSettingsPrepareService
+    {
+    }
+}
