@@ -35,7 +35,7 @@ namespace Cydevel.Wpf.Features.Referral
         {
             // Only a dialog opened at sale start gets the plain title; every other source shows
             // the reminder title.
-            Title.Text = _openedFrom == Core.Features.Sale.ViewModels.SaleView.ReferralDialogOpenedFrom.StartSaleReceipt ? ReferralResources.BonusCard : ReferralResources.BonusCardDontForgetTitle;
+            Title.Text = _openedFrom == Core.Features.Sale.ViewModels.SaleView.ReferralDialogOpenedFrom.FullSale ? ReferralResources.BonusCard : ReferralResources.BonusCardDontForgetTitle;
             ActivateNewCardButton.Content = ReferralResources.ActivateNewBonusCard;
             EnterCardNumberButton.Content = ReferralResources.EnterCardNumberButton;
             EnterPhoneNumberButton.Content = ReferralResources.EnterPhoneButton;

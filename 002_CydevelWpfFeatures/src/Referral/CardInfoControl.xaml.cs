@@ -6,6 +6,7 @@ using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Resources.Strings;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.Referral
 {
@@ -47,6 +48,43 @@ namespace Cydevel.Wpf.Features.Referral
             
             ApplyLocalization();
             CreatePropertyBinds();
+        }
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.ClientInfoVisible), ViewModelOnClientInfoVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.NoClientInfoMessage), ViewModelOnNoClientInfoMessageChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardReferrerCardNumber), ViewModelOnCardReferrerCardNumberChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardType), ViewModelOnCardTypeChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ClientEmail), ViewModelOnClientEmailChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ClientGender), ViewModelOnClientGenderChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardBalance), ViewModelOnCardBalanceChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ClientBirthDate), ViewModelOnClientBirthDateChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardNumber), ViewModelOnCardNumberChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardCashflow), ViewModelOnCardCashflowChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ClientCity), ViewModelOnClientCityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ClientName), ViewModelOnClientNameChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ClientPhone), ViewModelOnClientPhoneChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardDiscount), ViewModelOnCardDiscountChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardCashback), ViewModelOnCardCashbackChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardReferrerBonus), ViewModelOnCardReferrerBonusChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardWelcomeBonus), ViewModelOnCardWelcomeBonusChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalBonusSpent), ViewModelOnTotalBonusSpentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SaleCount), ViewModelOnSaleCountChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardLastPurchaseDate), ViewModelOnCardLastPurchaseDateChanged)
+                .ReadOnlyProperty(nameof(_viewModel.InvitedMembersCount), ViewModelOnInvitedMembersCountChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SubClientsCount), ViewModelOnSubClientsCountChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SubnetCashflow), ViewModelOnSubnetCashflowChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SubnetBonusSpent), ViewModelOnSubnetBonusSpentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CardIssueDate), ViewModelOnCardIssueDateChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), ViewModelOnInactiveChanged)
+                .ReadOnlyProperty(nameof(_viewModel.RemoveButtonEnabled), ViewModelOnRemoveButtonEnabledChanged)
+                .Subscribe(_viewModel.CloseRequest, ViewModelOnWindowCloseRequested)
+                .Subscribe(_viewModel.EditCardRequest, ViewModelOnEditCardRequest)
+                .Subscribe(_viewModel.FillClientInfoScreenRequest, ViewModelOnFillClientInfoRequest);
+
+            Unloaded += (o, a) => _binds.Dispose();
         }
 
         /// <summary>

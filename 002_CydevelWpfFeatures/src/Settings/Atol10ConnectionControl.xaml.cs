@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,6 +11,7 @@ using Cydevel.Core.Features.Settings;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 
 namespace Cydevel.Wpf.Features.Settings
@@ -74,6 +76,96 @@ namespace Cydevel.Wpf.Features.Settings
             UserPasswordEditText.PreviewTextChanged += OnPasswordTextChanged;
 
             _viewModel.StartCommand();
+        }
+
+        private void BindViewModel()
+        {
+            ToolBarTitle.Content = _viewModel.Title;
+            ModelKktTitle.Text = _viewModel.KktModelTitle;
+            PortTitle.Text = _viewModel.PortTitle;
+            ComPortTitle.Text = _viewModel.SelectComPortTitle;
+            OfdConnectionTitle.Text = _viewModel.OfdConnectionTitle;
+            BaudRateTitle.Text = _viewModel.BaudRateTitle;
+            BitsInByteTitle.Text = _viewModel.BitsInByteTitle;
+            ParityTitle.Text = _viewModel.ParityTitle;
+            StopBitsTitle.Text = _viewModel.StopBitsTitle;
+            IpAddressTitle.Text = _viewModel.IpAddressTitle;
+            IpPortTitle.Text = _viewModel.IpPortTitle;
+            MacAddressTitle.Text = _viewModel.MacAddressTitle;
+            KktPasswordTitle.Text = _viewModel.AccessPasswordTitle;
+            UserPasswordTitle.Text = _viewModel.UserPasswordTitle;
+
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.SelectedAtolModel), _ => ModelKktSubtitle.Text = ItemAt(_viewModel.AtolModels, _viewModel.SelectedAtolModel))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedAtolPort), _ => PortSubtitle.Text = ItemAt(_viewModel.AtolPorts, _viewModel.SelectedAtolPort))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedComPort), _ => ComPortSubtitle.Text = ItemAt(_viewModel.ComPortsDevicesNames, _viewModel.SelectedComPort))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedAtolOfdChannel), _ => OfdConnectionSubtitle.Text = ItemAt(_viewModel.AtolOfdChannels, _viewModel.SelectedAtolOfdChannel))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedAtolBaudRate), _ => BaudRateSubtitle.Text = ItemAt(_viewModel.AtolBaudRates, _viewModel.SelectedAtolBaudRate))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedAtolBits), _ => BitsInByteSubtitle.Text = ItemAt(_viewModel.AtolBits, _viewModel.SelectedAtolBits))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedAtolParity), _ => ParitySubtitle.Text = ItemAt(_viewModel.AtolParities, _viewModel.SelectedAtolParity))
+                .ReadOnlyProperty(nameof(_viewModel.SelectedAtolStopBits), _ => StopBitsSubtitle.Text = ItemAt(_viewModel.AtolStopBits, _viewModel.SelectedAtolStopBits))
+                .ReadOnlyProperty(nameof(_viewModel.SelectComPortVisible), _ => SelectComPortGrid.Visibility = _viewModel.SelectComPortVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.BaudRateVisible), _ => BaudRateGrid.Visibility = _viewModel.BaudRateVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.BitsInByteVisible), _ => BitsInByteGrid.Visibility = _viewModel.BitsInByteVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.ParityVisible), _ => ParityGrid.Visibility = _viewModel.ParityVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.StopBitsVisible), _ => StopBitsGrid.Visibility = _viewModel.StopBitsVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.IpAddressVisible), _ => IpAddressGrid.Visibility = _viewModel.IpAddressVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.IpPortVisible), _ => IpPortGrid.Visibility = _viewModel.IpPortVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.MacAddressVisible), _ => MacAddressGrid.Visibility = _viewModel.MacAddressVisible ? Visibility.Visible : Visibility.Collapsed)
+                .TwoWay(nameof(_viewModel.IpAddress),
+                        _ => IpAddressEditText.Text = _viewModel.IpAddress,
+                        (TextChangedEventArgs _) => _viewModel.IpAddress = IpAddressEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => IpAddressEditText.TextChanged += h,
+                                      h => IpAddressEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(_viewModel.IpPort),
+                        _ => IpPortEditText.Text = _viewModel.IpPort,
+                        (TextChangedEventArgs _) => _viewModel.IpPort = IpPortEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => IpPortEditText.TextChanged += h,
+                                      h => IpPortEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(_viewModel.MacAddress),
+                        _ => MacAddressEditText.Text = _viewModel.MacAddress,
+                        (TextChangedEventArgs _) => _viewModel.MacAddress = MacAddressEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => MacAddressEditText.TextChanged += h,
+                                      h => MacAddressEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(_viewModel.AccessPassword),
+                        _ => KktPasswordEditText.Text = _viewModel.AccessPassword,
+                        (TextChangedEventArgs _) => _viewModel.AccessPassword = KktPasswordEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => KktPasswordEditText.TextChanged += h,
+                                      h => KktPasswordEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .TwoWay(nameof(_viewModel.UserPassword),
+                        _ => UserPasswordEditText.Text = _viewModel.UserPassword,
+                        (TextChangedEventArgs _) => _viewModel.UserPassword = UserPasswordEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => UserPasswordEditText.TextChanged += h,
+                                      h => UserPasswordEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), _ =>
+                {
+                    ProgressBarControl.Description = _viewModel.ProgressBar.HasValue ? _viewModel.ProgressBar.Value.Text : string.Empty;
+                    ProgressBarControl.Visibility = _viewModel.ProgressBar.HasValue ? Visibility.Visible : Visibility.Collapsed;
+                })
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.CloseAtolSettingsRequested, ViewModelOnCloseAtolSettingsRequested);
+        }
+
+        private static string ItemAt(string[] items, int index)
+        {
+            return items != null && index >= 0 && index < items.Length ? items[index] : string.Empty;
+        }
+
+        private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs args)
+        {
+            var dialog = new ConfirmDialog(args);
+            dialog.ConfirmDialogResulted += result => MainContainerGrid.Children.Remove(dialog);
+            MainContainerGrid.Children.Add(dialog);
         }
 
         private void ViewModelOnCloseAtolSettingsRequested()

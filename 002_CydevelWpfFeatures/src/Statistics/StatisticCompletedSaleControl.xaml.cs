@@ -79,6 +79,41 @@ namespace Cydevel.Wpf.Features.Statistics
             _binds.Dispose();
         }
 
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.RefundTotalLabel), ViewModelOnRefundTotalLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalRefund), ViewModelOnTotalRefundChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashRefund), ViewModelOnCashRefundChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessRefund), ViewModelOnCashlessRefundChanged)
+                .ReadOnlyProperty(nameof(_viewModel.BonusPayment), ViewModelOnBonusPaymentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TradePoint), ViewModelOnTradePointChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashPaymentLayoutVisibility), ViewModelOnCashPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessPaymentLayoutVisibility), ViewModelOnCashlessPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashRefundPaymentLayoutVisibility), ViewModelOnCashRefundPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessRefundPaymentLayoutVisibility), ViewModelOnCashlessRefundPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.BonusPaymentLayoutVisibility), ViewModelOnBonusPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TradePointLayoutVisibility), ViewModelOnTradePointLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Total), ViewModelOnTotalChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashPayment), ViewModelOnCashPaymentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessPayment), ViewModelOnCashlessPaymentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.RefundLayoutVisibility), ViewModelOnRefundLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TradePointLabel), ViewModelOnTradePointLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalLabel), ViewModelOnTotalLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.RefundTotalLabel), ViewModelOnRefundTotalPaymentLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.BonusLabel), ViewModelOnBonusLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), ViewModelOnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Sale), ViewModelOnSaleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AdditionalPayment), ViewModelOnAdditionalPaymentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AdditionalRefund), ViewModelOnAdditionalRefundChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AdditionalLabel), ViewModelOnAdditionalLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.RefundAdditionalLabel), ViewModelOnRefundAdditionalLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AdditionalPaymentLayoutVisibility), ViewModelOnAdditionalPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AdditionalRefundPaymentLayoutVisibility), ViewModelOnAdditionalRefundPaymentLayoutVisibilityChanged)
+                .Subscribe<object>(_viewModel.CloseRequested, ViewModelOnCloseRequested)
+                .Subscribe<object>(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested);
+        }
+
         /// <summary>
         /// Removes itself only when the parent is a Grid; any other parent makes the cast throw,
         /// and a null parent skips removal. OnClosed is raised either way.

@@ -2,6 +2,7 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Sale.ViewModels.Item;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Resources.Strings;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Sale;
 using System;
 using System.Windows;
@@ -47,6 +48,13 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
 			ApplyLocalization();
 
 			_viewModel.CreateCommand();
+		}
+
+		private void CreatePropertyBinds()
+		{
+			Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+				.ReadOnlyProperty(nameof(_viewModel.IsSynchronized), OnIsSynchronizedChanged)
+				.ReadOnlyProperty(nameof(_viewModel.AmountOnOtherTradePoints), OnAmountOnOtherTradePointsChanged);
 		}
 
 		private void AddItems()
