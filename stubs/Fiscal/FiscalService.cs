@@ -390,10 +390,13 @@ namespace Fiscal
                 {
                     Print(title, "Receipt No " + _receiptNumber);
                     foreach (var position in receipt.Positions)
-                        Print(position.Name, position.Amount + " x " + position.Price.ToString("0.00") + " = " + position.Total.ToString("0.00"));
+                        Print(position.Name, position.Amount + " x " + position.Price.ToString("0.00") + " = " + position.Total.ToString("0.00"), "VAT " + position.TaxNumber);
                     if (receipt.Discount != 0M)
                         Print("Discount " + receipt.Discount.ToString("0.00"));
-                    Print("TOTAL " + receipt.Total.ToString("0.00"), "Cashier: " + receipt.CashierName);
+                    Print("TOTAL " + receipt.Total.ToString("0.00"));
+                    foreach (var payment in receipt.Payments)
+                        Print(payment.Type + " " + payment.Sum.ToString("0.00") + (payment.Change != 0M ? ", change " + payment.Change.ToString("0.00") : string.Empty));
+                    Print("Cashier: " + receipt.CashierName);
                 }
                 return Done(FiscalResult.Ok());
             }
@@ -433,7 +436,7 @@ namespace Fiscal
                     return Done(FiscalResult.Error("Close the shift first"));
                 _registration = data;
                 _archiveClosed = false;
-                Print(title, "INN " + data.Inn, "RN " + data.RegistrationNumber);
+                Print(title, "INN " + data.Inn, "RN " + data.RegistrationNumber, "Tax systems: " + data.TaxSystem, "Modes: " + data.OperatingMode, "Agent: " + data.Agent);
                 _ofdUnsent.Add(DateTime.Now);
                 return Done(FiscalResult.Ok());
             }

@@ -1,5 +1,6 @@
 // Stand-in for PilotNt's SberbankPaymentService: a pinpad that approves the amount it is asked
-// for, numbers its operations and keeps the day's totals until the day is closed.
+// for (unless told to refuse the next card), numbers its operations and keeps the day's totals
+// until the day is closed.
 using System;
 using System.Threading.Tasks;
 using PilotNt.PilotNtApi;
@@ -14,6 +15,17 @@ namespace PilotNt
         private int _refundsCount;
         private ulong _paymentsTotal;
         private ulong _refundsTotal;
+        private string _declineNext;
+
+        /// <summary>
+        /// When set, the next payment or refund is refused with this message, as the bank refuses a
+        /// card; the operation after it is approved again.
+        /// </summary>
+        public string DeclineNext
+        {
+            get { lock (_lock) return _declineNext; }
+            set { lock (_lock) _declineNext = value; }
+        }
 
         public Task<SberbankResult<PaymentResponse>> Payment(uint amount, Func<string, Task<CheckPrintingResult>> printCheck)
             => Operate("PAYMENT", amount, printCheck, null);
@@ -43,6 +55,13 @@ namespace PilotNt
             PaymentResponse response;
             lock (_lock)
             {
+                if (_declineNext != null)
+                {
+                    var reason = _declineNext;
+                    _declineNext = null;
+                    return new SberbankResult<PaymentResponse>(false, null, reason);
+                }
+
                 _lastRrn++;
                 if (rrn == null)
                 {

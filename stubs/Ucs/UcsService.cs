@@ -1,5 +1,6 @@
-// Stand-in for Ucs's UcsService: a pinpad that approves the amount it is asked for, keeps the
-// day's operations until the day is closed and reprints a slip by its number.
+// Stand-in for Ucs's UcsService: a pinpad that approves the amount it is asked for (unless told to
+// refuse the next card), keeps the day's operations until the day is closed and reprints a slip by
+// its number.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +15,17 @@ namespace Ucs
         private readonly List<PaymentResult> _refunds = new List<PaymentResult>();
         private long _lastRrn;
         private readonly Dictionary<string, string> _slips = new Dictionary<string, string>();
+        private string _declineNext;
+
+        /// <summary>
+        /// When set, the next payment or refund is refused with this message, as the bank refuses a
+        /// card; the operation after it is approved again.
+        /// </summary>
+        public string DeclineNext
+        {
+            get { lock (_lock) return _declineNext; }
+            set { lock (_lock) _declineNext = value; }
+        }
 
         public Task<UcsResult<PaymentResult>> Payment(int amount, Func<string, Task<CheckPrintingResult>> printCheck)
             => Operate("PAYMENT", amount, printCheck, null, _payments);
@@ -68,6 +80,13 @@ namespace Ucs
             PaymentResult result;
             lock (_lock)
             {
+                if (_declineNext != null)
+                {
+                    var reason = _declineNext;
+                    _declineNext = null;
+                    return new UcsResult<PaymentResult>(false, null, reason);
+                }
+
                 _lastRrn++;
                 result = new PaymentResult { Rrn = _lastRrn.ToString("D12"), Amount = amount };
                 var checkNumber = (_lastRrn % 10000).ToString("D4");

@@ -25,9 +25,8 @@ namespace Cydevel.Core.Features.Fiscal
         [ItemCanBeNull] private string _inn;
         [ItemCanBeNull] private string _registrationNumber;
         /// <summary>
-        /// Tax systems offered as switches. Only the OSN item is created with the extra true
-        /// argument. The items' TaxCode values are combined with OR in the commands, so they act as
-        /// flags.
+        /// Tax systems offered as switches. Only the OSN item starts checked. The TaxCode values of the
+        /// checked items are combined with OR in the commands, so they act as flags.
         /// </summary>
         private SwitchItem<TaxCode>[] _taxSystem =
           {
@@ -40,8 +39,8 @@ namespace Cydevel.Core.Features.Fiscal
           };
 
         /// <summary>
-        /// Operating-mode switches. Their OperatingMode values are OR-combined into one flags
-        /// value.
+        /// Operating-mode switches. The OperatingMode values of the checked ones are OR-combined into
+        /// one flags value.
         /// </summary>
         private SwitchItem<OperatingMode>[] _operatingMode =
           {
@@ -56,7 +55,8 @@ namespace Cydevel.Core.Features.Fiscal
         [ItemCanBeNull] private Maybe<ProgressBarInfo> _progressBar;
 
         /// <summary>
-        /// Agent-role switches. Their AgentTag values are OR-combined into one flags value.
+        /// Agent-role switches. The AgentTag values of the checked ones are OR-combined into one flags
+        /// value.
         /// </summary>
         private SwitchItem<AgentTag>[] _agent =
           {
@@ -147,11 +147,11 @@ namespace Cydevel.Core.Features.Fiscal
                                      Cashier = _userService.User.GetFiscalName(),
                                      Inn = Inn,
                                      RegistrationNumber = RegistrationNumber,
-                                     TaxSystem = TaxSystem.Aggregate(TaxCode.None, (code, item) => code | item.Item),
-                                     OperatingMode = OperatingMode.Aggregate(global::Fiscal.Data.OperatingMode.None, (code, item) => code | item.Item),
+                                     TaxSystem = TaxSystem.Where(t => t.Checked).Aggregate(TaxCode.None, (code, item) => code | item.Item),
+                                     OperatingMode = OperatingMode.Where(t => t.Checked).Aggregate(global::Fiscal.Data.OperatingMode.None, (code, item) => code | item.Item),
                                      Gambling = Gambling,
                                      Lottery = Lottery,
-                                     Agent = Agent.Aggregate(AgentTag.None, (code, item) => code | item.Item)
+                                     Agent = Agent.Where(t => t.Checked).Aggregate(AgentTag.None, (code, item) => code | item.Item)
                                      };
 
                 Result result = await _cydevelFiscalService.FiscalModeRegister(fiscalData);
@@ -182,11 +182,11 @@ namespace Cydevel.Core.Features.Fiscal
                                      Cashier = _userService.User.GetFiscalName(),
                                      Inn = Inn,
                                      RegistrationNumber = RegistrationNumber,
-                                     TaxSystem = TaxSystem.Aggregate(TaxCode.None, (code, item) => code | item.Item),
-                                     OperatingMode = OperatingMode.Aggregate(global::Fiscal.Data.OperatingMode.None, (code, item) => code | item.Item),
+                                     TaxSystem = TaxSystem.Where(t => t.Checked).Aggregate(TaxCode.None, (code, item) => code | item.Item),
+                                     OperatingMode = OperatingMode.Where(t => t.Checked).Aggregate(global::Fiscal.Data.OperatingMode.None, (code, item) => code | item.Item),
                                      Gambling = Gambling,
                                      Lottery = Lottery,
-                                     Agent = Agent.Aggregate(AgentTag.None, (code, item) => code | item.Item),
+                                     Agent = Agent.Where(t => t.Checked).Aggregate(AgentTag.None, (code, item) => code | item.Item),
                                      CorrectionReason = (CorrectionReason) Enum
                                        .GetValues(typeof(CorrectionReason))
                                        .GetValue(SelectedCorrectionReason)

@@ -57,6 +57,7 @@ namespace Cydevel.Core.Features.Ioc
             container.Register<LoginViewModel>();
             container.Register<DrawerViewModel>();
 	        container.Register<FeedbackViewModel>();
+	        container.RegisterSingleton<IFeedbackService, FeedbackService>();
 	        
             
 	        container.RegisterSingleton<IStartupWizardService, StartupWizardService>();

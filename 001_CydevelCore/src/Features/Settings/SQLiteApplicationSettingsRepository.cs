@@ -99,6 +99,7 @@ namespace Cydevel.Core.Features.Settings
                     CheckPrintingEnabled = oldSettings?.CheckPrintingEnabled ?? false,
                     BarcodeScannerEnabled = true,
                     ClicheSerialized = oldSettings?.ClicheSerialized,
+                    ShtrihSettings = JsonConvert.SerializeObject(global::Fiscal.Shtrih.Data.ShtrihSettings.GetDefaultSettings()),
                     PrinterDriver = oldSettings?.PrinterDriver ?? PrinterDriver.Atol,
                     PrinterName = Guid.NewGuid().ToString(),
                     UcsPaymentOn = oldSettings?.UcsPaymentOn ?? false,

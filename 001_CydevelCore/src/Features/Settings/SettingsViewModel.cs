@@ -465,7 +465,7 @@ namespace Cydevel.Core.Features.Settings
         public void ShowScalePreferencesCommand() => ScalePreferencesRequested.OnNext();
         public void CleanBaseCommand() => CleanBaseDialogRequested.OnNext();
         public void ResetCategoriesOrderCommand() => ResetCategoriesOrderDialogRequested.OnNext();
-        public void SendLogsCommand() => SendLogsRequested.OnNext(new SendLogsArgs(_appFileSystemService.FilesFolder));
+        public void SendLogsCommand() => SendLogsRequested.OnNext(new SendLogsArgs(_appFileSystemService.CommonFilesFolder));
 
         /// <summary>
         /// Removes the downloaded price list; not in demo mode, whose data is not the user's.
