@@ -119,15 +119,15 @@ namespace Cydevel.Core.Api.Cydevel.Rest
                             filedata.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                             // The part name is used as the file name too.
                             content.Add(filedata, name, name);
-                            // Reading the content here buffers each file into the multipart body
-                            // as it is added.
-                            await content.ReadAsStringAsync();
                         }
                         catch
                         {
                         }
                     }
 
+                    // Reading the content buffers the whole multipart body, once every file is in
+                    // it (buffered earlier, the parts added later would not be sent).
+                    await content.ReadAsStringAsync();
                     request.Content = content;
                 }
                 else if (body != null)
