@@ -45,7 +45,7 @@ namespace Cydevel.Core.Tests.Api
                 var sent = RestSharpApplicationRestApi.MakeRequest<Dictionary<string, int>>(() => new HttpClient(),
                     $"http://127.0.0.1:{port}/api/v1/", "/goods", method, new Dictionary<string, string> { ["X-Test"] = "1" },
                     query, body, files, urlEncodedBody, arrayQuery);
-                var context = await received;
+                var context = await received.WaitAsync(TimeSpan.FromSeconds(30));
                 string text;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     text = await reader.ReadToEndAsync();
