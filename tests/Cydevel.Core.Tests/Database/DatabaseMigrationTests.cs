@@ -92,11 +92,8 @@ namespace Cydevel.Core.Tests.Database
                 Assert.Equal(69, Version(database));
                 var settings = database.DatabaseConnection.Table<ApplicationSettings>().ToList().Single();
                 Assert.Equal(("Front desk", 3, true, false), (settings.PrinterName, settings.LastPriceWindowTabNumber, settings.CheckPrintingEnabled, settings.BarcodeScannerEnabled));
-                var account = database.DatabaseConnection.Table<Account>().ToList().Single();
-                Assert.Equal(new AccountId("shop", "anna@shop.example"), account.AccountId);
-                Assert.Equal((new Guid("11111111-1111-1111-1111-111111111111"), "Anna", TimeSpan.FromHours(3)),
-                    (account.User.Id, account.User.Name, account.User.TimeDifference));
-                Assert.Equal(new Guid("22222222-2222-2222-2222-222222222222"), account.Partner.Id);
+                // Steps 50 and 51 empty the saved accounts, so the cashier signs in again.
+                Assert.Empty(database.DatabaseConnection.Table<Account>().ToList());
                 var tenant = database.DatabaseConnection.Table<Tenant>().ToList().Single();
                 Assert.Equal(("shop", "RUB"), (tenant.Name, tenant.Currency));
             }

@@ -22,16 +22,23 @@ namespace Cydevel.Core.Database.ApplicationDatabase.Migrations
         }
     }
     /// <summary>
-    /// Schema step to version 50: no table changes its layout, so the step only carries the version.
+    /// Schema step to version 50: empties the saved account table, so the account must be fetched
+    /// again.
     /// </summary>
     public sealed class ApplicationDatabaseMigrationToVersion50 : ApplicationDatabaseMigrationBase
     {
         public ApplicationDatabaseMigrationToVersion50(ApplicationDatabaseMigrationToVersion49 migrationToVersion49) : base(migrationToVersion49)
         {
         }
+
+        protected override void MigrateImpl(SQLiteConnection database)
+        {
+            database.DeleteAll<V38Entities.Account>();
+        }
     }
     /// <summary>
-    /// Schema step to version 51: adds an empty list of additional payment types.
+    /// Schema step to version 51: adds an empty list of additional payment types and clears saved
+    /// accounts once more.
     /// </summary>
     public sealed class ApplicationDatabaseMigrationToVersion51 : ApplicationDatabaseMigrationBase
     {
@@ -47,6 +54,7 @@ namespace Cydevel.Core.Database.ApplicationDatabase.Migrations
                 // without a null check.
                 @new.AdditionalPaymentTypes = new V49Entities.AdditionalPaymentType[] { };
             });
+            database.DeleteAll<V38Entities.Account>();
         }
     }
 }
