@@ -42,7 +42,7 @@ namespace Cydevel.Core.Tests.Fiscal
             var price = milk.TryGetPriceForUnit(unit).Value;
             var sales = program.AccountResolver.Resolve<ICurrentSaleService>();
             await sales.AddItemToSale(sales.CurrentSale, new SaleItem(Guid.NewGuid(), milk.Id, milk.Title, price, price, DiscountType.Absolute, 0M, 2M,
-                unit.Title, unit.BaseToUnitRatio, new Api.Cydevel.Data.SaleItemComponent[0], milk.Barcodes, milk.Article, false));
+                unit.Title, unit.BaseToUnitRatio, new global::Cydevel.Core.Api.Cydevel.Data.SaleItemComponent[0], milk.Barcodes, milk.Article, false));
             return sales.CurrentSale;
         }
 
