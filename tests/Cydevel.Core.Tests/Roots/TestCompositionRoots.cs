@@ -64,6 +64,7 @@ namespace Cydevel.Core.Tests.Roots
 
             container.RegisterInstance<IKeyboardManager>(Platform);
             container.RegisterInstance<IAnalyticsManager>(Platform);
+            container.RegisterInstance<IImageService>(Platform);
             container.RegisterSingleton<IGoogleAnalyticsImplService>(() => container.GetInstance<IAnalyticsManager>());
             container.RegisterSingleton<IAnalyticsService, GoogleAnalyticsService>();
 

@@ -14,7 +14,7 @@ namespace Cydevel.Core.Tests.Roots
     /// ports, printers, keyboard or analytics.
     /// </summary>
     public sealed class TestPlatformServices : IBeepService, IAppThemeService, IFileService, IWifiService, IPrinterService,
-        IBluetoothPortService, ISerialPortService, IKeyboardManager, IAnalyticsManager, IAppCheckUpdateService
+        IBluetoothPortService, ISerialPortService, IKeyboardManager, IAnalyticsManager, IAppCheckUpdateService, IImageService
     {
         public List<string> OpenedFiles { get; } = new List<string>();
 
@@ -73,6 +73,16 @@ namespace Cydevel.Core.Tests.Roots
         public void LogTiming(string category, long intervalMillis, string variable, string label)
         {
         }
+
+        public List<string> LoadedImages { get; } = new List<string>();
+
+        public string ImageAuthorizationHeader { get; private set; }
+
+        public void LoadImage(string url, object imageView) => LoadedImages.Add(url);
+
+        public void LoadAvatarImage(string url, object imageView) => LoadedImages.Add(url);
+
+        public void SetAuthorizationHeader(string sessionId) => ImageAuthorizationHeader = sessionId;
 
         public Task<CurrentVersionInfo> GetVersionInfo() => Task.FromResult(new CurrentVersionInfo { Status = CurrentVersionInfo.VersionStatus.None });
     }

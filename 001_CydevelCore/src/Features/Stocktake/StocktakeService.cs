@@ -222,10 +222,10 @@ namespace Cydevel.Core.Features.Stocktake
             {
                 if (stocktakeState.State == StocktakingState.None)
                 {
-                    // A store the server reports with no state is shown as AwaitingAcceptance
-                    // unless this user has an unfinished local count for it. In that case it stays
-                    // None.
-                    if (!_stocktakeRepository.GetUnfinishedStocktaking(stocktakeState.StoreId).HasValue)
+                    // A store the server reports with no state stays None, free for a new count,
+                    // unless this user has an unfinished local count for it: then it is shown as
+                    // AwaitingAcceptance.
+                    if (_stocktakeRepository.GetUnfinishedStocktaking(stocktakeState.StoreId).HasValue)
                     {
                         stocktakeState.State = StocktakingState.AwaitingAcceptance;
                     }
@@ -249,7 +249,7 @@ namespace Cydevel.Core.Features.Stocktake
                 };
                 if (stocktakingState.State == StocktakingState.None)
                 {
-                    if (!_stocktakeRepository.GetUnfinishedStocktaking(stocktakingState.StoreId).HasValue)
+                    if (_stocktakeRepository.GetUnfinishedStocktaking(stocktakingState.StoreId).HasValue)
                     {
                         stocktakingState.State = StocktakingState.AwaitingAcceptance;
                     }

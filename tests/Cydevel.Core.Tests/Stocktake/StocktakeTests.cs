@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Cydevel.Core.Api.Cydevel.Data;
+using Cydevel.Core.Features.PriceList;
+using Cydevel.Core.Features.Stocktake;
+using Cydevel.Core.Helpers.ViewModel;
+using Xunit;
+
+namespace Cydevel.Core.Tests.Stocktake
+{
+    public class StocktakeTests
+    {
+        private const string Milk = "4600000000024";
+
+        internal static async Task<SignedInProgram> SignInAndSync()
+        {
+            var program = await SignedInProgram.SignIn();
+            var sync = await program.AccountResolver.Resolve<IFullSynchronizationService>().FullSynchronization();
+            Assert.True(sync.Success, sync.Error);
+            return program;
+        }
+
+        internal static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+                await Task.Delay(25);
+            Assert.True(condition());
+        }
+
+        /// <summary>Opens a full stocktake of the first outlet's store through the store list, answering its dialogs.</summary>
+        private static async Task<Api.Cydevel.Data.Stocktake> OpenStocktake(SignedInProgram program)
+        {
+            var list = program.AccountResolver.Resolve<StocktakeViewModel>();
+            Guid? started = null;
+            list.ShowDialogRequested.Subscribe(a => list.OnDialogButtonClickedCommand(a.Tag, true, a.Data, false));
+            list.StartStocktakeRequested.Subscribe(id => started = id);
+            list.GetTradePoints();
+            await Until(() => list.Stores.Count > 0 && list.ProgressBar == null);
+            var store = list.Stores.First();
+            Assert.Equal(StocktakingState.None, store.State);
+
+            list.StocktakeStoreListOnItemClickedCommand(store);
+            await Until(() => started.HasValue);
+            Assert.Equal(Guid.Empty, started);
+            return store;
+        }
+
+        [Fact]
+        public async Task StocktakeIsOpenedCountedByBarcodeAndCategoryAndSent()
+        {
+            using (var program = await SignInAndSync())
+            {
+                var store = await OpenStocktake(program);
+                var screen = program.AccountResolver.Resolve<StocktakingScreenViewModel>();
+                var storeView = program.AccountResolver.Resolve<StocktakeStoreViewModel>();
+                screen.StartCommand();
+                storeView.StartCommand();
+                Assert.False(screen.IsClosed);
+                Assert.Equal(store.StoreTitle, screen.Title);
+
+                var service = program.AccountResolver.Resolve<IStocktakeService>();
+                var item = program.AccountResolver.Resolve<StocktakeItemInfoViewModel>();
+                storeView.ShowItemRequested.Subscribe(a =>
+                {
+                    item.Init(StocktakeItemInfoViewModel.Mode.Add, a.ProductServerId, a.Amount);
+                    item.ConfirmButtonClickedCommand();
+                    storeView.ItemClosedCommand();
+                });
+                screen.UsbScannerInputCommand(Milk);
+                screen.UsbScannerInputCommand(Milk);
+                var milk = service.CurrentStocktakeItems.GetList().Single();
+                Assert.Equal(2m, milk.Amount);
+
+                item.Init(StocktakeItemInfoViewModel.Mode.Edit, milk.ProductId, milk.Amount);
+                item.Amount = "5";
+                item.ConfirmButtonClickedCommand();
+                Assert.Equal(5m, service.CurrentStocktakeItems.GetList().Single().Amount);
+
+                var categories = program.AccountResolver.Resolve<CurrentStocktakeCategoriesViewModel>();
+                Assert.Equal("Dairy", categories.StocktakeCategories.GetList().Single().Title);
+                categories.ConfirmDialogRequested.Subscribe(a => categories.DialogConfirmClickedCommand(a.Tag, ConfirmDialogButton.Right));
+                categories.ConfirmButtonClickedCommand();
+                await Until(() => categories.IsClosed);
+                Assert.True(screen.IsClosed);
+                storeView.StopCommand();
+                screen.StopCommand();
+
+                var list = program.AccountResolver.Resolve<StocktakeViewModel>();
+                list.GetTradePoints();
+                await Until(() => list.Stores.Count > 0 && list.ProgressBar == null);
+                Assert.Equal(StocktakingState.AwaitingAcceptance, list.Stores.Single(s => s.StoreId == store.StoreId).State);
+            }
+        }
+    }
+}
