@@ -92,5 +92,31 @@ namespace Cydevel.Core.Tests.Stocktake
                 Assert.Equal(StocktakingState.AwaitingAcceptance, list.Stores.Single(s => s.StoreId == store.StoreId).State);
             }
         }
+
+        /// <summary>The camera scanner counts a known barcode and refuses an unknown one and a composite item's.</summary>
+        [Theory]
+        [InlineData(Milk, true)]
+        [InlineData("4600000000999", false)]
+        [InlineData("4600000000079", false)]
+        public async Task ScannerCountsOnlyKnownCountableBarcodes(string barcode, bool counted)
+        {
+            using (var program = await SignInAndSync())
+            {
+                await OpenStocktake(program);
+                var scanner = program.AccountResolver.Resolve<StocktakeScannerViewModel>();
+                var notFound = false;
+                StocktakeItem shown = null;
+                scanner.ToastRequested.Subscribe(_ => notFound = true);
+                scanner.ShowStocktakeItemRequested.Subscribe(i => shown = i);
+                scanner.StartCommand();
+
+                await scanner.ItemScannedCommand(barcode);
+                scanner.StopCommand();
+
+                Assert.Equal(counted, shown != null);
+                Assert.Equal(!counted, notFound);
+                Assert.Equal(counted ? 1 : 0, program.AccountResolver.Resolve<IStocktakeService>().CurrentStocktakeItems.Count);
+            }
+        }
     }
 }

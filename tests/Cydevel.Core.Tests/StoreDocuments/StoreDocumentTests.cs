@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Cydevel.Core.Features.StoreDocuments.Models;
+using Cydevel.Core.Features.StoreDocuments.Services;
+using Cydevel.Core.Features.StoreDocuments.ViewModels;
+using Cydevel.Core.Helpers;
+using Xunit;
+using static Cydevel.Core.Tests.Stocktake.StocktakeTests;
+
+namespace Cydevel.Core.Tests.StoreDocuments
+{
+    public class StoreDocumentTests
+    {
+        private const string Milk = "4600000000024";
+
+        /// <summary>Starts a placement from the list and opens its edit screen, as the list's requests ask the view to.</summary>
+        private static async Task<(Guid Id, StoreDocumentEditTabHubViewModel Hub)> CreatePlacement(SignedInProgram program)
+        {
+            var list = program.AccountResolver.Resolve<StoreDocumentListViewModel>();
+            Guid? id = null;
+            list.DocumentCreatingTypeDialogRequested.Subscribe(_ => list.CreatingDocumentTypeSelectedCommand(StoreDocumentType.Placement));
+            list.StartCreateDocumentWithTypeRequested.Subscribe(d => id = d);
+            list.CreateDocumentButtonClickedCommand();
+            await Until(() => id.HasValue);
+
+            var hub = program.AccountResolver.Resolve<StoreDocumentEditTabHubViewModel>();
+            hub.InitCommand(id.Value);
+            hub.CreateCommand();
+            hub.StartCommand();
+            return (id.Value, hub);
+        }
+
+        private static async Task<List<Cydevel.Core.Features.StoreDocuments.Models.Get.StoreDocumentGet>> Listed(SignedInProgram program, int type, int status)
+        {
+            var list = program.AccountResolver.Resolve<StoreDocumentListViewModel>();
+            list.CreateCommand(true);
+            await list.FilteringSelected(new List<List<int>> { new List<int> { type }, new List<int> { status } });
+            await Until(() => list.ProgressBar == null);
+            return list.StoreDocuments.ToList();
+        }
+
+        [Fact]
+        public async Task PlacementIsCreatedEditedSavedFilteredAndApplied()
+        {
+            using (var program = await SignInAndSync())
+            {
+                var (id, hub) = await CreatePlacement(program);
+                var screen = program.AccountResolver.Resolve<EditStoreDocumentScreenViewModel>();
+                screen.Init(id);
+                screen.StartCommand();
+                var priceList = program.AccountResolver.Resolve<StoreDocumentPriceListViewModel>();
+                priceList.Init(new ProgramSearcher(), id);
+                priceList.StartCommand();
+                priceList.ShowItemRequested.Subscribe(a =>
+                {
+                    var item = program.AccountResolver.Resolve<StoreDocumentItemViewModel>();
+                    item.Init(StoreDocumentItemViewModel.Mode.Adding, id, a.ProductServerId, a.Amount, null);
+                    item.AmountChangedCommand(3);
+                    item.PriceChangedCommand(50);
+                    item.ConfirmButtonClickedCommand();
+                    priceList.ItemClosedCommand();
+                });
+                screen.UsbScannerInputCommand(Milk);
+
+                var description = program.AccountResolver.Resolve<StoreDocumentEditDescriptionViewModel>();
+                description.Init(id);
+                description.CommentEnteredCommand("From the supplier");
+                var files = program.AccountResolver.Resolve<StoreDocumentEditAttachedFilesViewModel>();
+                files.Init(id);
+                files.StartCommand();
+                var invoice = Path.Combine(program.Root.Folder, "invoice.txt");
+                File.WriteAllText(invoice, "invoice 7");
+                files.SelectFilesResultCommand(new[] { ("invoice.txt", invoice) });
+
+                var closed = false;
+                hub.CloseRequested.Subscribe(_ => closed = true);
+                Assert.Equal("1", hub.TotalAmount);
+                hub.SaveButtonClickedCommand();
+                await Until(() => closed && screen.IsClosed);
+                files.StopCommand();
+                priceList.StopCommand();
+                screen.StopCommand();
+                hub.StopCommand();
+
+                var saved = await program.AccountResolver.Resolve<IStoreDocumentService>().GetStoreDocument(id);
+                Assert.True(saved.Success, saved.Error);
+                Assert.Equal(StoreDocumentStatus.Draft, saved.Value.Document.Status);
+                Assert.Equal("From the supplier", saved.Value.Document.Comment);
+                var line = saved.Value.Items.Single();
+                Assert.Equal((3m, 50m, 150m), (line.Amount, line.PricePerUnit, line.Total));
+                Assert.Equal("invoice.txt", saved.Value.Attachments.Single().Title);
+                Assert.Equal(id, (await Listed(program, (int)DocumentTypeFilteringMode.Placement, (int)DocumentStatusFilteringMode.Draft)).Single().Id);
+                Assert.Empty(await Listed(program, (int)DocumentTypeFilteringMode.Retrieval, (int)DocumentStatusFilteringMode.All));
+
+                var info = program.AccountResolver.Resolve<StoreDocumentInfoTabHubViewModel>();
+                Guid? editId = null;
+                info.EditDocumentDialogRequested.Subscribe(e => editId = e);
+                info.InitCommand(id);
+                info.StartCommand();
+                await Until(() => info.EditDocumentButtonVisible);
+                info.EditDocumentCommand();
+                await Until(() => editId.HasValue);
+                var edit = program.AccountResolver.Resolve<StoreDocumentEditTabHubViewModel>();
+                edit.InitCommand(editId.Value);
+                edit.CreateCommand();
+                closed = false;
+                edit.CloseRequested.Subscribe(_ => closed = true);
+                edit.ApplyButtonClickedCommand();
+                await Until(() => closed);
+                await Until(() => !info.EditDocumentButtonVisible);
+                info.StopCommand();
+
+                Assert.Equal(id, (await Listed(program, (int)DocumentTypeFilteringMode.All, (int)DocumentStatusFilteringMode.Applied)).Single().Id);
+            }
+        }
+    }
+}
