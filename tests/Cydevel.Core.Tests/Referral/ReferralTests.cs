@@ -115,6 +115,70 @@ namespace Cydevel.Core.Tests.Referral
             }
         }
 
+        [Fact]
+        public async Task CardIsIssuedToANewClientWhoIsThenFoundByPhone()
+        {
+            using (var program = await SignInAndSync())
+            {
+                var screen = program.AccountResolver.Resolve<ReferralScreenViewModel>();
+                var issue = program.AccountResolver.Resolve<ReferralIssueCardViewModel>();
+                ReferralIssueCardClosedArgs? issued = null;
+                issue.CloseRequest.Subscribe(a => issued = a);
+                screen.IssueBonusCardCommand();
+                await issue.StartCommand();
+                issue.CardNumber = "2000000002";
+                issue.SelectedCardType = 0;
+                await issue.IssueCommand();
+                issue.StopCommand();
+                Assert.False(issued.Value.Cancelled);
+                screen.IssueCardScreenResultCommand(false, issued.Value.Result);
+
+                var fill = program.AccountResolver.Resolve<ReferralEditClientViewModel>();
+                fill.InitEditCard(issued.Value.Result);
+                fill.FirstName = "Maria";
+                fill.LastName = "Orlova";
+                fill.Phone = "+79000000005";
+                await fill.ApplyCommand();
+                screen.BonusCardInfoScreenClosedCommand(false, null);
+
+                var found = (await Find(program, screen, true, "+79000000005", "0005")).Found;
+                Assert.Equal(("2000000002", "Maria", 100m), (found.Card.Number, found.Client.Profile.FirstName, found.Card.Balance));
+            }
+        }
+
+        /// <summary>A wrong SMS code and an unknown phone find no card and say why.</summary>
+        [Theory]
+        [InlineData(Phone, "1234")]
+        [InlineData("+79000000099", "0099")]
+        public async Task NoCardWithoutTheRightCodeOrAKnownPhone(string phone, string code)
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var screen = program.AccountResolver.Resolve<ReferralScreenViewModel>();
+                var lookup = await Find(program, screen, true, phone, code);
+                Assert.Null(lookup.Found);
+                Assert.False(lookup.Confirmed);
+                Assert.False(string.IsNullOrEmpty(lookup.Error));
+            }
+        }
+
+        [Fact]
+        public async Task BonusesBeyondTheBalanceAreRefused()
+        {
+            using (var program = await SignInAndSync())
+            {
+                var screen = program.AccountResolver.Resolve<ReferralScreenViewModel>();
+                var card = (await Find(program, screen, false, CardNumber, null)).Found;
+                var sales = program.AccountResolver.Resolve<ICurrentSaleService>();
+                var sale = sales.CurrentSale;
+                await sales.AddItemToSale(sale, Milk(program, 4));
+                await sales.SetBonusCardForSale(sale, card);
+
+                await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => sales.SetBonusPaymentForSale(sale, card.Card.Balance + 1));
+                Assert.Equal(0m, sale.Payment.Bonus);
+            }
+        }
+
         internal static SaleItem Milk(SignedInProgram program, decimal amount)
         {
             var milk = program.AccountResolver.Resolve<IPriceList>().GetPriceListItemByServerId(Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1"));
