@@ -7,6 +7,7 @@ using Cydevel.Core.Features.StoreDocuments.Models;
 using Cydevel.Core.Features.StoreDocuments.Services;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
 using Cydevel.Core.Helpers;
+using Cydevel.Core.Helpers.ViewModel;
 using Xunit;
 using static Cydevel.Core.Tests.Stocktake.StocktakeTests;
 
@@ -114,6 +115,75 @@ namespace Cydevel.Core.Tests.StoreDocuments
                 info.StopCommand();
 
                 Assert.Equal(id, (await Listed(program, (int)DocumentTypeFilteringMode.All, (int)DocumentStatusFilteringMode.Applied)).Single().Id);
+            }
+        }
+
+        /// <summary>A document with no items is neither saved nor applied: the screen says so and stays open.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task DocumentWithoutItemsIsRefused(bool apply)
+        {
+            using (var program = await SignInAndSync())
+            {
+                var (id, hub) = await CreatePlacement(program);
+                string said = null;
+                var closed = false;
+                hub.ConfirmDialogRequested.Subscribe(a => said = a.Message);
+                hub.CloseRequested.Subscribe(_ => closed = true);
+
+                if (apply) hub.ApplyButtonClickedCommand();
+                else hub.SaveButtonClickedCommand();
+
+                Assert.Equal(Cydevel.Core.Resources.Strings.CommonResources.document_no_items_error, said);
+                Assert.False(closed);
+                Assert.True((await program.AccountResolver.Resolve<IStoreDocumentService>().GetStoreDocument(id)).Failure);
+            }
+        }
+
+        /// <summary>
+        /// A deleted document stays deleted: applying it again is refused, the edit screen offers a
+        /// retry and keeps the local copy.
+        /// </summary>
+        [Fact]
+        public async Task DeletedDocumentCannotBeApplied()
+        {
+            using (var program = await SignInAndSync())
+            {
+                var service = program.AccountResolver.Resolve<IStoreDocumentService>();
+                var (id, hub) = await CreatePlacement(program);
+                var item = program.AccountResolver.Resolve<StoreDocumentItemViewModel>();
+                item.Init(StoreDocumentItemViewModel.Mode.Adding, id, Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1"), 2, null);
+                item.ConfirmButtonClickedCommand();
+                var applied = false;
+                hub.CloseRequested.Subscribe(_ => applied = true);
+                hub.ApplyButtonClickedCommand();
+                await Until(() => applied);
+                hub.StopCommand();
+
+                var edit = program.AccountResolver.Resolve<StoreDocumentEditTabHubViewModel>();
+                edit.InitCommand(service.EditStoreDocument((await service.GetStoreDocument(id)).Value).Id);
+                edit.CreateCommand();
+                var deleted = false;
+                edit.CloseRequested.Subscribe(_ => deleted = true);
+                edit.DeleteButtonClickedCommand();
+                await Until(() => deleted);
+                Assert.Equal(StoreDocumentStatus.Deleted, (await service.GetStoreDocument(id)).Value.Document.Status);
+
+                var again = program.AccountResolver.Resolve<StoreDocumentEditTabHubViewModel>();
+                again.InitCommand(service.EditStoreDocument((await service.GetStoreDocument(id)).Value).Id);
+                again.CreateCommand();
+                var closed = false;
+                again.CloseRequested.Subscribe(_ => closed = true);
+                ConfirmDialogRequestedArgs refused = null;
+                again.ConfirmDialogRequested.Subscribe(a => refused = a);
+                again.ApplyButtonClickedCommand();
+                await Until(() => refused != null && again.ProgressBar.HasNoValue);
+
+                Assert.NotNull(refused.PositiveButtonLabel);
+                Assert.False(closed);
+                Assert.NotNull(service.GetEditingStoreDocument(id));
+                Assert.Equal(StoreDocumentStatus.Deleted, (await service.GetStoreDocument(id)).Value.Document.Status);
             }
         }
     }
