@@ -118,5 +118,40 @@ namespace Cydevel.Core.Tests.Stocktake
                 Assert.Equal(counted ? 1 : 0, program.AccountResolver.Resolve<IStocktakeService>().CurrentStocktakeItems.Count);
             }
         }
+
+        /// <summary>Leaving a count with items keeps it; the store list then offers to continue it with what was counted.</summary>
+        [Fact]
+        public async Task LeftStocktakeIsContinuedWithItsItems()
+        {
+            using (var program = await SignInAndSync())
+            {
+                var store = await OpenStocktake(program);
+                var service = program.AccountResolver.Resolve<IStocktakeService>();
+                var milk = Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1");
+                service.AddStocktakeItem(milk, 3);
+                var storeView = program.AccountResolver.Resolve<StocktakeStoreViewModel>();
+                storeView.ConfirmDialogRequested.Subscribe(a => storeView.ConfirmDialogResultCommand(a.Tag, ConfirmDialogButton.Negative, false));
+                storeView.CancelStocktakeCommand();
+                Assert.True(storeView.IsClosed);
+
+                var list = program.AccountResolver.Resolve<StocktakeViewModel>();
+                Guid? continued = null;
+                list.ShowDialogRequested.Subscribe(a => list.OnDialogButtonClickedCommand(a.Tag, true, a.Data, false));
+                list.StartStocktakeRequested.Subscribe(id => continued = id);
+                list.GetTradePoints();
+                await Until(() => list.Stores.Count > 0 && list.ProgressBar == null);
+                var again = list.Stores.Single(s => s.StoreId == store.StoreId);
+                Assert.Equal(StocktakingState.InProgress, again.State);
+                list.StocktakeStoreListOnItemClickedCommand(again);
+                Assert.Equal(store.StoreId, continued);
+
+                var screen = program.AccountResolver.Resolve<StocktakingScreenViewModel>();
+                screen.InitWithStocktaking(continued.Value);
+                screen.StartCommand();
+                Assert.False(screen.IsClosed);
+                Assert.Equal((milk, 3m), service.CurrentStocktakeItems.GetList().Select(t => (t.ProductId, t.Amount)).Single());
+                screen.StopCommand();
+            }
+        }
     }
 }
