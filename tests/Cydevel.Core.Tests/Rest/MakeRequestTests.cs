@@ -10,7 +10,7 @@ using Cydevel.Core.Api;
 using Cydevel.Core.Api.Cydevel.Rest;
 using Xunit;
 
-namespace Cydevel.Core.Tests.Api
+namespace Cydevel.Core.Tests.Rest
 {
     /// <summary>
     /// What the client's request pipeline puts on the wire, seen by a loopback listener, and how

@@ -6,7 +6,7 @@ using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Api.Cydevel.Rest;
 using Xunit;
 
-namespace Cydevel.Core.Tests.Api
+namespace Cydevel.Core.Tests.Rest
 {
     /// <summary>
     /// The REST client as the containers build it (RestSharpApplicationRestApi,
