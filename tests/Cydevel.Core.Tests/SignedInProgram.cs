@@ -45,6 +45,9 @@ namespace Cydevel.Core.Tests
 
         public IResolver TenantResolver => Application.Resolve<ITenantService>().GetTenantContext(Tenant).Resolver;
 
+        /// <summary>The program at its start, before anyone signs in.</summary>
+        public static SignedInProgram Start() => new SignedInProgram();
+
         public static async Task<SignedInProgram> SignIn()
         {
             var program = new SignedInProgram();

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.Tenant;
+using Cydevel.Core.Features.User;
+using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Tests.Roots;
+using Xunit;
+
+namespace Cydevel.Core.Tests.Login
+{
+    public class LoginTests
+    {
+        [Fact]
+        public async Task SignInKeepsAndRefreshesTheTokenAndSignsOut()
+        {
+            using (var program = SignedInProgram.Start())
+            {
+                var login = program.Application.Resolve<LoginViewModel>();
+                AccountContext opened = null;
+                login.OpenAppRequested.Subscribe(a => opened = a);
+                login.CreateCommand(new LoginMode.Login.Start(true));
+                await login.StartCommand();
+                login.CustomUrlClickedCommand();
+                login.Tenant = program.Tenant;
+                login.Email = program.Email;
+                login.Password = program.Password;
+                await login.EnterCommand();
+
+                Assert.NotNull(opened);
+                Assert.Equal("Petrova Anna", opened.Resolver.Resolve<IUserService>().User.FullName);
+                Assert.Equal(2, opened.Resolver.Resolve<IUserService>().Departments.Count);
+
+                // The token has run out: the next call that needs it renews it with the refresh grant.
+                var first = opened.Account.DeserializedToken;
+                first.ExpirationDate = DateTime.Now.AddMinutes(-1);
+                var reload = await opened.Resolver.Resolve<IUserService>().LoadUser(first.UserId, false);
+                Assert.True(reload.Success, reload.Error);
+                Assert.NotEqual(first.AccessToken, opened.Account.DeserializedToken.AccessToken);
+
+                // A program started afresh on the same folder finds the account, its new token and the tenant.
+                var again = new TestApplicationCompositionRoot(program.Root.Folder).CreateAndConfigureResolver();
+                var stored = again.Resolve<IAccountService>().GetAccounts().Single();
+                Assert.Equal(new AccountId(program.Tenant, program.Email), stored.AccountId);
+                Assert.Equal(opened.Account.DeserializedToken.AccessToken, stored.DeserializedToken.AccessToken);
+                Assert.Contains(again.Resolve<ITenantService>().GetTenants(), t => t.Name == program.Tenant);
+
+                program.Application.Resolve<ILoginHelper>().Logout(new LoginMode.Logout.SwitchToAnotherUserIfPossible(false, opened.Account), opened);
+                for (var i = 0; i < 100 && opened.Account.IsLoggedIn(); i++)
+                    await Task.Delay(50);
+                Assert.False(opened.Account.IsLoggedIn());
+                Assert.IsType<LoginMode.Logout.SwitchToAnotherUserIfPossible>(((TestLoginHelper)program.Application.Resolve<ILoginHelper>()).OpenedLoginScreens.Single());
+            }
+        }
+    }
+}
