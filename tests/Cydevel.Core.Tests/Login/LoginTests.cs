@@ -6,6 +6,7 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Resources.Strings;
 using Cydevel.Core.Tests.Roots;
 using Xunit;
 
@@ -52,6 +53,37 @@ namespace Cydevel.Core.Tests.Login
                     await Task.Delay(50);
                 Assert.False(opened.Account.IsLoggedIn());
                 Assert.IsType<LoginMode.Logout.SwitchToAnotherUserIfPossible>(((TestLoginHelper)program.Application.Resolve<ILoginHelper>()).OpenedLoginScreens.Single());
+            }
+        }
+
+        /// <summary>What the login screen shows when the sign-in cannot go on.</summary>
+        [Theory]
+        [InlineData("wrong password")]
+        [InlineData("empty password")]
+        [InlineData("no server")]
+        public async Task TheLoginScreenShowsWhySignInFailed(string fault)
+        {
+            using (var program = SignedInProgram.Start())
+            {
+                var login = program.Application.Resolve<LoginViewModel>();
+                var shown = new List<string>();
+                AccountContext opened = null;
+                login.ConfirmDialogRequested.Subscribe(a => shown.Add(a.Message));
+                login.OpenAppRequested.Subscribe(a => opened = a);
+                login.CreateCommand(new LoginMode.Login.Start(false));
+                login.CustomUrlClickedCommand();
+                login.Tenant = fault == "no server" ? "http://127.0.0.1:1" : program.Tenant;
+                login.Email = program.Email;
+                login.Password = fault == "wrong password" ? "not-the-password" : fault == "empty password" ? "" : program.Password;
+                await login.EnterCommand();
+
+                Assert.Null(opened);
+                Assert.Empty(program.Application.Resolve<IAccountService>().GetAccounts());
+                // Without a server the transport's own words are shown, naming the address.
+                var expected = fault == "wrong password" ? ApiResponseResources.user_does_not_exists
+                    : fault == "empty password" ? CommonResources.common_fill_all_fields
+                    : shown.FirstOrDefault(m => m.Contains("127.0.0.1:1"));
+                Assert.Equal(new[] { expected }, shown);
             }
         }
     }
