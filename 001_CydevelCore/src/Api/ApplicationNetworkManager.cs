@@ -3,6 +3,7 @@ using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Api.Cydevel.Rest;
+using Cydevel.Core.Features.DemoMode;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Resources.Strings;
 
@@ -45,6 +46,10 @@ namespace Cydevel.Core.Api
         {
             if (tenant == null)
                 throw new ArgumentNullException(nameof(tenant));
+
+            // The demo account signs in here with its fixed token, so demo mode runs without a server.
+            if (tenant == DemoData.Account.Tenant && login == DemoData.Account.Login && password == DemoData.Account.Password)
+                return Result.Ok(new Token { AccessToken = DemoData.Account.AccessToken, RefreshToken = DemoData.Account.RefreshToken, UserId = DemoData.Account.UserId, ExpirationDate = DateTime.MaxValue });
 
             var dataPackage = await _applicationRestApi.Login(tenant, login, password).ConfigureAwait(false);
             if (dataPackage.Response != null && dataPackage.Response.ErrorDescription != AuthorizationError.None)

@@ -20,7 +20,7 @@ namespace Cydevel.Core.Features.DemoMode
             /// </summary>
             public const string Tenant = "AsA2aZBoLl";
 
-            public const string Login = "demo@retail.example";
+            public const string Login = "demo@cydevel.com";
             public const string Password = "<demo-password>";
 
             public const string AccessToken = "<demo-access-token>";
