@@ -26,19 +26,19 @@ namespace Cydevel.Core.Features.StartupWizard
         private double _lastStepHeight = 400;
 
         /// <summary>
-        /// Indexed by CurrentVmIndex, so the order must match the step order; the split-screen list
-        /// puts card-with-icons before sale presentation while these texts do the opposite.
+        /// Keyed by the step's type, as the step lists differ by device mode and the card count
+        /// step comes and goes.
         /// </summary>
-        private readonly List<string> _stepDescriptions = new List<string>
+        private readonly Dictionary<System.Type, string> _stepDescriptions = new Dictionary<System.Type, string>
         {
-            CommonResources.startup_wizard_step_intro_description,
-            CommonResources.startup_wizard_step_check_placement_description,
-            CommonResources.startup_wizard_step_store_tab_size_description,
-            CommonResources.startup_wizard_step_sale_presentation_description,
-            CommonResources.startup_wizard_step_number_of_cards_description,
-            CommonResources.startup_wizard_step_card_with_icons_description,
-            CommonResources.startup_wizard_step_system_color_description,
-            string.Empty
+            [typeof(StepIntroViewModel)] = CommonResources.startup_wizard_step_intro_description,
+            [typeof(StepCheckPlacementViewModel)] = CommonResources.startup_wizard_step_check_placement_description,
+            [typeof(StepStoreTabSizeViewModel)] = CommonResources.startup_wizard_step_store_tab_size_description,
+            [typeof(StepSalePresentationViewModel)] = CommonResources.startup_wizard_step_sale_presentation_description,
+            [typeof(StepNumberOfCardsViewModel)] = CommonResources.startup_wizard_step_number_of_cards_description,
+            [typeof(StepCardWithIconsViewModel)] = CommonResources.startup_wizard_step_card_with_icons_description,
+            [typeof(StepSystemColorViewModel)] = CommonResources.startup_wizard_step_system_color_description,
+            [typeof(StepFinishViewModel)] = string.Empty
         };
 
         /// <summary>
@@ -426,7 +426,7 @@ namespace Cydevel.Core.Features.StartupWizard
 
         private void UpdateControlsOnStep()
         {
-            StepDescriptionText = _stepDescriptions[CurrentVmIndex];
+            StepDescriptionText = _stepDescriptions[_currentVm.GetType()];
             // The counter leaves out the intro and finish steps; with eight steps, step 3 shows
             // "3/6".
             StepCounterText = $"{CurrentVmIndex}/{_stepVms.Count - 2}";
