@@ -85,7 +85,7 @@ namespace Cydevel.Core.Tests.Roots
         protected override void ConfigureContainer(Container container, IResolver parentResolver, Account account)
         {
             base.ConfigureContainer(container, parentResolver, account);
-            container.RegisterSingleton<IAppCheckUpdateService, TestPlatformServices>();
+            container.RegisterSingleton<IAppCheckUpdateService, TestAppCheckUpdateService>();
             container.RegisterSingleton<IEvotorService, NullEvotorService>();
             container.RegisterSingleton<IRestApi, RestSharpRestApi>();
         }

@@ -167,7 +167,8 @@ namespace Cydevel.Core.Features.Infrastructure
 			IAppThemeService themeService,
 			IAccountContextService<IRefundRegistrationService> refundRegistrationService,
 			IAccountContextService<TenantContext> tenantContext, IApplicationNetworkManager applicationNetworkManager,
-			IAccountContextService<ITenantService> tenantService)
+			IAccountContextService<ITenantService> tenantService,
+			IHeartBeatService heartBeatService)
 		{
 			_currentSaleService = currentSaleService ?? throw new ArgumentNullException(nameof(currentSaleService));
 			_applicationSettingsService = applicationSettingsService
@@ -204,6 +205,7 @@ namespace Cydevel.Core.Features.Infrastructure
 			_applicationNetworkManager = applicationNetworkManager ??
 			                             throw new ArgumentNullException(nameof(applicationNetworkManager));
 			_tenantService = tenantService ?? throw new ArgumentNullException(nameof(tenantService));
+			_heartBeatService = heartBeatService ?? throw new ArgumentNullException(nameof(heartBeatService));
 		}
 
 		/// <summary>
@@ -239,6 +241,7 @@ namespace Cydevel.Core.Features.Infrastructure
 		private readonly IApplicationNetworkManager _applicationNetworkManager;
 		private readonly IAccountContextService<TenantContext> _tenantContext;
 		private readonly IAccountContextService<ITenantService> _tenantService;
+		private readonly IHeartBeatService _heartBeatService;
 		private IReadOnlyList<OutletPricesList> _tradePointPricesLists;
 		private bool _tradePointPriceListsVisible;
 		private int _selectedTradePointPriceList;
@@ -340,6 +343,8 @@ namespace Cydevel.Core.Features.Infrastructure
 				// Must come before the wizard request, because LoadTenant is what sets
 				// _currentAccountContext.
 				LoadTenant(accountContext);
+				// The program has opened for a signed-in account: from now on the server is told it is alive.
+				_heartBeatService.Start();
 				if (_applicationSettingsService.ApplicationSettings.IsFirstStart)
 				{
 					ShowStartupWizardRequested.OnNext(_currentAccountContext);
