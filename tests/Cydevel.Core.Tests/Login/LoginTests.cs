@@ -47,6 +47,12 @@ namespace Cydevel.Core.Tests.Login
                 Assert.Equal(new AccountId(program.Tenant, program.Email), stored.AccountId);
                 Assert.Equal(opened.Account.DeserializedToken.AccessToken, stored.DeserializedToken.AccessToken);
                 Assert.Contains(again.Resolve<ITenantService>().GetTenants(), t => t.Name == program.Tenant);
+                var restarted = again.Resolve<LoginViewModel>();
+                AccountContext reopened = null;
+                restarted.OpenAppRequested.Subscribe(a => reopened = a);
+                restarted.CreateCommand(new LoginMode.Login.Start(true));
+                await restarted.StartCommand();
+                Assert.Equal(stored.AccountId, reopened.Account.AccountId);
 
                 program.Application.Resolve<ILoginHelper>().Logout(new LoginMode.Logout.SwitchToAnotherUserIfPossible(false, opened.Account), opened);
                 for (var i = 0; i < 100 && opened.Account.IsLoggedIn(); i++)
@@ -84,6 +90,41 @@ namespace Cydevel.Core.Tests.Login
                     : fault == "empty password" ? CommonResources.common_fill_all_fields
                     : shown.FirstOrDefault(m => m.Contains("127.0.0.1:1"));
                 Assert.Equal(new[] { expected }, shown);
+            }
+        }
+
+        /// <summary>
+        /// The server no longer knows the session: the renewal is refused, the call answers 401,
+        /// and the login screen signs the account out with the server's reason.
+        /// </summary>
+        [Fact]
+        public async Task ASessionTheServerNoLongerRenewsEndsOnTheLoginScreen()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var token = program.Account.Account.DeserializedToken;
+                token.AccessToken = "forgotten";
+                token.RefreshToken = "forgotten";
+                token.ExpirationDate = DateTime.Now.AddMinutes(-1);
+
+                var reload = await program.AccountResolver.Resolve<IUserService>().LoadUser(token.UserId, false);
+
+                Assert.True(reload.Failure);
+                var screens = ((TestLoginHelper)program.Application.Resolve<ILoginHelper>()).OpenedLoginScreens;
+                for (var i = 0; i < 100 && screens.Count == 0; i++)
+                    await Task.Delay(50);
+                var force = Assert.IsType<LoginMode.Logout.Force>(screens.Single());
+                Assert.Equal(ApiResponseResources.unauthorized, force.Message);
+
+                var login = program.Application.Resolve<LoginViewModel>();
+                var shown = new List<string>();
+                login.ConfirmDialogRequested.Subscribe(a => shown.Add(a.Message));
+                login.CreateCommand(force);
+                await login.StartCommand();
+
+                Assert.Equal(new[] { ApiResponseResources.unauthorized }, shown);
+                Assert.Equal(program.Email, login.Email);
+                Assert.False(program.Application.Resolve<IAccountService>().GetAccounts().Single().IsLoggedIn());
             }
         }
     }
