@@ -56,9 +56,7 @@ namespace Cydevel.Core.Features.StartupWizard
             _applicationSettingsService.SetLeftHandModeEnabled(LeftHandedMode);
             _applicationSettingsService.SetPriceListAreaWidth(PriceListAreaWidth);
             _applicationSettingsService.SetProductsViewMode(ProductsViewMode);
-            // Thumbnail count is assigned straight onto the settings object, unlike the other
-            // values, which go through setter methods.
-            _applicationSettingsService.ApplicationSettings.ThumbnailItemsCount = SelectedThumbnailItemsCount;
+            _applicationSettingsService.SetThumbnailItemsCount(SelectedThumbnailItemsCount);
             _applicationSettingsService.SetCurrentTheme(CurrentTheme);
             // Clears the first-start flag so the wizard is not shown again once the choices are
             // saved.
