@@ -54,10 +54,11 @@ namespace Cydevel.Core.Tests.Login
                 await restarted.StartCommand();
                 Assert.Equal(stored.AccountId, reopened.Account.AccountId);
 
+                var loggedOut = new TaskCompletionSource<bool>();
+                opened.LoggedOut.Subscribe(_ => loggedOut.TrySetResult(true));
                 program.Application.Resolve<ILoginHelper>().Logout(new LoginMode.Logout.SwitchToAnotherUserIfPossible(false, opened.Account), opened);
-                for (var i = 0; i < 100 && opened.Account.IsLoggedIn(); i++)
-                    await Task.Delay(50);
-                Assert.False(opened.Account.IsLoggedIn());
+                await loggedOut.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                Assert.False(program.Application.Resolve<IAccountService>().GetAccounts().Single().IsLoggedIn());
                 Assert.IsType<LoginMode.Logout.SwitchToAnotherUserIfPossible>(((TestLoginHelper)program.Application.Resolve<ILoginHelper>()).OpenedLoginScreens.Single());
             }
         }
