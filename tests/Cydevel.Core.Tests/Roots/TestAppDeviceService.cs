@@ -9,7 +9,7 @@ namespace Cydevel.Core.Tests.Roots
 
         public DeviceSize DeviceSize => DeviceSize.BigTablet;
 
-        public bool IsSplitScreenMode => false;
+        public bool IsSplitScreenMode => true;
 
         public bool HasCamera => false;
 

@@ -14,7 +14,7 @@ namespace Cydevel.Core.Tests.Roots
     /// ports, printers, keyboard or analytics.
     /// </summary>
     public sealed class TestPlatformServices : IBeepService, IAppThemeService, IFileService, IWifiService, IPrinterService,
-        IBluetoothPortService, ISerialPortService, IKeyboardManager, IAnalyticsManager, IAppCheckUpdateService, IImageService
+        IBluetoothPortService, ISerialPortService, IKeyboardManager, IAnalyticsManager, IImageService
     {
         public List<string> OpenedFiles { get; } = new List<string>();
 
@@ -84,6 +84,5 @@ namespace Cydevel.Core.Tests.Roots
 
         public void SetAuthorizationHeader(string sessionId) => ImageAuthorizationHeader = sessionId;
 
-        public Task<CurrentVersionInfo> GetVersionInfo() => Task.FromResult(new CurrentVersionInfo { Status = CurrentVersionInfo.VersionStatus.None });
     }
 }
