@@ -28,11 +28,18 @@ namespace Cydevel.Core.Tests.StartupWizard
                 var closed = false;
                 wizard.CloseDialogRequested.Subscribe(_ => closed = true);
                 wizard.GoNextCommand();
-                Assert.Equal(CommonResources.startup_wizard_step_sale_presentation_description, wizard.StepDescriptionText);
-                ((StepSalePresentationViewModel)wizard.CurrentVm).ListSelectedCommand();
+                Assert.Equal(CommonResources.startup_wizard_step_check_placement_description, wizard.StepDescriptionText);
+                ((StepCheckPlacementViewModel)wizard.CurrentVm).LeftPlacementClicked();
+                wizard.GoNextCommand();
+                Assert.Equal(CommonResources.startup_wizard_step_store_tab_size_description, wizard.StepDescriptionText);
+                ((StepStoreTabSizeViewModel)wizard.CurrentVm).LargeSizeClicked();
                 wizard.GoNextCommand();
                 ((StepCardWithIconsViewModel)wizard.CurrentVm).WithoutIconsClicked();
                 wizard.GoNextCommand();
+                Assert.Equal(CommonResources.startup_wizard_step_sale_presentation_description, wizard.StepDescriptionText);
+                ((StepSalePresentationViewModel)wizard.CurrentVm).ListSelectedCommand();
+                wizard.GoNextCommand();
+                // List view without icons leaves out the card count step.
                 ((StepSystemColorViewModel)wizard.CurrentVm).SetModeArrayElement((int)AppThemeEnum.Blue, true);
                 wizard.GoNextCommand();
                 Assert.IsType<StepFinishViewModel>(wizard.CurrentVm);
@@ -42,7 +49,7 @@ namespace Cydevel.Core.Tests.StartupWizard
                 Assert.Equal(AppThemeEnum.Blue, program.Root.Platform.SelectedTheme.AppThemeValue);
                 var saved = new TestApplicationCompositionRoot(program.Root.Folder).CreateAndConfigureResolver()
                     .Resolve<IApplicationSettingsService>().ApplicationSettings;
-                Assert.Equal(PriceListView.List, saved.PhoneModePriceListView);
+                Assert.Equal(PriceListView.List, saved.TabletModePriceListView);
                 Assert.Equal(ProductsViewMode.WithoutImages, saved.ProductsViewMode);
                 Assert.Equal(AppThemeEnum.Blue, saved.CurrentTheme);
                 Assert.False(saved.IsFirstStart);

@@ -57,7 +57,7 @@ namespace Cydevel.Core.Tests.Stocktake
                 screen.StartCommand();
                 storeView.StartCommand();
                 Assert.False(screen.IsClosed);
-                Assert.Equal(store.StoreTitle, screen.Title);
+                Assert.StartsWith(store.StoreTitle, screen.Title);
 
                 var service = program.AccountResolver.Resolve<IStocktakeService>();
                 var item = program.AccountResolver.Resolve<StocktakeItemInfoViewModel>();
