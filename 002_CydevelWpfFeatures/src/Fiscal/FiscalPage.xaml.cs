@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.ComponentModel;
 using System.Windows.Controls;
 using Cydevel.Core.Features.Fiscal;
@@ -10,6 +10,7 @@ using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Wpf.Helpers;
 using MaterialDesignThemes.Wpf;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.Fiscal
 {
@@ -398,7 +399,7 @@ namespace Cydevel.Wpf.Features.Fiscal
             if (explanatory.HasValue)
             {
                 Explanatory.Show(explanatory.Value.Title, explanatory.Value.Description,
-                    explanatory.Value.ButtonText, explanatory.Value.ButtonAction);
+                    explanatory.Value.ButtonText, explanatory.Value.ButtonAction, explanatory.Value.Tag, explanatory.Value.MessageType);
             }
             else
             {
@@ -414,6 +415,39 @@ namespace Cydevel.Wpf.Features.Fiscal
                 _navigationWindow.ToolbarButtons.Add(_refreshButton);
             else
                 _navigationWindow.ToolbarButtons.Clear();
+        }
+
+        private void CreateBindings()
+        {
+            Bind.CreateBuilder(_viewModel, _disposable, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.CorrectionDialogRequest, ViewModelOnCorrectionDialogRequested)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), ViewModelOnInactiveChanged)
+                .ReadOnlyProperty(nameof(_viewModel.MoneyBoxSumm), ViewModelOnMoneyBoxSummChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OfdUnsentCountTitle), ViewModelOnOfdUnsentCountTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OfdTestTitle), ViewModelOnOfdTestTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CancelCheckTitle), ViewModelOnCancelCheckTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OfdUnsentCount), ViewModelOnOfdUnsentCountChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OfdFirstUnsentDateTitle), ViewModelOnOfdFirstUnsentDateTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OfdFirstUnsentDate), ViewModelOnOfdFirstUnsentDateChanged)
+                .ReadOnlyProperty(nameof(_viewModel.FnExpirationDateTitle), ViewModelOnFnExpirationDateTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.FnExpirationDate), ViewModelOnFnExpirationDateChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OfdTestButtonVisible), ViewModelOnOfdTestButtonVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OfdUnsentCountVisible), ViewModelOnOfdUnsentCountVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OfdFirstUnsentDateVisible), ViewModelOnOfdFirstUnsentDateVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.FnExpirationDateVisible), ViewModelOnFnExpirationDateVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OpenSessionButtonEnabled), ViewModelOnOpenSessionButtonEnabledChanged)
+                .ReadOnlyProperty(nameof(_viewModel.OpenSessionButtonText), ViewModelOnOpenSessionButtonTextChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CorrectionVisible), ViewModelOnCorrectionVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.MoneyBoxSummVisible), ViewModelOnMoneyBoxSummVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TrySendOfdButtonVisible), ViewModelOnTrySendOfdButtonVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), ViewModelOnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Explanatory), ViewModelOnExplanatoryChanged)
+                .ReadOnlyProperty(nameof(_viewModel.RefreshButtonVisibility), ViewModelOnRefreshButtonVisibilityChanged)
+                .Subscribe(_viewModel.CheckComProxyRunningRequested, ViewModelOnCheckComProxyRunningRequested)
+                .Subscribe(_viewModel.TrySendOfdByEoTRequested, ViewModelOnTrySendOfdByEoTRequested)
+                .Subscribe(_viewModel.CashOutcomeDialogRequested, ViewModelOnCashOutcomeDialogRequested)
+                .Subscribe(_viewModel.CashIncomeDialogRequested, ViewModelOnCashIncomeDialogRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
         }
     }
 }

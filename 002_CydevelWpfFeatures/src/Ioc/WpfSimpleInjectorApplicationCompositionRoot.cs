@@ -69,6 +69,7 @@ namespace Cydevel.Wpf.Features.Ioc
 
             container.RegisterSingleton<IKeyboardManager, WpfKeyboardManager>();
             container.RegisterSingleton<IAnalyticsManager, WpfAnalyticsManager>();
+            container.RegisterSingleton<IImageService, WpfImageService>();
             container.RegisterSingleton<IGoogleAnalyticsImplService>(() => container.GetInstance<IAnalyticsManager>());
             container.RegisterSingleton<IAnalyticsService, GoogleAnalyticsService>();
 

@@ -17,6 +17,7 @@ using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.PriceList.Controls;
 using Cydevel.Wpf.Features.Sale;
 using Cydevel.Wpf.Properties;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.PriceList
 {
@@ -83,15 +84,15 @@ namespace Cydevel.Wpf.Features.PriceList
         private void ViewModelOnClearLastPrintedSaleIdRequested()
         {
             // Guid.Empty means no sale is remembered, and Save makes the reset survive a restart.
-            Settings.Default.LastPrintedSaleId = Guid.Empty;
-            Settings.Default.Save();
+            Properties.Settings.Default.LastPrintedSaleId = Guid.Empty;
+            Properties.Settings.Default.Save();
         }
 
         private void ViewModelOnGetLastPrintedSaleIdRequested()
         {
             try
             {
-                _viewModel.LastPrintedSaleIdCommand(Settings.Default.LastPrintedSaleId);
+                _viewModel.LastPrintedSaleIdCommand(Properties.Settings.Default.LastPrintedSaleId);
             }
             catch
             {
@@ -132,12 +133,12 @@ namespace Cydevel.Wpf.Features.PriceList
         private void OnPriceListAreaWidthChanged(PropertyChangedEventArgs a)
         {
             // In left-handed mode the catalogue sits in column 0, so the left column gets the
-            // extra weight. Compact is 1:1 and wide is 2:1, or 1.8:1 on a work area 1024 wide or
+            // extra weight. Medium is 1:1 and wide is 2:1, or 1.8:1 on a work area 1024 wide or
             // less, giving the catalogue about 64% instead of 67%.
             if (_viewModel.LeftHandedMode)
             {
                 LeftColumnColumnDefinition.Width = new GridLength(
-                    _viewModel.PriceListAreaWidth == PriceListAreaWidth.Compact
+                    _viewModel.PriceListAreaWidth == Core.Features.PriceList.TabletModePriceListAreaWidth.Medium
                         ? 1.000
                         : (SystemParameters.WorkArea.Width <= 1024) ? 1.8 : 2, GridUnitType.Star);
                 RightColumnColumnDefinition.Width = new GridLength(1.000, GridUnitType.Star);
@@ -145,7 +146,7 @@ namespace Cydevel.Wpf.Features.PriceList
             else
             {
                 RightColumnColumnDefinition.Width = new GridLength(
-                    _viewModel.PriceListAreaWidth == PriceListAreaWidth.Compact
+                    _viewModel.PriceListAreaWidth == Core.Features.PriceList.TabletModePriceListAreaWidth.Medium
                         ? 1.000
                         : (SystemParameters.WorkArea.Width <= 1024) ? 1.8 : 2, GridUnitType.Star);
                 LeftColumnColumnDefinition.Width = new GridLength(1.000, GridUnitType.Star);
@@ -198,6 +199,18 @@ namespace Cydevel.Wpf.Features.PriceList
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.LeftHandedMode), OnLeftHandedModeChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CurrentSaleVisible), OnCurrentSaleVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.PriceListAreaWidth), OnPriceListAreaWidthChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SaleScreenEnabled), OnSaleScreenEnabledChanged)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.ClearLastPrintedSaleIdRequested, ViewModelOnClearLastPrintedSaleIdRequested)
+                .Subscribe(_viewModel.GetLastPrintedSaleIdRequested, ViewModelOnGetLastPrintedSaleIdRequested);
         }
     }
 }

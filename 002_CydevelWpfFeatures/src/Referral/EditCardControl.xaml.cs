@@ -190,5 +190,15 @@ namespace Cydevel.Wpf.Features.Referral
             // dialog is removed exactly once.
             MainContainerGrid.Children.Remove(dialog);
         }
+
+        private void BindViewModel()
+        {
+            Core.Helpers.Mvvm.Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.AlertDialogRequest, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.CloseRequest, ViewModelOnWindowCloseRequested)
+                .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(_viewModel.CardNumberCameraScannerRequested, ViewModelOnCardNumberCameraScannerRequested)
+                .Subscribe(_viewModel.ConfirmSessionRequest, ViewModelOnConfirmSessionRequest);
+        }
     }
 }

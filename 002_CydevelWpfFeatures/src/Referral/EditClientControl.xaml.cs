@@ -282,5 +282,15 @@ namespace Cydevel.Wpf.Features.Referral
 		{
 			global::Fiscal.Atol10.Windows.WindowsAtolConfigurator.StartKeyboard();
 		}
+
+		private void BindViewModel()
+		{
+			Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+				.Subscribe(_viewModel.AlertDialogRequest, ViewModelOnConfirmDialogRequested)
+				.Subscribe(_viewModel.CloseRequest, ViewModelOnWindowCloseRequested)
+				.Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
+				.Subscribe(_viewModel.CardNumberCameraScannerRequested, ViewModelOnCardNumberCameraScannerRequested)
+				.Subscribe(_viewModel.ConfirmSessionRequest, ViewModelOnConfirmSessionRequest);
+		}
 	}
 }

@@ -6,6 +6,7 @@ using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.Referral
 {
@@ -175,6 +176,18 @@ namespace Cydevel.Wpf.Features.Referral
         private void FillClientInfoOnClick(object sender, RoutedEventArgs e)
         {
             _viewModel.FillClientInfoCommand();
+        }
+
+        private void CreateProperyBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.FillClientInfoRequest, ViewModelOnFillClientInfoRequest)
+                .Subscribe(_viewModel.PhoneEnterDialogRequest, ViewModelOnPhoneEnterDialogRequested)
+                .Subscribe(_viewModel.CardNumberScannerRequest, ViewModelOnCardNumberScannerRequested)
+                .Subscribe(_viewModel.CardNumberEnterDialogRequest, ViewModelOnCardNumberEnterDialogRequested)
+                .Subscribe(_viewModel.ToastRequest, ViewModelOnToastRequested)
+                .Subscribe(_viewModel.IssueCardScreenRequest, ViewModelOnIssueCardScreenRequested)
+                .Subscribe(_viewModel.BonusCardInfoScreenRequested, ViewModelOnBonusCardInfoScreenRequested);
         }
     }
 }

@@ -17,6 +17,7 @@ using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Wpf.Features.Sale;
 using Cydevel.Wpf.Helpers.PreviewTextBox;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.Refund
 {
@@ -205,6 +206,17 @@ namespace Cydevel.Wpf.Features.Refund
         private void FillCashlessButtonOnClick(object sender, RoutedEventArgs e)
         {
             ViewModel.SetFullCashlessRefundCommand();
+        }
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(ViewModel, _propertyBinds, Dispatcher.RunOnUiThread)
+                .Subscribe(ViewModel.SelectAcquiringTypeRequested, ViewModelOnSelectAcquiringTypeRequested)
+                .Subscribe(ViewModel.EnterUcsTransactionNumberRequested, ViewModelOnEnterUcsTransactionNumberRequested)
+                .Subscribe(ViewModel.EnterTransactionNumberRequested, ViewModelOnEnterTransactionNumberRequested)
+                .Subscribe(ViewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(ViewModel.WindowCloseRequested, ViewModelOnWindowCloseRequested)
+                .Subscribe(ViewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
         }
     }
 }

@@ -20,6 +20,7 @@ using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Wpf.Features.Sale;
 using Cydevel.Wpf.Helpers.PreviewTextBox;
 using MaterialDesignThemes.Wpf;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.Refund
 {
@@ -314,6 +315,19 @@ namespace Cydevel.Wpf.Features.Refund
             // The full-size image opens as a separate window, not inside HostGrid.
             var dialog = new WpfItemFullsizeImageControl(ViewModel.ProductImageUrl, ViewModel.Title);
             dialog.Show();
+        }
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(ViewModel, _propertyBinds, Dispatcher.RunOnUiThread)
+                .Subscribe(ViewModel.SelectAcquiringTypeRequested, ViewModelOnSelectAcquiringTypeRequested)
+                .Subscribe(ViewModel.EnterUcsTransactionNumberRequested, ViewModelOnEnterUcsTransactionNumberRequested)
+                .Subscribe(ViewModel.EnterSberbankTransactionNumberRequested, ViewModelOnEnterTransactionNumberRequested)
+                .Subscribe(ViewModel.ScanMarkingCodeRequested, ViewModelOnScanMarkingCodeRequested)
+                .Subscribe(ViewModel.ShowComponentMarkedCodeScanningDialogRequest, ViewModelOnShowComponentMarkedCodeScanningDialogRequest)
+                .Subscribe(ViewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(ViewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(ViewModel.WindowCloseRequested, ViewModelOnWindowCloseRequested);
         }
     }
 }

@@ -423,5 +423,32 @@ namespace Cydevel.Wpf.Features.Refund
             };
             NavigationWindow.HostGrid.Children.Add(dialog);
         }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.ScanMarkingCodeRequested, ViewModelOnScanMarkingCodeRequested)
+                .Subscribe(_viewModel.CheckCameraPermissionRequested, ViewModelOnCheckPermissionRequested)
+                .ReadOnlyProperty(nameof(_viewModel.Title), ViewModelOnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Subtitle), ViewModelOnSubtitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SearchButtonVisibility), ViewModelOnSearchButtonVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.UcsReturnMoneyVisibility), ViewModelOnUcsReturnMoneyVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SelectRangeButtonVisibility), ViewModelOnSelectRangeButtonVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ExplanatoryInfo), ViewModelOnExplanatoryInfoChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBarInfo), ViewModelOnProgressBarInfoChanged)
+                .TwoWay<SearchArgs>(nameof(_viewModel.SearchQuery), ViewModelOnSearchQueryChanged, ToolbarSearchViewOnSearchCalled, SubscribeSearchCalled, UnsubscribeSearchCalled)
+                .ReadOnlyProperty(nameof(_viewModel.Refreshing), ViewModelOnRefreshingChanged)
+                .Subscribe(_viewModel.BackMoneyDialogRequested, ViewModelOnBackMoneyDialogRequested)
+                .Subscribe(_viewModel.CloseRefundDialogRequested, ViewModelOnCloseRefundDialogRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.RefundAllDialogRequested, ViewModelOnRefundAllDialogRequested)
+                .Subscribe(_viewModel.ShowCameraPermissionDialogRequested, ViewModelOnShowCameraPermissionDialogRequested)
+                .Subscribe(_viewModel.ScannerRequested, ViewModelOnScannerRequested)
+                .Subscribe(_viewModel.RefundDialogRequested, ViewModelOnRefundDialogRequested)
+                .Subscribe(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested)
+                .Subscribe(_viewModel.StartSyncRequested, ViewModelOnStartSyncRequested)
+                .Subscribe(_viewModel.DateRangeDialogRequested, ViewModelOnDateRangeDialogRequested)
+                .Subscribe(_viewModel.RangeTypeDialogRequested, ViewModelOnRangeTypeDialogRequested);
+        }
     }
 }

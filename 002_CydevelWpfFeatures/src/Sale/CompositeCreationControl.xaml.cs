@@ -155,20 +155,20 @@ namespace Cydevel.Wpf.Features.Sale
 
         private void BindViewModel()
         {
-             // The progress bar shows whenever the view model is not synchronized.
-             _propertyBinds.Add(_viewModel.Bind(m => m.IsSynchronized,
-             (a) => {
-                  ProgressBar.Visibility = _viewModel.IsSynchronized ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible;
-              }));
-
-            // Click handlers are detached from the old elements before the list is rebuilt, so
-            // discarded elements stop calling back. This runs on the calling thread, while the
-            // rebuild is dispatched to the UI thread.
-            _propertyBinds.Add(_viewModel.Bind(m => m.CompositeItems, (a) => {
-                    foreach(var item in Items2)
+            Bind.CreateBuilder(_viewModel, _propertyBinds, Dispatcher.RunOnUiThread)
+                // The progress bar shows whenever the view model is not synchronized.
+                .ReadOnlyProperty(nameof(_viewModel.IsSynchronized), a =>
+                {
+                    ProgressBar.Visibility = _viewModel.IsSynchronized ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible;
+                })
+                // Click handlers are detached from the old elements before the list is rebuilt, so
+                // discarded elements stop calling back.
+                .ReadOnlyProperty(nameof(_viewModel.CompositeItems), a =>
+                {
+                    foreach (var item in Items2)
                     {
                         var savedModel = item as SaleItemElement;
-                        if(savedModel != null)
+                        if (savedModel != null)
                         {
                             savedModel.Clicked -= SaleItemElementOnClicked;
                         }
@@ -178,70 +178,29 @@ namespace Cydevel.Wpf.Features.Sale
                     // click handlers.
                     if (_viewModel.CompositeItems != null)
                     {
-                        Application.Current.Dispatcher.RunOnUiThread(() =>
+                        Items2.Clear();
+
+                        foreach (var item in _viewModel.CompositeItems)
                         {
-                            Items2.Clear();
-
-                            foreach(var item in _viewModel.CompositeItems)
-                            {
-                                // Each element takes the PriceList current at rebuild time. A
-                                // later price list change alone does not refresh it.
-                                var model = new SaleItemElement(_viewModel.PriceList, item);
-                                model.Clicked += SaleItemElementOnClicked;
-                                Items2.Add(model);
-                            }
-                        });
+                            // Each element takes the PriceList current at rebuild time. A later
+                            // price list change alone does not refresh it.
+                            var model = new SaleItemElement(_viewModel.PriceList, item);
+                            model.Clicked += SaleItemElementOnClicked;
+                            Items2.Add(model);
+                        }
                     }
-                }
-            ));
-
-            _propertyBinds.Add(
-                _viewModel.Bind(
-                    m => m.Title,
-                    (a) =>
-                    {
-                        ToolBarTitle.Content = _viewModel.Title;
-                    }
-                ));
-
-            _propertyBinds.Add(
-                _viewModel.Bind(
-                    m => m.Subtitle,
-                    (a) =>
-                    {
-                        SubTitle.Content = _viewModel.Subtitle;
-                    }
-                ));
-
-            _propertyBinds.Add(
-                _viewModel.Bind(
-                    m => m.Inactive,
-                    (a) =>
-                    {
-                        Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed;
-                    }
-                )
-            );
-
-            _propertyBinds.Add(
-                _viewModel.Bind(
-                    m => m.SearchQuery,
-                    (a) =>
-                    {
-                        ToolbarSearchView.SetQuery(_viewModel.SearchQuery);
-                    }
-                )
-            );
-
-            // The query goes back to the view model only when the search view raises SearchCalled,
-            // not on each keystroke into the text box.
-            _propertyBinds.Add(
-                Binding.Subscribe<SearchArgs>(
+                })
+                .ReadOnlyProperty(nameof(_viewModel.Title), a => ToolBarTitle.Content = _viewModel.Title)
+                .ReadOnlyProperty(nameof(_viewModel.Subtitle), a => SubTitle.Content = _viewModel.Subtitle)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), a =>
+                    Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed)
+                // The query goes back to the view model only when the search view raises
+                // SearchCalled, not on each keystroke into the text box.
+                .TwoWay<SearchArgs>(nameof(_viewModel.SearchQuery),
+                    a => ToolbarSearchView.SetQuery(_viewModel.SearchQuery),
                     arg => _viewModel.SearchQuery = ToolbarSearchView.Query,
-                    handler => ToolbarSearchView.SearchCalled += handler ,
-                    handler => ToolbarSearchView.SearchCalled -= handler)
-            );
-
+                    handler => ToolbarSearchView.SearchCalled += handler,
+                    handler => ToolbarSearchView.SearchCalled -= handler);
         }
 
         private void SaleItemElementOnClicked(object sender, SaleItemElement saleItemElement)

@@ -100,5 +100,14 @@ namespace Cydevel.Wpf.Features.Sale
         {
             ToolBarTitle.Content = ViewModel.Title;
         }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(ViewModel, _propertyBinds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(ViewModel.IsSynchronized), OnIsSynchronizedChanged)
+                .ReadOnlyProperty(nameof(ViewModel.CompositeItems), OnCompositeItemsChanged)
+                .ReadOnlyProperty(nameof(ViewModel.Title), OnTitleChanged)
+                .Subscribe(ViewModel.CloseRequested, ViewModelOnCloseRequested);
+        }
     }
 }

@@ -66,33 +66,23 @@ namespace Cydevel.Wpf.Features.Sale
 		private void BindViewModel()
 		{
 			var vm = _viewModel;
-			vm.RefreshListRequested += ViewModelOnRefreshListRequested;
-			
-			vm.OnShowSaleRequested += ViewModelOnShowSaleRequested;
-			vm.StartSyncRequested += ViewModelOnStartSyncRequested;
-			
-			vm.Bind(() => vm.ExcelExportButtonEnabled, b => NavigationWindow.ExcelSaveButtonEnabled = b);
-			
-			
-			vm.Bind(() => vm.Inactive, a=>Inactive.Visibility = (vm.Inactive) ? Visibility.Visible : Visibility.Collapsed);
-			
-			vm.ToastRequested += e =>
-				Snackbar.MessageQueue.Enqueue(e.Message);
-			
-			vm.Bind(() => vm.ExplanatoryInfo, a => {
-				if(vm.ExplanatoryInfo != null)
-					ExplanatoryControl.Show(vm.ExplanatoryInfo.Title, vm.ExplanatoryInfo.Description, vm.ExplanatoryInfo.ButtonText, null, vm.ExplanatoryInfo.Tag, vm.ExplanatoryInfo.MessageType);
-				else
+			Core.Helpers.Mvvm.Bind.CreateBuilder(vm, _binds, Dispatcher.RunOnUiThread)
+				.Subscribe(vm.RefreshListRequested, ViewModelOnRefreshListRequested)
+				.Subscribe(vm.ShowSaleRequested, ViewModelOnShowSaleRequested)
+				.Subscribe(vm.StartSyncRequested, ViewModelOnStartSyncRequested)
+				.ReadOnlyProperty(nameof(vm.Inactive), a => Inactive.Visibility = (vm.Inactive) ? Visibility.Visible : Visibility.Collapsed)
+				.Subscribe(vm.ToastRequest, e => Snackbar.MessageQueue.Enqueue(e.Message))
+				.ReadOnlyProperty(nameof(vm.ExplanatoryInfo), a =>
 				{
-					ExplanatoryControl.Visibility = Visibility.Hidden;
-				}
-			});
-			
-			vm.Bind(() => vm.Title, 
-				a => NavigationWindow.ToolbarTitle = vm.Title);
-			
-			vm.Bind(() => vm.Subtitle, a => 
-				NavigationWindow.ToolbarSubtitle = vm.Subtitle);
+					if (vm.ExplanatoryInfo != null)
+						ExplanatoryControl.Show(vm.ExplanatoryInfo.Title, vm.ExplanatoryInfo.Description, vm.ExplanatoryInfo.ButtonText, null, vm.ExplanatoryInfo.Tag, vm.ExplanatoryInfo.MessageType);
+					else
+					{
+						ExplanatoryControl.Visibility = Visibility.Hidden;
+					}
+				})
+				.ReadOnlyProperty(nameof(vm.Title), a => NavigationWindow.ToolbarTitle = vm.Title)
+				.ReadOnlyProperty(nameof(vm.Subtitle), a => NavigationWindow.ToolbarSubtitle = vm.Subtitle);
 		}
 
 		private void RefreshItemsList()

@@ -455,7 +455,7 @@ namespace Cydevel.Wpf.Features.Sale
             => ViewModel.DiscountType = DiscountType.Absolute;
 
         private void PercentDiscountButtonOnClick(object sender, RoutedEventArgs e) 
-            => ViewModel.DiscountType = DiscountType.Percentage;
+            => ViewModel.DiscountType = DiscountType.Percent;
 
         /// <summary>
         /// Resolves the product-id factory here and passes it to the constructor; components
@@ -553,6 +553,20 @@ namespace Cydevel.Wpf.Features.Sale
         {
             var window = new WpfItemFullsizeImageControl(ViewModel.ProductPictureUrl, ViewModel.ProductTitle);
             window.Show();
+        }
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(ViewModel, _propertyBinds, Dispatcher.RunOnUiThread)
+                .Subscribe(ViewModel.OpenItemAmountOnTradePointRequested, ViewModelItemsAmountClicked)
+                .Subscribe(ViewModel.CustomPriceDialogRequested, ViewModelCustomPriceDialogRequested)
+                .Subscribe(ViewModel.WindowCloseRequested, ViewModelOnWindowCloseRequested)
+                .Subscribe(ViewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(ViewModel.CompositeItemsScreenRequest, ViewModelOnCompositeItemsScreenRequest)
+                .Subscribe(ViewModel.ConfirmDialogRequest, args => HostGrid.Children.Add(new ConfirmDialog(args, this)))
+                .Subscribe(ViewModel.AmountFocusRequested, ViewModelAmountFocusRequested)
+                .Subscribe(ViewModel.ShowMarkedCodeScanningDialogRequest, ViewModelOnShowMarkedProductDialogRequested)
+                .Subscribe(ViewModel.ShowComponentMarkedCodeScanningDialogRequest, ViewModelOnShowComponentMarkedCodeScanningDialogRequest);
         }
     }
 }

@@ -46,6 +46,30 @@ namespace Cydevel.Wpf.Features.Sale
             InitializeComponent();
         }
 
+        /// <summary>
+        /// An empty saleId opens the current sale; any other id opens that deferred sale.
+        /// </summary>
+        public SaleWindow(AccountContext accountContext, TenantContext tenantContext, Guid saleId, bool forcePhoneMode)
+        {
+            AccountContext = accountContext ?? throw new ArgumentNullException(nameof(accountContext));
+            TenantContext = tenantContext ?? throw new ArgumentNullException(nameof(tenantContext));
+            _deferredSaleId = saleId;
+
+            ViewModel = accountContext.Resolver.Resolve<SaleViewModel>();
+            if (saleId == Guid.Empty)
+                ViewModel.Init(forcePhoneMode);
+            else
+                ViewModel.Init(saleId, forcePhoneMode);
+            ViewModel.OnCreate();
+            DataContext = ViewModel;
+
+            InitializeComponent();
+
+            ListView.ItemsSource = Items3;
+            ViewModel.SaleItems.CollectionChanged += SaleItemsOnCollectionChanged;
+            SaleItemsOnCollectionChanged(ViewModel.SaleItems, null);
+        }
+
         private SaleViewModel ViewModel { get; }
 
         public event EventHandler OnClosed;
@@ -94,7 +118,7 @@ namespace Cydevel.Wpf.Features.Sale
                     // The list is rebuilt in full on the UI thread. Every element is new and gets
                     // its own Clicked handler.
                     Items3.Clear();
-                    foreach (var item in itemsToAdd.Select(t => new SaleItemElement(ViewModel.PriceList, t)))
+                    foreach (var item in itemsToAdd.Select(t => new SaleItemElement(ViewModel.PriceList, t, false)))
                     {
                         item.Clicked += SaleItemElementOnClicked;
                         Items3.Add(item);
@@ -155,14 +179,14 @@ namespace Cydevel.Wpf.Features.Sale
 
             // In text view the list is filled at once, without the debounce. These elements get no
             // Clicked handler and no bottom marker; both come only from the debounced rebuild.
-            if (ViewModel.CheckViewType == CheckViewType.Text)
+            if (ViewModel.CheckViewType == CheckViewType.WithoutImages)
             {
                 ListView.ItemsSource = Items3;
                 var items = ViewModel.SaleItems;
                 Items3.Clear();
                 foreach (var saleItem in items)
                 {
-                    Items3.Add(new SaleItemElement(ViewModel.PriceList, saleItem));
+                    Items3.Add(new SaleItemElement(ViewModel.PriceList, saleItem, false));
                 }
 
                 ItemsAddingInProcess.Visibility = Visibility.Hidden;
@@ -506,6 +530,34 @@ namespace Cydevel.Wpf.Features.Sale
         }
 
         /// <summary>
+        /// The receipt discount is typed in an overlay over the sale; its box is bound to the view
+        /// model's Discount while it is open, and closing it drops that bind.
+        /// </summary>
+        private void ViewModelOnShowDiscountDialogRequest()
+        {
+            var dialog = new CheckDiscountControl(ViewModel.SoftKeyboardOn, TenantContext.Tenant.GetCurrencySymbol());
+            dialog.CheckDiscountEditText.PreviewTextChanged += OnCheckDiscountTextChanged;
+            dialog.AbsoluteDiscountClicked += () => ViewModel.DiscountType = Core.Features.Sale.Domain.DiscountType.Absolute;
+            dialog.PercentDiscountClicked += () => ViewModel.DiscountType = Core.Features.Sale.Domain.DiscountType.Percent;
+            dialog.OnCloseRequested += () =>
+            {
+                ViewModel.DiscountLostFocusCommand();
+                _checkDiscountBinds.Dispose();
+                dialog.CheckDiscountEditText.PreviewTextChanged -= OnCheckDiscountTextChanged;
+                MainContainerGrid.Children.Remove(dialog);
+            };
+
+            Bind.CreateBuilder(ViewModel, _checkDiscountBinds, Dispatcher.RunOnUiThread)
+                .TwoWay<TextChangedEventArgs>(nameof(ViewModel.Discount),
+                    _ => dialog.CheckDiscountEditText.Text = ViewModel.Discount,
+                    _ => ViewModel.Discount = dialog.CheckDiscountEditText.Text,
+                    h => dialog.CheckDiscountEditText.TextChanged += new TextChangedEventHandler(h),
+                    h => dialog.CheckDiscountEditText.TextChanged -= new TextChangedEventHandler(h));
+
+            MainContainerGrid.Children.Add(dialog);
+        }
+
+        /// <summary>
         /// Same separator and parse rules as the payment boxes, but there is no hint to update.
         /// </summary>
         private void OnCheckDiscountTextChanged(object sender, PreviewTextChangedEventArgs e)
@@ -647,6 +699,27 @@ namespace Cydevel.Wpf.Features.Sale
         private void FillMixedCashlessButtonOnClick(object sender, RoutedEventArgs e)
         {
             ViewModel.SetFullMixedCashlessCommand();
+        }
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(ViewModel, _propertyBinds, Dispatcher.RunOnUiThread)
+                .Subscribe(ViewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(ViewModel.WindowCloseRequested, ViewModelOnWindowCloseRequested)
+                .Subscribe(ViewModel.SelectBonusCardTypeDialogRequested, ViewModelOnSelectBonusCardTypeDialogRequested)
+                .Subscribe(ViewModel.ShowBonusCardInfoRequested, ViewModelOnShowBonusCardInfoRequested)
+                .Subscribe(ViewModel.ReferralIssueCardRequest, ViewModelOnOpenIssueCardScreenRequested)
+                .Subscribe(ViewModel.SelectSaleClosingTypeDialogRequested, ViewModelOnSelectSaleClosingTypeDialogRequested)
+                .Subscribe(ViewModel.ReferralGetCardByPhoneRequest, ViewModelOnReferralGetCardByPhoneRequest)
+                .Subscribe(ViewModel.ReferralScanCardRequest, ViewModelOnReferralScanCardRequest)
+                .Subscribe(ViewModel.EditSaleItemRequested, ViewModelOnEditSaleItemRequested)
+                .Subscribe(ViewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(ViewModel.SaveLastPrintedSaleIdRequested, ViewModelOnSaveLastPrintedSaleIdRequested)
+                .Subscribe(ViewModel.ReferralCardSessionExpiredDialogRequested, ViewModelOnReferralSessionExpiredDialogRequested)
+                .Subscribe(ViewModel.AdditionalPaymentDialogRequested, ViewModelOnAdditionalPaymentDialogRequested)
+                .Subscribe(ViewModel.SelectAcuiringDialogRequested, ViewModelOnSelectAcuiringDialogRequested)
+                .Subscribe(ViewModel.ElectronicCheckDataChangedRequest, ViewModelOnElectronicCheckDataChangedRequest)
+                .Subscribe(ViewModel.ShowDiscountDialogRequest, ViewModelOnShowDiscountDialogRequest);
         }
     }
 }

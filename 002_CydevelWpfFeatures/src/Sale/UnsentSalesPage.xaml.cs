@@ -98,7 +98,7 @@ namespace Cydevel.Wpf.Features.Sale
 
                 foreach (var unsent in _viewModel.UnsentSales)
                 {
-                    var viewModel = new Core.Features.Sale.ViewModels.Item.SaleListElementViewModel(_viewModel.TimeConverter, _viewModel.PriceList, shiftActive: false, showTaxImage: false)
+                    var viewModel = new Core.Features.Sale.ViewModels.Item.SaleListElementViewModel(_viewModel.TimeConverter, _viewModel.PriceList)
                     {
                         Sale = unsent
                     };
@@ -150,7 +150,7 @@ namespace Cydevel.Wpf.Features.Sale
                 _statisticsSale = null;
             }
             
-            _statisticsSale = new CompletedSaleControl(_accountContext, Core.Features.Infrastructure.CydevelView.UnsentSaleStatistics, e, false);
+            _statisticsSale = new CompletedSaleControl(_accountContext, Core.Features.Infrastructure.CydevelView.Sale, e, false);
             _statisticsSale.OnClosed += OnStatisticsSaleClosed;
             UnsentSaleScreen.Children.Add(_statisticsSale);
             UnsentSaleScreen.Visibility = Visibility.Visible;
@@ -246,6 +246,24 @@ namespace Cydevel.Wpf.Features.Sale
         private void ViewModelOnSubtitleChanged(PropertyChangedEventArgs e)
         {
             NavigationWindow.ToolbarSubtitle = _viewModel.Subtitle;
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.UnsendedRefundsTitle), ViewModelOnUnsentRefundsTitleChanged)
+                .Subscribe(_viewModel.ToastRequest, ViewModelOnToastRequested)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), ViewModelOnInactiveChanged)
+                .ReadOnlyProperty(nameof(_viewModel.UnsentRefundsVisible), ViewModelOnUnsentRefundsVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ExplanatoryInfo), ViewModelOnExplanatoryInfoChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SendButtonTitle), ViewModelOnSendButtonTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.UnsentRefundsValue), ViewModelOnUnsentRefundsValueChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SendButtonVisible), ViewModelOnSendButtonVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), ViewModelOnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Subtitle), ViewModelOnSubtitleChanged)
+                .Subscribe(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested)
+                .Subscribe(_viewModel.ShowSaleRequested, ViewModelOnShowSaleRequested)
+                .Subscribe(_viewModel.StartSyncRequested, ViewModelOnStartSyncRequested);
         }
     }
 }

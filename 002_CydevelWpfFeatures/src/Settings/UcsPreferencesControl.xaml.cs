@@ -1,10 +1,12 @@
 using System;
-using System.Dynamic;
+using System.Reactive.Linq;
 using System.Windows;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Settings;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Resources.Strings;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using MaterialDesignThemes.Wpf;
 
@@ -49,6 +51,47 @@ namespace Cydevel.Wpf.Features.Settings
         {
             BindViewModel();
             _viewModel.StartCommand();
+        }
+
+        private void BindViewModel()
+        {
+            ToolBarTitle.Content = CommonResources.ucs_preferences_title;
+            ComPortTitle.Text = _viewModel.SelectComPortTitle;
+            PinpadCheckCountTitle.Text = _viewModel.ChecksCountTitle;
+            PrintCheckCopyTitle.Text = CommonResources.ucs_check_copy;
+            WayToCutChecksTitle.Text = _viewModel.WayToCutChecksTitle;
+
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.SelectedComPort), _ =>
+                    ComPortSubtitle.Text = _viewModel.SelectedComPort >= 0 && _viewModel.SelectedComPort < _viewModel.ComPortsDevicesNames.Length
+                        ? _viewModel.ComPortsDevicesNames[_viewModel.SelectedComPort]
+                        : string.Empty)
+                .ReadOnlyProperty(nameof(_viewModel.SelectedPinpadChecksCount), _ =>
+                {
+                    PinpadCheckCountSubtitle.Text = _viewModel.SelectedPinpadChecksCount >= 0 && _viewModel.SelectedPinpadChecksCount < _viewModel.PinpadChecksCounts.Length
+                        ? _viewModel.PinpadChecksCounts[_viewModel.SelectedPinpadChecksCount]
+                        : string.Empty;
+                    WayToCutChecksGrid.Visibility = _viewModel.SelectedPinpadChecksCount == 1 || (_viewModel.SelectedPinpadChecksCount == 0 && PrintCheckCopyToggleButton.IsChecked == true)
+                        ? Visibility.Visible
+                        : Visibility.Collapsed;
+                })
+                .ReadOnlyProperty(nameof(_viewModel.SelectedWayToCutCheckCopyIndex), _ =>
+                    WayToCutChecksSubtitle.Text = _viewModel.SelectedWayToCutCheckCopyIndex >= 0 && _viewModel.SelectedWayToCutCheckCopyIndex < _viewModel.WaysToCutCheckCopy.Length
+                        ? _viewModel.WaysToCutCheckCopy[_viewModel.SelectedWayToCutCheckCopyIndex]
+                        : string.Empty)
+                .TwoWay(nameof(_viewModel.PrintBankCheckCopy),
+                    _ => PrintCheckCopyToggleButton.IsChecked = _viewModel.PrintBankCheckCopy,
+                    (RoutedEventArgs _) => _viewModel.PrintBankCheckCopy = PrintCheckCopyToggleButton.IsChecked == true,
+                    Observable.Merge(
+                            Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(
+                                h => PrintCheckCopyToggleButton.Checked += h,
+                                h => PrintCheckCopyToggleButton.Checked -= h),
+                            Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(
+                                h => PrintCheckCopyToggleButton.Unchecked += h,
+                                h => PrintCheckCopyToggleButton.Unchecked -= h))
+                        .Select(pattern => pattern.EventArgs))
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested);
         }
 
         private void ViewModelOnCloseRequested()

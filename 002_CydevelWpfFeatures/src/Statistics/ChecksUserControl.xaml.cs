@@ -30,8 +30,8 @@ namespace Cydevel.Wpf.Features.Statistics
             Unloaded += OnUnloaded;
             _viewModel.InitCommand();
 
-            _mySalesControl = new SalesStatistics(accountContext, tenantContext, SalesType.MySales);
-            _tradePointSalesControl = new SalesStatistics(accountContext, tenantContext, SalesType.TradePointSales);
+            _mySalesControl = new SalesStatistics(accountContext, tenantContext, SalesType.SalesByMe);
+            _tradePointSalesControl = new SalesStatistics(accountContext, tenantContext, SalesType.SalesByTradePoint);
             InitializeComponent();
             _viewModel.CreateCommand(false);
         }
@@ -183,6 +183,16 @@ namespace Cydevel.Wpf.Features.Statistics
         private void ViewModelOnSubtitleChanged(PropertyChangedEventArgs args)
         {
             NavigationWindow.ToolbarSubtitle = _viewModel.Subtitle;
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Title), ViewModelOnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Subtitle), ViewModelOnSubtitleChanged)
+                .Subscribe(_viewModel.ReloadSalesRequested, ViewModelOnReloadSalesRequested)
+                .Subscribe(_viewModel.DateRangeDialogRequested, ViewModelOnDateRangeDialogRequested)
+                .Subscribe(_viewModel.RangeTypeDialogRequested, ViewModelOnRangeTypeDialogRequested);
         }
     }
 }

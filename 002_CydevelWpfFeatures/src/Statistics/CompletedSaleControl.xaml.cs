@@ -281,5 +281,38 @@ namespace Cydevel.Wpf.Features.Statistics
         {
             SaleAdditionalPaymentBox.Visibility = _viewModel.AdditionalPaymentLayoutVisibility ? Visibility.Visible : Visibility.Collapsed;
         }
+
+        private void BindViewModel()
+        {
+            Core.Helpers.Mvvm.Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.RefundTotalLabel), OnRefundTotalLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalRefund), OnTotalRefundChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashRefund), OnCashRefundChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessRefund), OnCashlessRefundChanged)
+                .ReadOnlyProperty(nameof(_viewModel.BonusPayment), OnBonusPaymentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TradePoint), OnTradePointChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashPaymentLayoutVisibility), OnCashPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessPaymentLayoutVisibility), OnCashlessPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashRefundPaymentLayoutVisibility), OnCashRefundPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessRefundPaymentLayoutVisibility), OnCashlessRefundPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.BonusPaymentLayoutVisibility), OnBonusPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TradePointLayoutVisibility), OnTradePointLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Total), OnTotalChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashPayment), OnCashPaymentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessPayment), OnCashlessPaymentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.RefundLayoutVisibility), OnRefundLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TradePointLabel), OnTradePointLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalLabel), OnTotalLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.BonusLabel), OnBonusLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), OnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.DeleteSaleButtonText), OnDeleteSaleButtonTextChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Sale), OnSaleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AdditionalPayment), OnAdditionalPaymentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AdditionalLabel), OnAdditionalLabelChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AdditionalPaymentLayoutVisibility), OnAdditionalPaymentLayoutVisibilityChanged)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested)
+                .Subscribe(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested);
+        }
     }
 }

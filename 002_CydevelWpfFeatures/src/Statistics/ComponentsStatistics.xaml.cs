@@ -74,8 +74,8 @@ namespace Cydevel.Wpf.Features.Statistics
 
         /// <summary>
         /// The change details are ignored; every change rebuilds the whole list and the title count
-        /// ("0" when empty). Items are always wrapped with ProductRatingMode.Unchanged, whatever
-        /// mode was passed to the constructor.
+        /// ("0" when empty). Each product is shown as a sale-item row, whatever mode was passed to the
+        /// constructor.
         /// </summary>
         private void ProductsOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -84,7 +84,7 @@ namespace Cydevel.Wpf.Features.Statistics
                 Items2.Clear();
                 foreach (var item in _viewModel.ProductsListData)
                 {
-                    var model = new StatisticSaleItemElement(item, ProductRatingMode.Unchanged, _tenantContext);
+                    var model = new StatisticSaleItemElement(item.ToStatisticItem(), false, _tenantContext);
                     Items2.Add(model);
                 }
 
@@ -211,6 +211,19 @@ namespace Cydevel.Wpf.Features.Statistics
         private void ViewModelOnInactiveChanged(PropertyChangedEventArgs e)
         {
             Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.LaunchSalesDetailScreen, ViewModelLaunchDetailsScreen)
+                .Subscribe(_viewModel.RefreshListRequested, ListModelOnRefreshListRequested)
+                .ReadOnlyProperty(nameof(_viewModel.Info), ViewModelOnInfoChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBarInfo), ViewModelOnProgressBarInfoChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Refreshing), ViewModelOnRefreshingChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), ViewModelOnInactiveChanged)
+                .Subscribe(_viewModel.RangeTypeDialogRequested, ViewModelOnRangeTypeDialogRequested)
+                .Subscribe(_viewModel.ConfirmRequested, ViewModelOnConfirmRequested);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.Statistics
 {
@@ -9,8 +10,8 @@ namespace Cydevel.Wpf.Features.Statistics
 		{
 			// These subscriptions go into _binds, which OnUnloaded disposes. Each Loaded adds them
 			// again.
-			_binds.Add(
-				_viewModel.OnPropertyChanged(x => x.Info, a =>
+			Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+				.ReadOnlyProperty(nameof(_viewModel.Info), a =>
 				{
 					// A null Info collapses the notice. Otherwise every shown field comes from
 					// Info.
@@ -20,8 +21,8 @@ namespace Cydevel.Wpf.Features.Statistics
 					}
 					else
 						ExplanatoryControl.Visibility = Visibility.Collapsed;
-				}),
-				_viewModel.OnPropertyChanged(x => x.ProgressBarInfo, a =>
+				})
+				.ReadOnlyProperty(nameof(_viewModel.ProgressBarInfo), a =>
 				{
 					// A null ProgressBarInfo hides the bar. Otherwise its Text becomes the
 					// description.
@@ -34,11 +35,13 @@ namespace Cydevel.Wpf.Features.Statistics
 						ProgressBarControl.Description = _viewModel.ProgressBarInfo.Text;
 						ProgressBarControl.Visibility = Visibility.Visible;
 					}
-				}),
-				_viewModel.OnPropertyChanged(x => x.Refreshing, a => ListProgressIndicator.Visibility = _viewModel.Refreshing ? Visibility.Visible : Visibility.Collapsed),
-				_viewModel.OnPropertyChanged(x => x.Refreshing, a => ListProgressIndicator.Visibility = _viewModel.Refreshing ? Visibility.Visible : Visibility.Collapsed),
-				_viewModel.OnPropertyChanged(x => x.Inactive, a => Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed)
-			);
+				})
+				.ReadOnlyProperty(nameof(_viewModel.Refreshing), a => ListProgressIndicator.Visibility = _viewModel.Refreshing ? Visibility.Visible : Visibility.Collapsed)
+				.ReadOnlyProperty(nameof(_viewModel.Inactive), a => Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed)
+				.Subscribe(_viewModel.RefreshListRequested, ListModelOnRefreshListRequested)
+				.Subscribe(_viewModel.RangeTypeDialogRequested, ViewModelOnRangeTypeDialogRequested)
+				.Subscribe(_viewModel.ConfirmRequested, ViewModelOnConfirmRequested)
+				.Subscribe(_viewModel.LaunchSalesDetailScreen, ViewModelLaunchDetailsScreen);
 		}
 	}
 }

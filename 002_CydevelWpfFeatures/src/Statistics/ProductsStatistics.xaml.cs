@@ -65,7 +65,7 @@ namespace Cydevel.Wpf.Features.Statistics
 				Items2.Clear();
 				foreach (var product in _viewModel.ProductsListData)
 				{
-					var element = new StatisticSaleItemElement(product, ProductRatingMode.SumPrice, _tenantContext);
+					var element = new StatisticSaleItemElement(product.ToStatisticItem(), false, _tenantContext);
 					Items2.Add(element);
 				}
 				NumberOfTitlesTextBlock.Text = _viewModel.ProductsListData.Count.ToString();

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Statistics;
 using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.Statistics
 {
@@ -72,14 +73,14 @@ namespace Cydevel.Wpf.Features.Statistics
         }
 
         /// <summary>
-        /// Both selectors list Money, Products, Sales in that order. Index 0 maps to Money, 1 to
-        /// Product, and anything else to Sale, including -1 when the selection is cleared.
+        /// Both selectors list Total, Refunds, Sales in that order. Index 0 maps to Total, 1 to
+        /// Refunds, and anything else to Sales, including -1 when the selection is cleared.
         /// </summary>
         private void SaleStatisticTypeForMoneySelected(object sender, SelectionChangedEventArgs e)
         {
             int selectedIndex = ((ListBox)sender).SelectedIndex;
             _viewModel.SaleStatisticTypeForMoneySelectedCommand(
-                selectedIndex == 1 ? SaleStatisticType.Product : selectedIndex == 0 ? SaleStatisticType.Money : SaleStatisticType.Sale);
+                selectedIndex == 1 ? SaleStatisticType.Refunds : selectedIndex == 0 ? SaleStatisticType.Total : SaleStatisticType.Sales);
         }
 
         private void SaleStatisticTypeComboboxOnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -87,14 +88,14 @@ namespace Cydevel.Wpf.Features.Statistics
             // Uses the same index mapping as the list box and sends the same command.
             int selectedIndex = SaleStatisticTypeCombobox.SelectedIndex;
             _viewModel.SaleStatisticTypeForMoneySelectedCommand(
-                selectedIndex == 1 ? SaleStatisticType.Product : selectedIndex == 0 ? SaleStatisticType.Money : SaleStatisticType.Sale);
+                selectedIndex == 1 ? SaleStatisticType.Refunds : selectedIndex == 0 ? SaleStatisticType.Total : SaleStatisticType.Sales);
         }
 
         private void ExplanatoryControl_OnButtonClicked(object sender, EventArgs e)
         {
             // The cast assumes the sender is an ExplanatoryControl; any other sender throws
             // InvalidCastException.
-            _viewModel.ExplanatoryButtonClickedCommand(((Helpers.Controls.ExplanatoryControl)sender).ExplanatoryTag);
+            _viewModel.ExplanatoryButtonClickedCommand(((Cydevel.Wpf.Helpers.Controls.ExplanatoryControl)sender).ExplanatoryTag);
         }
 
         #endregion
@@ -252,5 +253,33 @@ namespace Cydevel.Wpf.Features.Statistics
             AverageReceiptTotal.Text = _viewModel.AverageReceiptTotal;
         }
         #endregion
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.RangeBegin), UpdateRangeBegin)
+                .ReadOnlyProperty(nameof(_viewModel.RangeEnd), UpdateRangeEnd)
+                .ReadOnlyProperty(nameof(_viewModel.PieSlicesPlotModel), UpdatePieSlicesPlotModel)
+                .ReadOnlyProperty(nameof(_viewModel.AverageReceiptPlotModel), UpdateAverageReceiptPlotModel)
+                .ReadOnlyProperty(nameof(_viewModel.SalesPlotModel), UpdateSalesPlotModel)
+                .ReadOnlyProperty(nameof(_viewModel.RefundsPlotModel), UpdateRefundsPlotModel)
+                .ReadOnlyProperty(nameof(_viewModel.TotalPlotModel), UpdateTotalPlotModel)
+                .ReadOnlyProperty(nameof(_viewModel.LegendCashText), UpdateLegendCash)
+                .ReadOnlyProperty(nameof(_viewModel.LegendCashlessText), UpdateLegendCashless)
+                .ReadOnlyProperty(nameof(_viewModel.LegendBonusText), UpdateLegendBonus)
+                .ReadOnlyProperty(nameof(_viewModel.LegendAdditionalText), UpdateLegendAdditional)
+                .ReadOnlyProperty(nameof(_viewModel.LegendAdditionalVisible), UpdateLegendAdditionalVisible)
+                .ReadOnlyProperty(nameof(_viewModel.LegendTotalText), UpdateLegendTotal)
+                .ReadOnlyProperty(nameof(_viewModel.AverageReceiptGraphVisible), UpdateAverageReceiptGraphVisible)
+                .ReadOnlyProperty(nameof(_viewModel.AverageReceiptTotal), UpdateAverageReceiptTotalBig)
+                .ReadOnlyProperty(nameof(_viewModel.ExplanatoryInfo), UpdateExplanatoryInfo)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBarInfo), UpdateProgressBar)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBarInfo), UpdatePaymentTypesProgressBar)
+                .ReadOnlyProperty(nameof(_viewModel.SalesTotal), UpdateSalesTotal)
+                .ReadOnlyProperty(nameof(_viewModel.RefundsTotal), UpdateRefundsTotal)
+                .ReadOnlyProperty(nameof(_viewModel.TotalTotal), UpdateTotalTotal)
+                .ReadOnlyProperty(nameof(_viewModel.AverageReceiptTotal), UpdateAverageReceiptTotal)
+                .Subscribe(_viewModel.StartSyncRequest, ViewModelOnStartSyncRequested);
+        }
     }
 }

@@ -8,6 +8,7 @@ using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Statistics;
 using Cydevel.Core.Features.Tenant;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Wpf.Helpers;
 using MaterialDesignThemes.Wpf;
@@ -37,8 +38,8 @@ namespace Cydevel.Wpf.Features.Statistics
             _tenantContext = tenantContext;
             _viewModel = accountContext.Resolver.Resolve<StatisticsViewModel>();
 
-            _productsStatisticsTabControl = new ProductsStatistics(_accountContext, _tenantContext, salesType, ProductRatingMode.Products);
-            _componentsStatisticsTabControl = new ComponentsStatistics(_accountContext, _tenantContext, salesType, ProductRatingMode.Components);
+            _productsStatisticsTabControl = new ProductsStatistics(_accountContext, _tenantContext, salesType, ProductRatingMode.RegularAndComposite);
+            _componentsStatisticsTabControl = new ComponentsStatistics(_accountContext, _tenantContext, salesType, ProductRatingMode.ComponentOnly);
             _statisticsTabControl = new Statistics(_accountContext, salesType);
 
             // Only the two rating tabs can ask for the date dialog. The overall sales panel is not
@@ -229,6 +230,17 @@ namespace Cydevel.Wpf.Features.Statistics
         private void ViewModelOnSubtitleChanged(PropertyChangedEventArgs e)
         {
             NavigationWindow.ToolbarSubtitle = _viewModel.Subtitle;
+        }
+
+        private void CreatePropertyBinds()
+        {
+            Core.Helpers.Mvvm.Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Title), ViewModelOnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Subtitle), ViewModelOnSubtitleChanged)
+                .Subscribe(_viewModel.PrintItemsRequested, ViewModelOnPrintItemsRequested)
+                .Subscribe(_viewModel.RangeTypeDialogRequested, ViewModelOnRangeTypeDialogRequested)
+                .Subscribe(_viewModel.DateRangeDialogRequested, ViewModelOnDateRangeDialogRequested)
+                .Subscribe(_viewModel.ReloadSalesRequested, ViewModelOnReloadSalesRequested);
         }
     }
 }

@@ -185,5 +185,16 @@ namespace Cydevel.Wpf.Features.Stocktake
         {
             _viewModel.ConfirmButtonClickedCommand();
         }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), OnInactiveChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), OnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.IsClosed), OnIsClosedChanged)
+                .ReadOnlyProperty(nameof(_viewModel.StocktakeCategories), OnStocktakeCategoriesChanged)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+        }
     }
 }

@@ -185,5 +185,14 @@ namespace Cydevel.Wpf.Features.Stocktake
         private void RightButtonOnClick(object sender, RoutedEventArgs e)
         {
         }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), OnInactiveChanged)
+                .ReadOnlyProperty(nameof(_viewModel.StocktakeItems), OnStocktakeItemsChanged)
+                .Subscribe(_viewModel.ItemDialogRequested, ViewModelOnItemDialogRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+        }
     }
 }

@@ -164,5 +164,17 @@ namespace Cydevel.Wpf.Features.Stocktake
 
             (Parent as Grid)?.Children.Remove(this);
         }
+
+        private void SetupBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.CancelButtonText), OnCancelButtonTextChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ConfirmButtonText), OnConfirmButtonTextChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CancelButtonVisibility), OnCancelButtonVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ConfirmButtonVisibility), OnConfirmButtonVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.IsClosed), OnIsClosedChanged)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+        }
     }
 }

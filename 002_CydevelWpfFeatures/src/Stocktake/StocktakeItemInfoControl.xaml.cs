@@ -348,5 +348,29 @@ namespace Cydevel.Wpf.Features.Stocktake
 			var fullsizeImageControl = new WpfItemFullsizeImageControl(_viewModel.UrlImage, _viewModel.ItemName);
 			fullsizeImageControl.Show();
 		}
+
+		private void BindViewModel()
+		{
+			Core.Helpers.Mvvm.Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+				.ReadOnlyProperty(nameof(_viewModel.ItemName), OnProductNameChanged)
+				.Subscribe(_viewModel.AmountFocusRequested, ViewModelAmountFocusRequested)
+				.Subscribe(_viewModel.ConfirmDialogRequest, ViewModelOnConfirmDialogRequest)
+				.Subscribe(_viewModel.CompositeItemsScreenRequest, ViewModelOnCompositeItemsScreenRequest)
+				.ReadOnlyProperty(nameof(_viewModel.RightButtonBlocked), OnRightButtonBlockedChanged)
+				.ReadOnlyProperty(nameof(_viewModel.SoftKeyboardOn), OnSoftKeyboardOnChanged)
+				.ReadOnlyProperty(nameof(_viewModel.CancelButtonText), OnCancelButtonTextChanged)
+				.ReadOnlyProperty(nameof(_viewModel.ConfirmButtonText), OnConfirmButtonTextChanged)
+				.ReadOnlyProperty(nameof(_viewModel.AmountLabel), OnAmountLabelChanged)
+				.ReadOnlyProperty(nameof(_viewModel.Article), OnArticleChanged)
+				.ReadOnlyProperty(nameof(_viewModel.ScaleIconVisible), OnScaleIconVisibleChanged)
+				.ReadOnlyProperty(nameof(_viewModel.ItemName), OnItemNameChanged)
+				.ReadOnlyProperty(nameof(_viewModel.CompositeMarkerVisibility), OnCompositeMarkerVisibilityChanged)
+				.ReadOnlyProperty(nameof(_viewModel.UrlImage), OnUrlImageChanged)
+				.ReadOnlyProperty(nameof(_viewModel.BarcodeVisible), OnBarcodeVisibleChanged)
+				.ReadOnlyProperty(nameof(_viewModel.ProductBarcode), OnProductBarcodeChanged)
+				.ReadOnlyProperty(nameof(_viewModel.IsClosed), OnIsClosedChanged)
+				.ReadOnlyProperty(nameof(_viewModel.Amount), OnAmountChanged)
+				.Subscribe(_viewModel.ShowMessageRequested, ViewModelOnShowMessageRequested);
+		}
 	}
 }

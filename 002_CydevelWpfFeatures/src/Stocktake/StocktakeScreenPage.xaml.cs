@@ -5,6 +5,7 @@ using Cydevel.Core.Features.Stocktake;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.Stocktake
 {
@@ -34,7 +35,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 
             InitializeComponent();
 
-            StocktakeListScreen.Navigate(new StocktakeStorePage(accountContext));
+            StocktakeListScreen.Navigate(new StocktakeStorePage(accountContext.Resolver.Resolve<StocktakeStoreViewModel>(), accountContext));
             StocktakeItemScreen.Children.Add(new StocktakeAddedItemsTabHubControl(accountContext));
         }
 
@@ -83,10 +84,10 @@ namespace Cydevel.Wpf.Features.Stocktake
         {
             if (_viewModel.LeftHandedMode)
             {
-                // When the goods list sits on the left, its width is the left column's share: Big
+                // When the goods list sits on the left, its width is the left column's share: Medium
                 // gives 1:1, otherwise 1.8:1 on work areas up to 1024 wide and 2:1 above, against
                 // the counted items.
-                LeftColumnColumnDefinition.Width = new GridLength(_viewModel.PriceListAreaWidth == PriceListAreaWidth.Big
+                LeftColumnColumnDefinition.Width = new GridLength(_viewModel.PriceListAreaWidth == Core.Features.PriceList.TabletModePriceListAreaWidth.Medium
                     ? 1.0
                     : SystemParameters.WorkArea.Width <= 1024 ? 1.8 : 2.0, GridUnitType.Star);
                 RightColumnColumnDefinition.Width = new GridLength(1.0, GridUnitType.Star);
@@ -94,7 +95,7 @@ namespace Cydevel.Wpf.Features.Stocktake
             else
             {
                 // Mirror of the left-handed branch; the goods list is in the right column here.
-                RightColumnColumnDefinition.Width = new GridLength(_viewModel.PriceListAreaWidth == PriceListAreaWidth.Big
+                RightColumnColumnDefinition.Width = new GridLength(_viewModel.PriceListAreaWidth == Core.Features.PriceList.TabletModePriceListAreaWidth.Medium
                     ? 1.0
                     : SystemParameters.WorkArea.Width <= 1024 ? 1.8 : 2.0, GridUnitType.Star);
                 LeftColumnColumnDefinition.Width = new GridLength(1.0, GridUnitType.Star);
@@ -104,6 +105,15 @@ namespace Cydevel.Wpf.Features.Stocktake
         private void OnTitleChanged(PropertyChangedEventArgs e)
         {
             _navigationWindow.ToolbarTitle = _viewModel.Title;
+        }
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.PriceListAreaWidth), OnColumnLayoutChanged)
+                .ReadOnlyProperty(nameof(_viewModel.LeftHandedMode), OnColumnLayoutChanged)
+                .ReadOnlyProperty(nameof(_viewModel.IsClosed), OnIsClosedChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), OnTitleChanged);
         }
     }
 }

@@ -64,6 +64,8 @@ namespace Cydevel.Wpf.Features.Stocktake
 
             _accountContext = accountContext;
             _viewModel = viewModel;
+            _binds = new Disposable();
+            ItemsListCollection = new Core.Helpers.DataList.ListDataWrapper<Core.Features.PriceList.IFolderElement>();
             InitializeComponent();
         }
 
@@ -130,7 +132,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 
             // The icon shows the other layout, the one a click switches to; the PriceListViewMode
             // handler uses the same mapping.
-            _viewModeToolbarButton = new ToolbarButtonModel(110, "", _viewModel.PriceListViewMode == PriceListView.Tiles ? PackIconKind.ViewListOutline: PackIconKind.ViewModuleOutline, () =>
+            _viewModeToolbarButton = new ToolbarButtonModel(110, "", _viewModel.PriceListViewMode == PriceListView.Thumbnail ? PackIconKind.ViewListOutline: PackIconKind.ViewModuleOutline, () =>
             {
                 _viewModel.ChangeDisplayModeClickedCommand();
             });
@@ -374,25 +376,28 @@ namespace Cydevel.Wpf.Features.Stocktake
         /// </summary>
         private void CreatePropertyBinds()
         {
-            _binds.Attach(Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(ev => _viewModel.PropertyChanged += ev, ev => _viewModel.PropertyChanged -= ev)
+            // Only the visible list is scrolled. With ScrollableItemsTemplate, the first child of the
+            // list is the Border and its first child is the ScrollViewer. If the template changes,
+            // "as" yields null and the scroll is skipped.
+            _binds.Add(_viewModel.ScrollToTopRequest
+                .ObserveOn(SynchronizationContext.Current)
+                .Subscribe(_ =>
+                {
+                    foreach (var target in new ItemsControl[] {TileItemsList, ItemsList, TileItemsWithoutImageList, ItemsWithoutImageList})
+                    {
+                        if (target.Visibility == Visibility.Visible)
+                        {
+                            var scrollViewer = VisualTreeHelper.GetChild(VisualTreeHelper.GetChild(target, 0), 0) as ScrollViewer;
+                            scrollViewer?.ScrollToTop();
+                        }
+                    }
+                }));
+
+            _binds.Add(Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(ev => _viewModel.PropertyChanged += ev, ev => _viewModel.PropertyChanged -= ev)
                 .ObserveOn(SynchronizationContext.Current)
                 .Subscribe(ev =>
                 {
-                    // Only the visible list is scrolled. With ScrollableItemsTemplate, the first
-                    // child of the list is the Border and its first child is the ScrollViewer. If
-                    // the template changes, "as" yields null and the scroll is skipped.
-                    if (string.Equals(nameof(_viewModel.ItemsListScrollToTopScrollRequested), ev.EventArgs.PropertyName))
-                    {
-                        foreach (var target in new ItemsControl[] {TileItemsList, ItemsList, TileItemsWithoutImageList, ItemsWithoutImageList})
-                        {
-                            if (target.Visibility == Visibility.Visible)
-                            {
-                                var scrollViewer = VisualTreeHelper.GetChild(VisualTreeHelper.GetChild(target, 0), 0) as ScrollViewer;
-                                scrollViewer?.ScrollToTop();
-                            }
-                        }
-                    }
-                    else if (string.Equals(nameof(_viewModel.IsClosed), ev.EventArgs.PropertyName))
+                    if (string.Equals(nameof(_viewModel.IsClosed), ev.EventArgs.PropertyName))
                     {
                         // Only a change to closed navigates; a change back to open does nothing.
                         if (_viewModel.IsClosed)
@@ -478,7 +483,7 @@ namespace Cydevel.Wpf.Features.Stocktake
                     }
                     else if (string.Equals(nameof(_viewModel.PriceListViewMode), ev.EventArgs.PropertyName))
                     {
-                        _viewModeToolbarButton.Icon = _viewModel.PriceListViewMode == PriceListView.Tiles
+                        _viewModeToolbarButton.Icon = _viewModel.PriceListViewMode == PriceListView.Thumbnail
                             ? PackIconKind.ViewListOutline
                             : PackIconKind.ViewModuleOutline;
                         // Exactly one of the four lists is visible and bound at a time; the others
@@ -489,11 +494,11 @@ namespace Cydevel.Wpf.Features.Stocktake
                         // ProductsViewMode leaves the lists as they were.
                         switch (_viewModel.PriceListViewMode)
                         {
-                            case PriceListView.Tiles:
+                            case PriceListView.Thumbnail:
                             {
                                 switch (_viewModel.ProductsViewMode)
                                 {
-                                    case ProductsViewMode.Images:
+                                    case ProductsViewMode.WithImages:
                                         TileItemsWithoutImageList.ItemsSource = null;
                                         ItemsWithoutImageList.ItemsSource = null;
                                         TileItemsList.ItemsSource = null;
@@ -503,7 +508,7 @@ namespace Cydevel.Wpf.Features.Stocktake
                                         ItemsWithoutImageList.Visibility = Visibility.Collapsed;
                                         TileItemsWithoutImageList.Visibility = Visibility.Collapsed;
                                         break;
-                                    case ProductsViewMode.NoImages:
+                                    case ProductsViewMode.WithoutImages:
                                         TileItemsWithoutImageList.ItemsSource = null;
                                         ItemsList.ItemsSource = null;
                                         TileItemsList.ItemsSource = null;
@@ -520,7 +525,7 @@ namespace Cydevel.Wpf.Features.Stocktake
                             case PriceListView.List:
                                 switch (_viewModel.ProductsViewMode)
                                 {
-                                    case ProductsViewMode.Images:
+                                    case ProductsViewMode.WithImages:
                                         TileItemsWithoutImageList.ItemsSource = null;
                                         ItemsList.ItemsSource = null;
                                         ItemsWithoutImageList.ItemsSource = null;
@@ -530,7 +535,7 @@ namespace Cydevel.Wpf.Features.Stocktake
                                         ItemsWithoutImageList.Visibility = Visibility.Collapsed;
                                         TileItemsWithoutImageList.Visibility = Visibility.Collapsed;
                                         break;
-                                    case ProductsViewMode.NoImages:
+                                    case ProductsViewMode.WithoutImages:
                                         TileItemsList.ItemsSource = null;
                                         ItemsList.ItemsSource = null;
                                         ItemsWithoutImageList.ItemsSource = null;

@@ -228,5 +228,17 @@ namespace Cydevel.Wpf.Features.Stocktake
         {
             Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed;
         }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Explanatory), ViewModelOnExplanatoryChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), ViewModelOnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Stores), ViewModelOnStoresChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), ViewModelOnInactiveChanged)
+                .Subscribe(_viewModel.StartStocktakeRequested, ViewModelOnStartStocktakeRequested)
+                .Subscribe(_viewModel.ShowDialogRequested, ShowDialogRequested)
+                .Subscribe(_viewModel.StartSynchronizationRequested, ViewModelOnStartSynchronizationRequested);
+        }
     }
 }

@@ -7,6 +7,7 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
 {
@@ -109,18 +110,26 @@ namespace Cydevel.Wpf.Features.StoreDocuments
         {
             if (!_viewModel.LeftHandedMode)
             {
-                // Price-list share: ExtraSmall gives 1*, otherwise 1.8* when the work area is at
+                // Price-list share: Medium gives 1*, otherwise 1.8* when the work area is at
                 // most 1024px wide, else 2*. For example, 1.8* against 1* gives the price list
                 // about 64% of the star width.
-                RightColumnColumnDefinition.Width = new GridLength(_viewModel.PriceListAreaWidth == PriceListAreaWidth.ExtraSmall ? 1.0 : SystemParameters.WorkArea.Width <= 1024.0 ? 1.8 : 2.0, GridUnitType.Star);
+                RightColumnColumnDefinition.Width = new GridLength(_viewModel.PriceListAreaWidth == Core.Features.PriceList.TabletModePriceListAreaWidth.Medium ? 1.0 : SystemParameters.WorkArea.Width <= 1024.0 ? 1.8 : 2.0, GridUnitType.Star);
                 LeftColumnColumnDefinition.Width = new GridLength(1, GridUnitType.Star);
             }
             else
             {
                 // Mirror of the branch above, with the price list in the left column.
-                LeftColumnColumnDefinition.Width = new GridLength(_viewModel.PriceListAreaWidth == PriceListAreaWidth.ExtraSmall? 1.0 : SystemParameters.WorkArea.Width <= 1024.0 ? 1.8 : 2.0, GridUnitType.Star);
+                LeftColumnColumnDefinition.Width = new GridLength(_viewModel.PriceListAreaWidth == Core.Features.PriceList.TabletModePriceListAreaWidth.Medium? 1.0 : SystemParameters.WorkArea.Width <= 1024.0 ? 1.8 : 2.0, GridUnitType.Star);
                 RightColumnColumnDefinition.Width = new GridLength(1, GridUnitType.Star);
             }
+        }
+
+        private void SetupViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.IsClosed), IsClosedChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), TitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.LeftHandedMode), LeftHandedModeChanged);
         }
     }
 }

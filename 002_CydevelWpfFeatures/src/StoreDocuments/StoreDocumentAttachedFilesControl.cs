@@ -7,6 +7,7 @@ using Cydevel.Core.Features.StoreDocuments.Models.Attachments;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
 using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Helpers.Mvvm;
+using Cydevel.Wpf.Features.Helpers;
 using Microsoft.Win32;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
@@ -34,6 +35,27 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 		private readonly Disposable _binds;
 		private readonly AccountContext _accountContext;
 		private StoreDocumentAttachedFilesViewModel _viewModel;
+
+		/// <summary>
+		/// Editing lets files be added; the info variant only shows the attached ones.
+		/// </summary>
+		private StoreDocumentAttachedFilesControl(AccountContext accountContext, Guid storeDocumentId, bool editing)
+		{
+			_accountContext = accountContext ?? throw new ArgumentNullException(nameof(accountContext));
+			_binds = new Disposable();
+			_viewModel = editing
+				? (StoreDocumentAttachedFilesViewModel)accountContext.Resolver.Resolve<StoreDocumentEditAttachedFilesViewModel>()
+				: accountContext.Resolver.Resolve<StoreDocumentShowAttachedFilesViewModel>();
+			_viewModel.Init(storeDocumentId);
+			Items2 = new ListDataWrapper<StoreDocumentAttachmentItemViewModel>();
+			DataContext = this;
+
+			InitializeComponent();
+
+			ItemsList.ItemsSource = Items2;
+			Loaded += OnLoaded;
+			Unloaded += OnUnloaded;
+		}
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
@@ -162,6 +184,21 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 			// The control's tag is sent back so the view model can tell which hint's button was
 			// pressed.
 			this._viewModel.ExplanatoryButtonClickedCommand(this.ExplanatoryControl.ExplanatoryTag);
+		}
+
+		private void SetupBinds()
+		{
+			Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+				.ReadOnlyProperty(nameof(_viewModel.SelectFilesBlockVisible), OnSelectFilesBlockVisibleChanged)
+				.ReadOnlyProperty(nameof(_viewModel.Title), OnTitleChanged)
+				.ReadOnlyProperty(nameof(_viewModel.Description), OnDescriptionChanged)
+				.ReadOnlyProperty(nameof(_viewModel.AddFilesButtonTitle), OnAddFilesButtonTitleChanged)
+				.ReadOnlyProperty(nameof(_viewModel.Explanatory), OnExplanatoryChanged)
+				.ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+				.Subscribe(_viewModel.CloseRequest, ViewModelOnCloseRequest)
+				.Subscribe(_viewModel.OpenFileSelectionRequest, ViewModelOnOpenFileSelectionRequest)
+				.Subscribe(_viewModel.OpenFileRequest, ViewModelOnOpenFileRequest)
+				.Subscribe(_viewModel.ToastRequest, e => Snackbar.MessageQueue.Enqueue(e.Message));
 		}
 	}
 }

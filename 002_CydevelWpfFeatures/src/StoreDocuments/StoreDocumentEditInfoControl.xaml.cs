@@ -13,6 +13,7 @@ using Cydevel.Wpf.Features.Statistics;
 using Cydevel.Wpf.Properties;
 using MaterialDesignThemes.Wpf;
 using Cydevel.Wpf.Helpers.Controls;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
 {
@@ -165,6 +166,13 @@ namespace Cydevel.Wpf.Features.StoreDocuments
         private void AttachFilesOnClicked(object sender, RoutedEventArgs e)
         {
             _viewModel.AttachedFilesClickedCommand();
+        }
+
+        private void SetupBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(_viewModel.AttachedFilesDialogRequested, ViewModelOnTAttachedFilesDialogRequested);
         }
     }
 }

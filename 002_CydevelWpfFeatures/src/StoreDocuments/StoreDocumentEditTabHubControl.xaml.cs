@@ -8,6 +8,7 @@ using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
 {
@@ -137,6 +138,13 @@ namespace Cydevel.Wpf.Features.StoreDocuments
                         : ConfirmDialogButton.Cancel);
             
             _navigationWindow.HostGrid.Children.Remove(dialog);
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
         }
     }
 }

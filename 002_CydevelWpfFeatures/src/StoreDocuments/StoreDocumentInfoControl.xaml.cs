@@ -274,5 +274,28 @@ namespace Cydevel.Wpf.Features.StoreDocuments
         {
             CardTypesCombobox.SelectionChanged -= handler;
         }
+
+        private void SetupBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.VersionTitle), OnVersionTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), OnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.AttachedFilesTitle), OnAttachedFilesTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Status), OnStatusChanged)
+                .ReadOnlyProperty(nameof(_viewModel.DateTitle), OnDateTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Date), OnDateChanged)
+                .ReadOnlyProperty(nameof(_viewModel.FromStoreVisible), OnFromStoreVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ToStoreVisible), OnToStoreVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.FromStoreTitle), OnFromStoreTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.FromStore), OnFromStoreChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ToStoreTitle), OnToStoreTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ToStore), OnToStoreChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CommentTitle), OnCommentTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Comment), OnCommentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Explanatory), OnExplanatoryChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.DocumentVersions), OnDocumentVersionsChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SelectedDocumentVersion), OnSelectedDocumentVersionChanged);
+        }
     }
 }

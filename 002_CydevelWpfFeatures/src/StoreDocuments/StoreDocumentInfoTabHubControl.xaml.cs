@@ -8,6 +8,7 @@ using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Wpf.Features.StoreDocuments;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
 {
@@ -198,6 +199,22 @@ namespace Cydevel.Wpf.Features.StoreDocuments
         private void OnEditDocumentButtonVisibleChanged(PropertyChangedEventArgs args)
         {
             EditGrid.Visibility = _viewModel.EditDocumentButtonVisible ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.EditButtonTitle), OnEditButtonContentChanged)
+                .ReadOnlyProperty(nameof(_viewModel.EditButtonTitle), OnEditButtonTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Explanatory), OnExplanatoryChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalTitle), OnTotalTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalAmount), OnTotalAmountChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalMoney), OnTotalMoneyChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), OnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.EditDocumentButtonVisible), OnEditDocumentButtonVisibleChanged)
+                .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested);
         }
     }
 }

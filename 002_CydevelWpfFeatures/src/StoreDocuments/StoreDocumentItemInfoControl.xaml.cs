@@ -17,6 +17,7 @@ using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Wpf.Helpers.PreviewTextBox;
 
 using MaterialDesignThemes.Wpf;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
 {
@@ -62,7 +63,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             DataContext = _viewModel;
 
             _viewModel.Init(
-                StoreDocumentItemViewModel.Mode.EditDocumentItem,
+                StoreDocumentItemViewModel.Mode.Editing,
                 storeDocumentId,
                 productServerId,
                 amount,
@@ -90,10 +91,11 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             DataContext = _viewModel;
 
             _viewModel.Init(
-                StoreDocumentItemViewModel.Mode.AddDocumentItem,
+                StoreDocumentItemViewModel.Mode.Adding,
                 storeDocumentId,
                 productServerId,
-                amount);
+                amount,
+                null);
 
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
@@ -265,6 +267,12 @@ namespace Cydevel.Wpf.Features.StoreDocuments
         private void RightButtonOnClick(object sender, RoutedEventArgs e)
         {
             _viewModel.ConfirmButtonClickedCommand();
-        }        
+        }
+
+        private void SetupBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.ShowMessageRequested, ViewModelOnShowMessageRequested);
+        }
     }
 }

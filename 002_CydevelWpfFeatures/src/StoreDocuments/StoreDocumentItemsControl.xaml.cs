@@ -142,5 +142,12 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // Every result, whatever the button or tag, just removes the dialog from the grid.
             _navigationWindow.HostGrid.Children.Remove(dialog);
         }
+
+        private void SetupBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.ItemDialogRequested, ViewModelOnItemDialogRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+        }
     }
 }

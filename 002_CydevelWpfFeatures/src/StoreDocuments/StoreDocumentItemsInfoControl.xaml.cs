@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Controls;
+using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.StoreDocuments.Models.Get;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
 using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Wpf.Properties;
 using System.Windows;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
 {
@@ -17,6 +19,24 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         public IListData<StoreDocumentItemFullGet> Items2 { get; }
         private readonly Disposable _binds;
+
+        /// <summary>
+        /// Shows the items of one store document; the list is the view model's own.
+        /// </summary>
+        public StoreDocumentItemsInfoControl(AccountContext accountContext, Guid storeDocumentId)
+        {
+            if (accountContext == null) throw new ArgumentNullException(nameof(accountContext));
+            _viewModel = accountContext.Resolver.Resolve<StoreDocumentItemInfoListViewModel>();
+            _viewModel.Init(storeDocumentId);
+            _binds = new Disposable();
+            Items2 = _viewModel.StoreDocumentItems;
+            DataContext = this;
+
+            InitializeComponent();
+
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
@@ -77,6 +97,13 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // description.
             ProgressBarControl.Description = _viewModel.ProgressBar.Value.Text;
             ProgressBarControl.Visibility = Visibility.Visible;
+        }
+
+        private void SetupBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Explanatory), OnExplanatoryChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged);
         }
     }
 }

@@ -18,6 +18,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Cydevel.Core.Helpers.DataList;
+using Cydevel.Wpf.Features.Helpers;
 
 namespace Cydevel.Wpf.Features.StoreDocuments
 {
@@ -48,23 +49,25 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             _accountContext = accountContext;
             _searcherProvider = searcherProvider;
 
-            // ConvertTo reads _viewModel, which is only assigned on the next line, so this list
-            // must not convert anything before the constructor finishes.
-            Items2 = searcherProvider.DefaultControllableList.Replace(ConvertTo);
-            _viewModel = new StoreDocumentListViewModel(searcherProvider, _accountContext.StoreDocumentTypes);
+            _viewModel = accountContext.Resolver.Resolve<StoreDocumentListViewModel>();
+            // Every change of the view model's documents is read again through ConvertTo.
+            Items2 = new ListDataProxy<StoreDocumentGet>(
+                () => ConvertTo(_viewModel.StoreDocuments.GetList()),
+                h => _viewModel.StoreDocuments.CollectionChanged += h,
+                h => _viewModel.StoreDocuments.CollectionChanged -= h);
 
             _refreshButtonModel = new ToolbarButtonModel(
-                order: 100,
-                title: CommonResources.common_bottom_bar_update,
-                icon: MaterialDesignThemes.Wpf.PackIconKind.Refresh,
-                clicked: OnRefreshButtonClicked
+                id: 100,
+                text: CommonResources.common_update,
+                imageName: MaterialDesignThemes.Wpf.PackIconKind.Refresh,
+                action: OnRefreshButtonClicked
                 );
 
             _dateRangeButtonModel = new ToolbarButtonModel(
-               order: 200,
-               title: CommonResources.common_view_date_range,
-               icon: MaterialDesignThemes.Wpf.PackIconKind.CalendarMonth,
-               clicked: OnDateRangeButtonClicked
+               id: 200,
+               text: CommonResources.change_period,
+               imageName: MaterialDesignThemes.Wpf.PackIconKind.CalendarMonth,
+               action: OnDateRangeButtonClicked
                );
         }
 
@@ -124,10 +127,10 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // A new filter button is created on every load because SetupNavigationView clears all
             // toolbar buttons. It shares order 200 with the date range button.
             _filterButtonModel = new ToolbarButtonModel(
-                order: 200,
-                title: CommonResources.common_filtering,
-                icon: MaterialDesignThemes.Wpf.PackIconKind.Filter,
-                clicked: () =>
+                id: 200,
+                text: CommonResources.common_filtering,
+                imageName: MaterialDesignThemes.Wpf.PackIconKind.Filter,
+                action: () =>
                 {
                     _viewModel.OnFilterClicked();
                 }
@@ -234,10 +237,10 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // on a choice and on cancel.
             rangeDatePickerDialog.ChangeDateHandler += (dialog, dateTimeBegin, dateTimeEnd, isRange) =>
             {
-                // isRange gives CustomWithRange; otherwise CustomWithoutRange is used with the
+                // isRange gives ByDateRange; otherwise ByDate is used with the
                 // same two dates.
                 _viewModel.DateRangeSelectedCommand(
-                    isRange ? SalesRangeType.CustomWithRange : SalesRangeType.CustomWithoutRange,
+                    isRange ? SalesRangeType.ByDateRange : SalesRangeType.ByDate,
                     dateTimeBegin,
                     dateTimeEnd);
 
@@ -420,6 +423,30 @@ namespace Cydevel.Wpf.Features.StoreDocuments
                 button == DialogButton.Neutral);
 
             MainContainerGrid.Children.Remove(dialog);
+        }
+
+        private void BindViewModel()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.AddDocumentButtonVisible), ViewModelOnAddDocumentButtonVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Explanatory), ViewModelOnExplanatoryChanged)
+                .ReadOnlyProperty(nameof(_viewModel.IsFilterActive), ViewModelOnIsFilterActiveChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), ViewModelOnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Subtitle), ViewModelOnSubtitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Title), ViewModelOnTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalAmount), ViewModelOnTotalAmountChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalMoney), ViewModelOnTotalMoneyChanged)
+                .ReadOnlyProperty(nameof(_viewModel.TotalTitle), ViewModelOnTotalTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.UnfinishedDocumentButtonVisible), ViewModelOnUnfinishedDocumentButtonVisibleChanged)
+                .Subscribe(_viewModel.MultipleSelectRequested, ViewModelOnMultipleSelectRequested)
+                .Subscribe(_viewModel.ShowDateRangeDialogRequested, ViewModelOnShowDateRangeDialogRequested)
+                .Subscribe(_viewModel.ShowDateRangeTypeDialogRequested, ViewModelOnShowDateRangeTypeDialogRequested)
+                .Subscribe(_viewModel.ShowDialogRequested, ViewModelOnShowDialogRequested)
+                .Subscribe(_viewModel.StartSynchronizationRequested, ViewModelOnStartSynchronizationRequested)
+                .Subscribe(_viewModel.DocumentCreatingTypeDialogRequested, ViewModelOnDocumentCreatingTypeDialogRequested)
+                .Subscribe(_viewModel.StartCreateDocumentWithTypeRequested, ViewModelOnStartCreateDocumentWithTypeRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.OpenUnfinishedDocumentRequested, ViewModelOnOpenUnfinishedDocumentRequested);
         }
     }
 }

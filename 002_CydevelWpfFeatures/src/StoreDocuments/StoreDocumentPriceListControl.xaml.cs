@@ -58,6 +58,27 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
 
         private readonly Disposable _binds = new Disposable();
 
+        /// <summary>
+        /// The view model searches through the shared provider, which is given the toolbar's
+        /// search view once the control is in a window.
+        /// </summary>
+        public StoreDocumentPriceListControl(AccountContext accountContext, Guid storeDocumentId) {
+            this._accountContext = accountContext ?? throw new ArgumentNullException(nameof(accountContext));
+            this._storeDocumentId = storeDocumentId;
+            SearcherProvider.SetStubSearcher();
+            this._searcherProvider = SearcherProvider.Default;
+
+            this._viewModel = accountContext.Resolver.Resolve<StoreDocumentPriceListViewModel>();
+            this._viewModel.Init(this._searcherProvider, storeDocumentId);
+            this.ItemsListCollection = new ListDataWrapper<IFolderElement>();
+            this.DataContext = this;
+
+            this.InitializeComponent();
+
+            this.Loaded += this.OnLoaded;
+            this.Unloaded += this.OnUnloaded;
+        }
+
 
         /// <summary>
         /// Undoes what SetupNavigationView set on the shared window. The Click handler is removed
@@ -105,7 +126,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
             // The initial icon follows the same mapping as the view-mode handler: non-Tiles shows
             // ViewList, Tiles shows ViewModule.
             this._viewModeToolbarButton = new ToolbarButtonModel(110, ""
-                , this._viewModel.PriceListViewMode != PriceListView.Tiles ? PackIconKind.ViewList : PackIconKind.ViewModule
+                , this._viewModel.PriceListViewMode != PriceListView.Thumbnail ? PackIconKind.ViewList : PackIconKind.ViewModule
                 , () => { this._viewModel.ChangeDisplayModeClickedCommand(); });
 
             // Clears toolbar buttons left by the previous page before adding this page's two
@@ -184,7 +205,9 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                         explanatoryMaybe.Value.Title,
                         explanatoryMaybe.Value.Description,
                         explanatoryMaybe.Value.ButtonText,
-                        explanatoryMaybe.Value.ButtonAction);
+                        explanatoryMaybe.Value.ButtonAction,
+                        explanatoryMaybe.Value.Tag,
+                        explanatoryMaybe.Value.MessageType);
                 }
             };
 
@@ -222,9 +245,9 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                 // Exactly one of the four lists gets ItemsListCollection and is made visible. The
                 // other three get a null source and are collapsed, so the collection is never
                 // bound to two controls. The guarded cases must stay above the unguarded ones, or
-                // ProductsViewMode.All would never be matched.
+                // ProductsViewMode.WithImages would never be matched.
                 switch (this._viewModel.PriceListViewMode) {
-                    case PriceListView.List when this._viewModel.ProductsViewMode == ProductsViewMode.All:
+                    case PriceListView.List when this._viewModel.ProductsViewMode == ProductsViewMode.WithImages:
                         this.TileItemsWithoutImageList.ItemsSource = null;
                         this.ItemsWithoutImageList.ItemsSource = null;
                         this.TileItemsList.ItemsSource = null;
@@ -244,7 +267,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                         this.ItemsList.Visibility = Visibility.Collapsed;
                         this.TileItemsList.Visibility = Visibility.Collapsed;
                         break;
-                    case PriceListView.Tiles when this._viewModel.ProductsViewMode == ProductsViewMode.All:
+                    case PriceListView.Thumbnail when this._viewModel.ProductsViewMode == ProductsViewMode.WithImages:
                         this.TileItemsWithoutImageList.ItemsSource = null;
                         this.ItemsList.ItemsSource = null;
                         this.ItemsWithoutImageList.ItemsSource = null;
@@ -254,7 +277,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                         this.ItemsWithoutImageList.Visibility = Visibility.Collapsed;
                         this.TileItemsWithoutImageList.Visibility = Visibility.Collapsed;
                         break;
-                    case PriceListView.Tiles:
+                    case PriceListView.Thumbnail:
                         this.TileItemsList.ItemsSource = null;
                         this.ItemsList.ItemsSource = null;
                         this.ItemsWithoutImageList.ItemsSource = null;

@@ -166,6 +166,7 @@ namespace Cydevel.Core.Features.Ioc
 	                container.Register<SettingsViewModel>();
 	                container.Register<ShtrihSettingsViewModel>();
 	                container.Register<SberbankSettingsViewModel>();
+	                container.Register<UcsSettingsViewModel>();
 	                container.Register<Atol10SettingsViewModel>();
 	                container.Register<VikiPrintSettingsViewModel>();
 

@@ -55,6 +55,7 @@ namespace Cydevel.Core.Features.Ioc
             container.RegisterSingleton<ITenantService, TenantService>();
 
             container.Register<LoginViewModel>();
+            container.Register<ForgotPasswordViewModel>();
             container.Register<DrawerViewModel>();
 	        container.Register<FeedbackViewModel>();
 	        container.RegisterSingleton<IFeedbackService, FeedbackService>();

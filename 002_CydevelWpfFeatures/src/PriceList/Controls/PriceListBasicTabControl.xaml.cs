@@ -181,6 +181,42 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         }
 
         private readonly Disposable _binds;
+
+        /// <summary>
+        /// Each tab hands in its own view model; the page binds to itself and shows the view
+        /// model's elements through ItemsListCollection.
+        /// </summary>
+        protected PriceListBasicTabControl(AccountContext accountContext, TenantContext tenantContext, IPriceListTabViewModel viewModel)
+        {
+            _accountContext = accountContext ?? throw new ArgumentNullException(nameof(accountContext));
+            _tenantContext = tenantContext ?? throw new ArgumentNullException(nameof(tenantContext));
+            ViewModel = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
+            _binds = new Disposable();
+
+            ViewModel.CreateCommand();
+            ItemsListCollection = new ListDataWrapper<IFolderElement>(ViewModel.PriceListElements);
+            DataContext = this;
+
+            InitializeComponent();
+
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
+
+        /// <summary>
+        /// The hosting window is known only once the page is shown; the binds and the size handler
+        /// made here are undone in OnUnloaded.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            _navigationWindow = (NavigationWindow)Window.GetWindow(this);
+            SetupSnackBar();
+            _navigationWindow.SizeChanged += WindowOnSizeChanged;
+
+            CreatePropertyBinds(Bind.CreateBuilder(ViewModel, _binds, Dispatcher.RunOnUiThread));
+            ViewModel.StartCommand();
+        }
+
         private void WindowOnSizeChanged(object sender, EventArgs e)
         {
             CountTileItemsZoom(ViewModel.ThumbnailItemsCount);
@@ -223,8 +259,8 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             // Tile sizing applies only to the tile view with images, the only list whose
             // LayoutTransform binds to TileItemsZoom. A zero or NaN width means the grid has not
             // been measured yet, so the last zoom is kept.
-            if (double.IsNaN(MainGrid.ActualWidth) || MainGrid.ActualWidth == 0 || (Core.Database.ApplicationDatabase.Entities.PriceListView)ViewModel.PriceListView != PriceListView.TileView
-                || (ProductsViewMode)ViewModel.ProductsViewMode != Core.Database.ApplicationDatabase.Entities.ProductsViewMode.Images)
+            if (double.IsNaN(MainGrid.ActualWidth) || MainGrid.ActualWidth == 0 || (Core.Database.ApplicationDatabase.Entities.PriceListView)ViewModel.PriceListView != PriceListView.Thumbnail
+                || (ProductsViewMode)ViewModel.ProductsViewMode != Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                 return;
 
             // Starting from 1 keeps a NaN or zero zoom from ever reaching the ScaleTransform.
@@ -356,7 +392,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             // From the view model, the query is pushed into the toolbar search view and this page.
             // A search from the toolbar copies the toolbar query into the view model, and this
             // page then mirrors it.
-            binder.TwoWay(nameof(IPriceListTabViewModel.SearchQuery),
+            binder.TwoWay<SearchArgs>(nameof(IPriceListTabViewModel.SearchQuery),
                 _ => { _navigationWindow.ToolbarSearchView.SetQuery(ViewModel.SearchQuery);
                     this.SearchQuery = ViewModel.SearchQuery; },
                 arg =>
@@ -399,8 +435,8 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                 // a list without pictures. An unknown view throws.
                 switch ((Core.Database.ApplicationDatabase.Entities.PriceListView)ViewModel.PriceListView)
                 {
-                    case PriceListView.StringView:
-                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.Images)
+                    case PriceListView.List:
+                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                         {
                             TileItemsList.ItemsSource = null;
                             ItemsWithoutImagesList.ItemsSource = null;
@@ -424,8 +460,8 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                             TileItemsList.Visibility = Visibility.Collapsed;
                         }
                         break;
-                    case PriceListView.TileView:
-                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.Images)
+                    case PriceListView.Thumbnail:
+                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                         {
                             ItemsWithoutImagesList.ItemsSource = null;
                             ItemsList.ItemsSource = null;
@@ -460,8 +496,8 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             {
                 switch ((Core.Database.ApplicationDatabase.Entities.PriceListView)ViewModel.PriceListView)
                 {
-                    case PriceListView.StringView:
-                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.Images)
+                    case PriceListView.List:
+                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                         {
                             TileItemsList.ItemsSource = null;
                             ItemsWithoutImagesList.ItemsSource = null;
@@ -485,8 +521,8 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                             TileItemsList.Visibility = Visibility.Collapsed;
                         }
                         break;
-                    case PriceListView.TileView:
-                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.Images)
+                    case PriceListView.Thumbnail:
+                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                         {
                             ItemsWithoutImagesList.ItemsSource = null;
                             ItemsList.ItemsSource = null;

@@ -119,7 +119,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         {
             // The result is null when the control is not in a window. In that case the toolbar is
             // left untouched.
-            NavigationWindow = (NavigationWindow) Window.GetWindow(this);
+            NavigationWindow = (Infrastructure.NavigationWindow) Window.GetWindow(this);
 
             if (NavigationWindow == null)
                 return;
@@ -409,7 +409,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             }
             // The box is cleared and focus leaves it, then the empty query is applied to the tab
             // directly.
-            searchView.SetQuerySilent(string.Empty);
+            searchView.SetQuery(string.Empty);
             searchView.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down));
             ProcessSearch(string.Empty);
         }
@@ -492,5 +492,22 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         }
 
         #endregion
+
+        private void CreatePropertyBinds()
+        {
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.SyncProgress), OnSyncProgressChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
+                .ReadOnlyProperty(nameof(_viewModel.Explanatory), OnExplanatoryChanged)
+                .ReadOnlyProperty(nameof(_viewModel.WindowTitle), OnWindowTitleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.WindowSubTitle), OnWindowSubTitleChanged)
+                .Subscribe(_viewModel.ShowCompositeCreationRequested, ViewModelOnShowCompositeCreationRequested)
+                .Subscribe(_viewModel.ShowItemRequested, ViewModelOnShowItemRequested)
+                .Subscribe(_viewModel.SingleChoiseRequested, ViewModelOnSingleChoiseRequested)
+                .Subscribe(_viewModel.RepeatActionDialogRequested, ViewModelOnRepeatActionDialogRequested)
+                .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(_viewModel.ScannerRequested, ViewModelOnScannerRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+        }
     }
 }

@@ -6,6 +6,8 @@ using System.Windows.Controls.Primitives;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Statistics;
+using Cydevel.Core.Features.Tenant;
+using Cydevel.Core.Helpers;
 using Cydevel.Core.Resources.Strings;
 using Cydevel.Wpf.Features.Fiscal;
 using Cydevel.Wpf.Features.PriceList;

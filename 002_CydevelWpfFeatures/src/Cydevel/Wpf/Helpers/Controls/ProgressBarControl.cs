@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -5,10 +6,13 @@ namespace Cydevel.Wpf.Helpers.Controls
 {
     /// <summary>
     /// A spinning progress bar with a line of text under it, laid over the content it covers.
+    /// A label and an action button can show under the text; the button raises
+    /// <see cref="ActionButtonOnClick"/>.
     /// </summary>
     public class ProgressBarControl : UserControl
     {
         private readonly TextBlock _description;
+        private readonly Button _actionButton;
 
         public ProgressBarControl()
         {
@@ -34,6 +38,18 @@ namespace Cydevel.Wpf.Helpers.Controls
             });
             panel.Children.Add(_description);
 
+            Label = new Label { HorizontalAlignment = HorizontalAlignment.Center };
+            panel.Children.Add(Label);
+
+            _actionButton = new Button
+            {
+                HorizontalAlignment = HorizontalAlignment.Center,
+                Margin = new Thickness(0, 16, 0, 0),
+                Visibility = Visibility.Collapsed
+            };
+            _actionButton.Click += (sender, args) => ActionButtonOnClick?.Invoke(this, EventArgs.Empty);
+            panel.Children.Add(_actionButton);
+
             Content = new Grid
             {
                 Background = (System.Windows.Media.Brush)TryFindResource("MaterialDesignPaper"),
@@ -52,6 +68,25 @@ namespace Cydevel.Wpf.Helpers.Controls
                 _description.Text = value;
                 _description.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
             }
+        }
+
+        public event EventHandler ActionButtonOnClick;
+
+        /// <summary>
+        /// A second line under the description, set through its Content.
+        /// </summary>
+        public Label Label { get; }
+
+        public bool ActionButtonVisible
+        {
+            get => _actionButton.Visibility == Visibility.Visible;
+            set => _actionButton.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        public string ActionButtonText
+        {
+            get => _actionButton.Content as string;
+            set => _actionButton.Content = value;
         }
     }
 }
