@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.PriceList;
 using Xunit;
 
@@ -7,20 +9,61 @@ namespace Cydevel.Core.Tests.PriceList
 {
     public class CatalogueSynchronizationTests
     {
+        private static readonly Guid Bananas = new Guid("2a71793c-9c31-533e-a209-e6b105fadf71");
+        private static readonly Guid Milk = new Guid("751b5f59-b019-5d7e-b2c4-cb73d88294c1");
+        private static readonly Guid MainStreetSupplier = new Guid("bfa214ba-da38-5d7a-ba30-252bd22c1704");
+
         [Fact]
-        public async Task FullSynchronizationFillsTheTenantDatabase()
+        public async Task FullSynchronizationFillsTheTenantDatabaseAndTheNextTakesOnlyChanges()
         {
             using (var program = await SignedInProgram.SignIn())
             {
                 var sync = program.TenantResolver.Resolve<IFullSynchronizationService>();
                 var priceList = program.TenantResolver.Resolve<IPriceList>();
+                var times = program.TenantResolver.Resolve<ISynchronizationTimeRepository>();
 
                 var result = await sync.FullSynchronization();
 
                 Assert.True(result.Success, result.Error);
-                Assert.True(priceList.IsSynchronized);
-                Assert.Equal(8, priceList.Count);
                 Assert.Equal(3, priceList.Categories.Count);
+                await priceList.ReloadDataAsync(); // from the database file alone
+                Assert.Equal(8, priceList.Count);
+                var bananas = priceList.GetPriceListItemByServerId(Bananas);
+                Assert.Equal(89.9m, bananas.TryGetPriceForUnit(bananas.AccountingUnit));
+                Assert.Equal(25.5m, bananas.Amount(1));
+                var milk = Assert.Single(priceList.GetPriceListItemsByBarcode(Barcode.Parse("4600000000031", null)));
+                Assert.Equal(Milk, milk.Id);
+                Assert.Equal(2, milk.SaleUnits.Length);
+                var first = times.GetSupplierLastSynchronizationTime(MainStreetSupplier);
+                Assert.NotNull(first);
+
+                // Sold locally; nothing changed on the server since, so the next run leaves it be.
+                milk.IncreaseAmount(-5m, null);
+                result = await sync.FullSynchronization();
+
+                Assert.True(result.Success, result.Error);
+                Assert.Equal(8, priceList.Count);
+                Assert.Equal(43m, priceList.GetPriceListItemByServerId(Milk).Amount(1));
+                Assert.True(times.GetSupplierLastSynchronizationTime(MainStreetSupplier) >= first);
+            }
+        }
+
+        [Fact]
+        public async Task TheTimerSynchronisesOnceThePeriodHasPassed()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var sync = program.TenantResolver.Resolve<IFullSynchronizationService>();
+                Assert.True((await sync.FullSynchronization()).Success);
+                var started = new TaskCompletionSource<bool>();
+                sync.FullSyncStarted += (s, e) => started.TrySetResult(true);
+
+                var times = program.TenantResolver.Resolve<ISynchronizationTimeRepository>();
+                foreach (var supplier in program.TenantResolver.Resolve<IPriceList>().PartnerService.Suppliers)
+                    times.SaveLastSynchronizationTime(supplier.Id, DateTime.UtcNow - Config.AutoSynchronizationPeriod - TimeSpan.FromMinutes(1));
+                program.TenantResolver.Resolve<ISynchroniazationTimerService>().Restart();
+
+                Assert.Same(started.Task, await Task.WhenAny(started.Task, Task.Delay(TimeSpan.FromSeconds(20))));
             }
         }
     }
