@@ -22,7 +22,9 @@ namespace Cydevel.Core.Tests.PriceList
             var hub = program.AccountResolver.Resolve<IPriceListTabHubViewModel>();
             hub.CreateCommand();
             hub.StartCommand();
-            await Until(() => hub.ActionBarMenuVisible);
+            var byUser = program.TenantResolver.Resolve<IFullSynchronizationByUserService>();
+            var priceList = program.TenantResolver.Resolve<IPriceList>();
+            await Until(() => hub.ActionBarMenuVisible && priceList.IsSynchronized && !byUser.FullSynchronizationByUserInProgress);
             return hub;
         }
 

@@ -458,7 +458,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             // A DataMatrix scan is a marking code, so only marked products may match it. Unmarked
             // products sharing the same code value are dropped here.
             if (barcodeScannedArgs.Barcode is Barcode.DataMatrix)
-                priceListItems = priceListItems.Where(t => t.IsMarked).ToArray();
+                priceListItems = priceListItems?.Where(t => t.IsMarked).ToArray();
             // Scans with no match report a failed scan to analytics.
             if (priceListItems == null || priceListItems.Length == 0)
             {
