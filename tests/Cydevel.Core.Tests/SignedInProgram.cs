@@ -18,9 +18,9 @@ namespace Cydevel.Core.Tests
     {
         private readonly TempFolder _folder = new TempFolder();
 
-        private SignedInProgram()
+        private SignedInProgram(string seedPath = null)
         {
-            Server = CydevelServerHost.Start("http://127.0.0.1:0");
+            Server = CydevelServerHost.Start("http://127.0.0.1:0", seedPath);
             Tenant = CydevelServerHost.BaseUrl(Server);
             (Email, Password) = CydevelServerHost.Store(Server).SignIn;
             Root = new TestApplicationCompositionRoot(_folder.Path);
@@ -45,9 +45,9 @@ namespace Cydevel.Core.Tests
 
         public IResolver TenantResolver => Application.Resolve<ITenantService>().GetTenantContext(Tenant).Resolver;
 
-        public static async Task<SignedInProgram> SignIn()
+        public static async Task<SignedInProgram> SignIn(string seedPath = null)
         {
-            var program = new SignedInProgram();
+            var program = new SignedInProgram(seedPath);
             var (status, account) = await program.Application.Resolve<IAccountService>().Login(program.Tenant, program.Email, program.Password);
             if (status.Failure || !account.HasValue)
             {

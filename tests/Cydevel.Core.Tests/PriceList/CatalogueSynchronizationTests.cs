@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.PriceList;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Cydevel.Core.Tests.PriceList
@@ -45,6 +47,31 @@ namespace Cydevel.Core.Tests.PriceList
                 Assert.Equal(8, priceList.Count);
                 Assert.Equal(43m, priceList.GetPriceListItemByServerId(Milk).Amount(1));
                 Assert.True(times.GetSupplierLastSynchronizationTime(MainStreetSupplier) >= first);
+            }
+        }
+
+        [Fact]
+        public async Task AProductDeletedOnTheServerIsNotListed()
+        {
+            var seed = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            seed["Products"].First(p => (string)p["Title"] == "Croissant")["IsDeleted"] = true;
+            var seedPath = Path.GetTempFileName();
+            File.WriteAllText(seedPath, seed.ToString());
+            try
+            {
+                using (var program = await SignedInProgram.SignIn(seedPath))
+                {
+                    var priceList = program.TenantResolver.Resolve<IPriceList>();
+
+                    Assert.True((await program.TenantResolver.Resolve<IFullSynchronizationService>().FullSynchronization()).Success);
+
+                    Assert.Equal(7, priceList.Count);
+                    Assert.DoesNotContain(priceList, p => p.Title == "Croissant");
+                }
+            }
+            finally
+            {
+                File.Delete(seedPath);
             }
         }
 

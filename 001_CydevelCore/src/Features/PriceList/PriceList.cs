@@ -831,7 +831,8 @@ namespace Cydevel.Core.Features.PriceList
         }
 
         /// <summary>
-        /// Products are merged by id, and a product from a newer part replaces the stored one.
+        /// Products are merged by id, and a product from a newer part replaces the stored one; a
+        /// deleted one is dropped.
         /// </summary>
         private static void UpdatePriceList(Dictionary<Guid, Product> source, IReadOnlyCollection<Product> newPart)
         {
@@ -840,6 +841,7 @@ namespace Cydevel.Core.Features.PriceList
                 if (product.IsDeleted)
                 {
                     source.Remove(product.Id);
+                    continue;
                 }
 
                 source[product.Id] = product;
