@@ -4,6 +4,9 @@ using System.Threading.Tasks;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.PriceList.ViewModels;
+using Cydevel.Core.Features.PriceList.ViewModels.Common;
+using Cydevel.Core.Database.TenantDatabase.Entities;
+using Cydevel.Core.Features.Partner;
 using Cydevel.Core.Features.Settings;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
@@ -19,13 +22,10 @@ namespace Cydevel.Core.Tests.PriceList
         private static readonly Guid Bananas = new Guid("2a71793c-9c31-533e-a209-e6b105fadf71");
 
         [Theory]
-        [InlineData(PriceListSortMode.ByName, "Apple Golden", "Bananas", "Fruit basket")]
-        [InlineData(PriceListSortMode.ByNameDesc, "Fruit basket", "Bananas", "Apple Golden")]
-        [InlineData(PriceListSortMode.ByPrice, "Apple Golden", "Bananas", "Fruit basket")]
-        [InlineData(PriceListSortMode.ByPriceDesc, "Fruit basket", "Bananas", "Apple Golden")]
-        [InlineData(PriceListSortMode.ByCount, "Bananas", "Fruit basket", "Apple Golden")]
-        [InlineData(PriceListSortMode.ByCountDesc, "Apple Golden", "Fruit basket", "Bananas")]
-        public async Task TheChosenSortOrdersTheProducts(PriceListSortMode mode, params string[] expected)
+        [InlineData(PriceListSortMode.ByName, PriceListSortMode.ByNameDesc, "Apple Golden", "Bananas", "Fruit basket")]
+        [InlineData(PriceListSortMode.ByPrice, PriceListSortMode.ByPriceDesc, "Apple Golden", "Bananas", "Fruit basket")]
+        [InlineData(PriceListSortMode.ByCount, PriceListSortMode.ByCountDesc, "Bananas", "Fruit basket", "Apple Golden")]
+        public async Task TheChosenSortOrdersTheProducts(PriceListSortMode mode, PriceListSortMode reverse, params string[] expected)
         {
             using (var program = await SignedInProgram.SignIn())
             {
@@ -35,11 +35,48 @@ namespace Cydevel.Core.Tests.PriceList
                 SingleChoiseRequestedArgs asked = null;
                 hub.SingleChoiseRequested.Subscribe(a => asked = a);
 
-                hub.OnSortClick();
-                hub.OnSingleChoiseResult(asked.Tag, PriceListSortModeExtensions.PriceListSortModeRadioItems.FindIndex(t => t.Item == mode));
+                foreach (var (chosen, order) in new[] { (reverse, expected.Reverse()), (mode, expected) })
+                {
+                    hub.OnSortClick();
+                    hub.OnSingleChoiseResult(asked.Tag, PriceListSortModeExtensions.PriceListSortModeRadioItems.FindIndex(t => t.Item == chosen));
 
-                await Until(() => Titles(all).SequenceEqual(expected));
+                    await Until(() => Titles(all).SequenceEqual(order));
+                }
+
                 await Until(() => program.AccountResolver.Resolve<IApplicationSettingsService>().ApplicationSettings.PriceListSortMode == mode);
+            }
+        }
+
+        [Theory]
+        [InlineData("FR-00", "Bananas", "Apple Golden")] // by article
+        [InlineData("4600000000031", "Milk 3.2% 1 l")] // by the box's barcode
+        [InlineData("bread", "Rye bread")]
+        public async Task SearchFindsByArticleTitleAndBarcode(string query, params string[] expected)
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                await StartHub(program);
+                var all = StartTab<IPriceListAllTabViewModel>(program);
+
+                all.SearchQuery = query;
+
+                Assert.Equal(expected, Titles(all));
+            }
+        }
+
+        [Fact]
+        public async Task GroupingByUnitListsTheUnitsThenTheirProducts()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                await StartHub(program);
+                await program.AccountResolver.Resolve<IPartnerService>().SetProductsGroupByMode(ProductsGroupByMode.ByUnit);
+                var all = StartTab<IPriceListAllTabViewModel>(program);
+
+                Assert.Contains("kg", Titles(all));
+                all.CategorySelectedCommand(all.PriceListElements.GetList().First(t => t.Title == "kg").Id);
+
+                Assert.Equal(new[] { "Bananas" }, Titles(all));
             }
         }
 
@@ -86,13 +123,19 @@ namespace Cydevel.Core.Tests.PriceList
         }
 
         [Theory]
-        [InlineData("4600000099999")]
-        [InlineData("0104680123123124215681661917151231029634")]
-        public async Task AnUnknownBarcodeIsReportedNotFound(string code)
+        [InlineData("4600000099999", false)]
+        [InlineData("0104680123123124215681661917151231029634", false)]
+        [InlineData("2200001012346", false)] // a scales' code while the tenant has no weight prefixes
+        [InlineData("2200001012346", true)]
+        public async Task AScanFindsOnlyKnownGoods(string code, bool weightPrefix22)
         {
             using (var program = await SignedInProgram.SignIn())
             {
+                if (weightPrefix22)
+                    Config.WeightBarcodePrefixes[program.Account.Account.AccountId.Tenant] = new[] { 22 };
                 var hub = await StartHub(program);
+                ShowItemRequestedArgs card = null;
+                hub.ShowItemRequested.Subscribe(c => card = c);
                 string toast = null;
                 hub.ToastRequested.Subscribe(t => toast = t.Message);
                 var fiscal = program.AccountResolver.Resolve<ICydevelFiscalService>();
@@ -102,7 +145,13 @@ namespace Cydevel.Core.Tests.PriceList
 
                 fiscal.USBScannerInput(code);
 
-                Assert.Equal(FiscalResources.ScannerProductNotFount, toast);
+                if (weightPrefix22)
+                {
+                    await Until(() => card != null);
+                    Assert.Equal((Bananas, 1.234m), (card.ProductServerId, card.Amount.Value));
+                }
+                else
+                    Assert.Equal(FiscalResources.ScannerProductNotFount, toast);
             }
         }
     }
