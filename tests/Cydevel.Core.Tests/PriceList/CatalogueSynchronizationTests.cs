@@ -82,15 +82,16 @@ namespace Cydevel.Core.Tests.PriceList
             {
                 var sync = program.TenantResolver.Resolve<IFullSynchronizationService>();
                 Assert.True((await sync.FullSynchronization()).Success);
-                var started = new TaskCompletionSource<bool>();
-                sync.FullSyncStarted += (s, e) => started.TrySetResult(true);
+                var finished = new TaskCompletionSource<bool>();
+                sync.FullSyncFinished += (s, e) => finished.TrySetResult(e.Result.Success);
 
                 var times = program.TenantResolver.Resolve<ISynchronizationTimeRepository>();
                 foreach (var supplier in program.TenantResolver.Resolve<IPriceList>().PartnerService.Suppliers)
                     times.SaveLastSynchronizationTime(supplier.Id, DateTime.UtcNow - Config.AutoSynchronizationPeriod - TimeSpan.FromMinutes(1));
                 program.TenantResolver.Resolve<ISynchroniazationTimerService>().Restart();
 
-                Assert.Same(started.Task, await Task.WhenAny(started.Task, Task.Delay(TimeSpan.FromSeconds(20))));
+                Assert.Same(finished.Task, await Task.WhenAny(finished.Task, Task.Delay(TimeSpan.FromSeconds(20))));
+                Assert.True(finished.Task.Result);
             }
         }
     }
