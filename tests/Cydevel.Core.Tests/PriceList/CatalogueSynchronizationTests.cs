@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.PriceList;
+using Cydevel.Core.Features.User;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -13,6 +14,7 @@ namespace Cydevel.Core.Tests.PriceList
     {
         private static readonly Guid Bananas = new Guid("2a71793c-9c31-533e-a209-e6b105fadf71");
         private static readonly Guid Milk = new Guid("751b5f59-b019-5d7e-b2c4-cb73d88294c1");
+        private static readonly Guid StationKiosk = new Guid("b2653ff1-cb9a-5db7-a3f3-b3a64e7c0af6");
         private static readonly Guid MainStreetSupplier = new Guid("bfa214ba-da38-5d7a-ba30-252bd22c1704");
 
         [Fact]
@@ -47,6 +49,11 @@ namespace Cydevel.Core.Tests.PriceList
                 Assert.Equal(8, priceList.Count);
                 Assert.Equal(43m, priceList.GetPriceListItemByServerId(Milk).Amount(1));
                 Assert.True(times.GetSupplierLastSynchronizationTime(MainStreetSupplier) >= first);
+
+                // The other outlet's prices and stock came with it.
+                program.AccountResolver.Resolve<IUserService>().SetCurrentDepartment(StationKiosk);
+                await PriceListBrowsingTests.Until(() => bananas.Amount(1) == 18m);
+                Assert.Equal(98.89m, bananas.TryGetPriceForUnit(bananas.AccountingUnit));
             }
         }
 
