@@ -81,6 +81,25 @@ namespace Cydevel.Core.Tests.PriceList
         }
 
         [Fact]
+        public async Task AFailedFirstLoadOffersARetryOverTheEmptyBasePrompt()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                await program.Server.StopAsync();
+                var hub = program.AccountResolver.Resolve<IPriceListTabHubViewModel>();
+                RepeatActionDialogRequestedArgs retry = null;
+                hub.RepeatActionDialogRequested.Subscribe(r => retry = r);
+
+                hub.StartCommand();
+
+                await Until(() => retry != null);
+                Assert.True(hub.Explanatory.HasValue);
+                Assert.False(hub.ActionBarMenuVisible);
+                Assert.Equal(0, program.TenantResolver.Resolve<IPriceList>().Count);
+            }
+        }
+
+        [Fact]
         public async Task HiddenElementsLeaveTheListUntilShownAgain()
         {
             using (var program = await SignedInProgram.SignIn())
