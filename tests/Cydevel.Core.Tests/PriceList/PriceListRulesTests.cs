@@ -51,6 +51,7 @@ namespace Cydevel.Core.Tests.PriceList
         [InlineData("FR-00", "Bananas", "Apple Golden")] // by article
         [InlineData("4600000000031", "Milk 3.2% 1 l")] // by the box's barcode
         [InlineData("bread", "Rye bread")]
+        [InlineData("zzz")] // nothing found: the tab says so
         public async Task SearchFindsByArticleTitleAndBarcode(string query, params string[] expected)
         {
             using (var program = await SignedInProgram.SignIn())
@@ -61,6 +62,7 @@ namespace Cydevel.Core.Tests.PriceList
                 all.SearchQuery = query;
 
                 Assert.Equal(expected, Titles(all));
+                Assert.Equal(expected.Length == 0, all.Explanatory.HasValue);
             }
         }
 
