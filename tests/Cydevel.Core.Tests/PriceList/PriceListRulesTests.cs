@@ -79,6 +79,7 @@ namespace Cydevel.Core.Tests.PriceList
                 all.CategorySelectedCommand(all.PriceListElements.GetList().First(t => t.Title == "kg").Id);
 
                 Assert.Equal(new[] { "Bananas" }, Titles(all));
+                await Until(() => all.CategoryTitle == "kg");
             }
         }
 
@@ -101,19 +102,28 @@ namespace Cydevel.Core.Tests.PriceList
             }
         }
 
+        /// <summary>The hub's toolbar asks the open tab, as the WPF page hands its requests on.</summary>
+        private static void HandOn(IPriceListTabHubViewModel hub, IPriceListTabViewModel tab)
+        {
+            hub.SelectionModeEnabledRequest.Subscribe(tab.SelectionModeEnabledCommand);
+            hub.HideSelectedElementsRequest.Subscribe(_ => tab.SetSelectedItemsHiddenCommand(true));
+            hub.CategoriesOrderModeEnabledRequest.Subscribe(tab.CategoriesOrderModeEnabledCommand);
+        }
+
         [Fact]
         public async Task HiddenElementsLeaveTheListUntilShownAgain()
         {
             using (var program = await SignedInProgram.SignIn())
             {
-                await StartHub(program);
+                var hub = await StartHub(program);
                 var all = StartTab<IPriceListAllTabViewModel>(program);
+                HandOn(hub, all);
                 all.SearchQuery = "a"; // products and categories alike
-                all.SelectionModeEnabledCommand(true);
+                hub.OnSelectionModeClick();
                 all.ProductItemLongClickCommand(Bananas);
                 all.SearchQuery = "";
                 all.CategorySelectedCommand(Dairy);
-                all.SetSelectedItemsHiddenCommand(true);
+                hub.HideSelectedElementsCommand();
 
                 all.SearchQuery = "banan";
                 Assert.Empty(Titles(all));
@@ -132,12 +142,13 @@ namespace Cydevel.Core.Tests.PriceList
         {
             using (var program = await SignedInProgram.SignIn())
             {
-                await StartHub(program);
+                var hub = await StartHub(program);
                 var all = StartTab<IPriceListAllTabViewModel>(program);
-                all.CategoriesOrderModeEnabledCommand(true);
+                HandOn(hub, all);
+                hub.OnCategoriesOrderModeClick();
 
                 all.DownCategoryCommand(Fruit);
-                all.CategoriesOrderModeEnabledCommand(false);
+                hub.CancelCategoriesOrderModeCommand();
 
                 Assert.Equal(new[] { "Dairy", "Fruit", "Bakery" }, Titles(all).Take(3));
             }

@@ -26,7 +26,7 @@ namespace Cydevel.Core.Features.PriceList
                             .Select(x =>
                             {
                                 var id = x.Id;
-                                var parentId = ProductUnit.RootUnitId;
+                                var parentId = Guid.Empty; // top level, as a top-level category
                                 return new Folder<ProductUnit>(in x, in id, in parentId, x.Title, null, false, FolderType.ProductUnit, false);
                             }));
                         return list;
