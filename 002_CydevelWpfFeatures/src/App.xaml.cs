@@ -1,5 +1,8 @@
 using System.Windows;
+using Cydevel.Core.Features.Login;
 using Cydevel.Core.Helpers.DependencyInjection;
+using Cydevel.Wpf.Features.Ioc;
+using Cydevel.Wpf.Features.Login;
 
 namespace Cydevel.Wpf
 {
@@ -13,16 +16,15 @@ namespace Cydevel.Wpf
         /// </summary>
         public static IResolver Resolver { get; private set; }
 
+        /// <summary>
+        /// Builds the application container, then opens the login window, which signs in at once
+        /// when the current account is still signed in.
+        /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-
-            Start();
+            Resolver = new WpfSimpleInjectorApplicationCompositionRoot().CreateAndConfigureResolver();
+            new LoginWindow(new LoginMode.Login.Start(true)).Show();
         }
-
-        /// <summary>
-        /// Builds the application container and opens the login window (App.Start.cs).
-        /// </summary>
-        partial void Start();
     }
 }
