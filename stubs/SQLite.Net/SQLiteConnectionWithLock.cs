@@ -1,6 +1,7 @@
 // Stand-in for SQLite.Net-PCL's SQLite.Net.SQLiteConnectionWithLock.
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using SQLite.Net.Interop;
 
 namespace SQLite.Net
@@ -23,6 +24,27 @@ namespace SQLite.Net
         public IDisposable Lock()
         {
             return new LockWrapper(SyncRoot);
+        }
+
+        private readonly object _queueGate = new object();
+        private Task _queueTail = Task.CompletedTask;
+
+        /// <summary>
+        /// Runs the work on a pool thread under the lock, after every work queued on this
+        /// connection before it, so asynchronous writes land in the order they were asked for.
+        /// </summary>
+        internal Task<TResult> Enqueue<TResult>(Func<SQLiteConnectionWithLock, TResult> work)
+        {
+            lock (_queueGate)
+            {
+                var task = _queueTail.ContinueWith(_ =>
+                {
+                    using (Lock())
+                        return work(this);
+                }, CancellationToken.None, TaskContinuationOptions.DenyChildAttach, TaskScheduler.Default);
+                _queueTail = task;
+                return task;
+            }
         }
 
         private sealed class LockWrapper : IDisposable

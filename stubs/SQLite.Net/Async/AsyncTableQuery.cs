@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace SQLite.Net.Async
@@ -60,12 +59,8 @@ namespace SQLite.Net.Async
 
         private Task<TResult> Run<TResult>(Func<TableQuery<T>, TResult> work)
         {
-            return Task.Factory.StartNew(() =>
-            {
-                var connection = _connectionFunc();
-                using (connection.Lock())
-                    return work(_query(connection));
-            }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
+            var query = _query;
+            return _connectionFunc().Enqueue(connection => work(query(connection)));
         }
     }
 }

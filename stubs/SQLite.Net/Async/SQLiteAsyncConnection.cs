@@ -7,7 +7,8 @@ using System.Threading.Tasks;
 namespace SQLite.Net.Async
 {
     /// <summary>
-    /// Runs each call on a pool thread, holding the lock of the connection the factory gives.
+    /// Runs each call on a pool thread, holding the lock of the connection the factory gives, in the
+    /// order the calls were made on that connection.
     /// </summary>
     public class SQLiteAsyncConnection
     {
@@ -73,12 +74,7 @@ namespace SQLite.Net.Async
 
         private Task<TResult> Run<TResult>(Func<SQLiteConnectionWithLock, TResult> work)
         {
-            return Task.Factory.StartNew(() =>
-            {
-                var connection = _sqliteConnectionFunc();
-                using (connection.Lock())
-                    return work(connection);
-            }, System.Threading.CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
+            return _sqliteConnectionFunc().Enqueue(work);
         }
     }
 }
