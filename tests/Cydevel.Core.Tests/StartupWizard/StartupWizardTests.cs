@@ -47,6 +47,9 @@ namespace Cydevel.Core.Tests.StartupWizard
 
                 Assert.True(closed);
                 Assert.Equal(AppThemeEnum.Blue, program.Root.Platform.SelectedTheme.AppThemeValue);
+                // Settings are written in the background: a read queued behind the writes waits for them.
+                await new Database.Mobile.Sqlite.SQLiteDatabaseAsyncDecorator(program.Application.Resolve<Database.ApplicationDatabase.IApplicationDatabase>())
+                    .DatabaseConnection.Table<ApplicationSettings>().ToListAsync();
                 var saved = new TestApplicationCompositionRoot(program.Root.Folder).CreateAndConfigureResolver()
                     .Resolve<IApplicationSettingsService>().ApplicationSettings;
                 Assert.Equal(PriceListView.List, saved.TabletModePriceListView);
