@@ -48,7 +48,7 @@ namespace Cydevel.Core.Tests.StartupWizard
                 Assert.True(closed);
                 Assert.Equal(AppThemeEnum.Blue, program.Root.Platform.SelectedTheme.AppThemeValue);
                 // Settings are written in the background: a read queued behind the writes waits for them.
-                await new Database.Mobile.Sqlite.SQLiteDatabaseAsyncDecorator(program.Application.Resolve<Database.ApplicationDatabase.IApplicationDatabase>())
+                await new global::Database.Mobile.Sqlite.SQLiteDatabaseAsyncDecorator(program.Application.Resolve<global::Cydevel.Core.Database.ApplicationDatabase.IApplicationDatabase>())
                     .DatabaseConnection.Table<ApplicationSettings>().ToListAsync();
                 var saved = new TestApplicationCompositionRoot(program.Root.Folder).CreateAndConfigureResolver()
                     .Resolve<IApplicationSettingsService>().ApplicationSettings;
