@@ -344,6 +344,8 @@ namespace Cydevel.Core.Features.Sale
                     sale.AddItem(saleItem);
                 }
 
+                await _saleRepository.InsertOrUpdateSaleItem(sale, saleItem);
+
                 _logger.Log("AddItemToSale FINISHED",
                     objectParams: new System.Collections.Generic.Dictionary<string, object> {
                         ["SaleId"] = sale.Id,

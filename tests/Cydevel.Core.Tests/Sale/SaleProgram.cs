@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Cydevel.Core.Api;
+using Cydevel.Core.Api.Cydevel.Data;
+using Cydevel.Core.Features.PriceList;
+using Cydevel.Core.Features.Sale;
+using Cydevel.Core.Features.Sale.ViewModels.Item;
+using Cydevel.Core.Features.Sale.ViewModels.SaleView;
+
+namespace Cydevel.Core.Tests.Sale
+{
+    /// <summary>
+    /// A signed-in program with the catalogue synchronised, and the steps a cashier takes on the
+    /// sale screens, done through the view models the account container builds.
+    /// </summary>
+    internal sealed class SaleProgram : IDisposable
+    {
+        private SaleProgram(SignedInProgram program)
+        {
+            Program = program;
+        }
+
+        public SignedInProgram Program { get; }
+
+        public ICurrentSaleService Sales => Program.AccountResolver.Resolve<ICurrentSaleService>();
+
+        public IPriceList PriceList => Program.AccountResolver.Resolve<IPriceList>();
+
+        public static async Task<SaleProgram> Start()
+        {
+            var program = await SignedInProgram.SignIn();
+            var sync = await program.AccountResolver.Resolve<IFullSynchronizationService>().FullSynchronization();
+            if (sync.Failure)
+            {
+                program.Dispose();
+                throw new InvalidOperationException("Synchronisation failed: " + sync.Error);
+            }
+
+            var saleProgram = new SaleProgram(program);
+            await saleProgram.PriceList.ReloadDataAsync();
+            return saleProgram;
+        }
+
+        /// <summary>The item dialog a tap on a price-list tile opens, for the product's first sale unit.</summary>
+        public IAddItemViewModel OpenItem(Guid productId, decimal? amount = null)
+        {
+            var product = PriceList.GetPriceListItemByServerId(productId);
+            var unit = product.DefaultUnitForSale;
+            var item = Program.AccountResolver.Resolve<AddItemByProductIdViewModelFactory>()
+                .Invoke(unit.Title, product.TryGetPriceForUnit(unit), unit.BaseToUnitRatio, productId, null);
+            item.CreateCommand(amount);
+            item.StartCommand();
+            return item;
+        }
+
+        public async Task AddByTap(Guid productId, decimal amount)
+        {
+            var item = OpenItem(productId);
+            item.Amount = amount;
+            await item.RightButtonClickedCommand();
+            item.StopCommand();
+        }
+
+        /// <summary>The sale window on the current sale, started as the WPF page starts it.</summary>
+        public SaleViewModel OpenSale(Guid deferredSaleId = default)
+        {
+            var vm = Program.AccountResolver.Resolve<SaleViewModel>();
+            if (deferredSaleId == Guid.Empty)
+                vm.Init(false);
+            else
+                vm.Init(deferredSaleId, false);
+            vm.OnCreate();
+            vm.StartCommand();
+            return vm;
+        }
+
+        public async Task<StatisticSale> WaitForServerSale(Guid saleId)
+        {
+            var network = Program.AccountResolver.Resolve<INetworkManager>();
+            for (var i = 0; i < 100; i++)
+            {
+                var sales = await network.GetSales(DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1));
+                var sale = sales.Success ? sales.Value.FirstOrDefault(s => s.Id == saleId) : null;
+                if (sale != null)
+                    return sale;
+                await Task.Delay(100);
+            }
+
+            throw new TimeoutException("The sale did not reach the server");
+        }
+
+        public void Dispose() => Program.Dispose();
+    }
+}
