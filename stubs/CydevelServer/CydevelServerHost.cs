@@ -29,9 +29,21 @@ namespace CydevelServer
         }
 
         public static WebApplication Build(string url, string seedPath = null)
+            => Build(url, ServerStore.Load(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
+
+        /// <summary>
+        /// The server back up at <paramref name="url"/> after an outage, with what it held before.
+        /// </summary>
+        public static WebApplication Start(string url, ServerStore store)
+        {
+            var app = Build(url, store);
+            app.StartAsync().GetAwaiter().GetResult();
+            return app;
+        }
+
+        private static WebApplication Build(string url, ServerStore store)
         {
             if (url == null) throw new ArgumentNullException(nameof(url));
-            var store = ServerStore.Load(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
 
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
             {

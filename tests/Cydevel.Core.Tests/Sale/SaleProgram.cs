@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Cydevel.Core.Api;
@@ -26,6 +27,23 @@ namespace Cydevel.Core.Tests.Sale
         public ICurrentSaleService Sales => Program.AccountResolver.Resolve<ICurrentSaleService>();
 
         public IPriceList PriceList => Program.AccountResolver.Resolve<IPriceList>();
+
+        public Tuple<decimal?, decimal?, decimal?> Suggestions => Resolve<ICashAmountSuggestionsService>().CurrentSuggestions;
+
+        public T Resolve<T>() where T : class => Program.AccountResolver.Resolve<T>();
+
+        /// <summary>The number in a money text as the screens show it ("41.50 ₽").</summary>
+        public static decimal Money(string text) =>
+            decimal.Parse(new string(text.Where(c => char.IsDigit(c) || c == '.' || c == ',').ToArray()).Replace(',', '.'), CultureInfo.InvariantCulture);
+
+        /// <summary>Waits (at most 10 s) for what the Core does in the background.</summary>
+        public static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+                await Task.Delay(50);
+            if (!condition())
+                throw new TimeoutException("The condition was not met in time");
+        }
 
         public static async Task<SaleProgram> Start()
         {
@@ -73,6 +91,14 @@ namespace Cydevel.Core.Tests.Sale
             vm.OnCreate();
             vm.StartCommand();
             return vm;
+        }
+
+        /// <summary>Closes the current sale on the payment page and reads it back from the server.</summary>
+        public Task<StatisticSale> Close(SaleViewModel vm)
+        {
+            var saleId = Sales.CurrentSale.Id;
+            vm.SendSaleCommand();
+            return WaitForServerSale(saleId);
         }
 
         public async Task<StatisticSale> WaitForServerSale(Guid saleId)

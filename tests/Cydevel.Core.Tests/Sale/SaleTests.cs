@@ -1,12 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Cydevel.Core.Api;
-using Cydevel.Core.Features.PriceList;
+using Cydevel.Core.Database.ApplicationDatabase.Entities;
+using Cydevel.Core.Features.Fiscal;
+using Cydevel.Core.Features.Referral;
 using Cydevel.Core.Features.Sale;
+using Cydevel.Core.Features.Sale.ViewModels.Deferred;
 using Cydevel.Core.Features.Sale.ViewModels.Item;
 using Cydevel.Core.Features.Sale.ViewModels.SaleView;
+using Cydevel.Core.Features.Sale.ViewModels.Unsent;
+using Cydevel.Core.Features.Settings;
+using Cydevel.Core.Features.User;
+using CydevelServer;
+using Scale1CConnector;
 using Xunit;
+using DiscountType = Cydevel.Core.Features.Sale.Domain.DiscountType;
 
 namespace Cydevel.Core.Tests.Sale
 {
@@ -15,10 +24,11 @@ namespace Cydevel.Core.Tests.Sale
         internal static readonly Guid Apple = Guid.Parse("d73b0bb7-6021-5fbb-99cd-2cd3d2f310d1");
         internal static readonly Guid Milk = Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1");
         internal static readonly Guid Bananas = Guid.Parse("2a71793c-9c31-533e-a209-e6b105fadf71");
+        internal static readonly Guid Bread = Guid.Parse("17fc1e10-ce32-5506-8ec9-5f5130918b0d");
         internal static readonly Guid Basket = Guid.Parse("c4cbf7c0-778e-54c5-982e-adac9931fd53");
 
         [Fact]
-        public async Task CashSaleRungUpByTapIsClosedStoredAndSentToTheServer()
+        public async Task CashSaleRungUpByTapIsClosedWithSuggestedCashAndSentToTheServer()
         {
             using (var program = await SaleProgram.Start())
             {
@@ -29,13 +39,265 @@ namespace Cydevel.Core.Tests.Sale
                 var vm = program.OpenSale();
                 vm.ToFullSalePageCommand();
                 vm.ToCashOnlyPaymentCommand();
-                vm.CashOnlyCash = "100";
-                Assert.Contains("41.5", vm.Odd.Replace(',', '.'));
-                vm.SendSaleCommand();
-
-                var sent = await program.WaitForServerSale(sale.Id);
+                Assert.Equal(new decimal?[] { 60, 100, 500 }, new[] { program.Suggestions.Item1, program.Suggestions.Item2, program.Suggestions.Item3 });
+                vm.SuggestionClickCommand(1);
+                Assert.Equal(41.5m, SaleProgram.Money(vm.Odd));
+                var sent = await program.Close(vm);
                 Assert.Equal(58.5m, sent.PaymentCash);
                 Assert.NotEqual(sale.Id, program.Sales.CurrentSale.Id);
+            }
+        }
+
+        [Fact]
+        public async Task ItemsComeByBarcodeByWeightBarcodeAndFromTheScale()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                Config.WeightBarcodePrefixes[program.Program.Tenant] = new[] { 22 };
+                program.Resolve<ICydevelFiscalService>().SetBarcodeScannerEnabled(true);
+
+                var milk = program.Resolve<AddItemByBarcodeViewModelFactory>().Invoke("pcs", 79m, 1, "4600000000024", null);
+                milk.CreateCommand(null);
+                await milk.RightButtonClickedCommand();
+
+                var bananas = program.OpenItem(Bananas);
+                bananas.Amount = 0;
+                program.Resolve<ICydevelFiscalService>().USBScannerInput("2200001015005");
+                Assert.Equal(1.5m, bananas.Amount);
+                await bananas.RightButtonClickedCommand();
+                bananas.StopCommand();
+
+                program.Resolve<IUserService>().SetScaleOn(true);
+                ScaleConnector.PutWeight(0.75);
+                var weighed = program.OpenItem(Bananas);
+                await SaleProgram.Until(() => weighed.Amount == 0.75m);
+                await weighed.RightButtonClickedCommand();
+                weighed.StopCommand();
+
+                var items = program.Sales.CurrentSale.Items;
+                Assert.Equal(1m, items.Single(i => i.ServerProductId == Milk).Amount);
+                Assert.Equal(2.25m, items.Single(i => i.ServerProductId == Bananas).Amount);
+                Assert.Equal(79m + 202.28m, program.Sales.CurrentSale.Payment.Total);
+            }
+        }
+
+        [Fact]
+        public async Task EditedQuantityPriceAndDiscountAndReceiptDiscountMakeTheTotal()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                await program.AddByTap(Apple, 2);
+                await program.AddByTap(Bread, 1);
+                var vm = program.OpenSale();
+                EditSaleItemRequestedArgs request = null;
+                vm.EditSaleItemRequested.Subscribe(e => request = e);
+                vm.SaleItemClickedCommand(program.Sales.CurrentSale.Items.Single(i => i.ServerProductId == Apple).Id);
+
+                var edit = program.Resolve<EditItemViewModelFactory>().Invoke(request.UnitTitle, request.BaseToUnitRatio, request.SaleItemId, Guid.Empty, request.Components);
+                edit.CreateCommand(null);
+                edit.Amount = 4;
+                edit.CustomPriceDialogResulted("20");
+                edit.DiscountType = DiscountType.Percent;
+                edit.Discount = 10;
+                await edit.RightButtonClickedCommand();
+                vm.EditSaleItemRequestComplete();
+
+                var apple = program.Sales.CurrentSale.Items.Single(i => i.ServerProductId == Apple);
+                Assert.Equal((4m, 20m, 72m), (apple.Amount, apple.SellPricePerUnit, apple.NetPrice));
+
+                vm.DiscountType = DiscountType.Percent;
+                vm.Discount = "15";
+                // 72 - 10.80 and 55 - 8.25: the receipt discount is rounded per line.
+                await SaleProgram.Until(() => program.Sales.CurrentSale.Payment.Total == 61.2m + 46.75m);
+                vm.ToFullSalePageCommand();
+                vm.ToCashOnlyPaymentCommand();
+                var sent = await program.Close(vm);
+                Assert.Equal(107.95m, sent.PaymentCash);
+            }
+        }
+
+        [Fact]
+        public async Task CompositeItemTakesItsComponentsFromStock()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                var bananasBefore = program.PriceList.GetPriceListItemByServerId(Bananas).AmountForAddingToSale(1, program.Sales.CurrentSale);
+                await program.AddByTap(Basket, 2);
+
+                var basket = program.Sales.CurrentSale.Items.Single();
+                Assert.Equal(new[] { (Apple, 2m), (Bananas, 0.5m) }, basket.Components.OrderBy(c => c.SlotNumber).Select(c => (c.ProductId, c.Amount)));
+                Assert.Equal(bananasBefore - 1m, program.PriceList.GetPriceListItemByServerId(Bananas).AmountForAddingToSale(1, program.Sales.CurrentSale));
+            }
+        }
+
+        [Fact]
+        public async Task MarkedItemIsAddedWithTheScannedMarkingCode()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                program.Resolve<ICydevelFiscalService>().SetBarcodeScannerEnabled(true);
+                program.PriceList.GetPriceListItemByServerId(Milk).IsMarked = true;
+                var item = program.OpenItem(Milk);
+                string scanFor = null;
+                item.ShowMarkedCodeScanningDialogRequest.Subscribe(t => scanFor = t);
+                await item.RightButtonClickedCommand();
+                Assert.NotNull(scanFor);
+                Assert.Empty(program.Sales.CurrentSale.Items);
+
+                var scan = program.Resolve<ScanMarkingCodeViewModel>();
+                string code = null;
+                scan.CloseRequest.Subscribe(c => code = c);
+                scan.CreateCommand(scanFor);
+                scan.StartCommand();
+                program.Resolve<ICydevelFiscalService>().USBScannerInput("4600000000024");
+                Assert.Null(code);
+                program.Resolve<ICydevelFiscalService>().USBScannerInput("0104680123123124215681661917151231029634");
+                scan.StopCommand();
+                item.MarkingCodeScannedCommand(code);
+                await SaleProgram.Until(() => program.Sales.CurrentSale.Items.Count == 1);
+
+                Assert.Equal("0104680123123124215681661917151231029634", program.Sales.CurrentSale.Items.Single().MarkingCode);
+            }
+        }
+
+        [Fact]
+        public async Task MixedOtherAndBonusPaymentsReachTheServer()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                var settings = program.Resolve<IApplicationSettingsService>();
+                settings.SetAdditionalPaymentTypes(new[] { AdditionalPaymentType.Credit });
+
+                await program.AddByTap(Apple, 4);
+                var vm = program.OpenSale();
+                vm.ToFullSalePageCommand();
+                vm.ToMixedPaymentCommand();
+                vm.MixedCashless = "30";
+                await SaleProgram.Until(() => program.Sales.CurrentSale.Payment.Cashless == 30);
+                vm.MixedCash = "50";
+                Assert.Equal(2m, SaleProgram.Money(vm.Odd));
+                var mixed = await program.Close(vm);
+                Assert.Equal((48m, 30m), (mixed.PaymentCash, mixed.PaymentCashless));
+
+                await program.AddByTap(Apple, 2);
+                vm = program.OpenSale();
+                vm.ToFullSalePageCommand();
+                vm.ToAdditionalPaymentCommand();
+                var credit = await program.Close(vm);
+                Assert.Equal(39m, credit.PaymentOther);
+
+                await program.AddByTap(Bread, 1);
+                vm = program.OpenSale();
+                vm.ToFullSalePageCommand();
+                var card = program.Resolve<ReferralGetCardByNumberViewModel>();
+                ReferralViewModelCloseArgs closed = default;
+                card.CloseRequest.Subscribe(a => closed = a);
+                card.Init("1000000001");
+                await card.GetCardCommand();
+                Assert.False(closed.Cancelled);
+                await vm.ReferralGetCardByNumberResultCommand(false, closed.Result);
+                vm.Bonus = "20";
+                vm.ToCashOnlyPaymentCommand();
+                Assert.Equal(35m, SaleProgram.Money(vm.ToPayment));
+                var bonus = await program.Close(vm);
+                Assert.Equal((35m, 20m), (bonus.PaymentCash, bonus.PaymentBonus));
+            }
+        }
+
+        [Fact]
+        public async Task SaleClosedWhileTheServerIsDownWaitsInUnsentAndIsSentLater()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                var store = CydevelServerHost.Store(program.Program.Server);
+                await program.Program.Server.StopAsync();
+                await program.AddByTap(Apple, 1);
+                var vm = program.OpenSale();
+                vm.ToFullSalePageCommand();
+                vm.ToCashOnlyPaymentCommand();
+                var saleId = program.Sales.CurrentSale.Id;
+                vm.SendSaleCommand();
+
+                var unsent = program.Resolve<UnsentViewModel>();
+                unsent.StartCommand();
+                await SaleProgram.Until(() => unsent.UnsentSales.Count == 1);
+                Assert.Equal(saleId, unsent.UnsentSales.Single().Id);
+
+                await using (var back = CydevelServerHost.Start(program.Program.Tenant, store))
+                {
+                    await SaleProgram.Until(() =>
+                    {
+                        unsent.SendCommand();
+                        return unsent.UnsentSales.Count == 0;
+                    });
+                    await program.WaitForServerSale(saleId);
+                    await back.StopAsync();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task DeferredSaleIsStoredAndReopenedAsTheCurrentOne()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                await program.AddByTap(Apple, 2);
+                var deferredId = program.Sales.CurrentSale.Id;
+                program.OpenSale().ClockClickedCommand();
+
+                var deferred = program.Resolve<DeferredViewModel>();
+                deferred.StartCommand();
+                Assert.Empty(program.Sales.CurrentSale.Items);
+                var listed = deferred.DeferredSales.Single();
+                Assert.Equal(deferredId, listed.Id);
+                var user = program.Resolve<IUserService>();
+                await SaleProgram.Until(() => program.Resolve<ISaleRepository>().GetDeferredSales(user.CurrentDepartment.Id, user.User.Id).Count == 1);
+
+                var shown = Guid.Empty;
+                deferred.ShowSaleRequested.Subscribe(id => shown = id);
+                deferred.ShowSaleCommand(listed, false);
+                program.OpenSale(shown).ClockClickedCommand();
+
+                Assert.Equal(deferredId, program.Sales.CurrentSale.Id);
+                Assert.Equal(2m, program.Sales.CurrentSale.Items.Single().Amount);
+                Assert.Empty(deferred.DeferredSales);
+            }
+        }
+
+        [Fact]
+        public async Task EmptySaleCannotBeClosed()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                var sale = program.Sales.CurrentSale;
+                var vm = program.OpenSale();
+                vm.ToFullSalePageCommand();
+                vm.ToCashOnlyPaymentCommand();
+                vm.SendSaleCommand();
+                await Task.Delay(200);
+
+                Assert.False(sale.IsCompleted);
+                Assert.Same(sale, program.Sales.CurrentSale);
+                Assert.Empty(program.Resolve<UnsentViewModel>().UnsentSales);
+            }
+        }
+
+        [Fact]
+        public async Task QuantityBeyondStockIsRefusedWhereSubzeroSalesAreNotAllowed()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                var bread = program.OpenItem(Bread);
+                Assert.Throws<ArgumentOutOfRangeException>(() => bread.Amount = 21);
+                bread.Amount = 20;
+                await bread.RightButtonClickedCommand();
+
+                var more = program.OpenItem(Bread);
+                Assert.True(more.NoProductAmountVisible && more.RightButtonBlocked);
+                Assert.Throws<ArgumentOutOfRangeException>(() => more.Amount = 1);
+                await more.RightButtonClickedCommand();
+
+                Assert.Equal(20m, program.Sales.CurrentSale.Items.Single().Amount);
             }
         }
     }
