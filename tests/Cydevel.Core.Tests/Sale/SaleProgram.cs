@@ -8,12 +8,14 @@ using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.Sale;
 using Cydevel.Core.Features.Sale.ViewModels.Item;
 using Cydevel.Core.Features.Sale.ViewModels.SaleView;
+using Cydevel.Core.Helpers.ViewModel;
 
 namespace Cydevel.Core.Tests.Sale
 {
     /// <summary>
     /// A signed-in program with the catalogue synchronised, and the steps a cashier takes on the
-    /// sale screens, done through the view models the account container builds.
+    /// sale screens, done through the view models the account container builds; the sale screen
+    /// confirms its dialogs as the cashier would.
     /// </summary>
     internal sealed class SaleProgram : IDisposable
     {
@@ -90,6 +92,8 @@ namespace Cydevel.Core.Tests.Sale
                 vm.Init(deferredSaleId, false);
             vm.OnCreate();
             vm.StartCommand();
+            // The cashier confirms what the screen asks (a card payment taken on a separate terminal).
+            vm.ConfirmDialogRequested.Subscribe(a => vm.OnConfirmDialogResult(a.Tag, ConfirmDialogButton.Confirm));
             return vm;
         }
 
