@@ -93,7 +93,11 @@ namespace Cydevel.Core.Tests.Sale
             vm.OnCreate();
             vm.StartCommand();
             // The cashier confirms what the screen asks (a card payment taken on a separate terminal).
-            vm.ConfirmDialogRequested.Subscribe(a => vm.OnConfirmDialogResult(a.Tag, ConfirmDialogButton.Confirm));
+            vm.ConfirmDialogRequested.Subscribe(a =>
+            {
+                if (a.Tag.StartsWith("Cashless"))
+                    vm.OnConfirmDialogResult(a.Tag, ConfirmDialogButton.Confirm);
+            });
             return vm;
         }
 
