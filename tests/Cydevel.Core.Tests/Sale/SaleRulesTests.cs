@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Cydevel.Core.Api.Cydevel.Data;
+using Cydevel.Core.Features.Sale.Domain;
+using Xunit;
+
+namespace Cydevel.Core.Tests.Sale
+{
+    public class SaleRulesTests
+    {
+        /// <summary>
+        /// A receipt discount is taken line by line, each rounded to kopecks (a percent of 15 on
+        /// 30.00 and 0.05 takes 4.50 and 0.01), and the lines sent to the server carry it so that
+        /// they add up to what is paid.
+        /// </summary>
+        [Theory]
+        [InlineData(DiscountType.Percent, 0.15, 25.54, 4.51)]
+        [InlineData(DiscountType.Absolute, 1.00, 29.05, 1.00)]
+        [InlineData(DiscountType.Percent, 1, 0, 30.05)]
+        public void ReceiptDiscountIsRoundedPerLineAndSpreadOverTheSentLines(DiscountType type, decimal discount, decimal total, decimal absolute)
+        {
+            var sale = new Features.Sale.Domain.Sale(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+            sale.AddItem(Line(3, 10m));
+            sale.AddItem(Line(1, 0.05m));
+            sale.SetDiscount(discount, type);
+
+            Assert.Equal(total, sale.Payment.Total);
+            Assert.Equal(absolute, sale.AbsoluteDiscount);
+            var sent = sale.GetMergedDiscountItems(false);
+            Assert.Equal(total, sent.Sum(i => i.NetPrice));
+            Assert.Equal(absolute, sent.Sum(i => i.Discount));
+        }
+
+        [Fact]
+        public void LineGrossIsRoundedOnceAndAPercentLineDiscountToKopecks()
+        {
+            var line = Line(3, 0.335m);
+            Assert.Equal(1.01m, line.GrossPrice);
+            line.SetDiscount(DiscountType.Percent, 0.333m);
+            Assert.Equal(0.34m, line.AbsoluteDiscount);
+            Assert.Equal(0.67m, line.NetPrice);
+            Assert.Throws<ArgumentOutOfRangeException>(() => line.SetDiscount(DiscountType.Absolute, 1.02m));
+        }
+
+        /// <summary>
+        /// Change is the cash given less the amount due and never negative; the sale can be closed
+        /// only when the cash covers the amount due.
+        /// </summary>
+        [Theory]
+        [InlineData("50", false, 0)]
+        [InlineData("58.50", true, 0)]
+        [InlineData("100", true, 41.5)]
+        public async Task CashBelowTheAmountDueCannotCloseTheSaleAndChangeIsWhatIsOver(string cash, bool canClose, decimal change)
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                await program.AddByTap(SaleTests.Apple, 3);
+                var vm = program.OpenSale();
+                vm.ToFullSalePageCommand();
+                vm.ToCashOnlyPaymentCommand();
+                vm.CashOnlyCash = cash;
+
+                Assert.Equal(canClose, vm.CompleteSaleButtonEnabled);
+                Assert.Equal(change, SaleProgram.Money(vm.Odd));
+            }
+        }
+
+        private static Features.Sale.Domain.SaleItem Line(decimal amount, decimal price) =>
+            new Features.Sale.Domain.SaleItem(Guid.NewGuid(), Guid.NewGuid(), "line", price, price, DiscountType.Absolute, 0, amount, "pcs", 1,
+                new SaleItemComponent[0], null, null, false);
+    }
+}
