@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Database.ApplicationDatabase.Entities;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.Referral;
@@ -25,6 +26,7 @@ namespace Cydevel.Core.Tests.Sale
         internal static readonly Guid Milk = Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1");
         internal static readonly Guid Bananas = Guid.Parse("2a71793c-9c31-533e-a209-e6b105fadf71");
         internal static readonly Guid Bread = Guid.Parse("17fc1e10-ce32-5506-8ec9-5f5130918b0d");
+        internal static readonly Guid Yogurt = Guid.Parse("15be00ee-0f7a-523f-91c8-1be3d815c53c");
         internal static readonly Guid Basket = Guid.Parse("c4cbf7c0-778e-54c5-982e-adac9931fd53");
 
         [Fact]
@@ -117,7 +119,7 @@ namespace Cydevel.Core.Tests.Sale
         }
 
         [Fact]
-        public async Task CompositeItemTakesItsComponentsFromStock()
+        public async Task CompositeItemTakesItsComponentsFromStockAndAChosenComponentIntoTheSale()
         {
             using (var program = await SaleProgram.Start())
             {
@@ -127,6 +129,29 @@ namespace Cydevel.Core.Tests.Sale
                 var basket = program.Sales.CurrentSale.Items.Single();
                 Assert.Equal(new[] { (Apple, 2m), (Bananas, 0.5m) }, basket.Components.OrderBy(c => c.SlotNumber).Select(c => (c.ProductId, c.Amount)));
                 Assert.Equal(bananasBefore - 1m, program.PriceList.GetPriceListItemByServerId(Bananas).AmountForAddingToSale(1, program.Sales.CurrentSale));
+
+                // The seed's basket has one product a slot; here its first slot also offers yogurt.
+                var product = program.PriceList.GetPriceListItemByServerId(Basket);
+                product.Components = product.Components.Append(new Component
+                {
+                    CompositeProductId = Basket, ProductId = Yogurt, Amount = 2, SlotNumber = 1,
+                    Unit = new ComponentUnit { Id = Guid.Parse("1f2e3d69-1662-503a-b863-f5ba4c8c1489"), Title = "pcs", BaseToUnitRatio = 1 }
+                }).ToArray();
+                var creation = program.Resolve<CompositeCreationViewModel>();
+                List<SaleItemComponent> chosen = null;
+                creation.CloseRequested.Subscribe(r => chosen = r.components.Concat(r.singleComponents).ToList());
+                creation.CreateCommand(product.Components, Basket);
+                Assert.Equal(new[] { Apple, Yogurt }, creation.CompositeItems.Select(c => c.ProductId).OrderBy(id => id == Yogurt));
+                creation.ItemClickedCommand(creation.CompositeItems.Single(c => c.ProductId == Yogurt));
+                creation.CloseCommand();
+
+                var item = program.Resolve<AddItemByProductIdViewModelFactory>().Invoke("pcs", 149m, 1, Basket, chosen);
+                item.CreateCommand(1);
+                item.SetCompositeComponents(chosen);
+                await item.RightButtonClickedCommand();
+
+                var withYogurt = program.Sales.CurrentSale.Items.Single(i => i.Components.Any(c => c.ProductId == Yogurt));
+                Assert.Equal(new[] { (Yogurt, 2m), (Bananas, 0.5m) }, withYogurt.Components.OrderBy(c => c.SlotNumber).Select(c => (c.ProductId, c.Amount)));
             }
         }
 
