@@ -1,13 +1,16 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Cydevel.Core.Api;
 using Cydevel.Core.Api.Cydevel.Data;
+using Cydevel.Core.Database.AccountDatabase;
 using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.Sale;
 using Cydevel.Core.Features.Sale.ViewModels.Item;
 using Cydevel.Core.Features.Sale.ViewModels.SaleView;
+using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers.ViewModel;
 
 namespace Cydevel.Core.Tests.Sale
@@ -101,10 +104,25 @@ namespace Cydevel.Core.Tests.Sale
             return vm;
         }
 
+        /// <summary>
+        /// Waits until the account database holds the current sale as it is on screen (the sale
+        /// screen saves it without waiting when the payment page opens).
+        /// </summary>
+        public Task CurrentSaleStored()
+        {
+            var user = Resolve<IUserService>();
+            return Until(() =>
+            {
+                var stored = Resolve<ISaleRepository>().GetOrCreateCurrentSale(user.CurrentDepartment.Id, user.User.Id);
+                return stored.Id == Sales.CurrentSale.Id && stored.Payment.Equals(Sales.CurrentSale.Payment);
+            });
+        }
+
         /// <summary>Closes the current sale on the payment page and reads it back from the server.</summary>
         public Task<StatisticSale> Close(SaleViewModel vm)
         {
             var saleId = Sales.CurrentSale.Id;
+            Settle();
             vm.SendSaleCommand();
             return WaitForServerSale(saleId);
         }
@@ -124,6 +142,23 @@ namespace Cydevel.Core.Tests.Sale
             throw new TimeoutException("The sale did not reach the server");
         }
 
-        public void Dispose() => Program.Dispose();
+        public void Dispose()
+        {
+            Settle();
+            Program.Dispose();
+        }
+
+        /// <summary>
+        /// Lets the saves the screens started without waiting reach the account database, as
+        /// they do while a cashier moves from one button to the next.
+        /// </summary>
+        public void Settle()
+        {
+            for (var i = 0; i < 100 && ThreadPool.PendingWorkItemCount > 0; i++)
+                Thread.Sleep(20);
+            using (Resolve<IAccountDatabase>().DatabaseConnection.Lock())
+            {
+            }
+        }
     }
 }

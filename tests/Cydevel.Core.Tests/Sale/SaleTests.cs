@@ -241,6 +241,7 @@ namespace Cydevel.Core.Tests.Sale
                 vm.ToFullSalePageCommand();
                 vm.ToCashOnlyPaymentCommand();
                 var saleId = program.Sales.CurrentSale.Id;
+                program.Settle();
                 vm.SendSaleCommand();
 
                 var unsent = program.Resolve<UnsentViewModel>();
@@ -286,6 +287,7 @@ namespace Cydevel.Core.Tests.Sale
                 Assert.Equal(deferredId, program.Sales.CurrentSale.Id);
                 Assert.Equal(2m, program.Sales.CurrentSale.Items.Single().Amount);
                 Assert.Empty(deferred.DeferredSales);
+                await program.CurrentSaleStored();
             }
         }
 
@@ -299,7 +301,7 @@ namespace Cydevel.Core.Tests.Sale
                 vm.ToFullSalePageCommand();
                 vm.ToCashOnlyPaymentCommand();
                 vm.SendSaleCommand();
-                await Task.Delay(200);
+                program.Settle();
 
                 Assert.False(sale.IsCompleted);
                 Assert.Same(sale, program.Sales.CurrentSale);
