@@ -59,7 +59,6 @@ namespace Cydevel.Core.Tests.Refund
                 item.EnterUcsTransactionNumberRequested.Subscribe(_ => askedForRrn = true);
                 // No receipt printer here: the cashier skips the bank slip, which still registers the refund.
                 item.ConfirmDialogRequested.Subscribe(a => _ = item.ConfirmDialogResultCommand(a.Tag, ConfirmDialogButton.Cancel));
-                item.ToastRequested.Subscribe(a => log.Add("toast " + a));
                 item.Init(opened.Sale, opened.SaleItemIndex);
                 item.StartCommand();
                 item.PlusCommand();

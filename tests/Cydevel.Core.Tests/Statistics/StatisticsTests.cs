@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Cydevel.Core.Api.Cydevel.Data;
+using Cydevel.Core.Features.Infrastructure;
+using Cydevel.Core.Features.Refund;
+using Cydevel.Core.Features.Statistics;
+using Cydevel.Core.Features.Tenant;
+using Cydevel.Core.Tests.Refund;
+using OxyPlot;
+using OxyPlot.Series;
+using Xunit;
+
+namespace Cydevel.Core.Tests.Statistics
+{
+    public class StatisticsTests
+    {
+        /// <summary>
+        /// Today's statistics of the outlet after a sale of 245 (50 by card) and a refund of one
+        /// yogurt (45): the sales list with its totals, a receipt's details, the product rating
+        /// and the charts built from the server's time series.
+        /// </summary>
+        [Fact]
+        public async Task TodaysSalesProductsReceiptAndCharts()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var account = program.AccountResolver;
+                var sold = await SaleRingUp.Sell(account, 50m, ("Rye bread", 2m), ("Yogurt strawberry", 3m));
+                var refunds = account.Resolve<IRefundService>();
+                var yogurt = sold.Items.Single(i => i.Title == "Yogurt strawberry");
+                var refund = (await refunds.GetRefund(sold, yogurt, 1m)).Value;
+                Assert.True((await refunds.SendRefund(sold, yogurt, refund)).Success);
+                var currency = account.Resolve<TenantContext>().Tenant.GetCurrencySymbol();
+                string Money(decimal value) => ValuesConverter.GetFormatPriceWithCurrency(value, currency);
+
+                var screen = account.Resolve<StatisticsViewModel>();
+                screen.InitCommand(SalesType.SalesByTradePoint);
+                screen.CreateCommand(false);
+                screen.RangeTypeSelectedCommand(SalesRangeType.Today);
+
+                var sales = account.Resolve<SalesViewModel>();
+                StatisticSale shown = null;
+                sales.ShowSaleRequested.Subscribe(s => shown = s);
+                sales.InitCommand(SalesType.SalesByTradePoint);
+                sales.CreateCommand();
+                await RefundTests.Until(() => sales.SalesListData.Count == 1 && sales.SalesRefundPrice != null);
+                Assert.Equal(Money(245m), sales.SalesSoldPrice);
+                Assert.Equal(Money(45m), sales.SalesRefundPrice);
+                Assert.Equal(Money(200m), sales.SalesResultPrice);
+
+                sales.ShowSaleCommand(sales.SalesListData.Single(), true);
+                var receipt = account.Resolve<StatisticCompletedSaleViewModel>();
+                receipt.InitCommand(sales.CydevelView, shown, true);
+                receipt.StartCommand();
+                Assert.Equal(Money(245m), receipt.Total);
+                Assert.Equal(Money(45m), receipt.TotalRefund);
+                Assert.Equal(3, receipt.Items.Count);
+
+                var products = account.Resolve<ProductsStatisticsViewModel>();
+                products.InitCommand(SalesType.SalesByTradePoint);
+                products.CreateCommand(ProductRatingMode.RegularAndComponent);
+                await RefundTests.Until(() => products.ProductsListData.Count == 2);
+
+                var charts = account.Resolve<CommonStatisticsViewModel>();
+                charts.InitCommand(SalesType.SalesByTradePoint);
+                charts.CreateCommand();
+                await RefundTests.Until(() => charts.TotalPlotModel != null);
+                Assert.Equal(Money(245m), charts.SalesTotal);
+                Assert.Equal(Money(45m), charts.RefundsTotal);
+                var hour = account.Resolve<ITimeConverter>().ToLocalTime(sold.SoldOn).Hour;
+                var points = ((AreaSeries)charts.SalesPlotModel.Series.Single()).Points;
+                Assert.Equal(245d, points.Single(p => p.X == hour).Y);
+                SvgExporter.ExportToString(charts.SalesPlotModel, 300, 100, false);
+            }
+        }
+    }
+}
