@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Features.Infrastructure;
+using Cydevel.Core.Helpers;
 using Cydevel.Core.Features.Refund;
 using Cydevel.Core.Features.Statistics;
 using Cydevel.Core.Features.Tenant;
@@ -72,6 +73,37 @@ namespace Cydevel.Core.Tests.Statistics
                 var points = ((AreaSeries)charts.SalesPlotModel.Series.Single()).Points;
                 Assert.Equal(245d, points.Single(p => p.X == hour).Y);
                 SvgExporter.ExportToString(charts.SalesPlotModel, 300, 100, false);
+            }
+        }
+    
+        /// <summary>
+        /// A range with no sales: the list says nothing was found and every chart still renders
+        /// (a flat series, a zero pie).
+        /// </summary>
+        [Fact]
+        public async Task RangeWithNoSales()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var account = program.AccountResolver;
+                var screen = account.Resolve<StatisticsViewModel>();
+                screen.InitCommand(SalesType.SalesByMe);
+                screen.CreateCommand(false);
+                screen.DateRangeSelected(DateTime.Now.Date.AddDays(-10), DateTime.Now.Date.AddDays(-3), true);
+
+                var sales = account.Resolve<SalesViewModel>();
+                sales.InitCommand(SalesType.SalesByMe);
+                sales.CreateCommand();
+                await RefundTests.Until(() => sales.Info?.MessageType == ExplanatoryMessageType.NothingFound);
+                Assert.Equal(0, sales.SalesListData.Count);
+
+                var charts = account.Resolve<CommonStatisticsViewModel>();
+                charts.InitCommand(SalesType.SalesByMe);
+                charts.CreateCommand();
+                await RefundTests.Until(() => charts.AverageReceiptPlotModel != null && charts.PieSlicesPlotModel != null);
+                foreach (var model in new[] { charts.SalesPlotModel, charts.RefundsPlotModel, charts.TotalPlotModel, charts.AverageReceiptPlotModel, charts.PieSlicesPlotModel })
+                    SvgExporter.ExportToString(model, 300, 100, false);
+                Assert.All(((AreaSeries)charts.SalesPlotModel.Series.Single()).Points, p => Assert.Equal(0d, p.Y));
             }
         }
     }
