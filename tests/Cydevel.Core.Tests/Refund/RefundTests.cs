@@ -33,7 +33,7 @@ namespace Cydevel.Core.Tests.Refund
             using (var program = await SignedInProgram.SignIn())
             {
                 var account = program.AccountResolver;
-                var sold = await SaleRingUp.Sell(account, 50m, ("Rye bread", 2m), ("Yogurt strawberry", 3m));
+                var sold = await SaleRingUp.Sell(account, 50m, ("Rye bread", 2m, null), ("Yogurt strawberry", 3m, null));
                 account.Resolve<IUserService>().ApplicationSettings.UcsPaymentOn = true;
 
                 var screen = account.Resolve<RefundViewModel>();

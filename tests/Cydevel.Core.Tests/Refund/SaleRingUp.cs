@@ -18,7 +18,7 @@ namespace Cydevel.Core.Tests.Refund
     /// </summary>
     internal static class SaleRingUp
     {
-        public static async Task<StatisticSale> Sell(IResolver account, decimal cashless, params (string Title, decimal Amount)[] lines)
+        public static async Task<StatisticSale> Sell(IResolver account, decimal cashless, params (string Title, decimal Amount, string Unit)[] lines)
         {
             var sync = await account.Resolve<IFullSynchronizationService>().FullSynchronization();
             Assert.True(sync.Success, sync.Error);
@@ -26,10 +26,10 @@ namespace Cydevel.Core.Tests.Refund
             var products = await priceList.GetReadyList();
             var sales = account.Resolve<ICurrentSaleService>();
             var sale = sales.CurrentSale;
-            foreach (var (title, amount) in lines)
+            foreach (var (title, amount, unitTitle) in lines)
             {
                 var product = products.Single(p => p.Title == title);
-                var unit = product.UnitForPriceListScreen;
+                var unit = unitTitle == null ? product.UnitForPriceListScreen : product.Units.Single(u => u.Title == unitTitle);
                 var price = product.TryGetPriceForUnit(unit).Value;
                 await sales.AddItemToSale(sale, new Domain.SaleItem(Guid.NewGuid(), product.Id, product.Title, price, price,
                     Domain.DiscountType.Absolute, 0m, amount, unit.Title, unit.BaseToUnitRatio, new SaleItemComponent[0],

@@ -27,7 +27,7 @@ namespace Cydevel.Core.Tests.Statistics
             using (var program = await SignedInProgram.SignIn())
             {
                 var account = program.AccountResolver;
-                var sold = await SaleRingUp.Sell(account, 50m, ("Rye bread", 2m), ("Yogurt strawberry", 3m));
+                var sold = await SaleRingUp.Sell(account, 50m, ("Rye bread", 2m, null), ("Yogurt strawberry", 3m, null));
                 var refunds = account.Resolve<IRefundService>();
                 var yogurt = sold.Items.Single(i => i.Title == "Yogurt strawberry");
                 var refund = (await refunds.GetRefund(sold, yogurt, 1m)).Value;

@@ -387,8 +387,8 @@ namespace Cydevel.Core.Features.Refund
             {
                 var priceListItem = _priceList.GetPriceListItemByServerId(saleItem.ProductId);
 
-                // Unlike the single-item path, Amount is added without BaseToUnitRatio.
-                priceListItem?.IncreaseAmount(saleItem.Amount, saleItem.Components);
+                // As in the single-item path, the quantity is converted to base units.
+                priceListItem?.IncreaseAmount(saleItem.Amount * saleItem.BaseToUnitRatio, saleItem.Components);
             }
         }
     }
