@@ -61,7 +61,8 @@ namespace Cydevel.Core.Tests.Statistics
                 var products = account.Resolve<ProductsStatisticsViewModel>();
                 products.InitCommand(SalesType.SalesByTradePoint);
                 products.CreateCommand(ProductRatingMode.RegularAndComponent);
-                await RefundTests.Until(() => products.ProductsListData.Count == 2);
+                await RefundTests.Until(() => products.ProductsListData.Count == 2 && products.SalesPrice == Money(200m));
+                Assert.Equal(2m, products.ProductsListData.Single(p => p.Data.Title == "Yogurt strawberry").Amount.Total);
 
                 var charts = account.Resolve<CommonStatisticsViewModel>();
                 charts.InitCommand(SalesType.SalesByTradePoint);
@@ -77,8 +78,8 @@ namespace Cydevel.Core.Tests.Statistics
         }
     
         /// <summary>
-        /// A range with no sales: the list says nothing was found and every chart still renders
-        /// (a flat series, a zero pie).
+        /// A range with no sales (there is one today): the list says nothing was found and every
+        /// chart still renders (a flat series, a zero pie).
         /// </summary>
         [Fact]
         public async Task RangeWithNoSales()
@@ -86,6 +87,7 @@ namespace Cydevel.Core.Tests.Statistics
             using (var program = await SignedInProgram.SignIn())
             {
                 var account = program.AccountResolver;
+                await SaleRingUp.Sell(account, 0m, ("Rye bread", 1m, null));
                 var screen = account.Resolve<StatisticsViewModel>();
                 screen.InitCommand(SalesType.SalesByMe);
                 screen.CreateCommand(false);
