@@ -33,6 +33,7 @@ namespace Cydevel.Core.Tests.Refund
             using (var program = await SignedInProgram.SignIn())
             {
                 var account = program.AccountResolver;
+                await SaleRingUp.Sell(account, 0m, ("Rye bread", 1m, null));
                 var sold = await SaleRingUp.Sell(account, 50m, ("Rye bread", 2m, null), ("Yogurt strawberry", 3m, null));
                 account.Resolve<IUserService>().ApplicationSettings.UcsPaymentOn = true;
 
@@ -42,7 +43,7 @@ namespace Cydevel.Core.Tests.Refund
                 screen.RefundDialogRequested.Subscribe(a => opened = a);
                 screen.RefundAllDialogRequested.Subscribe(a => openedAll = a);
                 screen.StartCommand();
-                await Until(() => screen.Sales.Count == 1);
+                await Until(() => screen.Sales.Count == 2);
                 screen.SearchQuery = "Yogurt";
                 await Until(() => screen.Sales.Count == 1 && screen.ExplanatoryInfo == null);
                 var sale = screen.Sales.First();
