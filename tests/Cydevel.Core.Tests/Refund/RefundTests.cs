@@ -25,7 +25,8 @@ namespace Cydevel.Core.Tests.Refund
         /// <summary>
         /// The refunds screen finds the sale (on the server by date, then locally by search); two
         /// yogurts are refunded to the card through the UCS pinpad; the rest of the sale is
-        /// refunded in cash. The server keeps both refunds with the amounts the client computed.
+        /// refunded in cash; money is returned to a card from the refunds screen. The server keeps both
+        /// refunds with the amounts the client computed.
         /// </summary>
         [Fact]
         public async Task RefundOneItemByCardThenTheRestInCash()
@@ -95,6 +96,12 @@ namespace Cydevel.Core.Tests.Refund
                 Assert.Equal(155m, decimal.Parse(all.CashRefund));
                 await all.RightButtonClickCommandAsync();
                 await Until(() => closedAll.HasValue);
+
+                // Money returned to a card without a receipt, from the refunds screen through the UCS pinpad.
+                string returned = null;
+                screen.ConfirmDialogRequested.Subscribe(a => returned = a.Tag);
+                await screen.BackMoneyEnteredCommand(12.5m.ToString());
+                Assert.Equal(nameof(RefundViewModel.UcsReturnMoneyCommand), returned);
 
                 var refunded = (await account.Resolve<INetworkManager>().GetSale(sold.Id)).Value;
                 Assert.All(refunded.Items, i => Assert.True(i.IsRefunded));
