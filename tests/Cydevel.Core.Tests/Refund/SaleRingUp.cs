@@ -31,8 +31,16 @@ namespace Cydevel.Core.Tests.Refund
                 var product = products.Single(p => p.Title == title);
                 var unit = unitTitle == null ? product.UnitForPriceListScreen : product.Units.Single(u => u.Title == unitTitle);
                 var price = product.TryGetPriceForUnit(unit).Value;
+                // A composite carries its components as the price list screen builds them.
+                var components = (product.Components ?? new Component[0]).Select(c =>
+                {
+                    var part = products.Single(p => p.Id == c.ProductId);
+                    var partUnit = part.Units.FirstOrDefault(u => u.Id == c.Unit.Id);
+                    return new SaleItemComponent { ProductId = c.ProductId, Amount = c.Amount, SlotNumber = c.SlotNumber,
+                        UnitTitle = partUnit?.Title ?? part.UnitTitle, BaseToUnitRatio = partUnit?.BaseToUnitRatio ?? 1 };
+                }).ToArray();
                 await sales.AddItemToSale(sale, new Domain.SaleItem(Guid.NewGuid(), product.Id, product.Title, price, price,
-                    Domain.DiscountType.Absolute, 0m, amount, unit.Title, unit.BaseToUnitRatio, new SaleItemComponent[0],
+                    Domain.DiscountType.Absolute, 0m, amount, unit.Title, unit.BaseToUnitRatio, components,
                     product.Barcodes, product.Article, false));
             }
 

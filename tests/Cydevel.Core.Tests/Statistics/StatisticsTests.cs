@@ -17,9 +17,10 @@ namespace Cydevel.Core.Tests.Statistics
     public class StatisticsTests
     {
         /// <summary>
-        /// Today's statistics of the outlet after a sale of 245 (50 by card) and a refund of one
-        /// yogurt (45): the sales list with its totals, a receipt's details, the product rating
-        /// and the charts built from the server's time series.
+        /// Today's statistics of the outlet after a sale of 245 (50 by card), a refund of one
+        /// yogurt (45) and a sale of two fruit baskets (298): the receipts with their totals, a
+        /// receipt's details, the product and component ratings and the charts built from the
+        /// server's time series.
         /// </summary>
         [Fact]
         public async Task TodaysSalesProductsReceiptAndCharts()
@@ -28,6 +29,7 @@ namespace Cydevel.Core.Tests.Statistics
             {
                 var account = program.AccountResolver;
                 var sold = await SaleRingUp.Sell(account, 50m, ("Rye bread", 2m, null), ("Yogurt strawberry", 3m, null));
+                await SaleRingUp.Sell(account, 0m, ("Fruit basket", 2m, null));
                 var refunds = account.Resolve<IRefundService>();
                 var yogurt = sold.Items.Single(i => i.Title == "Yogurt strawberry");
                 var refund = (await refunds.GetRefund(sold, yogurt, 1m)).Value;
@@ -40,17 +42,23 @@ namespace Cydevel.Core.Tests.Statistics
                 screen.CreateCommand(false);
                 screen.RangeTypeSelectedCommand(SalesRangeType.Today);
 
+                // The receipts screen picks its range the same way before its sales list loads.
+                var checks = account.Resolve<ChecksViewModel>();
+                checks.InitCommand();
+                checks.CreateCommand(false);
+                checks.RangeTypeSelectedCommand(SalesRangeType.Today);
+
                 var sales = account.Resolve<SalesViewModel>();
                 StatisticSale shown = null;
                 sales.ShowSaleRequested.Subscribe(s => shown = s);
                 sales.InitCommand(SalesType.SalesByTradePoint);
                 sales.CreateCommand();
-                await RefundTests.Until(() => sales.SalesListData.Count == 1 && sales.SalesRefundPrice != null);
-                Assert.Equal(Money(245m), sales.SalesSoldPrice);
+                await RefundTests.Until(() => sales.SalesListData.Count == 2 && sales.SalesRefundPrice != null);
+                Assert.Equal(Money(543m), sales.SalesSoldPrice);
                 Assert.Equal(Money(45m), sales.SalesRefundPrice);
-                Assert.Equal(Money(200m), sales.SalesResultPrice);
+                Assert.Equal(Money(498m), sales.SalesResultPrice);
 
-                sales.ShowSaleCommand(sales.SalesListData.Single(), true);
+                sales.ShowSaleCommand(sales.SalesListData.Single(s => s.Id == sold.Id), true);
                 var receipt = account.Resolve<StatisticCompletedSaleViewModel>();
                 receipt.InitCommand(sales.CydevelView, shown, true);
                 receipt.StartCommand();
@@ -61,18 +69,25 @@ namespace Cydevel.Core.Tests.Statistics
                 var products = account.Resolve<ProductsStatisticsViewModel>();
                 products.InitCommand(SalesType.SalesByTradePoint);
                 products.CreateCommand(ProductRatingMode.RegularAndComponent);
-                await RefundTests.Until(() => products.ProductsListData.Count == 2 && products.SalesPrice == Money(200m));
+                await RefundTests.Until(() => products.ProductsListData.Count == 4 && products.SalesPrice == Money(498m));
                 Assert.Equal(2m, products.ProductsListData.Single(p => p.Data.Title == "Yogurt strawberry").Amount.Total);
+
+                var components = account.Resolve<ProductsStatisticsViewModel>();
+                components.InitCommand(SalesType.SalesByTradePoint);
+                components.CreateCommand(ProductRatingMode.ComponentOnly);
+                await RefundTests.Until(() => components.ProductsListData.Count == 2 && components.SalesPrice == Money(298m));
+                Assert.Equal(4m, components.ProductsListData.Single(p => p.Data.Title == "Apple Golden").Amount.Total);
+                Assert.Equal(Money(59.6m), Money(components.ProductsListData.Single(p => p.Data.Title == "Bananas").Money.Total));
 
                 var charts = account.Resolve<CommonStatisticsViewModel>();
                 charts.InitCommand(SalesType.SalesByTradePoint);
                 charts.CreateCommand();
                 await RefundTests.Until(() => charts.TotalPlotModel != null);
-                Assert.Equal(Money(245m), charts.SalesTotal);
+                Assert.Equal(Money(543m), charts.SalesTotal);
                 Assert.Equal(Money(45m), charts.RefundsTotal);
-                var hour = account.Resolve<ITimeConverter>().ToLocalTime(sold.SoldOn).Hour;
+                // The series passes through each hour's takings.
                 var points = ((AreaSeries)charts.SalesPlotModel.Series.Single()).Points;
-                Assert.Equal(245d, points.Single(p => p.X == hour).Y);
+                Assert.Equal(543d, points.Where(p => p.X == Math.Floor(p.X)).Sum(p => p.Y), 6);
                 SvgExporter.ExportToString(charts.SalesPlotModel, 300, 100, false);
             }
         }
