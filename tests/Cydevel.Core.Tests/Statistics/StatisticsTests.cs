@@ -94,7 +94,7 @@ namespace Cydevel.Core.Tests.Statistics
     
         /// <summary>
         /// A range with no sales (there is one today): the list says nothing was found and every
-        /// chart still renders (a flat series, a zero pie).
+        /// chart still renders (a flat series, a zero pie); the refunds screen finds no sale to refund.
         /// </summary>
         [Fact]
         public async Task RangeWithNoSales()
@@ -121,6 +121,11 @@ namespace Cydevel.Core.Tests.Statistics
                 foreach (var model in new[] { charts.SalesPlotModel, charts.RefundsPlotModel, charts.TotalPlotModel, charts.AverageReceiptPlotModel, charts.PieSlicesPlotModel })
                     SvgExporter.ExportToString(model, 300, 100, false);
                 Assert.All(((AreaSeries)charts.SalesPlotModel.Series.Single()).Points, p => Assert.Equal(0d, p.Y));
+
+                var refunds = account.Resolve<RefundViewModel>();
+                refunds.DateRangeSelectedCommand(SalesRangeType.ByDateRange, DateTime.Now.Date.AddDays(-10), DateTime.Now.Date.AddDays(-3));
+                await RefundTests.Until(() => refunds.ExplanatoryInfo?.MessageType == ExplanatoryMessageType.NothingFound);
+                Assert.Equal(0, refunds.Sales.Count);
             }
         }
     }
