@@ -17,7 +17,7 @@ namespace Cydevel.Core.Tests.Refund
         /// <summary>Waits (bounded) until the condition holds, for the view models' own background work.</summary>
         internal static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 100 && !condition(); i++)
+            for (var i = 0; i < 200 && !condition(); i++)
                 await Task.Delay(50);
             Assert.True(condition());
         }

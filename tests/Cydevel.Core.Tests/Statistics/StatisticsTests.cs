@@ -58,6 +58,9 @@ namespace Cydevel.Core.Tests.Statistics
                 Assert.Equal(Money(45m), sales.SalesRefundPrice);
                 Assert.Equal(Money(498m), sales.SalesResultPrice);
 
+                var mine = await account.Resolve<ISalesStatisticsService>().GetMySalesByDateRange(DateTime.Now.Date, DateTime.Now.Date.AddDays(1));
+                Assert.Equal(2, mine.Value.Count);
+
                 sales.ShowSaleCommand(sales.SalesListData.Single(s => s.Id == sold.Id), true);
                 var receipt = account.Resolve<StatisticCompletedSaleViewModel>();
                 receipt.InitCommand(sales.CydevelView, shown, true);
