@@ -60,6 +60,11 @@ namespace Cydevel.Core.Tests.Statistics
 
                 var mine = await account.Resolve<ISalesStatisticsService>().GetMySalesByDateRange(DateTime.Now.Date, DateTime.Now.Date.AddDays(1));
                 Assert.Equal(2, mine.Value.Count);
+                var user = account.Resolve<Cydevel.Core.Features.User.IUserService>();
+                var time = account.Resolve<ITimeConverter>();
+                var mySeries = await account.Resolve<ISalesStatisticsService>().GetMyTimeSeries(time.ToUtc(DateTime.Now.Date),
+                    time.ToUtc(DateTime.Now.Date.AddDays(1)), user.User.Id, user.CurrentDepartment.Id, user.User.PartnerId);
+                Assert.Equal(543m, mySeries.Value.Sum(b => b.Sales.Price));
 
                 sales.ShowSaleCommand(sales.SalesListData.Single(s => s.Id == sold.Id), true);
                 var receipt = account.Resolve<StatisticCompletedSaleViewModel>();
