@@ -33,7 +33,7 @@ namespace Cydevel.Core.Tests.Fiscal
         /// <summary>
         /// Synchronises the catalogue and puts two bottles of milk (79.00 each) into the current sale.
         /// </summary>
-        public static async Task<Sale> RingUpTwoMilk(SignedInProgram program)
+        public static async Task<global::Cydevel.Core.Features.Sale.Domain.Sale> RingUpTwoMilk(SignedInProgram program)
         {
             var priceList = program.AccountResolver.Resolve<IPriceList>();
             await priceList.SynchronizeAsync();
