@@ -48,7 +48,7 @@ namespace Cydevel.Core.Tests.Rest
                 var outlet = program.Account.Account.Partner.Outlets.First(o => user.Outlets.Contains(o.Id));
                 var price = (await api.GetItemsPrices(outlet.PriceListId, 1, 100)).Response.Data.First();
                 var stock = (await api.GetItemsAmount(outlet.StoreId, 1, 100)).Response;
-                var sale = new Sale
+                var sale = new global::Cydevel.Core.Api.Cydevel.Data.Sale
                 {
                     Id = Guid.NewGuid(),
                     OutletId = outlet.Id,
