@@ -174,7 +174,7 @@ namespace Cydevel.Core.Features.Fiscal
                     // second pass.
                     if (!needPrint.HasValue)
                     {
-                        ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(tag: _printReceiptDialogTag, CommonResources.need_print_receipt, buttonConfirmTitle: CommonResources.need_print_receipt_yes, buttonCancelTitle: CommonResources.need_print_receipt_no));
+                        ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(tag: _printReceiptDialogTag, CommonResources.need_print_receipt, confirmText: CommonResources.need_print_receipt_yes, cancelText: CommonResources.need_print_receipt_no));
                         return;
                     }
                     else
@@ -251,7 +251,7 @@ namespace Cydevel.Core.Features.Fiscal
                     }
                     else if (result.Value == PrintCheckResult.OverSession)
                     {
-                        ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(tag: _fiscalOverSessionDialogTag, title: FiscalResources.OverSessionDialogText, buttonConfirmTitle: CommonResources.common_yes_yes, buttonCancelTitle: CommonResources.common_no_no));
+                        ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(tag: _fiscalOverSessionDialogTag, title: FiscalResources.OverSessionDialogText, confirmText: CommonResources.common_yes_yes, cancelText: CommonResources.common_no_no));
                     }
                     else
                     {
@@ -340,7 +340,7 @@ namespace Cydevel.Core.Features.Fiscal
                         }
                         else
                         {
-                            ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(tag: _printZReportDialogTag, CommonResources.need_print_z_receipt, buttonConfirmTitle: CommonResources.need_print_receipt_yes, buttonCancelTitle: CommonResources.need_print_receipt_no));
+                            ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(tag: _printZReportDialogTag, CommonResources.need_print_z_receipt, confirmText: CommonResources.need_print_receipt_yes, cancelText: CommonResources.need_print_receipt_no));
                         }
                     }
                     break;

@@ -360,14 +360,14 @@ namespace Cydevel.Core.Features.Referral
                                 if (existsResult.Code != ReferralCode.Ok)
                                 {
                                     AlertDialogRequest?.OnNext(new ConfirmDialogRequestedArgs(_nothingTag,
-                                        existsResult.Message, yesButtonText: CommonResources.common_ok));
+                                        existsResult.Message, confirmText: CommonResources.common_ok));
                                     return;
                                 }
                                 if (existsResult.Response)
                                 {
                                     AlertDialogRequest?.OnNext(new ConfirmDialogRequestedArgs(_applyWithoutCheckingTag,
                                         ReferralResources.ProfileAlreadyExistsMessage,
-                                        yesButtonText: CommonResources.common_yes_yes, noButtonText: CommonResources.common_no_no));
+                                        confirmText: CommonResources.common_yes_yes, cancelText: CommonResources.common_no_no));
                                     return;
                                 }
                             }
@@ -402,7 +402,7 @@ namespace Cydevel.Core.Features.Referral
                             if (createClientResult.Code != ReferralCode.Ok)
                             {
                                 AlertDialogRequest?.OnNext(new ConfirmDialogRequestedArgs(_nothingTag,
-                                    createClientResult.Message, yesButtonText: CommonResources.common_ok));
+                                    createClientResult.Message, confirmText: CommonResources.common_ok));
                                 return;
                             }
 
@@ -443,7 +443,7 @@ namespace Cydevel.Core.Features.Referral
                             if (createClientResult.Code != ReferralCode.Ok)
                             {
                                 AlertDialogRequest?.OnNext(new ConfirmDialogRequestedArgs(_nothingTag,
-                                    createClientResult.Message, yesButtonText: CommonResources.common_ok));
+                                    createClientResult.Message, confirmText: CommonResources.common_ok));
                                 return;
                             }
 

@@ -164,7 +164,7 @@ namespace Cydevel.Core.Features.Referral
                     {
                         this.ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(
                             tag: nameof(GetCardCommand),
-                            text: createReferralSessionResult.Message));
+                            message: createReferralSessionResult.Message));
 
                         return;
                     }
@@ -233,7 +233,7 @@ namespace Cydevel.Core.Features.Referral
             {
                 this.ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(
                     tag: nameof(GetCardImpl),
-                    text: getCardResult.Message));
+                    message: getCardResult.Message));
 
                 return;
             }
@@ -244,7 +244,7 @@ namespace Cydevel.Core.Features.Referral
             {
                 this.ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(
                     tag: nameof(GetCardImpl),
-                    text: getClientResult.Message));
+                    message: getClientResult.Message));
 
                 return;
             }
@@ -256,7 +256,7 @@ namespace Cydevel.Core.Features.Referral
             {
                 this.ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(
                     tag: nameof(GetCardImpl),
-                    text: getReferralCardStrategiesResult.Message));
+                    message: getReferralCardStrategiesResult.Message));
 
                 return;
             }
@@ -269,7 +269,7 @@ namespace Cydevel.Core.Features.Referral
             {
                 this.ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(
                     tag: nameof(GetCardImpl),
-                    text: ApiResponseResources.internal_server_error));
+                    message: ApiResponseResources.internal_server_error));
 
                 return;
             }

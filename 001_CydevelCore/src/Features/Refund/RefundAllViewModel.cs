@@ -353,8 +353,8 @@ namespace Cydevel.Core.Features.Refund
                 ConfirmDialogRequested.OnNext(
                     new ConfirmDialogRequestedArgs(_printReceiptDialogTag,
                         CommonResources.need_print_receipt,
-                        confirmButtonText: CommonResources.need_print_receipt_yes,
-                        cancelButtonText: CommonResources.need_print_receipt_no));
+                        confirmText: CommonResources.need_print_receipt_yes,
+                        cancelText: CommonResources.need_print_receipt_no));
             }
         }
 
@@ -612,8 +612,8 @@ namespace Cydevel.Core.Features.Refund
                                 ConfirmDialogRequested.OnNext(
                                     new ConfirmDialogRequestedArgs(_reportZDialogTag,
                                         CommonResources.need_print_z_receipt,
-                                        confirmButtonText: CommonResources.need_print_receipt_yes,
-                                        cancelButtonText: CommonResources.need_print_receipt_no));
+                                        confirmText: CommonResources.need_print_receipt_yes,
+                                        cancelText: CommonResources.need_print_receipt_no));
                             }
                             else
                             {
@@ -733,8 +733,8 @@ namespace Cydevel.Core.Features.Refund
             ConfirmDialogRequested.OnNext(
                 new ConfirmDialogRequestedArgs(_cydevelRefundConfirmDialogTag,
                     CommonResources.show_refund_confirmation_question,
-                    confirmButtonText: CommonResources.sale_register,
-                    cancelButtonText: CommonResources.common_cancel));
+                    confirmText: CommonResources.sale_register,
+                    cancelText: CommonResources.common_cancel));
 
             // The screen is made active again so the user can answer the dialog.
             Inactive = false;

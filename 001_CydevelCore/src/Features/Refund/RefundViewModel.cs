@@ -490,14 +490,14 @@ namespace Cydevel.Core.Features.Refund
                 {
                     // The tag is the command's name, so the dialog handler can tell a card refund
                     // that succeeded from a failed one.
-                    ConfirmDialogRequested?.OnNext(new ConfirmDialogRequestedArgs(ConfirmDialogTag: nameof(UcsReturnMoneyCommand), Message: CommonResources.ucs_money_returned_to_client, CanCancel: true));
+                    ConfirmDialogRequested?.OnNext(new ConfirmDialogRequestedArgs(tag: nameof(UcsReturnMoneyCommand), message: CommonResources.ucs_money_returned_to_client, cancelable: true));
                 }
                 else
                 {
                     ConfirmDialogRequested?.OnNext(new ConfirmDialogRequestedArgs(
-                        ConfirmDialogTag: "cashlessOperationResult",
-                        Message: string.IsNullOrWhiteSpace(opResult.Data) ? CommonResources.common_error : opResult.Data,
-                        CanCancel: true
+                        tag: "cashlessOperationResult",
+                        message: string.IsNullOrWhiteSpace(opResult.Data) ? CommonResources.common_error : opResult.Data,
+                        cancelable: true
                         ));
                 }
             }
@@ -746,7 +746,7 @@ namespace Cydevel.Core.Features.Refund
                         // The repeat tag lets the dialog handler run this same step again.
                         ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(repeatActionTag,
                             string.Format(FiscalResources.CheckPrintingError, checkPrintingResult.Error),
-                            RepeatButtonText: CommonResources.common_repeat, CancelButtonText: CommonResources.common_cancel));
+                            confirmText: CommonResources.common_repeat, cancelText: CommonResources.common_cancel));
 
                         return checkPrintingResult.ChangeValue<StatisticSale>(null);
                     }
@@ -754,7 +754,7 @@ namespace Cydevel.Core.Features.Refund
                     {
                         ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(_fiscalOverSessionDialodTag,
                             FiscalResources.OverSessionDialogText,
-                            AcceptButtonText: CommonResources.common_yes_yes, CancelButtonText: CommonResources.common_no_no));
+                            confirmText: CommonResources.common_yes_yes, cancelText: CommonResources.common_no_no));
                         return checkPrintingResult.ChangeValue<StatisticSale>(null);
                     }
                 }
@@ -765,7 +765,7 @@ namespace Cydevel.Core.Features.Refund
                 {
                     ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(
                         repeatActionTag, result.Error,
-                        RepeatButtonText: CommonResources.common_repeat, CancelButtonText: CommonResources.common_cancel));
+                        confirmText: CommonResources.common_repeat, cancelText: CommonResources.common_cancel));
                 }
                 else
                 {
@@ -860,7 +860,7 @@ namespace Cydevel.Core.Features.Refund
             {
                 ShowCameraPermissionDialogRequested.OnNext(
                     new ConfirmDialogRequestedArgs(_requestCameraPermissionRationalDialogTag,
-                        PermissionCheckingResources.CameraPermissionRequestMessage, AcceptButtonText: CommonResources.common_ok, CanCancel: false));
+                        PermissionCheckingResources.CameraPermissionRequestMessage, confirmText: CommonResources.common_ok, cancelable: false));
             }
         }
 
@@ -872,7 +872,7 @@ namespace Cydevel.Core.Features.Refund
             }
             else
             {
-                ShowCameraPermissionDialogRequested.OnNext(new ConfirmDialogRequestedArgs(_whenUserDenyCameraPermissinDialogTag, PermissionCheckingResources.CameraPermissionRequestMessage, AcceptButtonText: CommonResources.common_ok, CanCancel: false));
+                ShowCameraPermissionDialogRequested.OnNext(new ConfirmDialogRequestedArgs(_whenUserDenyCameraPermissinDialogTag, PermissionCheckingResources.CameraPermissionRequestMessage, confirmText: CommonResources.common_ok, cancelable: false));
             }
         }
 

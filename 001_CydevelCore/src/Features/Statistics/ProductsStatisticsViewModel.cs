@@ -244,7 +244,7 @@ namespace Cydevel.Core.Features.Statistics
                     CommonResources.explanatory_bad_connection_title,
                     CommonResources.explanatory_bad_connection_stocktake_description,
                     CommonResources.common_repeat,
-                    match: _explanatoryBadConnectionTag,
+                    tag: _explanatoryBadConnectionTag,
                     explanatoryMessageType: ExplanatoryMessageType.BadConnection
                 );
 
@@ -378,7 +378,7 @@ namespace Cydevel.Core.Features.Statistics
                                 CommonResources.explanatory_no_sales_title,
                                 CommonResources.explanatory_no_sales_description,
                                 CommonResources.change_period,
-                                match: _explanatoryChangePeriodTag,
+                                tag: _explanatoryChangePeriodTag,
                                 explanatoryMessageType: ExplanatoryMessageType.NothingFound)
                         : null;
 
@@ -393,7 +393,7 @@ namespace Cydevel.Core.Features.Statistics
                     CommonResources.explanatory_bad_connection_stocktake_title,
                     status.Error,
                     CommonResources.common_repeat,
-                    match: _explanatoryBadConnectionTag,
+                    tag: _explanatoryBadConnectionTag,
                     explanatoryMessageType: ExplanatoryMessageType.BadConnection);
             }
 

@@ -279,7 +279,7 @@ namespace Cydevel.Core.Features.Statistics
                     CommonResources.explanatory_bad_connection_stocktake_description,
                     CommonResources.common_repeat,
                     tag: _explanatoryBadConnectionTag,
-                    messageType: ExplanatoryMessageType.BadConnection);
+                    explanatoryMessageType: ExplanatoryMessageType.BadConnection);
                 return;
             }
 
@@ -290,7 +290,7 @@ namespace Cydevel.Core.Features.Statistics
                 "",
                 "",
                 tag: null,
-                messageType: ExplanatoryMessageType.None);
+                explanatoryMessageType: ExplanatoryMessageType.None);
 
             // On create, a load only starts when both dates are set; otherwise the default hint
             // stays until the user picks a period.
@@ -387,7 +387,7 @@ namespace Cydevel.Core.Features.Statistics
                         CommonResources.explanatory_no_sales_description,
                         CommonResources.change_period,
                         tag: _explanatoryChangePeriodTag,
-                        messageType: ExplanatoryMessageType.NothingFound)
+                        explanatoryMessageType: ExplanatoryMessageType.NothingFound)
                     : null;
 
                 // Analytics is reported only for a successful load, including one that returned no
@@ -401,7 +401,7 @@ namespace Cydevel.Core.Features.Statistics
                     result.Error,
                     CommonResources.common_repeat,
                     tag: _explanatoryBadConnectionTag,
-                    messageType: ExplanatoryMessageType.BadConnection);
+                    explanatoryMessageType: ExplanatoryMessageType.BadConnection);
             }
 
             if (!withoutProgressBar)

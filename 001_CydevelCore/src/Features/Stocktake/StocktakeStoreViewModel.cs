@@ -688,8 +688,8 @@ namespace  Cydevel.Core.Features.Stocktake
             ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(
                 _cancelStocktakeConfirmDialogTag,
                 StocktakeResources.stocktaking_exit_question,
-                negativeButtonText: CommonResources.common_yes_yes,
-                positiveButtonText: CommonResources.common_remove,
+                cancelText: CommonResources.common_yes_yes,
+                confirmText: CommonResources.common_remove,
                 isPositiveButtonDangerous: true));
         }
 
@@ -717,8 +717,8 @@ namespace  Cydevel.Core.Features.Stocktake
             ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(
                 _cancelStocktakeConfirmDialogTag,
                 StocktakeResources.stocktaking_exit_question,
-                negativeButtonText: CommonResources.common_yes_yes,
-                positiveButtonText: CommonResources.common_remove,
+                cancelText: CommonResources.common_yes_yes,
+                confirmText: CommonResources.common_remove,
                 isPositiveButtonDangerous: true));
         }
 
@@ -747,8 +747,8 @@ namespace  Cydevel.Core.Features.Stocktake
                 ConfirmDialogRequested.OnNext(
                     new ConfirmDialogRequestedArgs(
                         _stocktakingAlreadyCanceledDialogTag, stocktakeCancelResult.Error,
-                        negativeButtonText: CommonResources.common_repeat,
-                        positiveButtonText: CommonResources.common_cancel,
+                        cancelText: CommonResources.common_repeat,
+                        confirmText: CommonResources.common_cancel,
                         isPositiveButtonDangerous: true));
             }
             else
@@ -783,7 +783,7 @@ namespace  Cydevel.Core.Features.Stocktake
                     new ConfirmDialogRequestedArgs(
                         _whenUserDenyCameraPermissinDialogTag,
                         PermissionCheckingResources.CameraPermissionRequestMessage,
-                        negativeButtonText: CommonResources.common_ok,
+                        cancelText: CommonResources.common_ok,
                         isPositiveButtonDangerous: false));
             }
         }

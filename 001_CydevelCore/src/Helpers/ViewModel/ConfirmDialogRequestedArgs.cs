@@ -10,11 +10,6 @@ namespace Cydevel.Core.Helpers.ViewModel
     public class ConfirmDialogRequestedArgs : EventArgs
     {
         /// <remarks>
-        /// Callers name the same values in other words: ConfirmDialogTag for the tag; text or
-        /// Message for the message; confirmButtonText, yesButtonText, AcceptButtonText,
-        /// RepeatButtonText, buttonConfirmTitle or positiveButtonText for the confirming button;
-        /// cancelButtonText, CancelButtonText, noButtonText, buttonCancelTitle or
-        /// negativeButtonText for the cancelling one; isCancelable or CanCancel for cancelable.
         /// isOnlyOneConfirmButtonAvailable drops the cancelling button.
         /// </remarks>
         public ConfirmDialogRequestedArgs(string tag = null,
@@ -24,41 +19,23 @@ namespace Cydevel.Core.Helpers.ViewModel
                                           string cancelText = null,
                                           bool cancelable = true,
                                           string okButtonLabel = null,
-                                          string ConfirmDialogTag = null,
-                                          string text = null,
-                                          string Message = null,
-                                          string confirmButtonText = null,
-                                          string yesButtonText = null,
-                                          string AcceptButtonText = null,
-                                          string RepeatButtonText = null,
-                                          string buttonConfirmTitle = null,
-                                          string positiveButtonText = null,
-                                          string cancelButtonText = null,
-                                          string CancelButtonText = null,
-                                          string noButtonText = null,
-                                          string buttonCancelTitle = null,
-                                          string negativeButtonText = null,
-                                          bool? isCancelable = null,
-                                          bool? CanCancel = null,
                                           bool isPositiveButtonDangerous = false,
                                           bool showIsErrorCheckbox = false,
                                           bool isOnlyOneConfirmButtonAvailable = false)
         {
-            tag ??= ConfirmDialogTag;
             if (string.IsNullOrWhiteSpace(tag))
             {
                 throw new ArgumentNullException(nameof(tag));
             }
 
             Tag = tag;
-            this.Message = message ?? text ?? Message;
+            Message = message;
             Title = title;
-            PositiveButtonLabel = confirmText ?? confirmButtonText ?? yesButtonText ?? AcceptButtonText ?? RepeatButtonText
-                                  ?? buttonConfirmTitle ?? positiveButtonText;
+            PositiveButtonLabel = confirmText;
             NegativeButtonLabel = isOnlyOneConfirmButtonAvailable
                 ? null
-                : cancelText ?? cancelButtonText ?? CancelButtonText ?? noButtonText ?? buttonCancelTitle ?? negativeButtonText;
-            Cancelable = isCancelable ?? CanCancel ?? cancelable;
+                : cancelText;
+            Cancelable = cancelable;
             OKButtonLabel = okButtonLabel;
             IsPositiveButtonDangerous = isPositiveButtonDangerous;
             ShowIsErrorCheckbox = showIsErrorCheckbox;

@@ -8,31 +8,19 @@ namespace Cydevel.Core.Helpers.ViewModel
     /// </summary>
     public sealed class ExplanatoryInfo
     {
-        /// <remarks>
-        /// Callers name the same values in other words: message for the description,
-        /// actionButtonTitle or buttonMessage for the button text, match or actionButtonTag for the
-        /// tag, and messageType or type for the message type.
-        /// </remarks>
         public ExplanatoryInfo(string title = null,
                                string description = null,
                                string buttonText = null,
                                Action buttonAction = null,
                                string tag = null,
-                               ExplanatoryMessageType explanatoryMessageType = ExplanatoryMessageType.None,
-                               string message = null,
-                               string actionButtonTitle = null,
-                               string buttonMessage = null,
-                               string match = null,
-                               string actionButtonTag = null,
-                               ExplanatoryMessageType? messageType = null,
-                               ExplanatoryMessageType? type = null)
+                               ExplanatoryMessageType explanatoryMessageType = ExplanatoryMessageType.None)
         {
             Title = title;
-            Description = description ?? message;
-            ButtonText = buttonText ?? actionButtonTitle ?? buttonMessage;
+            Description = description;
+            ButtonText = buttonText;
             ButtonAction = buttonAction;
-            Tag = tag ?? match ?? actionButtonTag;
-            MessageType = messageType ?? type ?? explanatoryMessageType;
+            Tag = tag;
+            MessageType = explanatoryMessageType;
         }
 
         public ExplanatoryInfo(string title, ExplanatoryMessageType explanatoryMessageType)

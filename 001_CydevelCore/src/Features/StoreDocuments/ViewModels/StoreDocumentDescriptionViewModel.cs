@@ -187,9 +187,9 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                         = new ExplanatoryInfo(
                             title: CommonResources.request_error,
                             description: getStoreResult.Error,
-                            actionButtonTitle: CommonResources.common_repeat,
-                            actionButtonTag: _getStoreDocumentErrorTag,
-                            messageType: ExplanatoryMessageType.BadConnection);
+                            buttonText: CommonResources.common_repeat,
+                            tag: _getStoreDocumentErrorTag,
+                            explanatoryMessageType: ExplanatoryMessageType.BadConnection);
                     return;
                 }
 
@@ -204,9 +204,9 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                         = new ExplanatoryInfo(
                             title: CommonResources.request_error,
                             description: getVersionsResult.Error,
-                            actionButtonTitle: CommonResources.common_repeat,
-                            actionButtonTag: _getStoreDocumentErrorTag,
-                            messageType: ExplanatoryMessageType.BadConnection);
+                            buttonText: CommonResources.common_repeat,
+                            tag: _getStoreDocumentErrorTag,
+                            explanatoryMessageType: ExplanatoryMessageType.BadConnection);
                     return;
                 }
 

@@ -251,7 +251,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                         null,
                         CommonResources.common_repeat,
                         CommonResources.common_cancel,
-                        isCancelable: true));
+                        cancelable: true));
                     return;
                 }
 
@@ -273,7 +273,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                     null,
                     null,
                     null,
-                    isCancelable: true));
+                    cancelable: true));
 
                 return;
             }
@@ -294,7 +294,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                         null,
                         CommonResources.common_repeat,
                         CommonResources.common_cancel,
-                        isCancelable: true));
+                        cancelable: true));
 
                     return;
                 }
@@ -317,7 +317,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                     null,
                     null,
                     null,
-                    isCancelable: true));
+                    cancelable: true));
 
                 return;
             }
@@ -338,7 +338,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                         null,
                         CommonResources.common_repeat,
                         CommonResources.common_cancel,
-                        isCancelable: true));
+                        cancelable: true));
 
                     return;
                 }

@@ -614,8 +614,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             if (status.Failure)
             {
                 Explanatory = _accountContext.IsDemoMode
-                    ? new ExplanatoryInfo(message: status.Error, tag: _getStoreDocumentsTag, type: ExplanatoryMessageType.BadConnection)
-                    : new ExplanatoryInfo(message: status.Error, buttonMessage: CommonResources.common_repeat, tag: _getStoreDocumentsTag, type: ExplanatoryMessageType.BadConnection);
+                    ? new ExplanatoryInfo(description: status.Error, tag: _getStoreDocumentsTag, explanatoryMessageType: ExplanatoryMessageType.BadConnection)
+                    : new ExplanatoryInfo(description: status.Error, buttonText: CommonResources.common_repeat, tag: _getStoreDocumentsTag, explanatoryMessageType: ExplanatoryMessageType.BadConnection);
             }
             else if (status.Success)
             {
@@ -626,7 +626,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                         CommonResources.explanatory_no_store_documents_description,
                         CommonResources.change_period,
                         tag: _explanatoryChangePeriodTag,
-                        type: ExplanatoryMessageType.NothingFound)
+                        explanatoryMessageType: ExplanatoryMessageType.NothingFound)
                     : null;
             }
         }
