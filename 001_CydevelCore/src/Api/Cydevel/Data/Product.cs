@@ -130,6 +130,22 @@ namespace Cydevel.Core.Api.Cydevel.Data
         [Ignore]
         [JsonIgnore]
         public bool NoPriceTextVisible => !TryGetPriceForUnit(UnitForPriceListScreen).HasValue;
+
+        /// <summary>
+        /// Price for the price-list unit with the currency, or the no-price text, for the price
+        /// list rows to bind to.
+        /// </summary>
+        [Ignore]
+        [JsonIgnore]
+        public string PriceText => TryGetPriceForUnit(UnitForPriceListScreen).Let(p => p.HasValue ? p.Value.GetFormatPriceWithCurrency(CurrencySymbol) : CommonResources.common_no_price);
+
+        /// <summary>
+        /// Stock amount in the price-list unit followed by that unit's title, for the price list
+        /// rows to bind to.
+        /// </summary>
+        [Ignore]
+        [JsonIgnore]
+        public string AmountText => Amount(UnitForPriceListScreen.BaseToUnitRatio).GetFormatCount() + " " + UnitForPriceListScreen.Title;
              
         public event PropertyChangedEventHandler PropertyChanged;
 
