@@ -84,6 +84,21 @@ namespace Cydevel.Core.Tests.PriceList
         }
 
         [Fact]
+        public async Task TheWithoutCategoryFolderOpensAsATopLevelFolder()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                await StartHub(program);
+                var all = StartTab<IPriceListAllTabViewModel>(program);
+
+                all.CategorySelectedCommand(Category.WithoutCategory.Id);
+
+                Assert.Equal(new[] { "Home delivery" }, Titles(all));
+                await Until(() => all.CategoryTitle == Category.WithoutCategory.Title);
+            }
+        }
+
+        [Fact]
         public async Task AFailedFirstLoadOffersARetryOverTheEmptyBasePrompt()
         {
             using (var program = await SignedInProgram.SignIn())

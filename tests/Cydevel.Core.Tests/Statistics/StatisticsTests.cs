@@ -7,6 +7,7 @@ using Cydevel.Core.Helpers;
 using Cydevel.Core.Features.Refund;
 using Cydevel.Core.Features.Statistics;
 using Cydevel.Core.Features.Tenant;
+using Cydevel.Core.Resources.Strings;
 using Cydevel.Core.Tests.Refund;
 using OxyPlot;
 using OxyPlot.Series;
@@ -99,10 +100,39 @@ namespace Cydevel.Core.Tests.Statistics
                 SvgExporter.ExportToString(charts.SalesPlotModel, 300, 100, false);
             }
         }
+
+        /// <summary>
+        /// The month chart has a slot for each day of the month: a sale on its last day is plotted there.
+        /// </summary>
+        [Fact]
+        public async Task TheMonthChartPlotsTheMonthsLastDay()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var account = program.AccountResolver;
+                var sold = await SaleRingUp.Sell(account, 0m, ("Rye bread", 1m, null));
+                var now = DateTime.Now;
+                var lastDay = new DateTime(now.Year, now.Month, DateTime.DaysInMonth(now.Year, now.Month), 12, 0, 0);
+                CydevelServer.CydevelServerHost.Store(program.Server).Sales[sold.Id].SoldOnUtc = account.Resolve<ITimeConverter>().ToUtc(lastDay);
+
+                var screen = account.Resolve<StatisticsViewModel>();
+                screen.InitCommand(SalesType.SalesByTradePoint);
+                screen.CreateCommand(false);
+                screen.RangeTypeSelectedCommand(SalesRangeType.Month);
+                var charts = account.Resolve<CommonStatisticsViewModel>();
+                charts.InitCommand(SalesType.SalesByTradePoint);
+                charts.CreateCommand();
+                await RefundTests.Until(() => charts.TotalPlotModel != null);
+
+                var last = ((AreaSeries)charts.SalesPlotModel.Series.Single()).Points.Last();
+                Assert.Equal(((double)lastDay.Day, (double)sold.PaymentCash), (last.X, Math.Round(last.Y, 6)));
+            }
+        }
     
         /// <summary>
         /// A range with no sales (there is one today): the list says nothing was found and every
-        /// chart still renders (a flat series, a zero pie); the refunds screen finds no sale to refund.
+        /// chart still renders (a flat series, a zero pie); the refunds screen says it has no sales,
+        /// and a search there finds nothing.
         /// </summary>
         [Fact]
         public async Task RangeWithNoSales()
@@ -131,9 +161,13 @@ namespace Cydevel.Core.Tests.Statistics
                 Assert.All(((AreaSeries)charts.SalesPlotModel.Series.Single()).Points, p => Assert.Equal(0d, p.Y));
 
                 var refunds = account.Resolve<RefundViewModel>();
+                refunds.StartCommand();
+                await RefundTests.Until(() => refunds.Sales.Count == 1);
                 refunds.DateRangeSelectedCommand(SalesRangeType.ByDateRange, DateTime.Now.Date.AddDays(-10), DateTime.Now.Date.AddDays(-3));
-                await RefundTests.Until(() => refunds.ExplanatoryInfo?.MessageType == ExplanatoryMessageType.NothingFound);
-                Assert.Equal(0, refunds.Sales.Count);
+                await RefundTests.Until(() => refunds.ExplanatoryInfo?.Title == CommonResources.explanatory_no_sales_title);
+                Assert.Equal((0, CommonResources.explanatory_no_sales_description), (refunds.Sales.Count, refunds.ExplanatoryInfo.Description));
+                refunds.SearchQuery = "zzz";
+                Assert.Equal(CommonResources.explanatory_nothing_found_title, refunds.ExplanatoryInfo.Title);
             }
         }
     }

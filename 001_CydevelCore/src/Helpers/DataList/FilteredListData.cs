@@ -8,7 +8,8 @@ namespace Cydevel.Core.Helpers.DataList
     /// <summary>
     /// List made by filtering (or sorting) a source list. OnListChanged takes a fresh snapshot of
     /// the source; OnFiltered runs Filter over the latest snapshot, publishes the result and raises
-    /// CollectionChanged and Filtered. A change of the source does both. Derived classes call
+    /// CollectionChanged and Filtered. A change of the source does both, raising only
+    /// CollectionChanged: Filtered tells of a filter run, not of new items. Derived classes call
     /// OnFiltered at the end of their constructor, once Filter can run; until then the list is
     /// empty.
     /// </summary>
@@ -44,12 +45,12 @@ namespace Cydevel.Core.Helpers.DataList
         }
 
         /// <summary>
-        /// Filters a fresh snapshot of the source again.
+        /// Filters a fresh snapshot of the source again, without raising Filtered.
         /// </summary>
         public void ResetFilteredList()
         {
             OnListChanged();
-            OnFiltered();
+            OnFiltered(false);
         }
 
         protected void OnListChanged()
@@ -58,7 +59,9 @@ namespace Cydevel.Core.Helpers.DataList
                 _sourceList = _source.GetList();
         }
 
-        protected void OnFiltered()
+        protected void OnFiltered() => OnFiltered(true);
+
+        private void OnFiltered(bool raiseFiltered)
         {
             long version;
             IReadOnlyList<T> source;
@@ -79,7 +82,8 @@ namespace Cydevel.Core.Helpers.DataList
             }
 
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-            Filtered?.Invoke(this, EventArgs.Empty);
+            if (raiseFiltered)
+                Filtered?.Invoke(this, EventArgs.Empty);
         }
 
         public IReadOnlyList<T> GetList()

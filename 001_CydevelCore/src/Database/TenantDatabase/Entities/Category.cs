@@ -24,7 +24,6 @@ namespace Cydevel.Core.Database.TenantDatabase.Entities
         public static readonly Category WithoutCategory = new Category
         {
             Id = WithoutCategoryId,
-            ParentId = RootCategoryId,
             Position = int.MaxValue,
             Title = CommonResources.without_category,
         };

@@ -91,9 +91,7 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
                     break;
                 case SalesRangeType.Month:
 
-                    // Day numbers run from 1, so i = 0 never matches a block and the slot for the
-                    // month's last day is not produced; x values follow the loop index.
-                    for (int i = 0; i < DateTime.DaysInMonth(now.Year, now.Month); i++)
+                    for (int i = 1; i <= DateTime.DaysInMonth(now.Year, now.Month); i++)
                     {
                         resultList.Add(new PlotSeriesBlock
                         {
