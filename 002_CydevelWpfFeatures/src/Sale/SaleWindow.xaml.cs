@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -719,7 +721,175 @@ namespace Cydevel.Wpf.Features.Sale
                 .Subscribe(ViewModel.AdditionalPaymentDialogRequested, ViewModelOnAdditionalPaymentDialogRequested)
                 .Subscribe(ViewModel.SelectAcuiringDialogRequested, ViewModelOnSelectAcuiringDialogRequested)
                 .Subscribe(ViewModel.ElectronicCheckDataChangedRequest, ViewModelOnElectronicCheckDataChangedRequest)
-                .Subscribe(ViewModel.ShowDiscountDialogRequest, ViewModelOnShowDiscountDialogRequest);
+                .Subscribe(ViewModel.ShowDiscountDialogRequest, ViewModelOnShowDiscountDialogRequest)
+                .ReadOnlyProperty(nameof(ViewModel.SalePage), _ => SaleTabControl.SelectedIndex = (int)ViewModel.SalePage)
+                .ReadOnlyProperty(nameof(ViewModel.ToolbarTitle), _ => ToolBarTitle.Content = ViewModel.ToolbarTitle)
+                .ReadOnlyProperty(nameof(ViewModel.BackButtonIcon), _ => BackButtonIconWpf.Kind = ViewModel.BackButtonIcon == BackButtonIcon.Cross
+                    ? MaterialDesignThemes.Wpf.PackIconKind.Close : MaterialDesignThemes.Wpf.PackIconKind.ArrowLeft)
+                .ReadOnlyProperty(nameof(ViewModel.DeferButtonTitle), _ => DelaySaleButton.Content = ViewModel.DeferButtonTitle)
+                .ReadOnlyProperty(nameof(ViewModel.SaleAmount), _ => FirstPageSaleAmount.Content = SaleAmount.Content = ViewModel.SaleAmount)
+                .ReadOnlyProperty(nameof(ViewModel.ToPayment), _ => FirstPageToPay.Content = SecondPageToPay.Content = ToPay.Content = ViewModel.ToPayment)
+                .ReadOnlyProperty(nameof(ViewModel.ToPaymentButtonText), _ => ToPaymentButton.Content = ViewModel.ToPaymentButtonText)
+                .ReadOnlyProperty(nameof(ViewModel.SellerInfoIsVisible), _ => SellerInfoGrid.Visibility = ViewModel.SellerInfoIsVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SellerTitle), _ => SellerTitle.Content = ViewModel.SellerTitle)
+                .ReadOnlyProperty(nameof(ViewModel.Seller), _ => Seller.Content = ViewModel.Seller)
+                .ReadOnlyProperty(nameof(ViewModel.TradepointTitle), _ => TradpointTitle.Content = ViewModel.TradepointTitle)
+                .ReadOnlyProperty(nameof(ViewModel.Tradepoint), _ => Tradepoint.Content = ViewModel.Tradepoint)
+                .ReadOnlyProperty(nameof(ViewModel.TradePointPricesListTitle), _ => TradePointPricesListTitle.Content = ViewModel.TradePointPricesListTitle)
+                .ReadOnlyProperty(nameof(ViewModel.TradePointPricesList), _ => TradePointPricesList.Content = ViewModel.TradePointPricesList)
+                .ReadOnlyProperty(nameof(ViewModel.SubTotal), _ => Subtotal.Content = ViewModel.SubTotal)
+                .ReadOnlyProperty(nameof(ViewModel.DiscountWithUnit), _ => CheckDiscount.Content = ViewModel.DiscountWithUnit)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardAddingLayoutVisible), _ => AddClientCardBox.Visibility = ViewModel.BonusCardAddingLayoutVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardInfoLayoutVisible), _ => ClientCardInfoBox.Visibility = ViewModel.BonusCardInfoLayoutVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardOwnerVisible), _ => BonusCardOwnerGrid.Visibility = ViewModel.BonusCardOwnerVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardOwnerTitle), _ => BonusCardOwnerTitle.Content = ViewModel.BonusCardOwnerTitle)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardOwner), _ => BonusCardOwner.Content = ViewModel.BonusCardOwner)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardBalanceTitle), _ => BonusCardBalanceTitle.Content = ViewModel.BonusCardBalanceTitle)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardBalance), _ => BonusCardBalance.Content = ViewModel.BonusCardBalance)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardDiscountTitle), _ => BonusCardDiscountTitle.Content = ViewModel.BonusCardDiscountTitle)
+                .ReadOnlyProperty(nameof(ViewModel.BonusCardDiscountString), _ => BonusCardDiscount.Content = ViewModel.BonusCardDiscountString)
+                .TwoWay(nameof(ViewModel.Bonus),
+                        _ => SetTextIfDiffers(BonusPaymentEditText, ViewModel.Bonus),
+                        (TextChangedEventArgs _) => ViewModel.Bonus = BonusPaymentEditText.Text,
+                        TextChangedOf(BonusPaymentEditText))
+                .ReadOnlyProperty(nameof(ViewModel.FullSaleElectronicCheckVisible), _ => FullSaleElectronCheckGrid.Visibility = ViewModel.FullSaleElectronicCheckVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.ElectronicCheckVisible), _ => ElectronCheckGrid.Visibility = ViewModel.ElectronicCheckVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.ElectronCheckTitle), _ => FullSaleElectronCheckTitle.Text = ElectronCheckTitle.Text = ViewModel.ElectronCheckTitle)
+                .ReadOnlyProperty(nameof(ViewModel.ElectronCheckHint), _ => FullSaleElectronicCheckEditTextHint.Text = ElectronicCheckEditTextHint.Text = ViewModel.ElectronCheckHint)
+                .TwoWay(nameof(ViewModel.ElectronicCheckEnabled),
+                        _ => FullSaleElectronicCheckToggleButton.IsChecked = ViewModel.ElectronicCheckEnabled,
+                        (RoutedEventArgs _) => ViewModel.ElectronicCheckEnabled = FullSaleElectronicCheckToggleButton.IsChecked == true,
+                        ClickOf(FullSaleElectronicCheckToggleButton))
+                .TwoWay(nameof(ViewModel.ElectronicCheckEnabled),
+                        _ => ElectronicCheckToggleButton.IsChecked = ViewModel.ElectronicCheckEnabled,
+                        (RoutedEventArgs _) => ViewModel.ElectronicCheckEnabled = ElectronicCheckToggleButton.IsChecked == true,
+                        ClickOf(ElectronicCheckToggleButton))
+                .ReadOnlyProperty(nameof(ViewModel.ElectronicCheckEnabled), _ => FullSaleElectronicCheckInputGrid.Visibility = ElectronicCheckInputGrid.Visibility =
+                    ViewModel.ElectronicCheckEnabled ? Visibility.Visible : Visibility.Collapsed)
+                .TwoWay(nameof(ViewModel.ElectronicCheckEmailOrPhone),
+                        _ => SetTextIfDiffers(FullSaleElectronCheckEditText, ViewModel.ElectronicCheckEmailOrPhone),
+                        (TextChangedEventArgs _) => ViewModel.ElectronicCheckEmailOrPhone = FullSaleElectronCheckEditText.Text,
+                        TextChangedOf(FullSaleElectronCheckEditText))
+                .TwoWay(nameof(ViewModel.ElectronicCheckEmailOrPhone),
+                        _ => SetTextIfDiffers(ElectronCheckEditText, ViewModel.ElectronicCheckEmailOrPhone),
+                        (TextChangedEventArgs _) => ViewModel.ElectronicCheckEmailOrPhone = ElectronCheckEditText.Text,
+                        TextChangedOf(ElectronCheckEditText))
+                .ReadOnlyProperty(nameof(ViewModel.PhoneError), ViewModelOnPhoneOrEmailErrorChanged)
+                .ReadOnlyProperty(nameof(ViewModel.EmailError), ViewModelOnPhoneOrEmailErrorChanged)
+                .ReadOnlyProperty(nameof(ViewModel.CheckCommentVisible), _ => CommentGrid.Visibility = ViewModel.CheckCommentVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.Comment), _ => SetTextIfDiffers(CommentTextBox, ViewModel.Comment))
+                .ReadOnlyProperty(nameof(ViewModel.AdditionalPaymentButtonVisible), _ =>
+                {
+                    ToAdditionalButton.Visibility = ViewModel.AdditionalPaymentButtonVisible ? Visibility.Visible : Visibility.Collapsed;
+                    AdditionalColumn2.Width = new GridLength(ViewModel.AdditionalPaymentButtonVisible ? 8 : 0);
+                })
+                .ReadOnlyProperty(nameof(ViewModel.AdditionalPaymentButtonTitle), _ => ToAdditionalButton.Content = ViewModel.AdditionalPaymentButtonTitle)
+                .ReadOnlyProperty(nameof(ViewModel.AdditionalPaymentButtonColor), ViewModelOnAdditionalPaymentButtonColorChanged)
+                .ReadOnlyProperty(nameof(ViewModel.ToCashButtonVisible), _ => ToCashButton.Visibility = ViewModel.ToCashButtonVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.ToMixedButtonVisible), _ => ToMixedButton.Visibility = ViewModel.ToMixedButtonVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.ToCashlessButtonVisible), _ => ToCashlessButton.Visibility = ViewModel.ToCashlessButtonVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.ToZeroPaymentButtonVisible), _ => ToZeroPaymentButton.Visibility = ViewModel.ToZeroPaymentButtonVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.CashOnlyCashVisible), _ => CashPaymentBox.Visibility = CashSuggestionBox.Visibility = ViewModel.CashOnlyCashVisible ? Visibility.Visible : Visibility.Collapsed)
+                .TwoWay(nameof(ViewModel.CashOnlyCash),
+                        _ => SetTextIfDiffers(CashPaymentEditText, ViewModel.CashOnlyCash),
+                        (TextChangedEventArgs _) => ViewModel.CashOnlyCash = CashPaymentEditText.Text,
+                        TextChangedOf(CashPaymentEditText))
+                .ReadOnlyProperty(nameof(ViewModel.CashSuggestion1), _ => CashSuggestionButton1.Content = ViewModel.CashSuggestion1)
+                .ReadOnlyProperty(nameof(ViewModel.CashSuggestion2), _ => CashSuggestionButton2.Content = ViewModel.CashSuggestion2)
+                .ReadOnlyProperty(nameof(ViewModel.CashSuggestion3), _ => CashSuggestionButton3.Content = ViewModel.CashSuggestion3)
+                .ReadOnlyProperty(nameof(ViewModel.CashSuggestion1Visibility), _ => CashSuggestionButton1.Visibility = ViewModel.CashSuggestion1Visibility ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.CashSuggestion2Visibility), _ => CashSuggestionButton2.Visibility = ViewModel.CashSuggestion2Visibility ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.CashSuggestion3Visibility), _ => CashSuggestionButton3.Visibility = ViewModel.CashSuggestion3Visibility ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.MixedCashVisible), _ => MixedCashBox.Visibility = ViewModel.MixedCashVisible ? Visibility.Visible : Visibility.Collapsed)
+                .TwoWay(nameof(ViewModel.MixedCash),
+                        _ => SetTextIfDiffers(MixedCashPaymentEditText, ViewModel.MixedCash),
+                        (TextChangedEventArgs _) => ViewModel.MixedCash = MixedCashPaymentEditText.Text,
+                        TextChangedOf(MixedCashPaymentEditText))
+                .ReadOnlyProperty(nameof(ViewModel.MixedCashlessVisible), _ => MixedCashlessBox.Visibility = ViewModel.MixedCashlessVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.MixedCashlessEnabled), _ => MixedCashlessPaymentEditText.IsEnabled = FillCashlessButton.IsEnabled = ViewModel.MixedCashlessEnabled)
+                .TwoWay(nameof(ViewModel.MixedCashless),
+                        _ => SetTextIfDiffers(MixedCashlessPaymentEditText, ViewModel.MixedCashless),
+                        (TextChangedEventArgs _) => ViewModel.MixedCashless = MixedCashlessPaymentEditText.Text,
+                        TextChangedOf(MixedCashlessPaymentEditText))
+                .ReadOnlyProperty(nameof(ViewModel.OddVisible), _ => OddGrid.Visibility = ViewModel.OddVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.Odd), _ => Odd.Content = ViewModel.Odd)
+                .ReadOnlyProperty(nameof(ViewModel.CompleteSaleButtonEnabled), _ => SendSaleButton.IsEnabled = ViewModel.CompleteSaleButtonEnabled)
+                .ReadOnlyProperty(nameof(ViewModel.CashlessRefundVisible), _ => CashlessRefundButton.Visibility = ViewModel.CashlessRefundVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.Inactive), _ => Inactive.Visibility = ViewModel.Inactive ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.ProgressBar), ViewModelOnProgressBarChanged);
+        }
+
+        private void ViewModelOnPhoneOrEmailErrorChanged(PropertyChangedEventArgs args)
+        {
+            var error = ViewModel.PhoneError ?? ViewModel.EmailError;
+            FullSalePhoneOrEmailError.Visibility = PhoneOrEmailError.Visibility = error != null ? Visibility.Visible : Visibility.Collapsed;
+            FullSalePhoneOrEmailError.ToolTip = PhoneOrEmailError.ToolTip = error;
+        }
+
+        private void ViewModelOnAdditionalPaymentButtonColorChanged(PropertyChangedEventArgs args)
+        {
+            switch (ViewModel.AdditionalPaymentButtonColor)
+            {
+                case SaleViewModel.AdditionalPaymentColor.Yellow:
+                    ToAdditionalButton.Background = Brushes.Gold;
+                    ToAdditionalButton.Foreground = Brushes.Black;
+                    break;
+                case SaleViewModel.AdditionalPaymentColor.Green:
+                    ToAdditionalButton.Background = Brushes.Green;
+                    ToAdditionalButton.ClearValue(ForegroundProperty);
+                    break;
+                case SaleViewModel.AdditionalPaymentColor.Black:
+                    ToAdditionalButton.Background = Brushes.Black;
+                    ToAdditionalButton.ClearValue(ForegroundProperty);
+                    break;
+                default:
+                    ToAdditionalButton.ClearValue(BackgroundProperty);
+                    ToAdditionalButton.ClearValue(ForegroundProperty);
+                    break;
+            }
+        }
+
+        private void ViewModelOnProgressBarChanged(PropertyChangedEventArgs args)
+        {
+            if (ViewModel.ProgressBar.HasNoValue)
+            {
+                ProgressBar.Visibility = Visibility.Collapsed;
+                return;
+            }
+            ProgressBar.ActionButtonVisible = !string.IsNullOrWhiteSpace(ViewModel.ProgressBar.Value.ActionButtonText);
+            ProgressBar.ActionButtonText = ViewModel.ProgressBar.Value.ActionButtonText;
+            ProgressBar.Description = ViewModel.ProgressBar.Value.Text;
+            ProgressBar.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// The view is written only when its text differs, so a value the cashier is typing is
+        /// not written back over itself (which would move the caret).
+        /// </summary>
+        private static void SetTextIfDiffers(TextBox box, string text)
+        {
+            if (box.Text != (text ?? string.Empty))
+                box.Text = text ?? string.Empty;
+        }
+
+        private static IObservable<TextChangedEventArgs> TextChangedOf(TextBox box)
+        {
+            return Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                 h => box.TextChanged += h,
+                                 h => box.TextChanged -= h)
+                             .Select(pattern => pattern.EventArgs);
+        }
+
+        /// <summary>
+        /// Click, unlike Checked/Unchecked, is raised only by the cashier, not when the view model
+        /// sets IsChecked.
+        /// </summary>
+        private static IObservable<RoutedEventArgs> ClickOf(System.Windows.Controls.Primitives.ButtonBase button)
+        {
+            return Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(
+                                 h => button.Click += h,
+                                 h => button.Click -= h)
+                             .Select(pattern => pattern.EventArgs);
         }
     }
 }
