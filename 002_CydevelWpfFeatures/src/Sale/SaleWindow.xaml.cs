@@ -303,6 +303,7 @@ namespace Cydevel.Wpf.Features.Sale
 
         private void ViewModelOnToastRequested(ToastRequestedArgs e)
         {
+            _navigationWindow.Snackbar.MessageQueue.Enqueue(e.Message);
         }
 
         private void ViewModelOnWindowCloseRequested(object sender)
@@ -518,6 +519,7 @@ namespace Cydevel.Wpf.Features.Sale
         {
             var dialog = new SelectAcuiringDialog();
             dialog.AcquiringTypeSelected += (o, args) => { ViewModel.AcquiringSelectedCommand(args); };
+            dialog.AcquiringTypeSelected += (o, args) => _navigationWindow.HostGrid.Children.Remove(dialog);
             _navigationWindow.HostGrid.Children.Add(dialog);
         }
 
