@@ -183,7 +183,8 @@ namespace Cydevel.Wpf.Features.Sale
             // Clicked handler and no bottom marker; both come only from the debounced rebuild.
             if (ViewModel.CheckViewType == CheckViewType.WithoutImages)
             {
-                ListView.ItemsSource = Items3;
+                ListView.ItemsSource = null;
+                ListViewWithoutImage.ItemsSource = Items3;
                 var items = ViewModel.SaleItems;
                 Items3.Clear();
                 foreach (var saleItem in items)
@@ -444,7 +445,7 @@ namespace Cydevel.Wpf.Features.Sale
             AddBonusCardButton.Content = SaleResources.AddClientCard;
             AboutCardTitle.Content = SaleResources.AboutCard.ToUpper();
             BonusPaymentTitle.Content = SaleResources.EnterBonuses;
-            BonusCardBalance.Content = SaleResources.Balance;
+            BonusCardBalanceTitle.Content = SaleResources.Balance;
             ToCashButton.Content = SaleResources.CashButton.ToUpper();
             ToCashlessButton.Content = SaleResources.CashlessButton.ToUpper();
             ToMixedButton.Content = SaleResources.MixedButton.ToUpper();
