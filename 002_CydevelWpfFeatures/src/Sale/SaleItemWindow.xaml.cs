@@ -108,6 +108,7 @@ namespace Cydevel.Wpf.Features.Sale
             }
 
             InitializeComponent();
+            Snackbar.MessageQueue = new SnackbarMessageQueue(TimeSpan.FromMilliseconds(1500));
             
             if (amount != null)
             {
@@ -181,6 +182,7 @@ namespace Cydevel.Wpf.Features.Sale
             }
 
             InitializeComponent();
+            Snackbar.MessageQueue = new SnackbarMessageQueue(TimeSpan.FromMilliseconds(1500));
         }
 
         /// <summary>
@@ -558,6 +560,85 @@ namespace Cydevel.Wpf.Features.Sale
         private void CreatePropertyBinds()
         {
             Bind.CreateBuilder(ViewModel, _propertyBinds, Dispatcher.RunOnUiThread)
+                // Typed text goes to the view model and stops the scale; the view model's amount
+                // (+/-, scale, barcode) is written back only when it differs from the text.
+                .TwoWay<TextChangedEventArgs>(nameof(ViewModel.Amount),
+                    _ =>
+                    {
+                        if (!ValuesConverter.TryParseAmount(AmountEditText.Text, out var shown) || shown != ViewModel.Amount)
+                            AmountEditText.Text = ViewModel.Amount.GetFormatCount(true);
+                    },
+                    _ =>
+                    {
+                        var typed = ValuesConverter.TryParseAmount(AmountEditText.Text, out var value) ? value : ViewModel.GetValueForEmptyAmountField();
+                        if (typed == ViewModel.Amount)
+                            return;
+                        ViewModel.AmountChangedByUserCommand();
+                        ViewModel.Amount = typed;
+                    },
+                    h => AmountEditText.TextChanged += new TextChangedEventHandler(h),
+                    h => AmountEditText.TextChanged -= new TextChangedEventHandler(h))
+                .TwoWay<TextChangedEventArgs>(nameof(ViewModel.Discount),
+                    _ =>
+                    {
+                        if (!ValuesConverter.TryParsePrice(DiscountEditText.Text, out var shown) || shown != ViewModel.Discount)
+                            DiscountEditText.Text = ViewModel.Discount.GetFormatPrice(true);
+                    },
+                    _ => ViewModel.Discount = ValuesConverter.TryParsePrice(DiscountEditText.Text, out var value) ? value : 0,
+                    h => DiscountEditText.TextChanged += new TextChangedEventHandler(h),
+                    h => DiscountEditText.TextChanged -= new TextChangedEventHandler(h))
+                .ReadOnlyProperty(nameof(ViewModel.AmountBlocked), _ => AmountEditText.IsEnabled = !ViewModel.AmountBlocked)
+                .ReadOnlyProperty(nameof(ViewModel.DiscountBlocked), _ => DiscountEditText.IsEnabled = !ViewModel.DiscountBlocked)
+                .ReadOnlyProperty(nameof(ViewModel.MinusButtonBlocked), _ => MinusButton.IsEnabled = !ViewModel.MinusButtonBlocked)
+                .ReadOnlyProperty(nameof(ViewModel.PlusButtonBlocked), _ => PlusButton.IsEnabled = !ViewModel.PlusButtonBlocked)
+                .ReadOnlyProperty(nameof(ViewModel.RightButtonBlocked), _ => RightButton.IsEnabled = !ViewModel.RightButtonBlocked)
+                .ReadOnlyProperty(nameof(ViewModel.LeftButtonTitle), _ => LeftButton.Content = ViewModel.LeftButtonTitle)
+                .ReadOnlyProperty(nameof(ViewModel.RightButtonTitle), _ => RightButton.Content = ViewModel.RightButtonTitle)
+                .ReadOnlyProperty(nameof(ViewModel.ProductPictureUrl), _ => ProductImage.ImageUrl = ViewModel.ProductPictureUrl)
+                .ReadOnlyProperty(nameof(ViewModel.ProductTitle), _ => ProductName.Text = ToolBarTitle.Text = ViewModel.ProductTitle)
+                .ReadOnlyProperty(nameof(ViewModel.ProductBarcode), _ => ProductBarcode.Text = ViewModel.ProductBarcode)
+                .ReadOnlyProperty(nameof(ViewModel.ProductBarcodeVisible), _ =>
+                    BarcodeGrid.Visibility = ViewModel.ProductBarcodeVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.WarningLayoutVisible), _ =>
+                    NoProductGrid.Visibility = ViewModel.WarningLayoutVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.NoInStoreMessage), _ => NoProductLabel.Content = ViewModel.NoInStoreMessage)
+                .ReadOnlyProperty(nameof(ViewModel.NoProductMessageVisible), _ =>
+                    NoProductLabel.Visibility = ViewModel.NoProductMessageVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.NoPriceMessageVisible), _ =>
+                    RecommendedPriceLabel.Visibility = ViewModel.NoPriceMessageVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.CompositeMarkerVisible), _ =>
+                    CompositeMarker.Visibility = ViewModel.CompositeMarkerVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.PriceDetail), _ => PriceDetailLabel.Content = ViewModel.PriceDetail)
+                .ReadOnlyProperty(nameof(ViewModel.TotalPrice), _ =>
+                    TotalPriceLabel.Content = ViewModel.TotalPrice.GetFormatPriceWithCurrency(ViewModel.CurrencySymbol))
+                .ReadOnlyProperty(nameof(ViewModel.AmountTabTitle), _ => AmountButton.Content = ViewModel.AmountTabTitle)
+                .ReadOnlyProperty(nameof(ViewModel.DiscountTabTitle), _ => DiscountButton.Content = ViewModel.DiscountTabTitle)
+                .ReadOnlyProperty(nameof(ViewModel.ScaleIconVisible), _ =>
+                    ScaleIcon1.Visibility = ScaleIcon2.Visibility = ViewModel.ScaleIconVisible ? Visibility.Visible : Visibility.Collapsed)
+                // The selected discount type's button is the gray one.
+                .ReadOnlyProperty(nameof(ViewModel.DiscountType), _ =>
+                {
+                    AbsoluteDiscountButton.Background = ViewModel.DiscountType == DiscountType.Absolute ? _buttonGrayBackground : Brushes.Transparent;
+                    PercentDiscountButton.Background = ViewModel.DiscountType == DiscountType.Percent ? _buttonGrayBackground : Brushes.Transparent;
+                    AbsoluteDiscountButton.Foreground = PercentDiscountButton.Foreground = Brushes.Black;
+                })
+                .ReadOnlyProperty(nameof(ViewModel.NoProductAmountVisible), _ =>
+                    NoProductAmountGrid.Visibility = ViewModel.NoProductAmountVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.NoProductAmountText), _ => NoProductAmountLabel.Content = ViewModel.NoProductAmountText)
+                .ReadOnlyProperty(nameof(ViewModel.InfoButtonVisible), _ =>
+                    DetailButton.Visibility = ViewModel.InfoButtonVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.IsFavoriteProduct), _ =>
+                    FavoriteButton.Content = FindResource(ViewModel.IsFavoriteProduct ? "IsFavorite" : "NotIsFavorite"))
+                .ReadOnlyProperty(nameof(ViewModel.CustomPriceButtonVisible), _ =>
+                    CustomPriceButton.Visibility = ViewModel.CustomPriceButtonVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.Inactive), _ =>
+                    Inactive.Visibility = ViewModel.Inactive ? Visibility.Visible : Visibility.Collapsed)
+                // The on-screen keyboard opens in KeyboardGrid only when the setting is on.
+                .ReadOnlyProperty(nameof(ViewModel.SoftKeyboardOn), _ =>
+                {
+                    if (ViewModel.SoftKeyboardOn)
+                        AmountEditText.AreaGrid = DiscountEditText.AreaGrid = KeyboardGrid;
+                })
                 .Subscribe(ViewModel.OpenItemAmountOnTradePointRequested, ViewModelItemsAmountClicked)
                 .Subscribe(ViewModel.CustomPriceDialogRequested, ViewModelCustomPriceDialogRequested)
                 .Subscribe(ViewModel.WindowCloseRequested, ViewModelOnWindowCloseRequested)
