@@ -41,6 +41,13 @@ namespace Cydevel.Wpf.Features.Sale
             }
             
             ApplyLocalization();
+
+            // The box starts with the current unit price, ready to be typed over.
+            if (_recommendedPrice != null)
+            {
+                CustomPrice.Text = _recommendedPrice.Value.GetFormatPrice(true);
+                CustomPriceHint.Visibility = Visibility.Collapsed;
+            }
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
