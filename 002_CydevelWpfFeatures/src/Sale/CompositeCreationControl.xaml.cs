@@ -200,7 +200,11 @@ namespace Cydevel.Wpf.Features.Sale
                     a => ToolbarSearchView.SetQuery(_viewModel.SearchQuery),
                     arg => _viewModel.SearchQuery = ToolbarSearchView.Query,
                     handler => ToolbarSearchView.SearchCalled += handler,
-                    handler => ToolbarSearchView.SearchCalled -= handler);
+                    handler => ToolbarSearchView.SearchCalled -= handler)
+                .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested)
+                .Subscribe(_viewModel.ShowCompositeCreationRequested, ViewModelOnShowCompositeCreationRequested)
+                .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(_viewModel.NewSearchTextRequested, OnNewSearchTextRequested);
         }
 
         private void SaleItemElementOnClicked(object sender, SaleItemElement saleItemElement)
