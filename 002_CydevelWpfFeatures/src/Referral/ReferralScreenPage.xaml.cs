@@ -125,7 +125,7 @@ namespace Cydevel.Wpf.Features.Referral
 
         private void ViewModelOnToastRequested(string message)
         {
-            
+            _navigationWindow.Snackbar.MessageQueue.Enqueue(message);
         }
 
         private void ViewModelOnIssueCardScreenRequested(object a)
@@ -181,6 +181,8 @@ namespace Cydevel.Wpf.Features.Referral
         private void CreateProperyBinds()
         {
             Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), _ =>
+                    Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed)
                 .Subscribe(_viewModel.FillClientInfoRequest, ViewModelOnFillClientInfoRequest)
                 .Subscribe(_viewModel.PhoneEnterDialogRequest, ViewModelOnPhoneEnterDialogRequested)
                 .Subscribe(_viewModel.CardNumberScannerRequest, ViewModelOnCardNumberScannerRequested)
