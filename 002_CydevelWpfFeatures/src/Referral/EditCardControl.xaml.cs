@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -194,6 +195,32 @@ namespace Cydevel.Wpf.Features.Referral
         private void BindViewModel()
         {
             Core.Helpers.Mvvm.Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(_viewModel.Title), _ => ToolBarTitle.Content = _viewModel.Title)
+                .TwoWay(nameof(_viewModel.CardNumber),
+                        _ => CardNumber.Text = _viewModel.CardNumber,
+                        (TextChangedEventArgs _) => _viewModel.CardNumber = CardNumber.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => CardNumber.TextChanged += h,
+                                      h => CardNumber.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(_viewModel.CardNumberError), _ =>
+                    CardNumberError.Visibility = string.IsNullOrEmpty(_viewModel.CardNumberError) ? Visibility.Collapsed : Visibility.Visible)
+                .ReadOnlyProperty(nameof(_viewModel.CardTypes), _ =>
+                    CardStrategies = new ObservableCollection<string>(_viewModel.CardTypes ?? new string[0]))
+                .TwoWay(nameof(_viewModel.SelectedCardType),
+                        _ => StrategiesCombobox.SelectedIndex = _viewModel.SelectedCardType,
+                        (SelectionChangedEventArgs _) => _viewModel.SelectedCardType = StrategiesCombobox.SelectedIndex,
+                        Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+                                      h => StrategiesCombobox.SelectionChanged += h,
+                                      h => StrategiesCombobox.SelectionChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(_viewModel.Inactive), _ =>
+                    Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), _ =>
+                {
+                    ProgressBarControl.Visibility = _viewModel.ProgressBar.HasValue ? Visibility.Visible : Visibility.Collapsed;
+                    ProgressBarControl.Description = _viewModel.ProgressBar.HasValue ? _viewModel.ProgressBar.Value.Text : string.Empty;
+                })
                 .Subscribe(_viewModel.AlertDialogRequest, ViewModelOnConfirmDialogRequested)
                 .Subscribe(_viewModel.CloseRequest, ViewModelOnWindowCloseRequested)
                 .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
