@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -82,11 +83,13 @@ namespace Cydevel.Wpf.Features.Referral
 			BirthDate.GotFocus += (o, a) => { InitDatePicker(); };
 
 			BindViewModel();
+			_viewModel.StartCommand();
 		}
 
 		private void OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			_binds.Dispose();
+			_viewModel.StopCommand();
 		}
 
 		private void OnCardNumberTextChanged(object sender, PreviewTextChangedEventArgs e)
@@ -286,6 +289,89 @@ namespace Cydevel.Wpf.Features.Referral
 		private void BindViewModel()
 		{
 			Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+				.ReadOnlyProperty(nameof(_viewModel.Title), _ => ToolBarTitle.Content = _viewModel.Title)
+				.TwoWay(nameof(_viewModel.CardNumber),
+				        _ => CardNumber.Text = _viewModel.CardNumber,
+				        (TextChangedEventArgs _) => _viewModel.CardNumber = CardNumber.Text,
+				        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+				                      h => CardNumber.TextChanged += h,
+				                      h => CardNumber.TextChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.ReadOnlyProperty(nameof(_viewModel.CardNumberError), _ =>
+					CardNumberError.Visibility = string.IsNullOrEmpty(_viewModel.CardNumberError) ? Visibility.Collapsed : Visibility.Visible)
+				.ReadOnlyProperty(nameof(_viewModel.CardTypesVisible), _ =>
+					CardTypesGrid.Visibility = _viewModel.CardTypesVisible ? Visibility.Visible : Visibility.Collapsed)
+				.ReadOnlyProperty(nameof(_viewModel.CardTypes), _ =>
+					CardStrategies = new ObservableCollection<string>(_viewModel.CardTypes ?? new string[0]))
+				.TwoWay(nameof(_viewModel.SelectedCardType),
+				        _ => CardTypesCombobox.SelectedIndex = _viewModel.SelectedCardType,
+				        (SelectionChangedEventArgs _) => _viewModel.SelectedCardType = CardTypesCombobox.SelectedIndex,
+				        Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+				                      h => CardTypesCombobox.SelectionChanged += h,
+				                      h => CardTypesCombobox.SelectionChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.TwoWay(nameof(_viewModel.LastName),
+				        _ => LastName.Text = _viewModel.LastName,
+				        (TextChangedEventArgs _) => _viewModel.LastName = LastName.Text,
+				        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+				                      h => LastName.TextChanged += h,
+				                      h => LastName.TextChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.TwoWay(nameof(_viewModel.FirstName),
+				        _ => FirstName.Text = _viewModel.FirstName,
+				        (TextChangedEventArgs _) => _viewModel.FirstName = FirstName.Text,
+				        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+				                      h => FirstName.TextChanged += h,
+				                      h => FirstName.TextChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.TwoWay(nameof(_viewModel.Patronimyc),
+				        _ => Patronimyc.Text = _viewModel.Patronimyc,
+				        (TextChangedEventArgs _) => _viewModel.Patronimyc = Patronimyc.Text,
+				        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+				                      h => Patronimyc.TextChanged += h,
+				                      h => Patronimyc.TextChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.ReadOnlyProperty(nameof(_viewModel.Genders), _ => Genders = new ObservableCollection<string>(_viewModel.Genders))
+				.TwoWay(nameof(_viewModel.SelectedGender),
+				        _ => GenderCombobox.SelectedIndex = _viewModel.SelectedGender,
+				        (SelectionChangedEventArgs _) => _viewModel.SelectedGender = GenderCombobox.SelectedIndex,
+				        Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+				                      h => GenderCombobox.SelectionChanged += h,
+				                      h => GenderCombobox.SelectionChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.ReadOnlyProperty(nameof(_viewModel.BirthDate), _ => BirthDate.Text = _viewModel.BirthDate?.ToString("d"))
+				.TwoWay(nameof(_viewModel.Phone),
+				        _ => Phone.Text = _viewModel.Phone,
+				        (TextChangedEventArgs _) => _viewModel.Phone = Phone.Text,
+				        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+				                      h => Phone.TextChanged += h,
+				                      h => Phone.TextChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.ReadOnlyProperty(nameof(_viewModel.PhoneError), _ =>
+					PhoneError.Visibility = string.IsNullOrEmpty(_viewModel.PhoneError) ? Visibility.Collapsed : Visibility.Visible)
+				.TwoWay(nameof(_viewModel.City),
+				        _ => City.Text = _viewModel.City,
+				        (TextChangedEventArgs _) => _viewModel.City = City.Text,
+				        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+				                      h => City.TextChanged += h,
+				                      h => City.TextChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.TwoWay(nameof(_viewModel.Email),
+				        _ => UserEmail.Text = _viewModel.Email,
+				        (TextChangedEventArgs _) => _viewModel.Email = UserEmail.Text,
+				        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+				                      h => UserEmail.TextChanged += h,
+				                      h => UserEmail.TextChanged -= h)
+				                  .Select(pattern => pattern.EventArgs))
+				.ReadOnlyProperty(nameof(_viewModel.EmailError), _ =>
+					EmailError.Visibility = string.IsNullOrEmpty(_viewModel.EmailError) ? Visibility.Collapsed : Visibility.Visible)
+				.ReadOnlyProperty(nameof(_viewModel.Inactive), _ =>
+					Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed)
+				.ReadOnlyProperty(nameof(_viewModel.ProgressBar), _ =>
+				{
+					ProgressBarControl.Visibility = _viewModel.ProgressBar.HasValue ? Visibility.Visible : Visibility.Collapsed;
+					ProgressBarControl.Description = _viewModel.ProgressBar.HasValue ? _viewModel.ProgressBar.Value.Text : string.Empty;
+				})
 				.Subscribe(_viewModel.AlertDialogRequest, ViewModelOnConfirmDialogRequested)
 				.Subscribe(_viewModel.CloseRequest, ViewModelOnWindowCloseRequested)
 				.Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
