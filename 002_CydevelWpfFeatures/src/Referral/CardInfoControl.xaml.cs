@@ -88,12 +88,12 @@ namespace Cydevel.Wpf.Features.Referral
         }
 
         /// <summary>
-        /// The editor is built from the card given to the constructor, not from the handler's
-        /// argument.
+        /// The editor is built from the referral the request hands over (the one shown now, with
+        /// any earlier edit), not from the card given to the constructor.
         /// </summary>
         private void ViewModelOnEditCardRequest(Core.Features.Sale.Domain.Referral obj)
         {
-            EditCardControl issueCardControl = new EditCardControl(_accountContext, _bonusCard);
+            EditCardControl issueCardControl = new EditCardControl(_accountContext, obj);
 
             // The result goes to the view model before the overlay is removed. The handler
             // captures this particular control instance, so only that overlay is taken out.
@@ -185,12 +185,12 @@ namespace Cydevel.Wpf.Features.Referral
         }
 
         /// <summary>
-        /// Like the card editor, this is built from the constructor's card. It stacks over the
+        /// Like the card editor, this is built from the request's referral. It stacks over the
         /// screen in MainContainerGrid until it reports back.
         /// </summary>
         private void ViewModelOnFillClientInfoRequest(Core.Features.Sale.Domain.Referral referral)
         {
-            EditClientControl editClientControl = new EditClientControl(_accountContext, _bonusCard);
+            EditClientControl editClientControl = new EditClientControl(_accountContext, referral);
 
             editClientControl.OnCloseRequested += (o, args) =>
             {
