@@ -45,6 +45,12 @@ namespace Cydevel.Wpf.Features.Referral
             _viewModel.Init(cardNumber);
  
             ApplyLocalization();
+
+            if (_viewModel.SoftKeyboardOn)
+            {
+                CardNumber.AreaGrid = KeyboardGrid;
+                CardNumber.NeedHandleLostFocus = false;
+            }
         }
 
         private void ApplyLocalization()
@@ -102,6 +108,7 @@ namespace Cydevel.Wpf.Features.Referral
                     ProgressBarControl.Visibility = _viewModel.ProgressBar.Visible ? Visibility.Visible : Visibility.Collapsed;
                 })
                 .ReadOnlyProperty(nameof(_viewModel.Inactive), _ => IsEnabled = !_viewModel.Inactive)
+                .Subscribe(_viewModel.ShowKeyboardRequest, _ => CardNumber.Focus())
                 .Subscribe(_viewModel.ConfirmSessionRequest, ViewModelOnConfirmSessionRequest)
                 .Subscribe(_viewModel.ConfirmDialogRequest, ViewModelOnAlertDialogRequest)
                 .Subscribe(_viewModel.CloseRequest, ViewModelOnCloseRequest);

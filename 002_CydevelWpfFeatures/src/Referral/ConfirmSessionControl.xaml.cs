@@ -47,6 +47,12 @@ namespace Cydevel.Wpf.Features.Referral
             // Init runs before binding, which only happens on Loaded.
             _viewModel.Init(session);
             ApplyLocalization();
+
+            if (_viewModel.SoftKeyboardOn)
+            {
+                ConfirmationCode.AreaGrid = KeyboardGrid;
+                ConfirmationCode.NeedHandleLostFocus = false;
+            }
         }
 
         private void ApplyLocalization()

@@ -40,6 +40,12 @@ namespace Cydevel.Wpf.Features.Referral
             
             _viewModel.Init(null);
             ApplyLocalization();
+
+            if (_viewModel.SoftKeyboardOn)
+            {
+                PhoneNumber.AreaGrid = KeyboardGrid;
+                PhoneNumber.NeedHandleLostFocus = false;
+            }
         }
         
         private void ApplyLocalization()
