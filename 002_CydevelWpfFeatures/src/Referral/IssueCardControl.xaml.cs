@@ -71,6 +71,11 @@ namespace Cydevel.Wpf.Features.Referral
             await _viewModel.IssueCommand();
         }
 
+        private void ReferrerCardNumberOnFocusChanged(object sender, RoutedEventArgs e)
+        {
+            _viewModel.ReferrerCardNumberFocusChangedCommand(ReferrerCardNumber.IsFocused);
+        }
+
         private void ViewModelOnConfirmSessionRequest(ConfirmSessionArgs args)
         {
             var confirmSessionDialog = new ConfirmSessionControl(_accountContext, args.Session);
