@@ -68,6 +68,7 @@ namespace Cydevel.Wpf.Features.Referral
         private void Dialog_OnDialogClosing(object sender, MaterialDesignThemes.Wpf.DialogClosingEventArgs eventargs)
         {
             DialogClosed?.Invoke(this, _cancelled);
+            (Parent as Grid)?.Children.Remove(this);
         }
     }
 }
