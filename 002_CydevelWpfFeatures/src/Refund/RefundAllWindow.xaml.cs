@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -119,6 +121,7 @@ namespace Cydevel.Wpf.Features.Refund
         {
             var saleSelectAcuiringType = new SelectAcuiringDialog();
             saleSelectAcuiringType.AcquiringTypeSelected += (o, args) => { ViewModel.AcquiringSelectedCommand(args); };
+            saleSelectAcuiringType.AcquiringTypeSelected += (o, args) => _navigationWindow.HostGrid.Children.Remove(saleSelectAcuiringType);
             // Unlike the other dialogs, this one goes into the navigation window's host grid
             // rather than this control's grid. It is not removed here.
             _navigationWindow.HostGrid.Children.Add(saleSelectAcuiringType);
@@ -216,7 +219,91 @@ namespace Cydevel.Wpf.Features.Refund
                 .Subscribe(ViewModel.EnterTransactionNumberRequested, ViewModelOnEnterTransactionNumberRequested)
                 .Subscribe(ViewModel.ToastRequested, ViewModelOnToastRequested)
                 .Subscribe(ViewModel.WindowCloseRequested, ViewModelOnWindowCloseRequested)
-                .Subscribe(ViewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+                .Subscribe(ViewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .ReadOnlyProperty(nameof(ViewModel.Title), _ => ToolBarTitle.Content = ViewModel.Title)
+                .ReadOnlyProperty(nameof(ViewModel.BonusRefundLayoutVisible), _ => BonusRefundBox.Visibility = ViewModel.BonusRefundLayoutVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.BonusRefund), _ => SaleBonusRefund.Text = ViewModel.BonusRefund)
+                .ReadOnlyProperty(nameof(ViewModel.CashRefundVisible), _ => CashRefundBox.Visibility = ViewModel.CashRefundVisible ? Visibility.Visible : Visibility.Collapsed)
+                .TwoWay(nameof(ViewModel.CashRefund),
+                        _ => CashRefund.Text = ViewModel.CashRefund,
+                        (TextChangedEventArgs _) => ViewModel.CashRefund = CashRefund.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => CashRefund.TextChanged += h,
+                                      h => CashRefund.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(ViewModel.CashlessRefundVisible), _ => CashlessRefundBox.Visibility = ViewModel.CashlessRefundVisible ? Visibility.Visible : Visibility.Collapsed)
+                .TwoWay(nameof(ViewModel.CashlessRefund),
+                        _ => CashlessRefund.Text = ViewModel.CashlessRefund,
+                        (TextChangedEventArgs _) => ViewModel.CashlessRefund = CashlessRefund.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => CashlessRefund.TextChanged += h,
+                                      h => CashlessRefund.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(ViewModel.AdditionalRefundVisible), _ => AdditionalRefundBox.Visibility = ViewModel.AdditionalRefundVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.AdditionalPaymentBoxTitle), _ => AdditionalRefundLabel.Content = ViewModel.AdditionalPaymentBoxTitle)
+                .ReadOnlyProperty(nameof(ViewModel.AdditionalRefund), _ => AdditionalRefund.Text = ViewModel.AdditionalRefund)
+                .ReadOnlyProperty(nameof(ViewModel.ElectronicCheckVisible), _ => ElectronCheckGrid.Visibility = ViewModel.ElectronicCheckVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.ElectronCheckTitle), _ => ElectronCheckTitle.Content = ViewModel.ElectronCheckTitle)
+                .TwoWay(nameof(ViewModel.ElectronicCheckEnabled),
+                        _ =>
+                        {
+                            ElectronicCheckToggleButton.IsChecked = ViewModel.ElectronicCheckEnabled;
+                            ElectronicCheckInputGrid.Visibility = ViewModel.ElectronicCheckEnabled ? Visibility.Visible : Visibility.Collapsed;
+                        },
+                        (RoutedEventArgs _) => ViewModel.ElectronicCheckEnabled = ElectronicCheckToggleButton.IsChecked == true,
+                        Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(
+                                      h => ElectronicCheckToggleButton.Click += h,
+                                      h => ElectronicCheckToggleButton.Click -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(ViewModel.ElectronCheckHint), _ => ElectronicCheckEditTextHint.Text = ViewModel.ElectronCheckHint)
+                .TwoWay(nameof(ViewModel.ElectronicCheckEmailOrPhone),
+                        _ =>
+                        {
+                            ElectronCheckEditText.Text = ViewModel.ElectronicCheckEmailOrPhone;
+                            ElectronicCheckEditTextHint.Visibility = string.IsNullOrEmpty(ElectronCheckEditText.Text) ? Visibility.Visible : Visibility.Collapsed;
+                        },
+                        (TextChangedEventArgs _) => ViewModel.ElectronicCheckEmailOrPhone = ElectronCheckEditText.Text,
+                        Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                      h => ElectronCheckEditText.TextChanged += h,
+                                      h => ElectronCheckEditText.TextChanged -= h)
+                                  .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(ViewModel.PhoneError), ViewModelOnPhoneOrEmailErrorChanged)
+                .ReadOnlyProperty(nameof(ViewModel.EmailError), ViewModelOnPhoneOrEmailErrorChanged)
+                .ReadOnlyProperty(nameof(ViewModel.SalePaymentBoxVisible), _ => SalePaymentBox.Visibility = ViewModel.SalePaymentBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleTotalPayment), _ => SaleTotalPayment.Content = ViewModel.SaleTotalPayment)
+                .ReadOnlyProperty(nameof(ViewModel.SaleCashPaymentBoxVisible), _ => SaleCashPaymentBox.Visibility = ViewModel.SaleCashPaymentBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleCashPayment), _ => SaleCashPayment.Content = ViewModel.SaleCashPayment)
+                .ReadOnlyProperty(nameof(ViewModel.SaleCashlessPaymentBoxVisible), _ => SaleCashlessPaymentBox.Visibility = ViewModel.SaleCashlessPaymentBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleCashlessPayment), _ => SaleCashlessPayment.Content = ViewModel.SaleCashlessPayment)
+                .ReadOnlyProperty(nameof(ViewModel.SaleAdditionalPaymentBoxVisible), _ => SaleAdditionalPaymentBox.Visibility = ViewModel.SaleAdditionalPaymentBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleAdditionalPaymentTitle), _ => SaleAdditionalPaymentLabel.Content = ViewModel.SaleAdditionalPaymentTitle)
+                .ReadOnlyProperty(nameof(ViewModel.SaleAdditionalPayment), _ => SaleAdditionalPayment.Content = ViewModel.SaleAdditionalPayment)
+                .ReadOnlyProperty(nameof(ViewModel.SaleBonusPaymentBoxVisible), _ => SaleBonusPaymentBox.Visibility = ViewModel.SaleBonusPaymentBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleBonusPayment), _ => SaleBonusPayment.Content = ViewModel.SaleBonusPayment)
+                .ReadOnlyProperty(nameof(ViewModel.SaleRefundBoxVisible), _ => SaleRefundBox.Visibility = ViewModel.SaleRefundBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleTotalRefund), _ => SaleTotalRefund.Content = ViewModel.SaleTotalRefund)
+                .ReadOnlyProperty(nameof(ViewModel.SaleCashRefundBoxVisible), _ => SaleCashRefundBox.Visibility = ViewModel.SaleCashRefundBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleCashRefund), _ => SaleCashRefund.Content = ViewModel.SaleCashRefund)
+                .ReadOnlyProperty(nameof(ViewModel.SaleCashlessRefundBoxVisible), _ => SaleCashlessRefundBox.Visibility = ViewModel.SaleCashlessRefundBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleCashlessRefund), _ => SaleCashlessRefund.Content = ViewModel.SaleCashlessRefund)
+                .ReadOnlyProperty(nameof(ViewModel.SaleAdditionalRefundBoxVisible), _ => SaleAdditionalRefundBox.Visibility = ViewModel.SaleAdditionalRefundBoxVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(ViewModel.SaleAdditionalRefundTitle), _ => SaleAdditionalRefundLabel.Content = ViewModel.SaleAdditionalRefundTitle)
+                .ReadOnlyProperty(nameof(ViewModel.SaleAdditionalRefund), _ => SaleAdditionalRefund.Content = ViewModel.SaleAdditionalRefund)
+                .ReadOnlyProperty(nameof(ViewModel.LeftButtonTitle), _ => LeftButton.Content = ViewModel.LeftButtonTitle.ToUpper())
+                .ReadOnlyProperty(nameof(ViewModel.RightButtonTitle), _ => RightButton.Content = ViewModel.RightButtonTitle.ToUpper())
+                .ReadOnlyProperty(nameof(ViewModel.ProgressBar), _ =>
+                {
+                    ProgressBar.Description = ViewModel.ProgressBar.HasValue ? ViewModel.ProgressBar.Value.Text : string.Empty;
+                    ProgressBar.Visibility = ViewModel.ProgressBar.HasValue ? Visibility.Visible : Visibility.Collapsed;
+                })
+                .ReadOnlyProperty(nameof(ViewModel.Inactive), _ => Inactive.Visibility = ViewModel.Inactive ? Visibility.Visible : Visibility.Collapsed);
+        }
+
+        private void ViewModelOnPhoneOrEmailErrorChanged(PropertyChangedEventArgs args)
+        {
+            PhoneOrEmailError.Visibility = string.IsNullOrEmpty(ViewModel.PhoneError) && string.IsNullOrEmpty(ViewModel.EmailError)
+                ? Visibility.Collapsed
+                : Visibility.Visible;
         }
     }
 }
