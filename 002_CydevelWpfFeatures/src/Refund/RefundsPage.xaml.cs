@@ -420,6 +420,7 @@ namespace Cydevel.Wpf.Features.Refund
             dialog.SalesRangeTypeSelected += (o, args) =>
             {
                 _viewModel.RangeTypeSelectedCommand(args);
+                NavigationWindow.HostGrid.Children.Remove(dialog);
             };
             NavigationWindow.HostGrid.Children.Add(dialog);
         }
