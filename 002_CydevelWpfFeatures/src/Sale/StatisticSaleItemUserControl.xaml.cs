@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Item.ViewModels.Sale.Features;
@@ -41,6 +42,7 @@ namespace Cydevel.Wpf.Features.Sale
                 : "pack://application:,,,/Resources/Images/return_image.png");
             b.EndInit();
             RefundedImage.Source = b;
+            RefundedImage.SetBinding(VisibilityProperty, new Binding(nameof(StatisticSaleItemElement.OverlayVisibility)) { Converter = new BooleanToVisibilityConverter() });
         }
 
         public AccountContext AccountContext
