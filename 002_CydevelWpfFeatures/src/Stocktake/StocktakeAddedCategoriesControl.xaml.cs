@@ -100,6 +100,7 @@ namespace Cydevel.Wpf.Features.Stocktake
         private void OnInactiveChanged(PropertyChangedEventArgs args)
         {
             Inactive.Visibility = _viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed;
+            ProgressBar.Visibility = Inactive.Visibility;
         }
 
         private void OnTitleChanged(PropertyChangedEventArgs args)

@@ -16,6 +16,8 @@ namespace Cydevel.Wpf.Helpers.Controls
 
         public ProgressBarControl()
         {
+            // Out of sight until the page that declares it shows it.
+            Visibility = Visibility.Collapsed;
             _description = new TextBlock
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
