@@ -169,6 +169,10 @@ namespace Cydevel.Wpf.Features.Login
         private void CreatePropertyBinds()
         {
             ToolBarTitle.Content = _viewModel.Title;
+            BackButton.Content = _viewModel.CancelButtonTitle;
+            SendButton.Content = _viewModel.SendButtonTitle;
+            TenantHint.Text = _viewModel.TenantHint;
+            EmailHint.Text = _viewModel.EmailHint;
 
             Bind.CreateBuilder(_viewModel, _disposable, Dispatcher.RunOnUiThread)
                 .TwoWay(nameof(_viewModel.Tenant), OnTenantChanged, (TextChangedEventArgs args) => OnTenantTextChanged(args),

@@ -110,6 +110,8 @@ namespace Cydevel.Wpf.Features.Login
                 {
                     ViewModel.EnterDemoModeCommand();
                 }
+
+                MainContainerGrid.Children.Remove(demoModeDialog);
             };
 
             MainContainerGrid.Children.Add(demoModeDialog);
@@ -284,6 +286,8 @@ namespace Cydevel.Wpf.Features.Login
         {
             if (ViewModel.ProgressBar.HasValue)
             {
+                ProgressBarControl.Description = ViewModel.ProgressBar.Value.Text;
+                ProgressBarControl.Visibility = Visibility.Visible;
                 ProgressGrid.Visibility = Visibility.Visible;
                 MainContainerGrid.Visibility = Visibility.Collapsed;
                 return;
@@ -320,6 +324,13 @@ namespace Cydevel.Wpf.Features.Login
                                       h => Email.TextChanged += h,
                                       h => Email.TextChanged -= h)
                                   .Select(pattern => pattern.EventArgs))
+                .ReadOnlyProperty(nameof(ViewModel.TenantHint), _ => TenantHint.Text = ViewModel.TenantHint)
+                .ReadOnlyProperty(nameof(ViewModel.EmailHint), _ => EmailHint.Text = ViewModel.EmailHint)
+                .ReadOnlyProperty(nameof(ViewModel.PasswordHint), _ => PasswordHint.Text = ViewModel.PasswordHint)
+                .ReadOnlyProperty(nameof(ViewModel.EnterButtonText), _ => LoginButton.Content = ViewModel.EnterButtonText)
+                .ReadOnlyProperty(nameof(ViewModel.ForgotPasswordButtonText), _ => ForgotPasswordButton.Content = ViewModel.ForgotPasswordButtonText)
+                .ReadOnlyProperty(nameof(ViewModel.DemoModeButtonText), _ => DemoModeButton.Content = ViewModel.DemoModeButtonText)
+                .ReadOnlyProperty(nameof(ViewModel.CantLoginButtonText), _ => CantLoginButton.Content = ViewModel.CantLoginButtonText)
                 .ReadOnlyProperty(nameof(ViewModel.ProgressBar), OnProgressBarChanged)
                 .ReadOnlyProperty(nameof(ViewModel.Version), OnVersionChanged)
                 .ReadOnlyProperty(nameof(ViewModel.CustomUrlMode), OnCustomUrlModeChanged)
