@@ -510,6 +510,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
             {
                 Description = message
             };
+            _progressBar.CancelClicked += (o, e) => HideProgressBar();
             HostGrid.Children.Add(_progressBar);
         }
 

@@ -48,6 +48,7 @@ namespace Cydevel.Wpf.Features.Helpers.Dialogs
                 // Only cancelable dialogs close on a click away; the DialogCollapsed call then
                 // reports that dismissal.
                 Dialog.CloseOnClickAway = true;
+                Dialog.DialogClosing += (sender, eventArgs) => DialogCollapsed();
             }
         }
 

@@ -86,5 +86,10 @@ namespace Cydevel.Wpf.Features.Helpers.Dialogs
                 ((RadioButton) HostStackPanel.Children[Arguments.Choised]).IsChecked = true;
             }
         }                
+
+        private void CloseDialogButtonOnClick(object sender, RoutedEventArgs e)
+        {
+            (Parent as Panel)?.Children.Remove(this);
+        }
     }
 }

@@ -9,6 +9,10 @@ namespace Cydevel.Wpf.Helpers.Controls {
         public ListProgressControl() {
             // Loads the markup; the ListProgressIndicator card field stays null until this runs.
             InitializeComponent();
+            ListProgressIndicator.Content = new ProgressBar {
+                IsIndeterminate = true,
+                Style = (Style)TryFindResource("MaterialDesignCircularProgressBar")
+            };
         }
     }
 }
