@@ -1,6 +1,7 @@
 using Atol.Drivers10.Fptr;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
+using Cydevel.Core.Features.WhatsNew;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.StartupWizard;
@@ -275,6 +276,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
         private void CreateBindings()
         {
             NavigationPanel.ScreenSelected += screen => ViewModel.ShowCydevelScreenCommand(screen);
+            NavigationPanel.BindViewModel(ViewModel, _disposable);
 
             Bind.CreateBuilder(ViewModel, _disposable, Dispatcher.RunOnUiThread)
                 .ReadOnlyProperty(nameof(ViewModel.UserName), OnUserNameChanged)
@@ -283,6 +285,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
                 .Subscribe(ViewModel.ReloadScreenRequested, request => NavigationPanel.Navigate(request.Item1, request.Item2))
                 .Subscribe(ViewModel.ConfirmDialogRequested, ShowConfirmDialog)
                 .Subscribe(ViewModel.ShowStartupWizardRequested, ShowStartupWizard)
+                .Subscribe(ViewModel.ShowWhatsNewRequested, ShowWhatsNew)
                 .Subscribe(ViewModel.LoginRequested, ShowLoginWindow)
                 .Subscribe<object>(ViewModel.GoToNewVersionRequested, DownloadUpdate)
                 .Subscribe(ViewModel.CloseLeftDrawerRequested, () => DrawerHost.IsLeftDrawerOpen = false);
@@ -572,6 +575,23 @@ namespace Cydevel.Wpf.Features.Infrastructure
                 ViewModel.ConfirmDialogResultCommand(e.Tag, result.Button == DialogButton.Positive
                     ? ConfirmDialogButton.Positive
                     : ConfirmDialogButton.Negative);
+                HostGrid.Children.Remove(dialog);
+            };
+            HostGrid.Children.Add(dialog);
+        }
+
+        /// <summary>
+        /// The Core holds no what's-new text, so the dialog names the installed version; closing it
+        /// marks what's new as seen for the account.
+        /// </summary>
+        private void ShowWhatsNew(AccountContext accountContext)
+        {
+            var dialog = new ConfirmDialog(new ConfirmDialogRequestedArgs("whats_new",
+                App.Resolver.Resolve<IAppVersionService>().Version, CommonResources.settings_version_app,
+                okButtonLabel: FromAndroidResources.whats_new_close_button));
+            dialog.ConfirmDialogResulted += result =>
+            {
+                accountContext.Resolver.Resolve<IWhatsNewService>().SetWhatsNewFlag();
                 HostGrid.Children.Remove(dialog);
             };
             HostGrid.Children.Add(dialog);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -8,8 +9,10 @@ using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.Statistics;
 using Cydevel.Core.Features.Tenant;
 using Cydevel.Core.Helpers;
+using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Resources.Strings;
 using Cydevel.Wpf.Features.Fiscal;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.PriceList;
 using Cydevel.Wpf.Features.Referral;
 using Cydevel.Wpf.Features.Refund;
@@ -31,12 +34,38 @@ namespace Cydevel.Wpf.Helpers.Controls
     {
         private readonly Dictionary<CydevelScreenId, ToggleButton> _buttons = new Dictionary<CydevelScreenId, ToggleButton>();
         private CydevelScreenId? _currentScreen;
+        private readonly Button _userButton = CreateButton();
+        private readonly Button _addUserButton = CreateButton();
+        private readonly Button _logoutButton = CreateButton();
+        private readonly TextBlock _tradePointTitle = new TextBlock { Margin = new Thickness(16, 8, 16, 0) };
+        private readonly Button _tradePointButton = CreateButton();
+        private readonly StackPanel _pricesListHeader = new StackPanel();
+        private readonly TextBlock _pricesListTitle = new TextBlock { Margin = new Thickness(16, 8, 16, 0) };
+        private readonly Button _pricesListButton = CreateButton();
+        private readonly StackPanel _accounts = new StackPanel();
+        private readonly StackPanel _tradePoints = new StackPanel();
+        private readonly StackPanel _pricesLists = new StackPanel();
 
         public event Action<CydevelScreenId> ScreenSelected;
 
         public NavigationControl()
         {
             var menu = new StackPanel { MinWidth = 240 };
+
+            // Above the screen buttons: the account, outlet and price list of the drawer view
+            // model, and the lists to choose them from (see BindViewModel).
+            _addUserButton.Content = CommonResources.left_drawer_add_user;
+            _logoutButton.Content = CommonResources.left_drawer_logout_button;
+            _pricesListHeader.Children.Add(_pricesListTitle);
+            _pricesListHeader.Children.Add(_pricesListButton);
+            foreach (var element in new UIElement[]
+                     {
+                         _userButton, _addUserButton, _logoutButton, _tradePointTitle, _tradePointButton,
+                         _pricesListHeader, new Separator(), _accounts, _tradePoints, _pricesLists
+                     })
+            {
+                menu.Children.Add(element);
+            }
 
             foreach (var screen in new[]
                      {
@@ -71,6 +100,91 @@ namespace Cydevel.Wpf.Helpers.Controls
         public Frame FrameContainer { get; set; }
 
         public DrawerHost DrawerHost { get; set; }
+
+        /// <summary>
+        /// Shows the drawer view model's user, outlet and price list and the lists to switch them,
+        /// calls its commands, and shows the screen buttons its menu flags allow.
+        /// </summary>
+        public void BindViewModel(DrawerViewModel viewModel, Disposable disposable)
+        {
+            _userButton.Click += (sender, args) => viewModel.ChangeUserLayoutClickCommand();
+            _addUserButton.Click += (sender, args) => viewModel.AddUserSelectedCommand();
+            _logoutButton.Click += (sender, args) => viewModel.LogoutCommand();
+            _tradePointButton.Click += (sender, args) => viewModel.TradePointLayoutClickCommand();
+            _pricesListButton.Click += (sender, args) => viewModel.PricesListsLayoutClickCommand();
+            _tradePointTitle.Text = viewModel.TradePointsTitle;
+            _pricesListTitle.Text = viewModel.TradePointPriceListsTitle;
+
+            Bind.CreateBuilder(viewModel, disposable, Dispatcher.RunOnUiThread)
+                .ReadOnlyProperty(nameof(viewModel.UserName), _ => _userButton.Content = viewModel.UserName)
+                .ReadOnlyProperty(nameof(viewModel.AddUserVisible), _ => _addUserButton.Visibility = ToVisibility(viewModel.AddUserVisible))
+                .ReadOnlyProperty(nameof(viewModel.CurrentTradePoint), _ => _tradePointButton.Content = viewModel.CurrentTradePoint)
+                .ReadOnlyProperty(nameof(viewModel.CurrentTradePointPricesList), _ => _pricesListButton.Content = viewModel.CurrentTradePointPricesList)
+                .ReadOnlyProperty(nameof(viewModel.TradePointPricesListsVisible), _ => _pricesListHeader.Visibility = ToVisibility(viewModel.TradePointPricesListsVisible))
+                // Accounts[0] is the current account; SelectUserActionCommand counts it as 1.
+                .ReadOnlyProperty(nameof(viewModel.Accounts), _ => FillList(_accounts, viewModel.Accounts?.Select(a => a.User?.FullName ?? a.AccountId.Login), index => viewModel.SelectUserActionCommand(index + 1)))
+                .ReadOnlyProperty(nameof(viewModel.TradePoints), _ => FillList(_tradePoints, viewModel.TradePoints?.Select(t => t.Title), viewModel.SelectOutletCommand))
+                .ReadOnlyProperty(nameof(viewModel.TradePointPricesLists), _ => FillList(_pricesLists, viewModel.TradePointPricesLists?.Select(p => p.Title), viewModel.SelectOutletPricesList))
+                .ReadOnlyProperty(nameof(viewModel.ChangeUserMenuVisible), _ => _accounts.Visibility = ToVisibility(viewModel.ChangeUserMenuVisible))
+                .ReadOnlyProperty(nameof(viewModel.TradePointsMenuVisible), _ => _tradePoints.Visibility = ToVisibility(viewModel.TradePointsMenuVisible))
+                .ReadOnlyProperty(nameof(viewModel.PricesListsMenuVisible), _ => _pricesLists.Visibility = ToVisibility(viewModel.PricesListsMenuVisible))
+                .ReadOnlyProperty(nameof(viewModel.MainMenuVisible), _ => UpdateMenuVisibility(viewModel))
+                .ReadOnlyProperty(nameof(viewModel.CashboxMenuItemVisible), _ => UpdateMenuVisibility(viewModel))
+                .ReadOnlyProperty(nameof(viewModel.UcsAcquiringMenuItemVisible), _ => UpdateMenuVisibility(viewModel))
+                .ReadOnlyProperty(nameof(viewModel.ReferralMenuItemVisible), _ => UpdateMenuVisibility(viewModel))
+                .ReadOnlyProperty(nameof(viewModel.DeferredCount), _ => ShowCount(CydevelScreenId.DeferredSales, viewModel.DeferredCountVisible, viewModel.DeferredCount))
+                .ReadOnlyProperty(nameof(viewModel.DeferredCountVisible), _ => ShowCount(CydevelScreenId.DeferredSales, viewModel.DeferredCountVisible, viewModel.DeferredCount))
+                .ReadOnlyProperty(nameof(viewModel.UnsendCount), _ => ShowCount(CydevelScreenId.UnsentSales, viewModel.UnsendCountVisible, viewModel.UnsendCount))
+                .ReadOnlyProperty(nameof(viewModel.UnsendCountVisible), _ => ShowCount(CydevelScreenId.UnsentSales, viewModel.UnsendCountVisible, viewModel.UnsendCount));
+        }
+
+        private void UpdateMenuVisibility(DrawerViewModel viewModel)
+        {
+            foreach (var pair in _buttons)
+            {
+                pair.Value.Visibility = ToVisibility(viewModel.MainMenuVisible
+                    && (pair.Key != CydevelScreenId.Fiscal || viewModel.CashboxMenuItemVisible)
+                    && (pair.Key != CydevelScreenId.UcsAcquiring || viewModel.UcsAcquiringMenuItemVisible)
+                    && (pair.Key != CydevelScreenId.Referral || viewModel.ReferralMenuItemVisible));
+            }
+        }
+
+        private void ShowCount(CydevelScreenId screen, bool visible, string count)
+        {
+            _buttons[screen].Content = visible ? GetTitle(screen) + " " + count : GetTitle(screen);
+        }
+
+        /// <summary>
+        /// One button per title; a click passes the title's index to <paramref name="select"/>.
+        /// </summary>
+        private static void FillList(StackPanel list, IEnumerable<string> titles, Action<int> select)
+        {
+            list.Children.Clear();
+            foreach (var title in titles ?? Enumerable.Empty<string>())
+            {
+                var index = list.Children.Count;
+                var button = CreateButton();
+                button.Content = title;
+                button.Click += (sender, args) => select(index);
+                list.Children.Add(button);
+            }
+        }
+
+        private static Button CreateButton()
+        {
+            return new Button
+            {
+                HorizontalContentAlignment = HorizontalAlignment.Left,
+                Padding = new Thickness(16, 12, 16, 12),
+                Background = null,
+                BorderThickness = new Thickness(0)
+            };
+        }
+
+        private static Visibility ToVisibility(bool visible)
+        {
+            return visible ? Visibility.Visible : Visibility.Collapsed;
+        }
 
         /// <summary>
         /// Opens the page of <paramref name="screen"/> for the account.
