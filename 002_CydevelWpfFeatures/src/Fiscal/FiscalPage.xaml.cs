@@ -144,6 +144,7 @@ namespace Cydevel.Wpf.Features.Fiscal
             CorrectionLabel.Text = FiscalResources.CorrectionCheck;
             OpenCashBoxLabel.Text = FiscalResources.MoneyBoxDrawerOpenButton;
             CashBoxSumLabel.Text = FiscalResources.MoneyBoxSummLabel;
+            OfdEotButton.Content = CommonResources.send;
             
         }
 
@@ -222,7 +223,7 @@ namespace Cydevel.Wpf.Features.Fiscal
         
         public void OnIcomeCancelButtonClicked(FiscalDialog dialog)
         {
-            _viewModel.CashOutcomeDialogResulted(true, null);
+            _viewModel.CashIncomeDialogResulted(true, null);
             MainContainerGrid.Children.Remove(dialog);
         }
 
@@ -284,7 +285,8 @@ namespace Cydevel.Wpf.Features.Fiscal
         private void ViewModelOnMoneyBoxSummChanged(PropertyChangedEventArgs args)
         {
             // Always two decimals in the current culture, e.g. 1234.5 shows as "1234.50" and 0 as
-            // "0.00".
+            // "0.00". The view model's -1 means "not read yet" and shows nothing.
+            if (_viewModel.MoneyBoxSumm == -1) { CashBoxSum.Text = ""; return; }
             CashBoxSum.Text = string.Format("{0:0.00}", _viewModel.MoneyBoxSumm);
         }
 
@@ -379,7 +381,7 @@ namespace Cydevel.Wpf.Features.Fiscal
 
         private void ViewModelOnTrySendOfdButtonVisibleChanged(PropertyChangedEventArgs args)
         {
-            OfdEotProgressBar.Visibility = _viewModel.TrySendOfdButtonVisible ?
+            OfdEotButton.Visibility = _viewModel.TrySendOfdButtonVisible ?
                 System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
@@ -410,7 +412,9 @@ namespace Cydevel.Wpf.Features.Fiscal
         private void ViewModelOnRefreshButtonVisibilityChanged(PropertyChangedEventArgs args)
         {
             // Hiding clears the whole toolbar list, which holds only the refresh button added in
-            // SetupToolbar. Showing re-adds that same instance.
+            // SetupToolbar. Showing re-adds that same instance once.
+            if (_viewModel.RefreshButtonVisibility && _navigationWindow.ToolbarButtons.Contains(_refreshButton))
+                return;
             if(_viewModel.RefreshButtonVisibility)
                 _navigationWindow.ToolbarButtons.Add(_refreshButton);
             else

@@ -166,7 +166,8 @@ namespace Cydevel.Wpf.Features.Settings
                                   .Select(pattern => pattern.EventArgs))
                 .ReadOnlyProperty(nameof(_viewModel.PhoneError), OnPhoneErrorChanged)
                 .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
-                .Subscribe(_viewModel.ToastRequested, args => Snackbar.MessageQueue.Enqueue(args.Message))
+                // The window's Snackbar, as the control is closed right after its "sent" toast.
+                .Subscribe(_viewModel.ToastRequested, args => (Window.GetWindow(this) is Infrastructure.NavigationWindow window ? window.Snackbar : Snackbar).MessageQueue.Enqueue(args.Message))
                 .Subscribe(_viewModel.CloseRequest, () => FeedbackDialogClosed?.Invoke());
 
             Unloaded += (o, args) => _binds.Dispose();

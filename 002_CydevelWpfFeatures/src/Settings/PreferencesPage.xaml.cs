@@ -2038,6 +2038,7 @@ namespace Cydevel.Wpf.Features.Settings
             .Subscribe(_viewModel.StartupWizardDialogRequested, ViewModelOnStartupWizardDialogRequested)
             .Subscribe(_viewModel.Atol10PreferenceRequested, ViewModelOnAtol10PreferenceRequested)
             .Subscribe(_viewModel.DownloadInstallerRequested, ViewModelOnDownloadInstallerRequested)
+            .Subscribe(_viewModel.DownloadUcsDriversRequested, ViewModelOnDownloadUcsDriversRequested)
             .Subscribe(_viewModel.ResetCategoriesOrderDialogRequested, ViewModelOnResetCategoriesOrderDialogRequested)
             .Subscribe(_viewModel.UcsConnectionTypeRequested, ViewModelOnUcsConnectionTypeRequested)
             .Subscribe(_viewModel.UcsTerminalModelRequested, ViewModelOnUcsTerminalModelRequested)

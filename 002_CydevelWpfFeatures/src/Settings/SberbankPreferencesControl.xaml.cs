@@ -62,6 +62,7 @@ namespace Cydevel.Wpf.Features.Settings
 			SpeedTitle.Text = _viewModel.SelectBaudRateTitle;
 			PinpadCheckCountTitle.Text = _viewModel.ChecksCountTitle;
 			WayToCutChecksTitle.Text = _viewModel.WayToCutChecksTitle;
+			PrintCheckCopyTitle.Text = CommonResources.sberbank_print_copy;
 
 			Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
 				.ReadOnlyProperty(nameof(_viewModel.SelectedComPort), _ =>

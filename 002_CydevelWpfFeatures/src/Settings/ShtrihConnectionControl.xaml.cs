@@ -244,7 +244,7 @@ namespace Cydevel.Wpf.Features.Settings
         private void SelectSerialPortOnClicked(object sender, RoutedEventArgs e)
         {
             var args = new SingleChoiseRequestedArgs(_singleChoiseSerialPortDialogTag,
-                _viewModel.SerialPortNames, _viewModel.SelectedSerialPortName, _viewModel.PortTypeTitle);
+                _viewModel.SerialPortNames, _viewModel.SelectedSerialPortName, _viewModel.SerialPortTitle);
 
             Application.Current.Dispatcher.RunOnUiThread(delegate
             {

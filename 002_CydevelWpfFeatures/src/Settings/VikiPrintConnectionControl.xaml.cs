@@ -121,6 +121,9 @@ namespace Cydevel.Wpf.Features.Settings
         private void ApplyLocalization()
         {
             InstallUsbDriverTitle.Text = FiscalResources.InstallUsbDriver;
+            ComProxyTitle.Text = FiscalResources.VikiComProxyButtonTitle;
+            EnterComPortTitle.Text = FiscalResources.EnterComPort;
+            ToolBarTitle.Content = FiscalResources.ConnectionToVikiPrintPrinter;
         }
 
         private void InstallUsbDriverOnClicked(object sender, RoutedEventArgs e)

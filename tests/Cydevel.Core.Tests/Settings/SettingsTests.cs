@@ -123,6 +123,24 @@ namespace Cydevel.Core.Tests.Settings
         }
 
         [Fact]
+        public async Task InstallingTheMissingUcsDriverDownloadsThisMachinesPackage()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var settings = program.AccountResolver.Resolve<SettingsViewModel>();
+                ConfirmDialogRequestedArgs asked = null;
+                object download = null;
+                settings.ConfirmDialogRequested.Subscribe(a => asked = a);
+                settings.DownloadUcsDriversRequested.Subscribe(u => download = u);
+
+                settings.UcsCheckedCommand();
+                settings.ConfirmDialogResultedCommand(asked.Tag, ConfirmDialogButton.Positive);
+
+                Assert.Contains(new Uri((string)download).Query.Replace("?target=", ""), settings.UcsDriverVariantStringDictionary.Keys);
+            }
+        }
+
+        [Fact]
         public async Task CardPaymentsStayOffWithoutAReceiptPrinter()
         {
             using (var program = await SignedInProgram.SignIn())

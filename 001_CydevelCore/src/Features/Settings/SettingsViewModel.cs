@@ -30,6 +30,12 @@ namespace Cydevel.Core.Features.Settings
         private const string _updateAppDialogTag = "_updateAppDialogTag";
 
         /// <summary>
+        /// Where the UCS driver packages are downloaded from, beside the program's installer; the
+        /// download names its package with ?target= (a key of UcsDriverVariantStringDictionary).
+        /// </summary>
+        private const string _ucsDriversAddress = "https://downloads.pos-vendor.example/ucs/drivers";
+
+        /// <summary>
         /// Printer drivers offered after "no printing", in the order of ReceiptPrintingStates.
         /// </summary>
         private static readonly PrinterDriver[] _printerDrivers = { PrinterDriver.Atol10, PrinterDriver.Shtrih, PrinterDriver.VikiPrint };
@@ -103,6 +109,7 @@ namespace Cydevel.Core.Features.Settings
         public ViewRequest CleanBaseDialogRequested { get; } = new ViewRequest();
         public ViewRequest ResetCategoriesOrderDialogRequested { get; } = new ViewRequest();
         public ViewRequest DownloadInstallerRequested { get; } = new ViewRequest();
+        public ViewRequest DownloadUcsDriversRequested { get; } = new ViewRequest();
         public ViewRequest<SendLogsArgs> SendLogsRequested { get; } = new ViewRequest<SendLogsArgs>();
 
         #endregion
@@ -558,7 +565,7 @@ namespace Cydevel.Core.Features.Settings
         public void ConfirmDialogResultedCommand(string tag, ConfirmDialogButton button)
         {
             if (tag == _ucsDriverDialogTag && button == ConfirmDialogButton.Positive)
-                UcsPreferencesRequested.OnNext();
+                DownloadUcsDriversRequested.OnNext(_ucsDriversAddress + "?target=" + (Environment.Is64BitProcess ? "x64" : "x86"));
         }
 
         /// <summary>
