@@ -341,7 +341,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
 
         private void ViewModelOnRepeatActionDialogRequested(RepeatActionDialogRequestedArgs e)
         {
-            NavigationWindow.HostGrid.Children.Add(new ConfirmDialog(e, this));
+            NavigationWindow.HostGrid.Children.Add(new ConfirmDialog(new ConfirmDialogRequestedArgs(e.Tag, e.Message, null, e.PositiveButton, e.NegativeButton, e.Cancelable), this));
         }
 
         private void ViewModelOnToastRequested(ToastRequestedArgs e)
@@ -507,7 +507,30 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                 .Subscribe(_viewModel.RepeatActionDialogRequested, ViewModelOnRepeatActionDialogRequested)
                 .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
                 .Subscribe(_viewModel.ScannerRequested, ViewModelOnScannerRequested)
-                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.SelectionModeEnabledRequest, ViewModelOnSelectionModeEnabledRequest)
+                .Subscribe(_viewModel.HideSelectedElementsRequest, ViewModelOnHideSelectedElementsRequest)
+                .Subscribe(_viewModel.ShowSelectedElementsRequest, ViewModelOnShowSelectedElementsRequest)
+                .Subscribe(_viewModel.CategoriesOrderModeEnabledRequest, ViewModelOnCategoriesOrderModeEnabledRequest)
+                .Subscribe(_viewModel.SelectUnitRequest, ViewModelOnUnitSelectionRequest)
+                .Subscribe(_viewModel.ProductsByBarcodeSelectionRequest, ViewModelOnProductsByBarcodeSelectionRequest)
+                .Subscribe(_viewModel.ScanMarkingCodeRequest, ViewModelOnScanMarkingCodeRequest)
+                .Subscribe(_viewModel.ClearSearchRequest, ViewModelOnClearSearchRequest)
+                .ReadOnlyProperty(nameof(_viewModel.TabNames), _ =>
+                {
+                    var names = _viewModel.TabNames;
+                    for (var i = 0; i < names.Length && i < TabControl.Items.Count; i++)
+                        ((TabItem)TabControl.Items[i]).Header = names[i];
+                })
+                .ReadOnlyProperty(nameof(_viewModel.ActionBarMenuVisible), _ =>
+                {
+                    // Hidden while the list is empty or syncing; shown again unless a selection or
+                    // category-order mode holds the toolbar (it disables the tabs).
+                    if (!_viewModel.ActionBarMenuVisible)
+                        NavigationWindow.ToolbarPopupItems.Clear();
+                    else if (NavigationWindow.ToolbarPopupItems.Count == 0 && TabControl.IsEnabled)
+                        SetDefaultMenuItems();
+                });
         }
     }
 }
