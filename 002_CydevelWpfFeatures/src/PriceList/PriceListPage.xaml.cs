@@ -153,6 +153,14 @@ namespace Cydevel.Wpf.Features.PriceList
             }
         }
 
+        private void OnExplanatoryInfoChanged(PropertyChangedEventArgs a)
+        {
+            // Null until StartCommand; the captions from ApplyLocalization stay until then.
+            if (_viewModel.ExplanatoryInfo == null) return;
+            ReceiptLabel.Content = _viewModel.ExplanatoryInfo.Title;
+            ReceiptLabel2.Content = _viewModel.ExplanatoryInfo.Description;
+        }
+
         private void OnSaleScreenEnabledChanged(PropertyChangedEventArgs a)
         {
             Divider.Visibility = _viewModel.SaleScreenEnabled ? Visibility.Visible : Visibility.Collapsed;
@@ -208,6 +216,7 @@ namespace Cydevel.Wpf.Features.PriceList
                 .ReadOnlyProperty(nameof(_viewModel.CurrentSaleVisible), OnCurrentSaleVisibleChanged)
                 .ReadOnlyProperty(nameof(_viewModel.PriceListAreaWidth), OnPriceListAreaWidthChanged)
                 .ReadOnlyProperty(nameof(_viewModel.SaleScreenEnabled), OnSaleScreenEnabledChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ExplanatoryInfo), OnExplanatoryInfoChanged)
                 .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
                 .Subscribe(_viewModel.ClearLastPrintedSaleIdRequested, ViewModelOnClearLastPrintedSaleIdRequested)
                 .Subscribe(_viewModel.GetLastPrintedSaleIdRequested, ViewModelOnGetLastPrintedSaleIdRequested);
