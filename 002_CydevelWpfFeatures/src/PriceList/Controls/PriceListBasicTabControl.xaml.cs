@@ -423,6 +423,8 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                     ItemsListCollection.OnListChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                 }
             });
+            // The category rows read CategoriesOrderModeEnabled of this page for their order arrows.
+            binder.ReadOnlyProperty(nameof(IPriceListTabViewModel.CategoriesOrderModeEnabled), _ => OnPropertyChanged(nameof(CategoriesOrderModeEnabled)));
             binder.ReadOnlyProperty(nameof(IPriceListTabViewModel.Inactive), _=>
             {
                 Inactive.Visibility = ViewModel.Inactive ? Visibility.Visible : Visibility.Collapsed;
