@@ -13,6 +13,7 @@ using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Wpf.Features.Helpers;
 using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Features.Infrastructure;
 using Cydevel.Wpf.Features.PriceList.Controls;
@@ -64,6 +65,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 
             _accountContext = accountContext;
             _viewModel = viewModel;
+            _viewModel.Init(_searcherProvider);
             _binds = new Disposable();
             ItemsListCollection = new Core.Helpers.DataList.ListDataWrapper<Core.Features.PriceList.IFolderElement>();
             InitializeComponent();
@@ -394,6 +396,8 @@ namespace Cydevel.Wpf.Features.Stocktake
                 }));
 
             _binds.Add(Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(ev => _viewModel.PropertyChanged += ev, ev => _viewModel.PropertyChanged -= ev)
+                // The view mode was set before this subscription, so its branch runs once at start.
+                .StartWith(new System.Reactive.EventPattern<PropertyChangedEventArgs>(_viewModel, new PropertyChangedEventArgs(nameof(_viewModel.PriceListViewMode))))
                 .ObserveOn(SynchronizationContext.Current)
                 .Subscribe(ev =>
                 {
@@ -481,20 +485,20 @@ namespace Cydevel.Wpf.Features.Stocktake
                     {
                         CategoryTitle.Text = _viewModel.CategoryTitle;
                     }
-                    else if (string.Equals(nameof(_viewModel.PriceListViewMode), ev.EventArgs.PropertyName))
+                    else if (string.Equals(nameof(_viewModel.PriceListViewMode), ev.EventArgs.PropertyName) || string.Equals(nameof(_viewModel.ProductsViewMode), ev.EventArgs.PropertyName))
                     {
                         _viewModeToolbarButton.Icon = _viewModel.PriceListViewMode == PriceListView.Thumbnail
                             ? PackIconKind.ViewListOutline
                             : PackIconKind.ViewModuleOutline;
                         // Exactly one of the four lists is visible and bound at a time; the others
                         // get a null ItemsSource, so only one control holds the collection.
-                        // Mapping: Tiles with images uses ItemsList, Tiles without images uses
-                        // ItemsWithoutImageList, List with images uses TileItemsList, and List
+                        // Mapping: List with images uses ItemsList, List without images uses
+                        // ItemsWithoutImageList, Tiles with images uses TileItemsList, and Tiles
                         // without images uses TileItemsWithoutImageList. Any other
                         // ProductsViewMode leaves the lists as they were.
                         switch (_viewModel.PriceListViewMode)
                         {
-                            case PriceListView.Thumbnail:
+                            case PriceListView.List:
                             {
                                 switch (_viewModel.ProductsViewMode)
                                 {
@@ -522,7 +526,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 
                                 break;
                             }
-                            case PriceListView.List:
+                            case PriceListView.Thumbnail:
                                 switch (_viewModel.ProductsViewMode)
                                 {
                                     case ProductsViewMode.WithImages:
@@ -553,6 +557,13 @@ namespace Cydevel.Wpf.Features.Stocktake
                         }
                     }
                 }));
+
+            Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .Subscribe(_viewModel.ShowItemRequested, ViewModelOnShowItemRequested)
+                .Subscribe(_viewModel.SingleChoiseRequested, ViewModelOnSingleChoiseRequested)
+                .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
+                .Subscribe(_viewModel.ProductsByBarcodeSelectionRequest, ViewModelOnProductsByBarcodeSelectionRequest);
         }
     }
 }
