@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -62,10 +63,12 @@ namespace Cydevel.Wpf.Features.Stocktake
 
 		private StocktakeItemInfoControl( AccountContext accountContext,  Guid itemServerId,  decimal? amount)
 		{
+			_accountContext = accountContext;
 			_viewModel = accountContext.Resolver.Resolve<StocktakeItemInfoViewModel>();
 			_mode = StocktakeItemInfoViewModel.Mode.Add;
 
 			InitializeComponent();
+			Snackbar.MessageQueue = new MaterialDesignThemes.Wpf.SnackbarMessageQueue(TimeSpan.FromMilliseconds(1500));
 			Loaded += OnLoaded;
 			Unloaded += OnUnloaded;
 
@@ -248,7 +251,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 			}
 			else
 			{
-				var amount = Decimal.Parse(ProductAmount.Text);
+				ValuesConverter.TryParseAmount(ProductAmount.Text, out var amount);
 				_viewModel.Amount =  ValuesConverter.GetFormatCount(amount, true);
 			}
 		}
@@ -369,7 +372,10 @@ namespace Cydevel.Wpf.Features.Stocktake
 				.ReadOnlyProperty(nameof(_viewModel.BarcodeVisible), OnBarcodeVisibleChanged)
 				.ReadOnlyProperty(nameof(_viewModel.ProductBarcode), OnProductBarcodeChanged)
 				.ReadOnlyProperty(nameof(_viewModel.IsClosed), OnIsClosedChanged)
-				.ReadOnlyProperty(nameof(_viewModel.Amount), OnAmountChanged)
+				.TwoWay(nameof(_viewModel.Amount), OnAmountChanged, (System.Windows.Controls.TextChangedEventArgs args) => OnAmountTextChangedByUser(args),
+						Observable.FromEventPattern<System.Windows.Controls.TextChangedEventHandler, System.Windows.Controls.TextChangedEventArgs>(
+									  AddAmountTextChangedHandler, RemoveAmountTextChangedHandler)
+								  .Select(pattern => pattern.EventArgs))
 				.Subscribe(_viewModel.ShowMessageRequested, ViewModelOnShowMessageRequested);
 		}
 	}
