@@ -37,7 +37,8 @@ namespace Cydevel.Wpf.Features.Stocktake
         {
             try
             {
-                CountUnits.Text = ((Cydevel.Core.Features.Stocktake.StocktakeItemViewModel)this.DataContext).UnitTitle;
+                var item = (Cydevel.Core.Features.Stocktake.StocktakeItemViewModel)this.DataContext;
+                CountUnits.Text = Cydevel.Core.Features.Infrastructure.ValuesConverter.GetFormatAmountWithUnit(item.Amount, item.UnitTitle);
             }
             catch
             {
