@@ -55,10 +55,7 @@ namespace Cydevel.Wpf.Features.Stocktake
             // must be a NavigationWindow; dialogs and the progress bar go through it.
             _navigationWindow = (NavigationWindow) Window.GetWindow(this);
             BindViewModel();
-            _viewModel.StocktakeCategories.CollectionChanged += (o, a) =>
-            {
-                ReloadStocktakeCategoriesList();
-            };
+            _viewModel.StocktakeCategories.CollectionChanged += ViewModelOnStocktakeCategoriesCollectionChanged;
 
             _viewModel.StartCommand();
         }
@@ -69,7 +66,13 @@ namespace Cydevel.Wpf.Features.Stocktake
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             _binds.Dispose();
+            _viewModel.StocktakeCategories.CollectionChanged -= ViewModelOnStocktakeCategoriesCollectionChanged;
             _viewModel.StopCommand();
+        }
+
+        private void ViewModelOnStocktakeCategoriesCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            ReloadStocktakeCategoriesList();
         }
 
         private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs e)

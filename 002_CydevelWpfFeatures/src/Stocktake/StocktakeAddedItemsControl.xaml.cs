@@ -58,15 +58,18 @@ namespace Cydevel.Wpf.Features.Stocktake
             // hosted in this window's HostGrid.
             _navigationWindow = (NavigationWindow) Window.GetWindow(this);
             BindViewModel();
-            _viewModel.StocktakeItems.CollectionChanged += (o, a) =>
-            {
-                ReloadStocktakeItemsList();
-            };
+            _viewModel.StocktakeItems.CollectionChanged += ViewModelOnStocktakeItemsCollectionChanged;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             _binds.Dispose();
+            _viewModel.StocktakeItems.CollectionChanged -= ViewModelOnStocktakeItemsCollectionChanged;
+        }
+
+        private void ViewModelOnStocktakeItemsCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            ReloadStocktakeItemsList();
         }
 
         private void ViewModelOnItemDialogRequested(StocktakeItem e)
