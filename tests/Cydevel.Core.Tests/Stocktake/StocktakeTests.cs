@@ -73,6 +73,7 @@ namespace Cydevel.Core.Tests.Stocktake
                 Assert.Equal(2m, milk.Amount);
 
                 item.Init(StocktakeItemInfoViewModel.Mode.Edit, milk.ProductId, milk.Amount);
+                Assert.True(item.ValidateAmountTextField("0.", "0.5")); // the box's text now, and as it will be
                 item.Amount = "5";
                 item.ConfirmButtonClickedCommand();
                 Assert.Equal(5m, service.CurrentStocktakeItems.GetList().Single().Amount);

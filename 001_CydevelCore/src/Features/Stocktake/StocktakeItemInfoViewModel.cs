@@ -123,10 +123,10 @@ namespace Cydevel.Core.Features.Stocktake
         public void AmountChangedByUserCommand() => _amountChangedByUser = true;
 
         /// <summary>
-        /// Accepts the typed text when the field with it still reads as an amount.
+        /// Accepts the field's text as it will be (the second argument) when it reads as an amount.
         /// </summary>
         public bool ValidateAmountTextField(string currentText, string input)
-            => ValuesConverter.TryParseAmount((currentText ?? string.Empty) + (input ?? string.Empty), out _);
+            => ValuesConverter.TryParseAmount(input ?? string.Empty, out _);
 
         public void IncreaseAmountClickedCommand() => ChangeAmount(decimal.One);
 
