@@ -54,10 +54,11 @@ namespace Cydevel.Wpf.Features.Statistics
             // controls.
             CreatePropertyBinds();
             _viewModel.CreateCommand();
-            // Both selectors start at index 2 (Sales). They are set before the handlers are
-            // attached, so this starting selection sends no command to the view model.
-            MoneyListBox.SelectedIndex             = 2;
-            SaleStatisticTypeCombobox.SelectedIndex = 2;
+            // Both selectors start at index 0 (Total), the type CreateCommand loads. They are set
+            // before the handlers are attached, so this starting selection sends no command to the
+            // view model.
+            MoneyListBox.SelectedIndex             = 0;
+            SaleStatisticTypeCombobox.SelectedIndex = 0;
             MoneyListBox.SelectionChanged          += SaleStatisticTypeForMoneySelected;
             SaleStatisticTypeCombobox.SelectionChanged += SaleStatisticTypeComboboxOnSelectionChanged;
         }
@@ -79,6 +80,13 @@ namespace Cydevel.Wpf.Features.Statistics
         private void SaleStatisticTypeForMoneySelected(object sender, SelectionChangedEventArgs e)
         {
             int selectedIndex = ((ListBox)sender).SelectedIndex;
+            // The other selector is brought to the same index first; its handler then sends the
+            // command, so one choice sends it once.
+            if (SaleStatisticTypeCombobox.SelectedIndex != selectedIndex)
+            {
+                SaleStatisticTypeCombobox.SelectedIndex = selectedIndex;
+                return;
+            }
             _viewModel.SaleStatisticTypeForMoneySelectedCommand(
                 selectedIndex == 1 ? SaleStatisticType.Refunds : selectedIndex == 0 ? SaleStatisticType.Total : SaleStatisticType.Sales);
         }
@@ -87,6 +95,11 @@ namespace Cydevel.Wpf.Features.Statistics
         {
             // Uses the same index mapping as the list box and sends the same command.
             int selectedIndex = SaleStatisticTypeCombobox.SelectedIndex;
+            if (MoneyListBox.SelectedIndex != selectedIndex)
+            {
+                MoneyListBox.SelectedIndex = selectedIndex;
+                return;
+            }
             _viewModel.SaleStatisticTypeForMoneySelectedCommand(
                 selectedIndex == 1 ? SaleStatisticType.Refunds : selectedIndex == 0 ? SaleStatisticType.Total : SaleStatisticType.Sales);
         }
@@ -227,10 +240,10 @@ namespace Cydevel.Wpf.Features.Statistics
 
         private void UpdatePaymentTypesProgressBar(PropertyChangedEventArgs args)
         {
-            // The pie-chart progress bar follows the same ProgressBarInfo as the full-screen
-            // overlay.
-            PaymentTypesProgressBarControl.Visibility = _viewModel.ProgressBarInfo == null ? Visibility.Collapsed : Visibility.Visible;
-            PaymentTypesProgressBarControl.Description = _viewModel.ProgressBarInfo == null ? "" : _viewModel.ProgressBarInfo.Text;
+            // The pie-chart progress bar follows PaymentTypesProgressBarInfo, set while the pie
+            // chart of a newly chosen Total/Refunds/Sales type loads.
+            PaymentTypesProgressBarControl.Visibility = _viewModel.PaymentTypesProgressBarInfo == null ? Visibility.Collapsed : Visibility.Visible;
+            PaymentTypesProgressBarControl.Description = _viewModel.PaymentTypesProgressBarInfo == null ? "" : _viewModel.PaymentTypesProgressBarInfo.Text;
         }
 
         private void UpdateSalesTotal(PropertyChangedEventArgs args)
@@ -274,7 +287,7 @@ namespace Cydevel.Wpf.Features.Statistics
                 .ReadOnlyProperty(nameof(_viewModel.AverageReceiptTotal), UpdateAverageReceiptTotalBig)
                 .ReadOnlyProperty(nameof(_viewModel.ExplanatoryInfo), UpdateExplanatoryInfo)
                 .ReadOnlyProperty(nameof(_viewModel.ProgressBarInfo), UpdateProgressBar)
-                .ReadOnlyProperty(nameof(_viewModel.ProgressBarInfo), UpdatePaymentTypesProgressBar)
+                .ReadOnlyProperty(nameof(_viewModel.PaymentTypesProgressBarInfo), UpdatePaymentTypesProgressBar)
                 .ReadOnlyProperty(nameof(_viewModel.SalesTotal), UpdateSalesTotal)
                 .ReadOnlyProperty(nameof(_viewModel.RefundsTotal), UpdateRefundsTotal)
                 .ReadOnlyProperty(nameof(_viewModel.TotalTotal), UpdateTotalTotal)
