@@ -65,7 +65,7 @@ namespace Cydevel.Wpf.Features.Statistics
 
             NavigationWindow?.ToolbarButtons.Add(new ToolbarButtonModel(
                 102,
-                CommonResources.price_menu_scanner,
+                CommonResources.common_date_range,
                 MaterialDesignThemes.Wpf.PackIconKind.Calendar, () => { _viewModel.ShowRangeDialogCommand(); }));
 
             BindViewModel();
@@ -138,8 +138,9 @@ namespace Cydevel.Wpf.Features.Statistics
                     _viewModel.RangeTypeSelectedCommand(args);
 
                 };
-            // This dialog's selection handler never removes it from the host grid, so nothing here
-            // takes it off.
+            rangeTypeDialog.SalesRangeTypeSelected += (o, args) => { NavigationWindow.HostGrid.Children.Remove(rangeTypeDialog); };
+            // The dialog does not close itself: after the choice reaches the view model it is
+            // removed from the host grid.
             NavigationWindow.HostGrid.Children.Add(rangeTypeDialog);
         }
         private void ChangeDateHandler(RangeDatePickerDialog dialog, DateTime dateTimeBegin, DateTime dateTimeEnd,

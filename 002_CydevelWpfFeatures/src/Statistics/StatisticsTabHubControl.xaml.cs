@@ -133,7 +133,7 @@ namespace Cydevel.Wpf.Features.Statistics
                 _viewModel.RefreshDataCommand();
             }));
 
-            NavigationWindow?.ToolbarButtons.Add(new ToolbarButtonModel(102, Core.Resources.Strings.CommonResources.price_menu_scanner, PackIconKind.BarcodeScan, () =>
+            NavigationWindow?.ToolbarButtons.Add(new ToolbarButtonModel(102, Core.Resources.Strings.CommonResources.common_date_range, PackIconKind.Calendar, () =>
             {
                 _viewModel.ShowRangeDialogCommand();
             }));
@@ -164,9 +164,10 @@ namespace Cydevel.Wpf.Features.Statistics
         {
             var rangeTypeDialog = new SalesRangeTypeDialog();
             rangeTypeDialog.SalesRangeTypeSelected += (o, args) => { _viewModel.RangeTypeSelectedCommand(args); };
+            rangeTypeDialog.SalesRangeTypeSelected += (o, args) => { NavigationWindow.HostGrid.Children.Remove(rangeTypeDialog); };
 
-            // Nothing here removes this dialog. Closing it is left to the dialog or the view
-            // model.
+            // The dialog does not close itself: the choice is passed to the view model first (for
+            // "By date" that opens the date dialog), then the dialog is removed from the host grid.
             NavigationWindow.HostGrid.Children.Add(rangeTypeDialog);
         }
 
