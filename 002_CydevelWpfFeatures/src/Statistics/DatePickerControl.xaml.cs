@@ -70,6 +70,14 @@ namespace Cydevel.Wpf.Features.Statistics
             }
         }
         
+        /// <summary>
+        /// The listener hears only OK, so on Cancel the picker takes itself off the grid it was
+        /// added to.
+        /// </summary>
+        private void CancelButtonClicked(object sender, RoutedEventArgs e) {
+            (Parent as Panel)?.Children.Remove(this);
+        }
+
         public interface IOnDatePickerDialogResultListener
         {
             void OnDialogResult(DatePickerControl dialog, DateTime selectedDate);

@@ -32,6 +32,14 @@ namespace Cydevel.Wpf.Features.Statistics
             _datePickerDialogListener.OnDialogResult(this, TimeClock.Time);
         }
         
+        /// <summary>
+        /// The listener hears only OK, so on Cancel the picker takes itself off the grid it was
+        /// added to.
+        /// </summary>
+        private void CancelButtonClicked(object sender, RoutedEventArgs e) {
+            (Parent as Panel)?.Children.Remove(this);
+        }
+
         public interface IOnTimePickerDialogResultListener
         {
             void OnDialogResult(TimePickerControl dialog, DateTime selectedTime);
