@@ -310,6 +310,10 @@ namespace Cydevel.Wpf.Features.Statistics
                 .ReadOnlyProperty(nameof(_viewModel.AdditionalPayment), OnAdditionalPaymentChanged)
                 .ReadOnlyProperty(nameof(_viewModel.AdditionalLabel), OnAdditionalLabelChanged)
                 .ReadOnlyProperty(nameof(_viewModel.AdditionalPaymentLayoutVisibility), OnAdditionalPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashLabel), _ => SaleCashPaymentLabel.Text = _viewModel.CashLabel)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessLabel), _ => SaleCashlessPaymentLabel.Text = _viewModel.CashlessLabel)
+                .ReadOnlyProperty(nameof(_viewModel.RefundCashLabel), _ => SaleCashRefundLabel.Text = _viewModel.RefundCashLabel)
+                .ReadOnlyProperty(nameof(_viewModel.RefundCashlessLabel), _ => SaleCashlessRefundLabel.Text = _viewModel.RefundCashlessLabel)
                 .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
                 .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested)
                 .Subscribe(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested);

@@ -110,6 +110,10 @@ namespace Cydevel.Wpf.Features.Statistics
                 .ReadOnlyProperty(nameof(_viewModel.RefundAdditionalLabel), ViewModelOnRefundAdditionalLabelChanged)
                 .ReadOnlyProperty(nameof(_viewModel.AdditionalPaymentLayoutVisibility), ViewModelOnAdditionalPaymentLayoutVisibilityChanged)
                 .ReadOnlyProperty(nameof(_viewModel.AdditionalRefundPaymentLayoutVisibility), ViewModelOnAdditionalRefundPaymentLayoutVisibilityChanged)
+                .ReadOnlyProperty(nameof(_viewModel.CashLabel), _ => SaleCashPaymentLabel.Text = _viewModel.CashLabel)
+                .ReadOnlyProperty(nameof(_viewModel.CashlessLabel), _ => SaleCashlessPaymentLabel.Text = _viewModel.CashlessLabel)
+                .ReadOnlyProperty(nameof(_viewModel.RefundCashLabel), _ => SaleCashRefundLabel.Text = _viewModel.RefundCashLabel)
+                .ReadOnlyProperty(nameof(_viewModel.RefundCashlessLabel), _ => SaleCashlessRefundLabel.Text = _viewModel.RefundCashlessLabel)
                 .Subscribe<object>(_viewModel.CloseRequested, ViewModelOnCloseRequested)
                 .Subscribe<object>(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested);
         }
