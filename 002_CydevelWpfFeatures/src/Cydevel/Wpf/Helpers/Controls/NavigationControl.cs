@@ -148,10 +148,12 @@ namespace Cydevel.Wpf.Helpers.Controls
                     return new UnsentSalesPage(accountContext);
                 case CydevelScreenId.Refund:
                     return new RefundsPage(accountContext, tenantContext);
+                // The statistics hub carries the period choice (toolbar button and dialogs of
+                // StatisticsViewModel) around the same statistics panel; its title follows the type.
                 case CydevelScreenId.MySales:
-                    return new Features.Statistics.Statistics(accountContext, SalesType.SalesByMe);
+                    return new StatisticsTabHubControl(accountContext, tenantContext, SalesType.SalesByMe);
                 case CydevelScreenId.TradePointSales:
-                    return new Features.Statistics.Statistics(accountContext, SalesType.SalesByTradePoint);
+                    return new StatisticsTabHubControl(accountContext, tenantContext, SalesType.SalesByTradePoint);
                 case CydevelScreenId.Checks:
                     return new ChecksUserControl(accountContext, tenantContext);
                 case CydevelScreenId.Statistics:
