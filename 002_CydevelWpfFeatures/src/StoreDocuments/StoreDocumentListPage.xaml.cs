@@ -55,6 +55,8 @@ namespace Cydevel.Wpf.Features.StoreDocuments
                 () => ConvertTo(_viewModel.StoreDocuments.GetList()),
                 h => _viewModel.StoreDocuments.CollectionChanged += h,
                 h => _viewModel.StoreDocuments.CollectionChanged -= h);
+            // The period starts at the current month, and existing drafts are offered once per page.
+            _viewModel.CreateCommand();
 
             _refreshButtonModel = new ToolbarButtonModel(
                 id: 100,
@@ -90,6 +92,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
             foreach (var document in list)
             {
+                document.Clicked -= DocumentOnClicked;
                 document.Clicked += DocumentOnClicked;
             }
 
@@ -125,9 +128,10 @@ namespace Cydevel.Wpf.Features.StoreDocuments
                 Visibility.Collapsed;
 
             // A new filter button is created on every load because SetupNavigationView clears all
-            // toolbar buttons. It shares order 200 with the date range button.
+            // toolbar buttons. Its Id must differ from the date range button's, because the window
+            // finds the clicked button by Id.
             _filterButtonModel = new ToolbarButtonModel(
-                id: 200,
+                id: 300,
                 text: CommonResources.common_filtering,
                 imageName: MaterialDesignThemes.Wpf.PackIconKind.Filter,
                 action: () =>
@@ -273,6 +277,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         private void ViewModelOnStartSynchronizationRequested()
         {
+            ViewModelOnStartSyncRequested();
         }
 
         private void ViewModelOnDocumentCreatingTypeDialogRequested()
@@ -446,7 +451,8 @@ namespace Cydevel.Wpf.Features.StoreDocuments
                 .Subscribe(_viewModel.DocumentCreatingTypeDialogRequested, ViewModelOnDocumentCreatingTypeDialogRequested)
                 .Subscribe(_viewModel.StartCreateDocumentWithTypeRequested, ViewModelOnStartCreateDocumentWithTypeRequested)
                 .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
-                .Subscribe(_viewModel.OpenUnfinishedDocumentRequested, ViewModelOnOpenUnfinishedDocumentRequested);
+                .Subscribe(_viewModel.OpenUnfinishedDocumentRequested, ViewModelOnOpenUnfinishedDocumentRequested)
+                .Subscribe(_viewModel.ShowStoreDocumentRequest, ViewModelOnShowStoreDocumentRequest);
         }
     }
 }
