@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -295,7 +296,18 @@ namespace Cydevel.Wpf.Features.StoreDocuments
                 .ReadOnlyProperty(nameof(_viewModel.Explanatory), OnExplanatoryChanged)
                 .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged)
                 .ReadOnlyProperty(nameof(_viewModel.DocumentVersions), OnDocumentVersionsChanged)
-                .ReadOnlyProperty(nameof(_viewModel.SelectedDocumentVersion), OnSelectedDocumentVersionChanged);
+                .TwoWay(nameof(_viewModel.SelectedDocumentVersion),
+                        OnSelectedDocumentVersionChanged,
+                        (SelectionChangedEventArgs args) =>
+                        {
+                            // Replacing the versions clears the selection (-1), which is not a version.
+                            if (CardTypesCombobox.SelectedIndex >= 0) OnDocumentVersionSelectionChanged(args);
+                        },
+                        Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+                                      AddSelectionChangedHandler, RemoveSelectionChangedHandler)
+                                  .Select(pattern => pattern.EventArgs))
+                .Subscribe(_viewModel.DocumentVersionSelectedRequest, ViewModelOnDocumentVersionSelectedRequest)
+                .Subscribe(_viewModel.OpenAttachmentsDialogRequest, ViewModelOnOpenAttachmentsDialogRequest);
         }
     }
 }

@@ -214,7 +214,8 @@ namespace Cydevel.Wpf.Features.StoreDocuments
                 .ReadOnlyProperty(nameof(_viewModel.Title), OnTitleChanged)
                 .ReadOnlyProperty(nameof(_viewModel.EditDocumentButtonVisible), OnEditDocumentButtonVisibleChanged)
                 .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
-                .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested);
+                .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested)
+                .Subscribe(_viewModel.EditDocumentDialogRequested, ViewModelOnEditDocument);
         }
     }
 }
