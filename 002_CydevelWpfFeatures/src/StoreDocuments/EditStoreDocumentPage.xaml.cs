@@ -129,7 +129,8 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
                 .ReadOnlyProperty(nameof(_viewModel.IsClosed), IsClosedChanged)
                 .ReadOnlyProperty(nameof(_viewModel.Title), TitleChanged)
-                .ReadOnlyProperty(nameof(_viewModel.LeftHandedMode), LeftHandedModeChanged);
+                .ReadOnlyProperty(nameof(_viewModel.LeftHandedMode), LeftHandedModeChanged)
+                .ReadOnlyProperty(nameof(_viewModel.PriceListAreaWidth), LeftHandedModeChanged);
         }
     }
 }

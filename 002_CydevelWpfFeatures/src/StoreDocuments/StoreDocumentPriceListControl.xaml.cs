@@ -4,6 +4,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
+    using System.Reactive.Linq;
     using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Controls;
@@ -23,6 +24,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
     using Core.Resources.Strings;
     using Wpf.Helpers;
     using Helpers.Dialogs;
+    using Cydevel.Wpf.Features.Helpers;
     using static Helpers.Dialogs.ConfirmDialog;
     using static Helpers.Dialogs.RadioDialog;
     using Infrastructure;
@@ -148,7 +150,11 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
         private void CreatePropertyBinds() {
             // Every handler below ignores arg.PropertyName, so each one recomputes its part of the
             // UI from the current view-model state on any property change.
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            // The lambdas below are collected here and attached as one handler, so OnUnloaded can
+            // detach them through _binds.
+            PropertyChangedEventHandler viewModelChanged = null;
+
+            Bind.CreateBuilder(this._viewModel, this._binds, Dispatcher.RunOnUiThread).Subscribe(this._viewModel.ScrollToTopRequest, () => {
                 foreach (var c in new[]
                 {
                     this.TileItemsList, this.ItemsList, this.TileItemsWithoutImageList, this.ItemsWithoutImageList
@@ -157,16 +163,16 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                         (VisualTreeHelper.GetChild(VisualTreeHelper.GetChild(c, 0), 0) as ScrollViewer)?.ScrollToTop();
                     }
                 }
-            };
+            });
 
-            this._viewModel.PropertyChanged += (s, arg) => {
+            viewModelChanged += (s, arg) => {
                 // While IsClosed stays true, every later property change repeats this navigation.
                 if (this._viewModel.IsClosed) {
                     this._navigationWindow.NavigationPanel.NavigateToStoreDocumentsPage(this._accountContext, true);
                 }
             };
 
-            this._viewModel.PropertyChanged += (s, arg) => {
+            viewModelChanged += (s, arg) => {
                 if (this._viewModel.ListViewModeButtonVisible) {
                     // The Contains check keeps the button from being added twice. A re-added
                     // button goes to the end, so toolbar order can change.
@@ -177,13 +183,13 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                 }
             };
 
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            viewModelChanged += (ep, arg) => {
                 this._navigationWindow.ToolbarSearchView.Visibility = this._viewModel.SearchButtonVisible
                     ? Visibility.Visible
                     : Visibility.Collapsed;
             };
 
-            this._viewModel.PropertyChanged += (s, arg) => {
+            viewModelChanged += (s, arg) => {
                 if (this._viewModel.OrderButtonVisible) {
                     if (!this._navigationWindow.ToolbarButtons.Contains(this._sortToolbarButton))
                         this._navigationWindow.ToolbarButtons.Add(this._sortToolbarButton);
@@ -191,11 +197,11 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                     this._navigationWindow.ToolbarButtons.Remove(this._sortToolbarButton);
             };
 
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            viewModelChanged += (ep, arg) => {
                 this.Inactive.Visibility = this._viewModel.Inactive ? Visibility.Visible : Visibility.Collapsed;
             };
 
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            viewModelChanged += (ep, arg) => {
                 var explanatoryMaybe = this._viewModel.Explanatory;
 
                 if (explanatoryMaybe.HasNoValue) {
@@ -211,7 +217,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                 }
             };
 
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            viewModelChanged += (ep, arg) => {
                 this.Progress.Visibility = this._viewModel.ProgressBar.HasNoValue
                     ? Visibility.Collapsed
                     : Visibility.Visible;
@@ -222,22 +228,22 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                 }
             };
 
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            viewModelChanged += (ep, arg) => {
                 this.CategoryUpButton.Visibility = this._viewModel.UpButtonVisibilty
                     ? Visibility.Visible
                     : Visibility.Collapsed;
             };
 
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            viewModelChanged += (ep, arg) => {
                 this.CategoryTitleGrid.Visibility = this._viewModel.CategoryTitleVisibility
                     ? Visibility.Visible
                     : Visibility.Collapsed;
             };
 
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            viewModelChanged += (ep, arg) => {
                 this.CategoryTitle.Text = this._viewModel.CategoryTitle;
             };
-            this._viewModel.PropertyChanged += (ep, arg) => {
+            viewModelChanged += (ep, arg) => {
                 this._viewModeToolbarButton.Icon = this._viewModel.PriceListViewMode == PriceListView.List
                     ? PackIconKind.ViewList
                     : PackIconKind.ViewModule;
@@ -293,6 +299,16 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                         throw new ArgumentOutOfRangeException(nameof(PriceListView));
                 }
             };
+
+            this._binds.Add(Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(h => this._viewModel.PropertyChanged += h, h => this._viewModel.PropertyChanged -= h)
+                .Subscribe(p => Dispatcher.RunOnUiThread(() => viewModelChanged(p.Sender, p.EventArgs))));
+
+            Bind.CreateBuilder(this._viewModel, this._binds, Dispatcher.RunOnUiThread)
+                .Subscribe(this._viewModel.ShowItemRequested, this.ViewModelOnShowItemRequested)
+                .Subscribe(this._viewModel.SelectDocumentClosingTypeDialogRequested, this.ViewModelOnSelectDocumentClosingTypeDialogRequested)
+                .Subscribe(this._viewModel.SingleChoiseRequested, this.ViewModelOnSingleChoiseRequested)
+                .Subscribe(this._viewModel.ToastRequested, this.ViewModelOnToastRequested)
+                .Subscribe(this._viewModel.ProductsByBarcodeSelectionRequest, this.ViewModelOnProductsByBarcodeSelectionRequest);
         }
 
         private void ViewModelOnProductsByBarcodeSelectionRequest((Product[], BarcodeArgs) arg) {
