@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
@@ -14,6 +15,7 @@ using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
 
 using Cydevel.Wpf.Features.Infrastructure;
+using Cydevel.Wpf.Features.Helpers.Dialogs;
 using Cydevel.Wpf.Helpers.PreviewTextBox;
 
 using MaterialDesignThemes.Wpf;
@@ -75,7 +77,6 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // InitializeComponent creates the named elements, so Snackbar can only be set up after
             // this call.
             InitializeComponent();
-            _viewModel.StartCommand();
 
             // Each snackbar message stays for 1500 ms.
             Snackbar.MessageQueue = new SnackbarMessageQueue(TimeSpan.FromMilliseconds(1500));            
@@ -101,7 +102,6 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             Unloaded += OnUnloaded;
 
             InitializeComponent();
-            _viewModel.StartCommand();
 
             Snackbar.MessageQueue = new SnackbarMessageQueue(TimeSpan.FromMilliseconds(1500));
         }
@@ -269,10 +269,112 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             _viewModel.ConfirmButtonClickedCommand();
         }
 
+        private void ViewModelOnConfirmDialogRequest(ConfirmDialogRequestedArgs request)
+        {
+            // The scale-error question covers the form and is removed once answered. Any button
+            // other than Positive is reported as Negative.
+            var dialog = new ConfirmDialog(request, null);
+            Grid.SetRowSpan(dialog, HostGrid.RowDefinitions.Count);
+            dialog.ConfirmDialogResulted += e =>
+            {
+                _viewModel.ConfirmDialogResult(request.Tag, e.Button == DialogButton.Positive
+                    ? ConfirmDialogButton.Positive
+                    : ConfirmDialogButton.Negative);
+                HostGrid.Children.Remove(dialog);
+            };
+
+            HostGrid.Children.Add(dialog);
+        }
+
+        private void OnSoftKeyboardOnChanged(System.ComponentModel.PropertyChangedEventArgs args)
+        {
+            // Only switching it on attaches the keyboards: numbers below the form, text beside it.
+            if (_viewModel.SoftKeyboardOn)
+            {
+                AmountEditText.AreaGrid = KeyboardGrid;
+                UnitRatio.AreaGridNumeric = Price.AreaGridNumeric = TotalPrice.AreaGridNumeric = KeyboardGrid;
+                UnitTitle.AreaGrid = TextKeyboardGrid;
+            }
+        }
+
+        private static IObservable<TextChangedEventArgs> TextChangedOf(TextBox textBox)
+        {
+            return Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
+                                 h => textBox.TextChanged += h,
+                                 h => textBox.TextChanged -= h)
+                             .Select(pattern => pattern.EventArgs);
+        }
+
+        /// <summary>
+        /// What the cashier types goes to the view model's commands; a value set by the view model
+        /// is written to its box only when it differs, and the bind ignores the change it causes.
+        /// </summary>
         private void SetupBinds()
         {
             Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
-                .Subscribe(_viewModel.ShowMessageRequested, ViewModelOnShowMessageRequested);
+                .Subscribe(_viewModel.ShowMessageRequested, ViewModelOnShowMessageRequested)
+                .Subscribe(_viewModel.ConfirmDialogRequest, ViewModelOnConfirmDialogRequest)
+                .Subscribe(_viewModel.AmountFocusRequested, () => AmountEditText.Focus())
+                .ReadOnlyProperty(nameof(_viewModel.IsClosed), _ =>
+                {
+                    if (_viewModel.IsClosed) WindowClosed?.Invoke(this, EventArgs.Empty);
+                })
+                .ReadOnlyProperty(nameof(_viewModel.UrlImage), _ => ProductImage.ImageUrl = _viewModel.UrlImage)
+                .ReadOnlyProperty(nameof(_viewModel.ItemName), _ =>
+                {
+                    Title.Text = _viewModel.ItemName;
+                    ToolBarTitle.Content = _viewModel.ItemName;
+                })
+                .ReadOnlyProperty(nameof(_viewModel.Article), _ => Article.Text = _viewModel.Article)
+                .ReadOnlyProperty(nameof(_viewModel.UnitBlockTitle), _ => UnitBlockTitle.Text = _viewModel.UnitBlockTitle)
+                .ReadOnlyProperty(nameof(_viewModel.AmountTitle), _ => AmountTitle.Text = _viewModel.AmountTitle)
+                .ReadOnlyProperty(nameof(_viewModel.ScaleIconVisible), _ =>
+                    ScaleIcon1.Visibility = ScaleIcon2.Visibility = _viewModel.ScaleIconVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.SoftKeyboardOn), OnSoftKeyboardOnChanged)
+                .ReadOnlyProperty(nameof(_viewModel.PriceBlockVisible), _ =>
+                    PriceGrid.Visibility = _viewModel.PriceBlockVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.CancelButtonText), _ => LeftButton.Content = _viewModel.CancelButtonText)
+                .ReadOnlyProperty(nameof(_viewModel.ConfirmButtonText), _ => RightButton.Content = _viewModel.ConfirmButtonText)
+                .ReadOnlyProperty(nameof(_viewModel.RightButtonBlocked), _ => RightButton.IsEnabled = !_viewModel.RightButtonBlocked)
+                .TwoWay(nameof(_viewModel.Amount),
+                        _ => { if (AmountEditText.Text != _viewModel.Amount) AmountEditText.Text = _viewModel.Amount; },
+                        (TextChangedEventArgs _) =>
+                        {
+                            // An empty box counts as 0, which Confirm refuses with its own message.
+                            ValuesConverter.TryParseAmount(AmountEditText.Text, out var amount);
+                            _viewModel.AmountChangedCommand(amount);
+                        },
+                        TextChangedOf(AmountEditText))
+                .TwoWay(nameof(_viewModel.UnitName),
+                        _ => { if (UnitTitle.Text != _viewModel.UnitName) UnitTitle.Text = _viewModel.UnitName; },
+                        (TextChangedEventArgs _) => _viewModel.UnitName = UnitTitle.Text,
+                        TextChangedOf(UnitTitle))
+                .TwoWay(nameof(_viewModel.UnitRatio),
+                        _ => { if (UnitRatio.Text != _viewModel.UnitRatio) UnitRatio.Text = _viewModel.UnitRatio; },
+                        (TextChangedEventArgs _) =>
+                        {
+                            // Stored in the view model's own format; an empty box leaves no ratio.
+                            var parsed = ValuesConverter.TryParseAmount(UnitRatio.Text, out var ratio);
+                            _viewModel.UnitRatio = parsed ? ValuesConverter.GetFormatCount(ratio, true) : string.Empty;
+                            if (parsed) _viewModel.UnitRatioChangedCommand(ratio);
+                        },
+                        TextChangedOf(UnitRatio))
+                .TwoWay(nameof(_viewModel.Price),
+                        _ => { if (Price.Text != _viewModel.Price) Price.Text = _viewModel.Price; },
+                        (TextChangedEventArgs _) =>
+                        {
+                            ValuesConverter.TryParsePrice(Price.Text, out var price);
+                            _viewModel.PriceChangedCommand(price);
+                        },
+                        TextChangedOf(Price))
+                .TwoWay(nameof(_viewModel.TotalPrice),
+                        _ => { if (TotalPrice.Text != _viewModel.TotalPrice) TotalPrice.Text = _viewModel.TotalPrice; },
+                        (TextChangedEventArgs _) =>
+                        {
+                            ValuesConverter.TryParsePrice(TotalPrice.Text, out var totalPrice);
+                            _viewModel.TotalPriceChangedCommand(totalPrice);
+                        },
+                        TextChangedOf(TotalPrice));
         }
     }
 }
