@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -80,6 +81,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         private void DateOnGotFocus(object sender, RoutedEventArgs e)
         {
+            InitDatePicker();
         }
 
         /// <summary>
@@ -168,11 +170,54 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             _viewModel.AttachedFilesClickedCommand();
         }
 
+        private void OnStatusChanged(System.ComponentModel.PropertyChangedEventArgs args)
+        {
+            AppliedGrid.Visibility = _viewModel.Status == StoreDocumentStatus.Applied ? Visibility.Visible : Visibility.Collapsed;
+            DraftGrid.Visibility = _viewModel.Status == StoreDocumentStatus.Draft ? Visibility.Visible : Visibility.Collapsed;
+            DeletedGrid.Visibility = _viewModel.Status == StoreDocumentStatus.Deleted ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// A cleared selection (-1, when the list is filled) is not a store, so it is not written back.
+        /// </summary>
+        private static IObservable<SelectionChangedEventArgs> SelectionOf(ComboBox comboBox)
+        {
+            return Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+                                 h => comboBox.SelectionChanged += h,
+                                 h => comboBox.SelectionChanged -= h)
+                             .Where(_ => comboBox.SelectedIndex >= 0)
+                             .Select(pattern => pattern.EventArgs);
+        }
+
         private void SetupBinds()
         {
+            // The stores are listed once; the view model's list does not change while editing.
+            Stores = new ObservableCollection<string>(_viewModel.Departments);
+
             Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
                 .Subscribe(_viewModel.ToastRequested, ViewModelOnToastRequested)
-                .Subscribe(_viewModel.AttachedFilesDialogRequested, ViewModelOnTAttachedFilesDialogRequested);
+                .Subscribe(_viewModel.AttachedFilesDialogRequested, ViewModelOnTAttachedFilesDialogRequested)
+                .ReadOnlyProperty(nameof(_viewModel.Title), _ => Title.Text = _viewModel.Title)
+                .ReadOnlyProperty(nameof(_viewModel.Status), OnStatusChanged)
+                .ReadOnlyProperty(nameof(_viewModel.DateTitle), _ => DateTitle.Text = _viewModel.DateTitle)
+                .ReadOnlyProperty(nameof(_viewModel.Date), _ => Date.Text = _viewModel.Date)
+                .ReadOnlyProperty(nameof(_viewModel.FromStoreVisible), _ =>
+                    FromStoreGrid.Visibility = _viewModel.FromStoreVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.ToStoreVisible), _ =>
+                    ToStoreGrid.Visibility = _viewModel.ToStoreVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.FromStoreTitle), _ => FromStoreTitle.Text = _viewModel.FromStoreTitle)
+                .ReadOnlyProperty(nameof(_viewModel.ToStoreTitle), _ => ToStoreTitle.Text = _viewModel.ToStoreTitle)
+                .TwoWay(nameof(_viewModel.SelectedSourceDepartment),
+                        _ => FromStore.SelectedIndex = _viewModel.SelectedSourceDepartment,
+                        (SelectionChangedEventArgs _) => _viewModel.SelectedSourceDepartment = FromStore.SelectedIndex,
+                        SelectionOf(FromStore))
+                .TwoWay(nameof(_viewModel.SelectedDestinationDepartment),
+                        _ => ToStore.SelectedIndex = _viewModel.SelectedDestinationDepartment,
+                        (SelectionChangedEventArgs _) => _viewModel.SelectedDestinationDepartment = ToStore.SelectedIndex,
+                        SelectionOf(ToStore))
+                .ReadOnlyProperty(nameof(_viewModel.CommentTitle), _ => CommentTitle.Text = _viewModel.CommentTitle)
+                .ReadOnlyProperty(nameof(_viewModel.Comment), _ => Comment.Text = _viewModel.Comment)
+                .ReadOnlyProperty(nameof(_viewModel.AttachedFilesTitle), _ => AttachFile.Content = _viewModel.AttachedFilesTitle);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Cydevel.Core.Features.Login;
@@ -140,11 +141,53 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             _navigationWindow.HostGrid.Children.Remove(dialog);
         }
 
+        private void OnDeleteButtonVisibleChanged(PropertyChangedEventArgs args)
+        {
+            // A hidden Delete gives its columns to Apply.
+            DeleteButton.Visibility = _viewModel.DeleteButtonVisible ? Visibility.Visible : Visibility.Collapsed;
+            DeleteColumn.Width = _viewModel.DeleteButtonVisible ? new GridLength(1, GridUnitType.Star) : new GridLength(0);
+            DeleteRightColumn.Width = new GridLength(_viewModel.DeleteButtonVisible ? 26 : 0);
+        }
+
+        private void OnExplanatoryChanged(PropertyChangedEventArgs args)
+        {
+            if (_viewModel.Explanatory.HasValue)
+            {
+                ExplanatoryControl.Show(_viewModel.Explanatory);
+                return;
+            }
+
+            ExplanatoryControl.Visibility = Visibility.Collapsed;
+        }
+
+        private void OnProgressBarChanged(PropertyChangedEventArgs args)
+        {
+            if (_viewModel.ProgressBar.HasNoValue)
+            {
+                ProgressBarControl.Visibility = Visibility.Collapsed;
+                return;
+            }
+
+            ProgressBarControl.Description = _viewModel.ProgressBar.Value.Text;
+            ProgressBarControl.Visibility = Visibility.Visible;
+        }
+
         private void BindViewModel()
         {
             Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
                 .Subscribe(_viewModel.CloseRequested, ViewModelOnCloseRequested)
-                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested);
+                .Subscribe(_viewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
+                .ReadOnlyProperty(nameof(_viewModel.DeleteButtonText), _ => DeleteButton.Content = _viewModel.DeleteButtonText)
+                .ReadOnlyProperty(nameof(_viewModel.ApplyButtonText), _ => ApplyButton.Content = _viewModel.ApplyButtonText)
+                .ReadOnlyProperty(nameof(_viewModel.SaveButtonText), _ => DraftButton.Content = _viewModel.SaveButtonText)
+                .ReadOnlyProperty(nameof(_viewModel.DeleteButtonVisible), OnDeleteButtonVisibleChanged)
+                .ReadOnlyProperty(nameof(_viewModel.SaveButtonVisible), _ =>
+                    DraftGrid.Visibility = _viewModel.SaveButtonVisible ? Visibility.Visible : Visibility.Collapsed)
+                .ReadOnlyProperty(nameof(_viewModel.TotalAmount), _ => TotalAmount.Text = _viewModel.TotalAmount)
+                .ReadOnlyProperty(nameof(_viewModel.TotalTitle), _ => TotalTitle.Text = _viewModel.TotalTitle)
+                .ReadOnlyProperty(nameof(_viewModel.TotalMoney), _ => TotalMoney.Text = _viewModel.TotalMoney)
+                .ReadOnlyProperty(nameof(_viewModel.Explanatory), OnExplanatoryChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ProgressBar), OnProgressBarChanged);
         }
     }
 }
