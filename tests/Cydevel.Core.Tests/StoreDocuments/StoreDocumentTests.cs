@@ -8,6 +8,7 @@ using Cydevel.Core.Features.StoreDocuments.Services;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Resources.Strings;
 using Xunit;
 using static Cydevel.Core.Tests.Stocktake.StocktakeTests;
 
@@ -101,6 +102,11 @@ namespace Cydevel.Core.Tests.StoreDocuments
                 info.EditDocumentDialogRequested.Subscribe(e => editId = e);
                 info.InitCommand(id);
                 info.StartCommand();
+                var document = program.AccountResolver.Resolve<StoreDocumentDescriptionViewModel>();
+                document.Init(id);
+                document.StartCommand();
+                await Until(() => document.StatusText == CommonResources.document_draft);
+                document.StopCommand();
                 await Until(() => info.EditDocumentButtonVisible);
                 info.EditDocumentCommand();
                 await Until(() => editId.HasValue);

@@ -330,8 +330,13 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                     return;
                 _selectedDocumentVersion = value;
 
-                // Throws if the index falls outside _filteredDocumentVersions, for example -1
-                // before the list has loaded.
+                // -1 is no row selected: the document as it is now, nothing to load.
+                if (_selectedDocumentVersion < 0)
+                {
+                    OnPropertyChanged();
+                    return;
+                }
+
                 _selectedSnapshotId = _filteredDocumentVersions[_selectedDocumentVersion].SnapshotId;
 
                 DocumentVersionSelectedRequest.OnNext(_selectedSnapshotId);
