@@ -251,7 +251,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 			}
 			else
 			{
-				ValuesConverter.TryParseAmount(ProductAmount.Text, out var amount);
+				var amount = Decimal.Parse(ProductAmount.Text);
 				_viewModel.Amount =  ValuesConverter.GetFormatCount(amount, true);
 			}
 		}

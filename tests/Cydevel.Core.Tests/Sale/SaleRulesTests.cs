@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Cydevel.Core.Api.Cydevel.Data;
@@ -63,6 +64,36 @@ namespace Cydevel.Core.Tests.Sale
 
                 Assert.Equal(canClose, vm.CompleteSaleButtonEnabled);
                 Assert.Equal(change, SaleProgram.Money(vm.Odd));
+            }
+        }
+
+        /// <summary>
+        /// With Russian number settings, cash is entered as the sale window does: the filter
+        /// refuses '.', which decimal.Parse cannot read there, and a comma gives the change.
+        /// </summary>
+        [Fact]
+        public async Task TypedCashIsReadInTheCulturesOwnNotation()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                using (var program = await SaleProgram.Start())
+                {
+                    await program.AddByTap(SaleTests.Apple, 3);
+                    var vm = program.OpenSale();
+                    vm.ToFullSalePageCommand();
+                    vm.ToCashOnlyPaymentCommand();
+
+                    Assert.False(vm.IsValidCashOnlyCash("300.5"));
+                    Assert.True(vm.IsValidCashOnlyCash("300,5"));
+                    vm.CashOnlyCash = "300,5";
+                    Assert.Equal(242m, SaleProgram.Money(vm.Odd));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

@@ -112,20 +112,15 @@ namespace Cydevel.Core.Features.Infrastructure
         }
 
         /// <summary>
-        /// Reads the number in the current culture; '.' and ',' both count as the decimal
-        /// separator, and spaces are ignored.
+        /// Reads digits with at most the current culture's decimal separator, so that the
+        /// view models' decimal.Parse reads any accepted text to the same value.
         /// </summary>
         private static bool TryParse(string text, int maxDecimals, out decimal value)
         {
             value = 0;
             if (string.IsNullOrWhiteSpace(text)) return false;
 
-            var format = NumberFormatInfo.CurrentInfo;
-            var normalized = string.Concat(text.Split(new[] { ' ', '\u00A0', '\u202F' }, StringSplitOptions.RemoveEmptyEntries))
-                .Replace(".", format.NumberDecimalSeparator)
-                .Replace(",", format.NumberDecimalSeparator);
-
-            if (!decimal.TryParse(normalized, NumberStyles.AllowDecimalPoint, format, out var parsed)) return false;
+            if (!decimal.TryParse(text, NumberStyles.AllowDecimalPoint, NumberFormatInfo.CurrentInfo, out var parsed)) return false;
             if (parsed < 0 || Math.Round(parsed, maxDecimals) != parsed) return false;
 
             value = parsed;
