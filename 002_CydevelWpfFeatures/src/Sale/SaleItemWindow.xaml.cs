@@ -227,6 +227,7 @@ namespace Cydevel.Wpf.Features.Sale
                 HostGrid.Children.Remove(customPriceDialog);
             };
 
+            Grid.SetRowSpan(customPriceDialog, HostGrid.RowDefinitions.Count);
             HostGrid.Children.Add(customPriceDialog);
         }
 
@@ -309,6 +310,7 @@ namespace Cydevel.Wpf.Features.Sale
             itemDetailsDialog.DialogCloseRequested += () =>
                 { HostGrid.Children.Remove(itemDetailsDialog); };
 
+            Grid.SetRowSpan(itemDetailsDialog, HostGrid.RowDefinitions.Count);
             HostGrid.Children.Add(itemDetailsDialog);
         }
 
@@ -344,6 +346,7 @@ namespace Cydevel.Wpf.Features.Sale
                 HostGrid.Children.Remove(dialog);
             };
 
+            Grid.SetRowSpan(dialog, HostGrid.RowDefinitions.Count);
             HostGrid.Children.Add(dialog);
         }
 
@@ -358,6 +361,7 @@ namespace Cydevel.Wpf.Features.Sale
                 HostGrid.Children.Remove(dialog);
             };
 
+            Grid.SetRowSpan(dialog, HostGrid.RowDefinitions.Count);
             HostGrid.Children.Add(dialog);
         }
 
@@ -378,6 +382,7 @@ namespace Cydevel.Wpf.Features.Sale
             compositeItemsControl.DialogCloseRequested += () =>
             { HostGrid.Children.Remove(compositeItemsControl); };
 
+            Grid.SetRowSpan(compositeItemsControl, HostGrid.RowDefinitions.Count);
             HostGrid.Children.Add(compositeItemsControl);
         }
 
@@ -644,7 +649,12 @@ namespace Cydevel.Wpf.Features.Sale
                 .Subscribe(ViewModel.WindowCloseRequested, ViewModelOnWindowCloseRequested)
                 .Subscribe(ViewModel.ToastRequested, ViewModelOnToastRequested)
                 .Subscribe(ViewModel.CompositeItemsScreenRequest, ViewModelOnCompositeItemsScreenRequest)
-                .Subscribe(ViewModel.ConfirmDialogRequest, args => HostGrid.Children.Add(new ConfirmDialog(args, this)))
+                .Subscribe(ViewModel.ConfirmDialogRequest, args =>
+                {
+                    var dialog = new ConfirmDialog(args, this);
+                    Grid.SetRowSpan(dialog, HostGrid.RowDefinitions.Count);
+                    HostGrid.Children.Add(dialog);
+                })
                 .Subscribe(ViewModel.AmountFocusRequested, ViewModelAmountFocusRequested)
                 .Subscribe(ViewModel.ShowMarkedCodeScanningDialogRequest, ViewModelOnShowMarkedProductDialogRequested)
                 .Subscribe(ViewModel.ShowComponentMarkedCodeScanningDialogRequest, ViewModelOnShowComponentMarkedCodeScanningDialogRequest);

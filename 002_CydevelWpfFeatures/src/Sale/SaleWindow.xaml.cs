@@ -350,6 +350,7 @@ namespace Cydevel.Wpf.Features.Sale
             {
                 if (cancelled) ViewModel.OfferReferralDialogWasCancelledCommand(openedFrom);
             };
+            Grid.SetRowSpan(bonusCardTypeDialog, MainContainerGrid.RowDefinitions.Count);
             MainContainerGrid.Children.Add(bonusCardTypeDialog);
         }
 
@@ -362,6 +363,7 @@ namespace Cydevel.Wpf.Features.Sale
                 MainContainerGrid.Children.Remove(cardInfoControl);
                 ViewModel.ReferralCardInfoRequestResult(isRemoveButton, referral);
             };
+            Grid.SetRowSpan(cardInfoControl, MainContainerGrid.RowDefinitions.Count);
             MainContainerGrid.Children.Add(cardInfoControl);
         }
 
@@ -374,6 +376,7 @@ namespace Cydevel.Wpf.Features.Sale
                 MainContainerGrid.Children.Remove(issueCardControl);
             };
 
+            Grid.SetRowSpan(issueCardControl, MainContainerGrid.RowDefinitions.Count);
             MainContainerGrid.Children.Add(issueCardControl);
         }
 
@@ -394,6 +397,7 @@ namespace Cydevel.Wpf.Features.Sale
                 ViewModel.ReferralGetCardByNumberResultCommand(args.Cancelled, args.Result);
                 MainContainerGrid.Children.Remove(cardNumberDialog);
             };
+            Grid.SetRowSpan(cardNumberDialog, MainContainerGrid.RowDefinitions.Count);
             MainContainerGrid.Children.Add(cardNumberDialog);
         }
 
@@ -405,6 +409,7 @@ namespace Cydevel.Wpf.Features.Sale
                 ViewModel.ReferralGetCardByPhoneResultCommand(args.Cancelled, args.Result);
                 MainContainerGrid.Children.Remove(phoneNumberDialog);
             };
+            Grid.SetRowSpan(phoneNumberDialog, MainContainerGrid.RowDefinitions.Count);
             MainContainerGrid.Children.Add(phoneNumberDialog);
         }
 
@@ -432,6 +437,7 @@ namespace Cydevel.Wpf.Features.Sale
         private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs args)
         {
             var dialog = new ConfirmDialog(args, this);
+            Grid.SetRowSpan(dialog, MainContainerGrid.RowDefinitions.Count);
             MainContainerGrid.Children.Add(dialog);
         }
 
@@ -559,6 +565,7 @@ namespace Cydevel.Wpf.Features.Sale
                     h => dialog.CheckDiscountEditText.TextChanged += new TextChangedEventHandler(h),
                     h => dialog.CheckDiscountEditText.TextChanged -= new TextChangedEventHandler(h));
 
+            Grid.SetRowSpan(dialog, MainContainerGrid.RowDefinitions.Count);
             MainContainerGrid.Children.Add(dialog);
         }
 

@@ -89,6 +89,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 
             _viewModel.StopCommand();
             _binds.Dispose();
+            SearcherProvider.SetStubSearcher();
             // Raised last, after the view model has stopped, with null event args.
             PageClosed?.Invoke(this, null);
         }

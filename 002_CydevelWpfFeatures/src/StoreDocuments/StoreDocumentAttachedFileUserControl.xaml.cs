@@ -19,8 +19,8 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             };
             // The icon button opens the attachment through ClickCommand.
             ButtonContainer.Click += OnButtonContainerOnClick;
-            // RetryButton shares column 2 with the progress bar, and the ErrorVisibility and
-            // ProgressVisibility bindings decide which one shows.
+            // RetryButton shares column 2 with the progress bar, and the ErrorVisible and
+            // ProgressVisible bindings decide which one shows.
             RetryButton.Click += (sender,args) =>
             {
                 if ((DataContext as StoreDocumentAttachmentItemViewModel) is StoreDocumentAttachmentItemViewModel viewModel)

@@ -266,6 +266,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             rangeDatePickerDialog.SalesRangeTypeSelected += (sender, salesRange) =>
             {
                 _viewModel.RangeTypeSelectedCommand(salesRange);
+                _navigationWindow.HostGrid.Children.Remove(rangeDatePickerDialog);
             };
 
             _navigationWindow.HostGrid.Children.Add(rangeDatePickerDialog);

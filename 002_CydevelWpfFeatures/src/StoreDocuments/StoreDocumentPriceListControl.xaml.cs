@@ -93,6 +93,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
             _navigationWindow.StocktakeBackButton.Click -= this.OnStocktakeBackButtonClick;
             this._viewModel.StopCommand();
             this._binds.Dispose();
+            SearcherProvider.SetStubSearcher();
 
             PageClosed?.Invoke(this, null);
         }
@@ -148,12 +149,6 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
         }
 
         private void CreatePropertyBinds() {
-            // Every handler below ignores arg.PropertyName, so each one recomputes its part of the
-            // UI from the current view-model state on any property change.
-            // The lambdas below are collected here and attached as one handler, so OnUnloaded can
-            // detach them through _binds.
-            PropertyChangedEventHandler viewModelChanged = null;
-
             Bind.CreateBuilder(this._viewModel, this._binds, Dispatcher.RunOnUiThread).Subscribe(this._viewModel.ScrollToTopRequest, () => {
                 foreach (var c in new[]
                 {
@@ -164,6 +159,12 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
                     }
                 }
             });
+
+            // Every handler below ignores arg.PropertyName, so each one recomputes its part of the
+            // UI from the current view-model state on any property change.
+            // The lambdas below are collected here and attached as one handler, so OnUnloaded can
+            // detach them through _binds.
+            PropertyChangedEventHandler viewModelChanged = null;
 
             viewModelChanged += (s, arg) => {
                 // While IsClosed stays true, every later property change repeats this navigation.

@@ -7,11 +7,11 @@ namespace Cydevel.Core.Helpers.DataList
 {
     /// <summary>
     /// List made by filtering (or sorting) a source list. OnListChanged takes a fresh snapshot of
-    /// the source; OnFiltered runs Filter over the latest snapshot, publishes the result and raises
-    /// CollectionChanged and Filtered. A change of the source does both, raising only
-    /// CollectionChanged: Filtered tells of a filter run, not of new items. Derived classes call
-    /// OnFiltered at the end of their constructor, once Filter can run; until then the list is
-    /// empty.
+    /// the source; OnFiltered, a filter run such as a search, runs Filter over the latest snapshot,
+    /// publishes the result and raises CollectionChanged, then Filtered. A change of the source (or
+    /// ResetFilteredList) takes a snapshot and filters it again, raising CollectionChanged alone:
+    /// Filtered tells of a filter run, not of new items. Derived classes call OnFiltered at the end
+    /// of their constructor, once Filter can run; until then the list is empty.
     /// </summary>
     public abstract class FilteredListData<T> : IListData<T>
     {

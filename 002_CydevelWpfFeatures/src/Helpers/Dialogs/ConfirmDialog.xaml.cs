@@ -52,19 +52,13 @@ namespace Cydevel.Wpf.Features.Helpers.Dialogs
             }
         }
 
+        /// <summary>
+        /// Shows the request's tag and message with its repeat and cancel buttons; a cancelable
+        /// request closes on a click away, as above.
+        /// </summary>
         public ConfirmDialog(RepeatActionDialogRequestedArgs args, IOnConfirmDialogResultListener listener = null)
+            : this(new ConfirmDialogRequestedArgs(args.Tag, args.Message, null, args.PositiveButton, args.NegativeButton, args.Cancelable), listener)
         {
-            // Keeps only tag and message, so no yes or no button is shown and the single OK button
-            // appears.
-            Arguments = new ConfirmDialogRequestedArgs(args.Tag, args.Message, null, null, null, true, null);
-            _confirmDialogListener = listener;
-
-            DataContext = Arguments;
-
-            InitializeComponent();
-
-            ApplyLoacalization();
-            SetupViews();
         }
 
         /// <summary>

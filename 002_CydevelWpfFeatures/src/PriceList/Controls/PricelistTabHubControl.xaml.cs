@@ -341,7 +341,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
 
         private void ViewModelOnRepeatActionDialogRequested(RepeatActionDialogRequestedArgs e)
         {
-            NavigationWindow.HostGrid.Children.Add(new ConfirmDialog(new ConfirmDialogRequestedArgs(e.Tag, e.Message, null, e.PositiveButton, e.NegativeButton, e.Cancelable), this));
+            NavigationWindow.HostGrid.Children.Add(new ConfirmDialog(e, this));
         }
 
         private void ViewModelOnToastRequested(ToastRequestedArgs e)
