@@ -65,6 +65,7 @@ namespace Cydevel.Core.Tests
         public void Dispose()
         {
             Server.StopAsync().GetAwaiter().GetResult();
+            Server.DisposeAsync().AsTask().GetAwaiter().GetResult();
             _folder.Dispose();
         }
     }
