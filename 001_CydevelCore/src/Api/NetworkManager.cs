@@ -243,8 +243,8 @@ namespace Cydevel.Core.Api
 
         public async Task<Result<List<StatisticProduct>>> GetProducts(DateTime from, DateTime to, ProductRatingMode mode, Guid[] partnerIds = null, Guid[] sellerIds = null, Guid[] outletIds = null, Guid[] categoryIds = null)
         {
-            // The category filter is not passed through; null is always sent in its place.
-            var dataPackage = await _restApi.GetProducts(from, to, mode, partnerIds, sellerIds, outletIds, null).ConfigureAwait(false);
+            // The category filter is passed through to the server.
+            var dataPackage = await _restApi.GetProducts(from, to, mode, partnerIds, sellerIds, outletIds, categoryIds).ConfigureAwait(false);
             return ApplicationNetworkManager.DataPackageToResult(dataPackage, t => t, HandleGlobalErrors);
         }
 
