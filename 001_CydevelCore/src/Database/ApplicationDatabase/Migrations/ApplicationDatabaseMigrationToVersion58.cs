@@ -15,9 +15,9 @@ namespace Cydevel.Core.Database.ApplicationDatabase.Migrations
 
         protected override void MigrateImpl(SQLiteConnection database)
         {
-            // Reads the settings as V49, where the payment types JSON was last defined, so that
-            // value survives the later conversions.
-            database.ConvertTableEntity<V49Entities.ApplicationSettings, V56Entities.ApplicationSettings>((old, @new) =>
+            // Reads the settings in the current V55 layout so the payment types JSON and all
+            // other existing fields survive the later conversions.
+            database.ConvertTableEntity<V55Entities.ApplicationSettings, V56Entities.ApplicationSettings>((old, @new) =>
             {
                 @new.AdditionalPaymentTypesJson = old.AdditionalPaymentTypesJson;
             });
