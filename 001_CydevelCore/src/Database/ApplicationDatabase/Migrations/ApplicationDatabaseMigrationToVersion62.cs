@@ -53,9 +53,11 @@ namespace Cydevel.Core.Database.ApplicationDatabase.Migrations
 				var ttySuffix = settingsXml.TtySuffix;
 
 				var selectedPortNumber = 1;
-				// A numeric Port value is not mapped and falls back to 1 (USB). Only the named
-				// connection types below change it, and an unknown name also stays at 1.
-				if (!int.TryParse(port, out _))
+				// A numeric Port value is used as is. Otherwise only the named
+				// connection types below change it, and an unknown name stays at 1.
+				if (int.TryParse(port, out var portNumber))
+					selectedPortNumber = portNumber;
+				else
 				{
 					switch (port)
 					{
