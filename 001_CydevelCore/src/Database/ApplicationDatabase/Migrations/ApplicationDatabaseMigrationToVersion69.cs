@@ -32,12 +32,12 @@ namespace Cydevel.Core.Database.ApplicationDatabase.Migrations
                                                    .ReferralEnabled == true;
                 });
 
-            // Throws if an account has a null Partner; no guard is applied here.
+            // An account with a null Partner keeps a null Partner.
             database.ConvertTableEntity<V58Entities.Account, V66Entities.Account>((old, @new) =>
                 {
                     // Only the fields listed here are copied into the new partner, so any other
                     // V66 Partner fields keep their defaults.
-                    @new.Partner = new V66Entities.Partner
+                    @new.Partner = old.Partner == null ? null : new V66Entities.Partner
                                    {
                                        Id = old.Partner.Id,
                                        InternetFranchiseAllowed = old.Partner.InternetFranchiseAllowed,
