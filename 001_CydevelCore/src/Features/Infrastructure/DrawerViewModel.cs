@@ -472,7 +472,7 @@ namespace Cydevel.Core.Features.Infrastructure
 				var result = await _applicationNetworkManager.GetTenantModel(currentTenant.Name).ConfigureAwait(false);
 				if (result.Success && result.Value != null)
 				{
-					if (currentTenant.ReferralEnabled != result.Value.UseReferral || currentTenant.Currency != result.Value.Currency)
+					if (currentTenant.ReferralEnabled != result.Value.UseReferral || currentTenant.Currency != (result.Value.Currency ?? "RUB"))
 					{
 						var t = new Cydevel.Core.Database.ApplicationDatabase.Entities.Tenant
 						{
