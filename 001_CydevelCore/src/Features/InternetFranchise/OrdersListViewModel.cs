@@ -159,8 +159,8 @@ namespace Cydevel.Core.Features.InternetFranchise
         #region App status processing commands
 
         /// <summary>
-        /// FirstStart is not awaited and loads orders on its own, so on the first start two loads
-        /// of the order list can run at once.
+        /// FirstStart is not awaited; it leaves the first load of the order list to LoadOrders, so
+        /// only one load runs on the first start.
         /// </summary>
         public async void StartCommand()
         {
@@ -262,7 +262,10 @@ namespace Cydevel.Core.Features.InternetFranchise
         private async void FirstStart()
         {
             Title                  = FromAndroidResources.orders_title;
-            await GetOrdersStatusModelsList();
+            if(!_needReloadOrders && !_synchronizationTimeRepository.IsLocalBaseEmpty())
+            {
+                await GetOrdersStatusModelsList();
+            }
         }
 
         /// <summary>
