@@ -120,8 +120,8 @@ namespace Cydevel.Core.Features.Login
 
 
             ProgressBar = new ProgressBarInfo(CommonResources.message_sending, ProgressBarInfo.ProgressBarType.Dialog);
-            // Sends the untrimmed Email and Tenant, although validation used the trimmed tenant.
-            var result = await _forgotPasswordService.Send(Email, Tenant);
+            // Sends the untrimmed Email and the trimmed tenant that validation used.
+            var result = await _forgotPasswordService.Send(Email, Tenant.Trim());
             ProgressBar = null;
 
             if (result.Success)
