@@ -47,9 +47,10 @@ namespace Cydevel.Core.Features.Partner
 		/// </summary>
 		public void LoadFromDatabase(AccountContext accountContext)
 		{
-			_partner = accountContext.Account.Partner;
-			if (_partner.HasValue)
+			Maybe<Api.Cydevel.Data.Partner> partner = accountContext.Account.Partner;
+			if (partner.HasValue)
 			{
+				_partner = partner;
 				_partnerSettings = _partnerSettingsRepository.Get(_partner.Value.Id);
 				Departments = _partner.Value.Outlets;
 				Suppliers = _partner.Value.Suppliers;
