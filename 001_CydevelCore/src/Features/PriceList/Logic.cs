@@ -215,9 +215,13 @@ namespace Cydevel.Core.Features.PriceList
         public IListData<Product> FolderProducts { get; }
         public IListData<IFolder> AllCriteria => _current.AllCriteria;
         /// <summary>
-        /// Only the current grouping is disposed; the subscription held by _ctorDisposable is not
+        /// The current grouping is disposed, and the subscription held by _ctorDisposable is
         /// released here.
         /// </summary>
-        public void Dispose() => _current.Dispose();
+        public void Dispose()
+        {
+            _ctorDisposable.Dispose();
+            _current.Dispose();
+        }
     }
 }
