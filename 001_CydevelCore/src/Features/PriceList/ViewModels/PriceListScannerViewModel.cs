@@ -85,6 +85,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 				if (!_userService.CurrentDepartment.IsAllowSubzeroSalesForProduct(priceListItem) && defaultAmount < 1m)
 				{
 					ToastRequest.OnNext(new ToastRequestedArgs(CommonResources.subzero_sales_not_allowed));
+					ResumeScanningRequest.OnNext();
 					return;
 				}
 
@@ -138,10 +139,11 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 
 		public void ProductByBarcodeSelectedCommand(Product priceListItem, Barcode smartBarcodeArgs)
 		{
-			// This error does not resume scanning, unlike the stock error below.
+			// This error resumes scanning, like the stock error below.
 			if (!priceListItem.HasAllValidSuppliers())
 			{
 				ToastRequest.OnNext(new ToastRequestedArgs(CommonResources.error_composite_items_no_supplier));
+				ResumeScanningRequest.OnNext();
 				return;
 			}
 
