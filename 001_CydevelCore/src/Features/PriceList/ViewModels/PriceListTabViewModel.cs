@@ -850,13 +850,13 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			var category = _priceList.Categories.FirstOrDefault (t => t.Id == categoryId);
 			var parentId = category?.ParentId;
 			var empty = Guid.Empty;
-			if (parentId != empty) {
+			if (category != null && parentId != empty) {
 				return GetAllParentCategories (
 					_priceList.Categories.FirstOrDefault (t => t.Id == categoryId)?.ParentId ?? System.Guid.Empty) + " \\ "
 					+ category?.Title;
 			}
 
-			return category.Title;
+			return category?.Title;
 		}
 
 		protected virtual void ApplyExplanatory ()
