@@ -134,12 +134,13 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         }
 
         /// <summary>
-        /// PriceListAreaWidth is re-announced without recalculation so bindings re-evaluate against
+        /// PriceListAreaWidth is recalculated and re-announced so bindings re-evaluate against
         /// the new orientation.
         /// </summary>
         public void ScreenOrientationChangedCommand()
         {
             UpdateCurrentSaleVisible();
+            ApplyPriceListView();
             OnPropertyChanged(nameof(PriceListAreaWidth));
         }
 
