@@ -220,9 +220,9 @@ namespace Cydevel.Core.Features.Referral
         public async Task ApplyCommand()
         {
             Inactive = true;
-            // An empty number or no card types is reported as a validation error before any server
-            // call.
-            if (string.IsNullOrWhiteSpace(CardNumber) || _cardTypesData.Length == 0)
+            // An empty number, no card types or no card type chosen is reported as a validation
+            // error before any server call.
+            if (string.IsNullOrWhiteSpace(CardNumber) || _cardTypesData.Length == 0 || SelectedCardType < 0)
             {
                 Inactive = false;
                 ToastRequested.OnNext(ReferralResources.IssueCardValidationError);
