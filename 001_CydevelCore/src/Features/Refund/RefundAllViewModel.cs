@@ -575,8 +575,8 @@ namespace Cydevel.Core.Features.Refund
         }
 
         /// <summary>
-        /// Routes dialog answers by tag. The refund confirmation tag and the CydevelRefund repeat
-        /// tag lead to the same action.
+        /// Routes dialog answers by tag. The refund confirmation tag and the repeat tags of
+        /// CydevelRefund and both terminal refunds lead to the same action.
         /// </summary>
         public async void ConfirmDialogResultCommand([NotNull] string tag, ConfirmDialogButton confirmDialogButton)
         {
@@ -584,6 +584,8 @@ namespace Cydevel.Core.Features.Refund
             {
                 case _cydevelRefundConfirmDialogTag:
 				case nameof(CydevelRefund):
+				case nameof(RefundWithSberbankTerminal):
+				case nameof(RefundWithUcsTerminal):
                     if (confirmDialogButton == ConfirmDialogButton.Confirm)
                     {
                         try
