@@ -900,6 +900,19 @@ namespace Cydevel.Core.Features.Refund
 						
 					break;
 				}
+				case nameof(RefundWithSberbankTerminal):
+				case nameof(RefundWithUcsTerminal):
+				{
+					// The bank has already paid out, so repeating only registers the refund again.
+					if (confirmDialogButton == ConfirmDialogButton.Confirm)
+					{
+						var repeatResult = await CydevelRefundImpl(tag);
+						if (repeatResult.Success)
+							WindowCloseRequested.OnNext(repeatResult.Value);
+					}
+
+					break;
+				}
 				case _fiscalOverSessionDialodTag:
 					// An over-long shift is closed with a Z-report. If printing happens only on
 					// request, the operator is first asked whether to print it.
@@ -1521,8 +1534,8 @@ namespace Cydevel.Core.Features.Refund
 					if (checkPrintingResult.Failure)
 					{
 						// The caller's own name is used as the dialog tag.
-						// ConfirmDialogResultCommand maps the nameof(CydevelRefund) tag back to a
-						// retry, so that path can repeat the whole operation.
+						// ConfirmDialogResultCommand maps each such tag back to a retry of the
+						// receipt and the registration.
 						ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(tag: repeatActionTag,
 							message: string.Format(FiscalResources.CheckPrintingError, checkPrintingResult.Error),
 							cancelable: true,
