@@ -260,7 +260,7 @@ namespace Cydevel.Core.Features.Refund
         /// </summary>
         public void RestoreRefundDataCommand(string data)
         {
-            _refundData = JsonConvert.DeserializeObject<RefundData>(data);
+            _refundData = string.IsNullOrEmpty(data) ? null : JsonConvert.DeserializeObject<RefundData>(data);
         }
 
 
@@ -695,7 +695,7 @@ namespace Cydevel.Core.Features.Refund
         }
         class RefundAllData
         {
-            public RefundAllData(Api.Cydevel.Data.Refund refundAll, StatisticSale sale)
+            public RefundAllData([JsonProperty("Refund")] Api.Cydevel.Data.Refund refundAll, StatisticSale sale)
             {
                 Refund = refundAll;
                 Sale = sale;
