@@ -156,7 +156,8 @@ namespace Cydevel.Core.Features.Sale
                     ["UserDepartmentId"] = _userService?.CurrentDepartment?.Id 
                     });
             ResetSale();
-            OnCurrentSaleChanged(new SaleChangedArgs(_currentSale.Value));
+            if (_userService.User != null && _userService.CurrentDepartment != null)
+                OnCurrentSaleChanged(new SaleChangedArgs(_currentSale.Value));
             _deferredSalesListData?.SourceChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
         }
 
@@ -500,6 +501,7 @@ namespace Cydevel.Core.Features.Sale
                 else
                 {
                     _sales.RemoveAll(t => t.Id == sale.Id);
+                    _deferredSalesListData.SourceChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
                 }
                 // The sale is saved after it leaves the in-memory lists but still inside the lock.
                 await _saleRepository.InsertOrUpdateSale(sale);
@@ -779,9 +781,9 @@ namespace Cydevel.Core.Features.Sale
                     s?.UpdateItem(saleItem);
                     _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
                 }
-                // StartNew returns once the async-void save has been started. This line does not
-                // wait for the database write to finish.
-                await Task.Factory.StartNew(() => UpdateSaleInDatabase(sale, true)).ConfigureAwait(false);
+                // The save is awaited, so the database write has finished before the lock is
+                // released.
+                await _saleRepository.InsertOrUpdateSale(sale, true).ConfigureAwait(false);
 
                 _logger.Log("UpdateItemInSale FINISHED", null);
 
@@ -840,7 +842,7 @@ namespace Cydevel.Core.Features.Sale
                 }
                 // The sale is rewritten with its items, and the removed item row is then deleted
                 // explicitly. Rewriting items alone does not remove rows that no longer exist.
-                await Task.Factory.StartNew(() => UpdateSaleInDatabase(sale, true)).ConfigureAwait(false);
+                await _saleRepository.InsertOrUpdateSale(sale, true).ConfigureAwait(false);
                 await _saleRepository.DeleteSaleItem(sale, saleItemId);
                 // A deferred sale with no items is dropped from the list and the store. Only the
                 // current sale may stay empty.
@@ -1153,6 +1155,7 @@ namespace Cydevel.Core.Features.Sale
                 else
                 {
                     _sales.RemoveAll(t => t.Id == sale.Id);
+                    _deferredSalesListData.SourceChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("RegisterSale-end", new System.Collections.Generic.Dictionary<string, object> { ["Id"] = sale.Id });
