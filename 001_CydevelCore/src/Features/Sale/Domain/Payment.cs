@@ -208,9 +208,14 @@ namespace Cydevel.Core.Features.Sale.Domain
             {
                 Other -= diff;
             }
+            else if (diff <= Cashless + Other)
+            {
+                Other -= diff - Cashless;
+                Cashless = decimal.Zero;
+            }
             else
             {
-                Bonus -= diff - Cashless;
+                Bonus -= diff - Cashless - Other;
                 Cashless = decimal.Zero;
                 Other = decimal.Zero;
             }
@@ -244,9 +249,14 @@ namespace Cydevel.Core.Features.Sale.Domain
             {
                 Other -= diff;
             }
+            else if (diff <= Cash + Other)
+            {
+                Other -= diff - Cash;
+                Cash = decimal.Zero;
+            }
             else
             {
-                Bonus -= diff - Cash;
+                Bonus -= diff - Cash - Other;
                 Cash = decimal.Zero;
                 Other = decimal.Zero;
             }
@@ -280,9 +290,14 @@ namespace Cydevel.Core.Features.Sale.Domain
             {
                 Other -= diff;
             }
+            else if (diff <= Cash + Other)
+            {
+                Other -= diff - Cash;
+                Cash = decimal.Zero;
+            }
             else
             {
-                Cashless -= diff - Cash;
+                Cashless -= diff - Cash - Other;
                 Cash = decimal.Zero;
                 Other = decimal.Zero;
             }
@@ -321,9 +336,14 @@ namespace Cydevel.Core.Features.Sale.Domain
             {
                 Cashless -= diff;
             }
+            else if (diff <= Cash + Cashless)
+            {
+                Cashless -= diff - Cash;
+                Cash = decimal.Zero;
+            }
             else
             {
-                Bonus -= diff - Cash;
+                Bonus -= diff - Cash - Cashless;
                 Cash = decimal.Zero;
                 Cashless = decimal.Zero;
             }
