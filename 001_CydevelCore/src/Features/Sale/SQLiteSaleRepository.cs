@@ -343,22 +343,22 @@ namespace Cydevel.Core.Features.Sale
             }
         }
 
-        private async void DeleteInvalidSale(Guid saleId)
+        private void DeleteInvalidSale(Guid saleId)
         {
-            await _accountDatabaseAsync.DatabaseConnection.RunInTransactionAsync(connection =>
+            _accountDatabaseAsync.DatabaseConnection.RunInTransactionAsync(connection =>
             {
                 // The sale and its items are removed by id together, because the failed sale could
                 // not be loaded as a domain object.
                 connection.Delete<Database.AccountDatabase.Entities.Sale>(saleId);
                 RemoveAllReportItemsForSale(connection, saleId);
-            });
+            }).GetAwaiter().GetResult();
         }
 
         public async Task<Cydevel.Core.Features.Sale.Domain.Sale> GetOrCreateCurrentSaleAsync(Guid departmentServerId, Guid userServerId)
         {
             var sales = await GetUncompletedSalesAsync(departmentServerId, userServerId);
             return
-                sales.SingleOrDefault()
+                sales.FirstOrDefault()
                 ??
                 new Domain.Sale(Guid.NewGuid(), departmentServerId, userServerId);
         }
