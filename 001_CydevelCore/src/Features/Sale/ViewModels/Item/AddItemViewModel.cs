@@ -219,7 +219,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
                 // A marked component in base units needs one code per whole unit of its amount,
                 // while one in another unit needs just one code; for example, an amount of 3 in
                 // base units needs 3 codes, and 0.5 kg in grams needs 1.
-                var unscannedComponent = Components.FirstOrDefault(t => t.IsMarked && (t.MarkingCodes is null || t.MarkingCodes!.Count < (t.BaseToUnitRatio == 1 ? t.Amount : 1)));
+                var unscannedComponent = Components.FirstOrDefault(t => t.IsMarked && (t.MarkingCodes is null || t.MarkingCodes!.Count < (t.BaseToUnitRatio == 1 ? Math.Floor(t.Amount) : 1)));
                 if (unscannedComponent is not null)
                 {
                     ShowComponentMarkedCodeScanningDialogRequest.OnNext(new ComponentMarkingCodesRequest().Apply(t =>
