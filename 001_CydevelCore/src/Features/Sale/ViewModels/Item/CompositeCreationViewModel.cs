@@ -335,14 +335,14 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             }
             else
             {
-                // Dropping the expansion of the step being left keeps _additionalComponents in
+                // Dropping the expansion of the step returned to keeps _additionalComponents in
                 // step with the steps still answered.
+                _currentStep--;
                 if (_additionalComponents.TryGetValue(_currentStep, out var x))
                 {
                     _additionalComponents.Remove(_currentStep);
                 }
 
-                _currentStep--;
                 ProcessStep();
             }
         }
@@ -402,13 +402,24 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             // A single-level composite picked directly is expanded here without a nested wizard.
             if (priceListItem.IsComposite)
             {
+                var expanded = priceListItem.ComponentsWithoutSubComposites()
+                    .Select(x => new SaleItemComponent
+                    {
+                        Amount = x.Amount * component.Amount,
+                        ProductId = x.ProductId,
+                        SlotNumber = x.SlotNumber,
+                        UnitTitle = x.UnitTitle,
+                        BaseToUnitRatio = x.BaseToUnitRatio,
+                        IsMarked = x.IsMarked,
+                        IsExcisable = x.IsExcisable,
+                    }).ToList();
                 if (_additionalComponents.TryGetValue(_currentStep, out _))
                 {
-                    _additionalComponents[_currentStep] = priceListItem.ComponentsWithoutSubComposites();
+                    _additionalComponents[_currentStep] = expanded;
                 }
                 else
                 {
-                    _additionalComponents.Add(_currentStep, priceListItem.ComponentsWithoutSubComposites());
+                    _additionalComponents.Add(_currentStep, expanded);
                 }
             }
 
