@@ -94,7 +94,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
 						return;
 					}
 				
-					if (currentSale.Items.FirstOrDefault(x => x.MarkingCode == CurrentSaleItemMarkingCode) == null)
+					if (currentSale.Items.FirstOrDefault(x => x.ServerProductId == _saleItemForEditing.ServerProductId && x.MarkingCode == CurrentSaleItemMarkingCode) == null)
 					{
 						ToastRequested.OnNext(new ToastRequestedArgs(CommonResources.product_with_mark_code_not_found));
 						// Clearing the code makes the next press ask for a new scan instead of
@@ -103,7 +103,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
 						return;
 					}
 
-					saleItemToRemoveId = currentSale.Items.First(x => x.MarkingCode == CurrentSaleItemMarkingCode).Id;
+					saleItemToRemoveId = currentSale.Items.First(x => x.ServerProductId == _saleItemForEditing.ServerProductId && x.MarkingCode == CurrentSaleItemMarkingCode).Id;
 				}
 				else
 				{
@@ -124,16 +124,16 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
 					return;
 					}
 				
-					// Looks for the scanned code in any component's MarkingCodes across all lines
-					// of the sale.
-					if (currentSale.Items.Any(x => x.Components != null && x.Components.FirstOrDefault(t => t.MarkingCodes != null && t.MarkingCodes.Contains(CurrentSaleItemMarkingCode)) != null) == false)
+					// Looks for the scanned code in any component's MarkingCodes across the lines
+					// of this composite product in the sale.
+					if (currentSale.Items.Any(x => x.ServerProductId == _saleItemForEditing.ServerProductId && x.Components != null && x.Components.FirstOrDefault(t => t.MarkingCodes != null && t.MarkingCodes.Contains(CurrentSaleItemMarkingCode)) != null) == false)
 					{
 						ToastRequested.OnNext(new ToastRequestedArgs(CommonResources.product_with_mark_code_not_found));
 						CurrentSaleItemMarkingCode = null;
 						return;
 					}
 				
-					saleItemToRemoveId = currentSale.Items.First(x => x.Components != null && x.Components.Any(t =>t.MarkingCodes != null && t.MarkingCodes.Contains(CurrentSaleItemMarkingCode))).Id;
+					saleItemToRemoveId = currentSale.Items.First(x => x.ServerProductId == _saleItemForEditing.ServerProductId && x.Components != null && x.Components.Any(t =>t.MarkingCodes != null && t.MarkingCodes.Contains(CurrentSaleItemMarkingCode))).Id;
 				}
 				else
 				{
