@@ -712,6 +712,13 @@ namespace Cydevel.Core.Features.Settings
 		/// </summary>
 		public void CloseCommand()
 		{
+			// Loading did not complete, so there is nothing consistent to save.
+			if (_atolParitiesFromDriver == null)
+			{
+				CloseAtolSettingsRequested.OnNext();
+				return;
+			}
+
 			// Each selected index is mapped back to the driver key at the same position, and that
 			// key is what gets saved. Every list must have loaded in CreateCommand, and every
 			// index must be within its array.
@@ -722,7 +729,7 @@ namespace Cydevel.Core.Features.Settings
 				AutoEnableBluetooth = AutoEnableBluetooth,
 				BaudRate = _atolBaudRatesFromDriver.Select(t => t.Key).ToArray()[_selectedAtolBaudRate],
 				Bits = _atolBitsFromDriver.Select(t => int.Parse(t.Key)).ToArray()[_selectedBitsInByte],
-				ComFile = ComFile,
+				ComFile = SelectedAtolPort == 0 && _comPorts != null && SelectedComPort >= 0 && SelectedComPort < _comPorts.Length ? _comPorts[SelectedComPort].ToString() : ComFile,
 				IPAddress = IpAddress,
 				IPPort = IpPort,
 				LibraryPath = _atolSettings.LibraryPath,
