@@ -62,10 +62,19 @@ namespace Cydevel.Core.Features.Settings
 
                 // The fiscal settings file is read only on a first start with an empty table, to
                 // migrate values from the file-based format.
-                var oldSettings = settings == null && File.Exists(_appFileSystemService.FiscalSettingsFilePath.ToString())
-                    ? JsonConvert.DeserializeObject<CommonFiscalSettings>(
-                        File.ReadAllText(_appFileSystemService.FiscalSettingsFilePath.ToString()))
-                    : null;
+                CommonFiscalSettings oldSettings;
+                try
+                {
+                    oldSettings = settings == null && File.Exists(_appFileSystemService.FiscalSettingsFilePath.ToString())
+                        ? JsonConvert.DeserializeObject<CommonFiscalSettings>(
+                            File.ReadAllText(_appFileSystemService.FiscalSettingsFilePath.ToString()))
+                        : null;
+                }
+                catch (Exception)
+                {
+                    // An unreadable file is treated as absent.
+                    oldSettings = null;
+                }
 
                 if (settings == null && oldSettings != null)
                 {
