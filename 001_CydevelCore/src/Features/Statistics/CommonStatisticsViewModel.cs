@@ -618,15 +618,15 @@ namespace Cydevel.Core.Features.Statistics
 			var data = series.Value;
 
 			var total = data.Sum(t => t.Sales.Price);
-			// This counts the Total series, while the numerator in the average below is the Sales
-			// price sum.
-			var totalUnitsSoldForAverage = data.Sum(t => t.Total.Count);
+			// This counts the Sales series, matching the numerator in the average below, which is
+			// the Sales price sum.
+			var totalUnitsSoldForAverage = data.Sum(t => t.Sales.Count);
 			SalesTotal = total.GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
 			RefundsTotal = data.Sum(t => t.Refunds.Price)
 								.GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
 			TotalTotal = data.Sum(t => t.Total.Price)
 							 .GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
-			// Average receipt = sales total / Total.Count over all blocks; a zero count is
+			// Average receipt = sales total / Sales.Count over all blocks; a zero count is
 			// replaced by 1 so the division cannot throw, e.g. 0 sales and 0 count shows 0 instead
 			// of failing.
 			AverageReceiptTotal = (total / (totalUnitsSoldForAverage == 0 ? 1 : totalUnitsSoldForAverage)).GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
