@@ -553,6 +553,7 @@ namespace Cydevel.Core.Features.Statistics
             // fields.
             if (Math.Abs(refundsSum) > 0.00001M)
             {
+                RefundLayoutVisibility = true;
                 TotalRefund = refundsSum.GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
                 CashRefund = _sale.Refund.Cash.GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
                 CashlessRefund = _sale.Refund.Cashless.GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
