@@ -148,8 +148,12 @@ namespace Cydevel.Core.Features.Stocktake
                     }
                 }).ConfigureAwait(false);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                _analyticsService.Error(ex);
+                _globalAlertDialogService.ShowDialog(ex.ToString());
+                ResumeScanningRequested?.OnNext();
+            }
         }
 
         public void ProductByBarcodeSelectedCommand(Product priceListItem, Barcode barcode)
@@ -164,8 +168,12 @@ namespace Cydevel.Core.Features.Stocktake
                 var item = _stocktakeService.CurrentStocktakeItems.First(t => t.ProductId == priceListItem.Id);
                 ShowStocktakeItemRequested?.OnNext(item);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                _analyticsService.Error(ex);
+                _globalAlertDialogService.ShowDialog(ex.ToString());
+                ResumeScanningRequested?.OnNext();
+            }
         }
 
         public void DialogClosedCommand()
