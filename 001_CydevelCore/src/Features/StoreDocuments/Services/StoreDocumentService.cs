@@ -401,15 +401,31 @@ namespace Cydevel.Core.Features.StoreDocuments.Services
                 if (sendResult.Failure)
                     return sendResult;
 
+                // After the first send the document exists on the server as a draft; if a file
+                // step below fails, a later delete takes the Draft path for it.
+                if (storeDocument.Status == StoreDocumentStatus.Creating)
+                {
+                    storeDocument.Status = StoreDocumentStatus.Draft;
+                    _storeDocumentRepository
+                        .SaveStoreDocument(storeDocument, false);
+
+                    StoreDocumentChanged
+                        .OnNext(new StoreDocumentChangedArgs.LocalDocumentChanged.PropertiesChanged { DocumentId = storeDocument.Id, Document = storeDocument });
+                }
+
                 // Server deletions run before uploads. The first failure returns at once and the
                 // local draft is kept, so the user can retry.
-                foreach (var deletedAttachId in storeDocument.DeletedAttachedFiles)
+                foreach (var deletedAttachId in storeDocument.DeletedAttachedFiles.ToList())
                 {
                     var deleteResult = await _networkManager
                         .DeleteStoreDocumentFiles(storeDocument.Id, deletedAttachId);
 
                     if (deleteResult.Failure)
                         return deleteResult;
+
+                    storeDocument.DeletedAttachedFiles.Remove(deletedAttachId);
+                    _storeDocumentRepository
+                        .SaveStoreDocument(storeDocument, false);
                 }
 
                 foreach (var attach in storeDocument.AttachedFiles.Where(t => t.IsLocalFile))
