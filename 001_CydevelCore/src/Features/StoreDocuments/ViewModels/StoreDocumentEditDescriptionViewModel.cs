@@ -127,16 +127,18 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             FromStoreVisible = _storeDocument.SourceStoreId != null;
             ToStoreVisible = _storeDocument.DestinationStoreId != null;
 
-            // Index 0 is the first entry of _departments; the equality guard in the setter means
-            // this does not overwrite the store id, because the field already starts at 0.
+            // The index of the document's current store in _departments, or -1 when it is not
+            // listed, is written to the field directly, so the store id is not overwritten.
             if (FromStoreVisible)
             {
-                SelectedSourceDepartment = 0;
+                _selectedSourceDepartment = Array.FindIndex(_departments, x => x.StoreId == _storeDocument.SourceStoreId);
+                OnPropertyChanged(nameof(SelectedSourceDepartment));
             }
 
             if (ToStoreVisible)
             {
-                SelectedDestinationDepartment = 0;
+                _selectedDestinationDepartment = Array.FindIndex(_departments, x => x.StoreId == _storeDocument.DestinationStoreId);
+                OnPropertyChanged(nameof(SelectedDestinationDepartment));
             }
 
             if (_userService.User.Role == UserRole.Partner
@@ -247,14 +249,11 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         }
 
         /// <summary>
-        /// Lists only titles whose store matches the document's source when the source is visible,
-        /// otherwise its destination, so positions here need not match positions in _departments.
+        /// Lists the titles of all entries of _departments, so positions here match positions in
+        /// _departments.
         /// </summary>
         public string[] Departments
             => _departments
-            .Where(x => FromStoreVisible
-            ? x.StoreId == _storeDocument.SourceStoreId
-            : x.StoreId == _storeDocument.DestinationStoreId)
             .Select(t => t.Title)
             .ToArray();
 
@@ -269,8 +268,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 }
 
                 _selectedSourceDepartment = value;
-                // The index is read against the full _departments array, not the filtered
-                // Departments list.
+                // The index is read against the full _departments array, which Departments
+                // lists in the same order.
                 _storeDocument.SourceStoreId = _departments[_selectedSourceDepartment].StoreId;
                 _storeDocumentService.UpdateEditingStoreDocument(_storeDocument);
                 OnPropertyChanged();
