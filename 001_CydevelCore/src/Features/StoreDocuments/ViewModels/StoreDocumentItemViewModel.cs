@@ -607,7 +607,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
 
         public void CancelButtonClickedCommand()
         {
-            if (_mode == Mode.Editing)
+            if (_mode == Mode.Editing && _storeDocumentItem != null)
             {
                 // In editing mode this button deletes the line instead of only closing the screen,
                 // using the id of the line found in Init.
