@@ -517,8 +517,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 {
                     // Moves back to Monday of the current week. Example: on Wednesday DayOfWeek is
                     // 3, so AddDays(-2) gives Monday, and the end is six days later at 23:59:59.
-                    BeginDateRange = DateTime.Now.AddDays(-(int) DateTime.Now.DayOfWeek + 1).Date;
-                    EndDateRange = DateTime.Now.AddDays(-(int) DateTime.Now.DayOfWeek + 1).Date.AddDays(6).AddHours(23).AddMinutes(59).AddSeconds(59);
+                    BeginDateRange = DateTime.Now.AddDays(-(((int) DateTime.Now.DayOfWeek + 6) % 7)).Date;
+                    EndDateRange = DateTime.Now.AddDays(-(((int) DateTime.Now.DayOfWeek + 6) % 7)).Date.AddDays(6).AddHours(23).AddMinutes(59).AddSeconds(59);
                     Subtitle = CommonResources.statistics_week;
                 
                     break;
