@@ -427,7 +427,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         {
             // The document is fetched again by id instead of reusing _storeDocument, so the totals
             // reflect its current items after each change.
-            var editingDocument = _storeDocumentService.GetEditingStoreDocument(_storeDocument.Id);
+            var editingDocument = _storeDocument == null ? null : _storeDocumentService.GetEditingStoreDocument(_storeDocument.Id);
             var items = editingDocument?.ItemsList ?? new List<StoreDocumentItem>();
 
             // The total is price times amount over all items. For example, 2 × 1.50 plus 0.5 ×
@@ -577,10 +577,10 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             // Inactive blocks a second item dialog from opening until ItemClosedCommand clears it.
             // Every path that opens a dialog sets it, and the view must report closing.
             if (Inactive) return;
-            Inactive = true;
             var item = args.FolderElement as Product;
             if (item != null)
             {
+                Inactive = true;
                 ShowItemRequested.OnNext(new ShowItemRequestedArgs(
                     args.FolderElement.Id,
                     item.AccountingUnit.Title,
