@@ -175,9 +175,9 @@ namespace Cydevel.Core.Features.User
 
 					if (UnlockedDepartments.Count > 0)
 					{
-						// Expects the saved current shop to be among the unlocked ones. First
-						// throws if it is not.
-						_currentDepartment = UnlockedDepartments.First(d => d.Id == _userSettings.Value.CurrentDepartmentServerId);
+						// Takes the saved current shop when it is among the unlocked ones,
+						// otherwise the first unlocked shop.
+						_currentDepartment = UnlockedDepartments.FirstOrDefault(d => d.Id == _userSettings.Value.CurrentDepartmentServerId) ?? UnlockedDepartments[0];
 
 						var oldPriceListGuid = _currentDepartmentPricesList;
 						_currentDepartmentPricesList = _userSettings.Value.SelectedPriceLists != null
