@@ -58,7 +58,7 @@ namespace Cydevel.Core.Helpers
         }
 
         /// <summary>
-        /// Rejects newline-carrying inserts once Now already has maxLineCount - 1 newlines. With
+        /// Rejects newline-carrying inserts after which the text would hold maxLineCount or more newlines. With
         /// maxLineCount 3 and two newlines present, pasting "a\nb" becomes an empty insert. The
         /// range is kept, so selected text is still removed.
         /// </summary>
@@ -67,9 +67,9 @@ namespace Cydevel.Core.Helpers
             int maxLineCount)
         {
             var summNumberOfLines = filterFieldData.ForInsert.Count(c => c == '\n');
-            var previousSymbol = filterFieldData.Now.Count(c => c == '\n');
+            var willBeLines = filterFieldData.WillBe.Count(c => c == '\n');
 
-            return previousSymbol >= maxLineCount - 1 && summNumberOfLines > 0
+            return willBeLines >= maxLineCount && summNumberOfLines > 0
                 ? filterFieldData.WithOtherInsert("")
                 : filterFieldData;
         }
