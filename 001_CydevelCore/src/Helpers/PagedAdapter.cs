@@ -35,6 +35,8 @@ namespace Cydevel.Core.Helpers
 
         private bool _loading;
 
+        private int _generation;
+
         public bool Loading
         {
             get { return _loading; }
@@ -74,8 +76,22 @@ namespace Cydevel.Core.Helpers
         /// </summary>
         public async void LoadFirstPage(Func<Task<Page>> loadFirstPage)
         {
+            var generation = ++_generation;
             Loading = true;
-            var page = await loadFirstPage();
+            Page page;
+            try
+            {
+                page = await loadFirstPage();
+            }
+            catch (Exception)
+            {
+                // A failed load keeps the current pages.
+                if (generation == _generation) Loading = false;
+                return;
+            }
+
+            // A newer first load has started meanwhile and supersedes this one.
+            if (generation != _generation) return;
 
             // Old pages are cleared only after the new first page arrives, so earlier data stays
             // until then.
@@ -98,9 +114,26 @@ namespace Cydevel.Core.Helpers
             // returns.
             if (Count - lastVisiblePosition > page.Data.Count) return;
 
+            // Earlier pages have already loaded their next page.
+            if (page != _pages[_pages.Count - 1]) return;
+
+            var generation = _generation;
             Loading = true;
 
-            var newPage = await page.LoadNext();
+            Page newPage;
+            try
+            {
+                newPage = await page.LoadNext();
+            }
+            catch (Exception)
+            {
+                // A failed load keeps the current pages.
+                if (generation == _generation) Loading = false;
+                return;
+            }
+
+            // A first load started meanwhile; this page belongs to the old data.
+            if (generation != _generation) return;
 
             _pages.Add(newPage);
 
