@@ -63,6 +63,7 @@ namespace Cydevel.Wpf.Features.Helpers
                 else
                 {
                     // call our overwrite version
+                    Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
                     entry.ExtractToFile(destinationPath, true);
                 }
             }
