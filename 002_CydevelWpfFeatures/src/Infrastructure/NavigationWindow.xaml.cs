@@ -716,6 +716,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
                     }
 
                     await Task.Delay(1000).ConfigureAwait(false);
+                    if (_needStopThread) continue;
 
                     if (!_fptr.isOpened()) _fptr.open();
 
@@ -724,6 +725,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
 
                     _fptr.enableOfdChannel();
                     await Task.Delay(20000).ConfigureAwait(false);
+                    if (_needStopThread) continue;
 
                     _fptr.setParam(RequestTypeParam, SendRequestType);
                     _fptr.fnQueryData();
@@ -732,6 +734,8 @@ namespace Cydevel.Wpf.Features.Infrastructure
 
             public void Dispose()
             {
+                // Set first, so the sending loop stops before the driver is destroyed.
+                _needStopThread = true;
                 if (_fptr != null && _fptr.isOpened())
                 {
                     _fptr.close();
@@ -740,7 +744,6 @@ namespace Cydevel.Wpf.Features.Infrastructure
                 _fptr?.destroy();
 
                 _sendingStarted = false;
-                _needStopThread = true;
             }
         }
     }
