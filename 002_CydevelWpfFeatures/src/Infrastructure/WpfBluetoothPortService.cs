@@ -10,7 +10,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
     {
         public Task<string[][]> GetAvailableDevices()
         {
-            return new TaskCompletionSource<string[][]>().Task;
+            return Task.FromResult(new string[0][]);
         }
     }
 }
