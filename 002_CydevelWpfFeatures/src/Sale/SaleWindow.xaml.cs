@@ -166,7 +166,6 @@ namespace Cydevel.Wpf.Features.Sale
             MixedCashlessPaymentEditText.LostFocus += (ob, s) => ViewModel.MixedCashlessLostFocusCommand();
             BonusPaymentEditText.LostFocus += (o, args) => ViewModel.BonusLostFocusCommand();
 
-            ViewModel.ReferralGetCardByNumberRequest.Subscribe(ViewModelOnReferralGetCardByNumberRequest);
             CommentTextBox.TextChanged += (s, e1) =>
             {
                 var box = s as TextBox;
@@ -723,6 +722,7 @@ namespace Cydevel.Wpf.Features.Sale
                 .Subscribe(ViewModel.ReferralIssueCardRequest, ViewModelOnOpenIssueCardScreenRequested)
                 .Subscribe(ViewModel.SelectSaleClosingTypeDialogRequested, ViewModelOnSelectSaleClosingTypeDialogRequested)
                 .Subscribe(ViewModel.ReferralGetCardByPhoneRequest, ViewModelOnReferralGetCardByPhoneRequest)
+                .Subscribe(ViewModel.ReferralGetCardByNumberRequest, ViewModelOnReferralGetCardByNumberRequest)
                 .Subscribe(ViewModel.ReferralScanCardRequest, ViewModelOnReferralScanCardRequest)
                 .Subscribe(ViewModel.EditSaleItemRequested, ViewModelOnEditSaleItemRequested)
                 .Subscribe(ViewModel.ConfirmDialogRequested, ViewModelOnConfirmDialogRequested)
