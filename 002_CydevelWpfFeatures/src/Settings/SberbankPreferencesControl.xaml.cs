@@ -247,6 +247,9 @@ namespace Cydevel.Wpf.Features.Settings
 			// The toggle flips itself on click. Marking the event handled stops it from bubbling
 			// to the outer button, whose handler would flip it straight back.
 			e.Handled = true;
+			WayToCutChecksGrid.Visibility =  _viewModel.SelectedPinpadChecksCount == 1 || (_viewModel.SelectedPinpadChecksCount == 0 && PrintCheckCopyToggleButton.IsChecked == true)
+				? Visibility.Visible
+				: Visibility.Collapsed;
 		}
 		
 		private void WayToCutChecksOnClicked (object sender, RoutedEventArgs e)
