@@ -71,6 +71,8 @@ namespace Cydevel.Wpf.Features.Statistics
         {
             _viewModel.StopCommand();
             _binds.Dispose();
+            MoneyListBox.SelectionChanged          -= SaleStatisticTypeForMoneySelected;
+            SaleStatisticTypeCombobox.SelectionChanged -= SaleStatisticTypeComboboxOnSelectionChanged;
         }
 
         /// <summary>
