@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
@@ -151,32 +152,33 @@ namespace Cydevel.Wpf.Features.Stocktake
 
         /// <summary>
         /// Rebuilds the bound list from the view model, with one display wrapper per category. The
-        /// bound collection is only changed through the dispatcher. A null source leaves the list
-        /// empty.
+        /// categories are read on the calling thread; the bound collection is cleared and filled
+        /// in one dispatcher step, so two rebuilds cannot interleave. A null source leaves the
+        /// list empty.
         /// </summary>
         private void ReloadStocktakeCategoriesList()
         {
+            var categories = new List<StocktakeAddedCategoryViewModel>();
+            if (_viewModel.StocktakeCategories != null)
+            {
+                foreach (var stocktakeItem in _viewModel.StocktakeCategories)
+                {
+                    var vm = new StocktakeAddedCategoryViewModel()
+                    {
+                        ItemName = stocktakeItem.Title,
+                        ItemDescription = stocktakeItem.Description,
+                        PictureUrl = stocktakeItem.PictureUrl
+                    };
+                    categories.Add(vm);
+                }
+            }
+
             Application.Current.Dispatcher.RunOnUiThread(() =>
             {
                 StocktakeCategories.Clear();
-            });
-            
-            if (_viewModel.StocktakeCategories == null)
-                return;
-            
-            foreach (var stocktakeItem in _viewModel.StocktakeCategories)
-            {
-                var vm = new StocktakeAddedCategoryViewModel()
-                {
-                    ItemName = stocktakeItem.Title,
-                    ItemDescription = stocktakeItem.Description,
-                    PictureUrl = stocktakeItem.PictureUrl
-                };
-                Application.Current.Dispatcher.RunOnUiThread(() =>
-                {
+                foreach (var vm in categories)
                     StocktakeCategories.Add(vm);
-                });
-            }
+            });
         }
         #endregion
 
