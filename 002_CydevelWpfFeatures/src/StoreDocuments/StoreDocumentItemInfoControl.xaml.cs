@@ -168,7 +168,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // Setting Handled to true drops the typed text, so input survives only if it parses as
             // a price and the view model accepts it.
             e.Handled = !ValuesConverter.TryParsePrice(e.Text, out price);
-            e.Handled = e.Handled || !_viewModel.ValidatePriceTextField(AmountEditText.Text, e.Text);
+            e.Handled = e.Handled || !_viewModel.ValidatePriceTextField(sender == TotalPrice ? TotalPrice.Text : Price.Text, e.Text);
         }
 
         private void UnitRatioOnPreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -187,7 +187,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
             decimal amount;
             e.Handled = !ValuesConverter.TryParseAmount(e.Text, out amount);
-            e.Handled = e.Handled || !_viewModel.ValidateAmountTextField(AmountEditText.Text, e.Text);
+            e.Handled = e.Handled || !_viewModel.ValidateAmountTextField(UnitRatio.Text, e.Text);
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
