@@ -20,6 +20,10 @@ namespace Cydevel.Core.Database.ApplicationDatabase.Migrations
         {
             database.ConvertTableEntity<V38Entities.Account, V58Entities.Account>((old, @new) =>
             {
+                // An account with a null Partner keeps a null Partner.
+                if (old.Partner == null)
+                    return;
+
                 // Outlets are rebuilt field by field; any outlet field not listed here is lost.
                 // Each outlet starts with an empty, non-null list of additional price list ids.
                 @new.Partner.Outlets = old.Partner.Outlets.Select(t => new V58Entities.Outlet
