@@ -670,7 +670,7 @@ namespace Cydevel.Core.Features.Refund
                                 var unscannedComponent = _components
                                     .FirstOrDefault(t => t.IsMarked && (t.MarkingCodes == null ||
                                                                         t.MarkingCodes.Count <
-                                                                        (t.BaseToUnitRatio == 1 ? t.Amount : 1)));
+                                                                        (t.BaseToUnitRatio == 1 ? Math.Floor(t.Amount) : 1)));
 
                                 if (unscannedComponent != null)
                                 {
@@ -681,9 +681,8 @@ namespace Cydevel.Core.Features.Refund
                                                 t.Title = _priceList.GetPriceListItemByServerId(
                                                     unscannedComponent.ProductId).Title;
                                                 // The dialog asks for the same count that the check
-                                                // above requires. A fractional amount with ratio 1
-                                                // is floored, so 2.5 asks for 2 codes even though
-                                                // the check above keeps wanting a third.
+                                                // above requires: whole units only, so 2.5 asks
+                                                // for 2 codes.
                                                 t.Amount = unscannedComponent.BaseToUnitRatio == 1
                                                     ? (int) Math.Floor(unscannedComponent.Amount)
                                                     : 1;
@@ -727,7 +726,7 @@ namespace Cydevel.Core.Features.Refund
                                 var unscannedComponent = _components
                                             .FirstOrDefault(t => t.IsMarked && (t.MarkingCodes == null ||
                                                                                 t.MarkingCodes.Count <
-                                                                                (t.BaseToUnitRatio == 1 ? t.Amount : 1)));
+                                                                                (t.BaseToUnitRatio == 1 ? Math.Floor(t.Amount) : 1)));
 
                                 if (unscannedComponent != null)
                                 {
