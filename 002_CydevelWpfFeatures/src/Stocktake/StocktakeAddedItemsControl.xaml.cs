@@ -144,15 +144,16 @@ namespace Cydevel.Wpf.Features.Stocktake
         {
             lock (_locker)
             {
-                // Detaches click handlers from the outgoing wrappers so they stop forwarding
-                // clicks once they are replaced.
-                foreach (var item in StocktakeItems)
-                {
-                    if (item != null)
-                        item.OpenStocktakeItemRequested -= ListItemOnClicked;
-                }
                 Application.Current.Dispatcher.RunOnUiThread(() =>
                 {
+                    // Detaches click handlers from the outgoing wrappers so they stop forwarding
+                    // clicks once they are replaced. The bound list is read on the UI thread,
+                    // where earlier rebuilds change it.
+                    foreach (var item in StocktakeItems)
+                    {
+                        if (item != null)
+                            item.OpenStocktakeItemRequested -= ListItemOnClicked;
+                    }
                     StocktakeItems.Clear();
                 });
                 // A null source leaves the list empty.
