@@ -486,13 +486,17 @@ namespace Cydevel.Core.Features.StoreDocuments.Services
                     StoreDocumentChanged
                         .OnNext(new StoreDocumentChangedArgs.LocalDocumentChanged.PropertiesChanged { DocumentId = storeDocument.Id, Document = storeDocument });
 
-                    foreach (var deletedAttachId in storeDocument.DeletedAttachedFiles)
+                    foreach (var deletedAttachId in storeDocument.DeletedAttachedFiles.ToList())
                     {
                         var deleteResult = await _networkManager
                             .DeleteStoreDocumentFiles(storeDocument.Id, deletedAttachId);
 
                         if (deleteResult.Failure)
                             return deleteResult;
+
+                        storeDocument.DeletedAttachedFiles.Remove(deletedAttachId);
+                        _storeDocumentRepository
+                            .SaveStoreDocument(storeDocument, false);
                     }
 
                     foreach (var attach in storeDocument.AttachedFiles.Where(t => t.IsLocalFile))
