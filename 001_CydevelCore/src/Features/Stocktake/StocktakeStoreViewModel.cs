@@ -610,12 +610,11 @@ namespace  Cydevel.Core.Features.Stocktake
             if (Inactive)
                 return;
 
-            // Inactive is set before the type check. If the element is not a Product, Inactive
-            // stays true until ItemClosedCommand is called.
-            Inactive = true;
-
             if (args.FolderElement is not Product priceListItem)
                 return;
+
+            // Inactive is set only when the item dialog opens, so ItemClosedCommand clears it.
+            Inactive = true;
 
             ShowItemRequested.OnNext(
                 new ShowItemRequestedArgs(
