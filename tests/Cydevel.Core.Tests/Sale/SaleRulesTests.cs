@@ -45,6 +45,29 @@ namespace Cydevel.Core.Tests.Sale
         }
 
         /// <summary>
+        /// Setting one part of a payment of 10 cash, 30 card, 40 bonus and 20 other takes the
+        /// difference from the next two parts in turn, then from the last, and keeps the total.
+        /// </summary>
+        [Theory]
+        [InlineData("Cash", 80, 80, 0, 20, 0)]
+        [InlineData("Cash", 50, 50, 0, 40, 10)]
+        [InlineData("Bonus", 75, 0, 25, 75, 0)]
+        [InlineData("Other", 60, 0, 0, 40, 60)]
+        public void SettingOnePartTakesTheDifferenceFromTheOthersInTurnAndKeepsTheTotal(string part, decimal amount, decimal cash, decimal cashless, decimal bonus, decimal other)
+        {
+            var payment = new Payment(10, 30, 40, 20, OtherPaymentType.Regular, default);
+            if (part == "Cash")
+                payment.DistributeByCash(amount);
+            else if (part == "Bonus")
+                payment.DistributeByBonus(amount);
+            else
+                payment.DistributeByOther(amount, OtherPaymentType.Regular);
+
+            Assert.Equal((cash, cashless, bonus, other), (payment.Cash, payment.Cashless, payment.Bonus, payment.Other));
+            Assert.Equal(100m, payment.Total);
+        }
+
+        /// <summary>
         /// Change is the cash given less the amount due and never negative; the sale can be closed
         /// only when the cash covers the amount due.
         /// </summary>

@@ -13,6 +13,7 @@ using Cydevel.Core.Features.Sale.ViewModels.SaleView;
 using Cydevel.Core.Features.Sale.ViewModels.Unsent;
 using Cydevel.Core.Features.Settings;
 using Cydevel.Core.Features.User;
+using Cydevel.Core.Resources.Strings;
 using CydevelServer;
 using Scale1CConnector;
 using Xunit;
@@ -28,6 +29,7 @@ namespace Cydevel.Core.Tests.Sale
         internal static readonly Guid Bread = Guid.Parse("17fc1e10-ce32-5506-8ec9-5f5130918b0d");
         internal static readonly Guid Yogurt = Guid.Parse("15be00ee-0f7a-523f-91c8-1be3d815c53c");
         internal static readonly Guid Basket = Guid.Parse("c4cbf7c0-778e-54c5-982e-adac9931fd53");
+        internal static readonly Guid Delivery = Guid.Parse("3213b219-8460-536f-a867-aa0ba65c6665");
 
         [Fact]
         public async Task CashSaleRungUpByTapIsClosedWithSuggestedCashAndSentToTheServer()
@@ -185,6 +187,49 @@ namespace Cydevel.Core.Tests.Sale
             }
         }
 
+        /// <summary>
+        /// With two lines of a marked product, deleting one asks for its code; the code of another
+        /// marked product's line is refused, and that line stays in the sale.
+        /// </summary>
+        [Fact]
+        public async Task DeletingAMarkedLineTakesOnlyACodeOfTheSameProduct()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                program.PriceList.GetPriceListItemByServerId(Milk).IsMarked = true;
+                program.PriceList.GetPriceListItemByServerId(Bread).IsMarked = true;
+                var lines = new[]
+                {
+                    (Milk, "0104680123123124215681661917151231029634"),
+                    (Milk, "0104680123123124215681661917151231029635"),
+                    (Bread, "0104680123123125215681661917151231029636"),
+                };
+                foreach (var (product, markingCode) in lines)
+                {
+                    var count = program.Sales.CurrentSale.Items.Count;
+                    program.OpenItem(product).MarkingCodeScannedCommand(markingCode);
+                    await SaleProgram.Until(() => program.Sales.CurrentSale.Items.Count == count + 1);
+                }
+
+                var vm = program.OpenSale();
+                EditSaleItemRequestedArgs request = null;
+                vm.EditSaleItemRequested.Subscribe(e => request = e);
+                vm.SaleItemClickedCommand(program.Sales.CurrentSale.Items.First(i => i.ServerProductId == Milk).Id);
+                var edit = program.Resolve<EditItemViewModelFactory>().Invoke(request.UnitTitle, request.BaseToUnitRatio, request.SaleItemId, Guid.Empty, request.Components);
+                edit.CreateCommand(null);
+                string scanFor = null;
+                edit.ShowMarkedCodeScanningDialogRequest.Subscribe(t => scanFor = t);
+                await edit.LeftButtonClickedCommand();
+                Assert.NotNull(scanFor);
+
+                edit.MarkingCodeScannedCommand(lines[2].Item2);
+                edit.MarkingCodeScannedCommand(lines[1].Item2);
+                await SaleProgram.Until(() => program.Sales.CurrentSale.Items.Count == 2);
+
+                Assert.Equal(new[] { lines[0].Item2, lines[2].Item2 }, program.Sales.CurrentSale.Items.Select(i => i.MarkingCode).OrderBy(c => c));
+            }
+        }
+
         [Fact]
         public async Task MixedOtherAndBonusPaymentsReachTheServer()
         {
@@ -288,6 +333,42 @@ namespace Cydevel.Core.Tests.Sale
                 Assert.Equal(2m, program.Sales.CurrentSale.Items.Single().Amount);
                 Assert.Empty(deferred.DeferredSales);
                 await program.CurrentSaleStored();
+            }
+        }
+
+        /// <summary>
+        /// A deferred sale paid from the deferred list leaves it: the list screen is refreshed
+        /// and, with no deferred sale left, shows the empty-list hint. The sale holds a service,
+        /// which changes no stock, so no price-list change refreshes the list instead.
+        /// </summary>
+        [Fact]
+        public async Task DeferredSalePaidFromTheDeferredListLeavesIt()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                await program.AddByTap(Delivery, 1);
+                var deferredId = program.Sales.CurrentSale.Id;
+                program.OpenSale().ClockClickedCommand();
+
+                var deferred = program.Resolve<DeferredViewModel>();
+                var refreshed = false;
+                deferred.RefreshListRequested.Subscribe(_ => refreshed = true);
+                deferred.StartCommand();
+                await SaleProgram.Until(() => refreshed);
+                Assert.Null(deferred.ExplanatoryInfo);
+                var shown = Guid.Empty;
+                deferred.ShowSaleRequested.Subscribe(id => shown = id);
+                deferred.ShowSaleCommand(deferred.DeferredSales.Single(), false);
+
+                var vm = program.OpenSale(shown);
+                vm.ToFullSalePageCommand();
+                vm.ToCashOnlyPaymentCommand();
+                program.Settle();
+                vm.SendSaleCommand();
+                await program.WaitForServerSale(deferredId);
+
+                Assert.Empty(deferred.DeferredSales);
+                Assert.Equal(CommonResources.explanatory_no_deferred_title, deferred.ExplanatoryInfo?.Title);
             }
         }
 
