@@ -70,6 +70,35 @@ namespace Cydevel.Core.Tests.Infrastructure
             }
         }
 
+        /// <summary>
+        /// A server tenant without a currency is kept as a rouble tenant; starting the drawer finds
+        /// nothing changed and asks for no restart.
+        /// </summary>
+        [Fact]
+        public async Task ATenantWithoutCurrencyAsksForNoRestart()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var store = CydevelServerHost.Store(program.Server);
+                lock (store.Lock)
+                    store.Tenant["Currency"] = null;
+                var drawer = program.Application.Resolve<DrawerViewModel>();
+                var restart = false;
+                drawer.ConfirmDialogRequested.Subscribe(a => restart |= a.Tag == "tag_for_restart_app_dialog");
+                drawer.CreateCommand(null);
+                drawer.StartCommand();
+
+                // The tenant is asked for before the first heartbeat; give its answer a moment more.
+                var userId = program.Account.Account.DeserializedToken.UserId;
+                for (var i = 0; i < 100 && !HasBeaten(store, userId); i++)
+                    await Task.Delay(50);
+                for (var i = 0; i < 10 && !restart; i++)
+                    await Task.Delay(50);
+                Assert.True(HasBeaten(store, userId));
+                Assert.False(restart);
+            }
+        }
+
         private static bool HasBeaten(ServerStore store, Guid userId)
         {
             lock (store.Lock)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Cydevel.Core.Api.Cydevel.Data;
@@ -8,6 +9,9 @@ using Cydevel.Core.Features.Sale;
 using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Resources.Strings;
+using CydevelServer;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Cydevel.Core.Tests.Stocktake.StocktakeTests;
 
@@ -176,6 +180,41 @@ namespace Cydevel.Core.Tests.Referral
 
                 await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => sales.SetBonusPaymentForSale(sale, card.Card.Balance + 1));
                 Assert.Equal(0m, sale.Payment.Bonus);
+            }
+        }
+
+        /// <summary>
+        /// A card of a type blocked since it was issued has no type chosen on the edit screen;
+        /// applying asks for a type instead of failing.
+        /// </summary>
+        [Fact]
+        public async Task EditingACardOfABlockedTypeAsksForAType()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var store = CydevelServerHost.Store(program.Server);
+                lock (store.Lock)
+                {
+                    var gold = (JObject)store.ReferralCardStrategies[0].DeepClone();
+                    gold["Id"] = 2;
+                    gold["Title"] = "Gold card";
+                    store.ReferralCardStrategies[0]["IsBlocked"] = true;
+                    store.ReferralCardStrategies.Add(gold);
+                }
+
+                var screen = program.AccountResolver.Resolve<ReferralScreenViewModel>();
+                var card = (await Find(program, screen, false, CardNumber, null)).Found;
+                var editCard = program.AccountResolver.Resolve<ReferralEditCardViewModel>();
+                var toasts = new List<string>();
+                ReferralViewModelCloseArgs? closed = null;
+                editCard.ToastRequested.Subscribe(toasts.Add);
+                editCard.CloseRequest.Subscribe(a => closed = a);
+                editCard.InitEditCard(card);
+                Assert.Equal(-1, editCard.SelectedCardType);
+                await editCard.ApplyCommand();
+                Assert.Equal(new[] { ReferralResources.IssueCardValidationError }, toasts);
+                Assert.Null(closed);
+                Assert.Empty(program.Root.Alerts.Messages);
             }
         }
 

@@ -6,6 +6,8 @@ using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.Refund;
 using Cydevel.Core.Features.User;
+using Cydevel.Core.Helpers;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Cydevel.Core.Tests.Refund
@@ -121,6 +123,36 @@ namespace Cydevel.Core.Tests.Refund
                 var onServer = (await account.Resolve<INetworkManager>().GetSale(sold.Id)).Value;
                 Assert.Equal(1m, onServer.Items.Single(i => i.IsRefunded).Amount);
                 Assert.Empty(account.Resolve<IRefundRepository>().GetUnsendedRefunds(refund.UserServerId));
+            }
+        }
+
+        /// <summary>
+        /// A full refund kept while the Evotor payback screen is open comes back whole when the
+        /// refunds screen restores it, and is sent once the payback screen returns. Nothing saved
+        /// for the date range is no error: the screen keeps its default range.
+        /// </summary>
+        [Fact]
+        public async Task FullRefundKeptForThePaybackScreenIsRestoredAndSent()
+        {
+            using (var program = await SignedInProgram.SignIn())
+            {
+                var account = program.AccountResolver;
+                var sold = await SaleRingUp.Sell(account, 0m, ("Rye bread", 2m, null));
+                var all = (await account.Resolve<IRefundService>().GetRefundAll(sold)).Value;
+                // As the screen keeps its refund in progress: the refund and the sale it is for.
+                var kept = JsonConvert.SerializeObject(new { Refund = all, Sale = sold });
+
+                var screen = account.Resolve<RefundViewModel>();
+                string registered = null;
+                screen.ConfirmDialogRequested.Subscribe(a => registered = a.Tag);
+                screen.RestoreRefundDataCommand(null);
+                screen.RestoreRefundAllDataCommand(kept);
+                Assert.Equal(kept, screen.StoreRefundAllDataCommand());
+                screen.StartCommand();
+                await RefundTests.Until(() => screen.Sales.Count == 1);
+                screen.OpenEvotorPaybackRequestResult(Result.Ok(), false);
+                await RefundTests.Until(() => registered != null);
+                Assert.All((await account.Resolve<INetworkManager>().GetSale(sold.Id)).Value.Items, i => Assert.True(i.IsRefunded));
             }
         }
     }
