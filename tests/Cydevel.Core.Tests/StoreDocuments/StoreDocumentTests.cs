@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Cydevel.Core.Features.StoreDocuments.Models;
 using Cydevel.Core.Features.StoreDocuments.Services;
 using Cydevel.Core.Features.StoreDocuments.ViewModels;
+using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
@@ -190,6 +191,88 @@ namespace Cydevel.Core.Tests.StoreDocuments
                 Assert.False(closed);
                 Assert.NotNull(service.GetEditingStoreDocument(id));
                 Assert.Equal(StoreDocumentStatus.Deleted, (await service.GetStoreDocument(id)).Value.Document.Status);
+            }
+        }
+
+        /// <summary>
+        /// A save or apply that fails on an upload keeps the document for a retry: a new document
+        /// is a draft from then on, and a file already deleted on the server is not deleted again.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task RetryAfterFailedUploadSucceeds(bool apply)
+        {
+            using (var program = await SignInAndSync())
+            {
+                var service = program.AccountResolver.Resolve<IStoreDocumentService>();
+                var (id, hub) = await CreatePlacement(program);
+                hub.StopCommand();
+                var item = program.AccountResolver.Resolve<StoreDocumentItemViewModel>();
+                item.Init(StoreDocumentItemViewModel.Mode.Adding, id, Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1"), 2, null);
+                item.ConfirmButtonClickedCommand();
+                var invoice = Path.Combine(program.Root.Folder, "invoice.txt");
+                service.AttachFilesToEditingStoreDocument(service.GetEditingStoreDocument(id), new[] { ("invoice.txt", invoice) });
+
+                Assert.True((await service.SaveStoreDocument(service.GetEditingStoreDocument(id))).Failure);
+                Assert.Equal(StoreDocumentStatus.Draft, service.GetEditingStoreDocument(id).Status);
+                File.WriteAllText(invoice, "invoice 7");
+                var saved = await service.SaveStoreDocument(service.GetEditingStoreDocument(id));
+                Assert.True(saved.Success, saved.Error);
+
+                var draft = service.GetEditingStoreDocument(service.EditStoreDocument((await service.GetStoreDocument(id)).Value).Id);
+                service.RemoveFileFromEditingStoreDocument(draft, draft.AttachedFiles.Single().Id);
+                var scan = Path.Combine(program.Root.Folder, "scan.txt");
+                service.AttachFilesToEditingStoreDocument(draft, new[] { ("scan.txt", scan) });
+                Task<Result> Send() => apply
+                    ? service.ApplyStoreDocument(service.GetEditingStoreDocument(id))
+                    : service.SaveStoreDocument(service.GetEditingStoreDocument(id));
+
+                Assert.True((await Send()).Failure);
+                File.WriteAllText(scan, "scan 7");
+                var retried = await Send();
+                Assert.True(retried.Success, retried.Error);
+                Assert.Equal("scan.txt", (await service.GetStoreDocument(id)).Value.Attachments.Single().Title);
+            }
+        }
+
+        /// <summary>Deleting from the screen of a line no longer in the document only closes the screen.</summary>
+        [Fact]
+        public async Task DeletingMissingLineClosesTheScreen()
+        {
+            using (var program = await SignInAndSync())
+            {
+                var (id, _) = await CreatePlacement(program);
+                var item = program.AccountResolver.Resolve<StoreDocumentItemViewModel>();
+                item.Init(StoreDocumentItemViewModel.Mode.Editing, id, Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1"), 2, Guid.NewGuid());
+
+                item.CancelButtonClickedCommand();
+
+                Assert.True(item.IsClosed);
+                Assert.Empty(program.AccountResolver.Resolve<IStoreDocumentService>().GetEditingStoreDocument(id).ItemsList);
+            }
+        }
+
+        /// <summary>
+        /// The description offers every store, starting at the document's own, and the store chosen
+        /// is the one written to the document.
+        /// </summary>
+        [Fact]
+        public async Task DescriptionOffersEveryStoreAndWritesTheChosenOne()
+        {
+            using (var program = await SignInAndSync())
+            {
+                var (id, _) = await CreatePlacement(program);
+                var user = program.AccountResolver.Resolve<IUserService>();
+                var description = program.AccountResolver.Resolve<StoreDocumentEditDescriptionViewModel>();
+                description.Init(id);
+
+                var stores = user.Departments.Select(d => d.Title).Append(CommonResources.stocktake_reserve).ToArray();
+                Assert.Equal(stores, description.Departments);
+                Assert.Equal(user.CurrentDepartment.Title, description.Departments[description.SelectedDestinationDepartment]);
+
+                description.SelectedDestinationDepartment = 1;
+                Assert.Equal(user.Departments[1].StoreId, program.AccountResolver.Resolve<IStoreDocumentService>().GetEditingStoreDocument(id).DestinationStoreId);
             }
         }
     }
