@@ -10,6 +10,7 @@ using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.Login;
 using Cydevel.Core.Tests.Roots;
 using Database.Mobile.Sqlite;
+using Newtonsoft.Json.Linq;
 using SQLite.Net;
 using SQLite.Net.Platform.Win32;
 using Xunit;
@@ -96,6 +97,75 @@ namespace Cydevel.Core.Tests.Database
                 Assert.Empty(database.DatabaseConnection.Table<Account>().ToList());
                 var tenant = database.DatabaseConnection.Table<Tenant>().ToList().Single();
                 Assert.Equal(("shop", "RUB"), (tenant.Name, tenant.Currency));
+            }
+        }
+
+        [Fact]
+        public void ApplicationSettingsAtVersion57KeepTheChoicesAddedSinceVersion50()
+        {
+            using (var folder = new TempFolder())
+            {
+                var root = new TestApplicationCompositionRoot(folder.Path);
+                WriteOldFile(Path.Combine(new TestAppFileSystemService(folder.Path).DatabaseFolder.FullName, "applicationBase.db"), 57,
+                    "create table ApplicationSettings(CurrentTheme integer, ToggleTextSearchChecked integer, ShowSellerInfo integer, PhoneTabletModeOn integer, ShowExternalPaymentNotice integer, CheckCommentEnabled integer, PrintBarcodesOnCheck integer, StartOnStartup integer, StartWithFullscreen integer, AdditionalPaymentTypesJson varchar, ProductsViewMode integer, ShowHiddenPriceElementsOn integer, UcsPaymentOn integer, UcsSettingsSerialized varchar, FfdVersion integer, SoftKeyboardOn integer, ScaleOn integer, PriceListAreaWidth integer, SberbankPaymentOn integer, SberbankSettingsSerialized varchar, TaxNumber integer, KeepScreenOn integer, ScannerAlertOn integer, ItemAddedAlertOn integer, FastPhoneItemAdding integer, OfferReferralOn integer, LastPriceWindowTabNumber integer, TabletMode integer, PhoneModePriceListView integer, TabletModePriceListView integer, AtolSettings varchar, ShtrihSettings varchar, PrintDocumentOnOpenSession integer, PrinterDriver integer, PrinterName varchar, ClicheSerialized varchar, SigmaWasChecked integer, CheckPrintingEnabled integer, BarcodeScannerEnabled integer)",
+                    "insert into ApplicationSettings values (2, 1, 1, 0, 1, 1, 0, 0, 1, '[1,100]', 1, 0, 0, '', 0, 0, 0, 1, 0, '', 2, 1, 0, 1, 0, 0, 3, 1, 0, 1, null, null, 1, 1, 'Front desk', null, 1, 1, 0)",
+                    "create table Account(LastUpdate bigint, AccountIdJson varchar primary key, UserJson varchar, PartnerJson varchar, Token varchar)",
+                    "create table Tenant(Name varchar primary key)");
+
+                var database = root.CreateAndConfigureResolver().Resolve<IApplicationDatabase>();
+
+                Assert.Equal(69, Version(database));
+                var settings = database.DatabaseConnection.Table<ApplicationSettings>().ToList().Single();
+                Assert.Equal((AppThemeEnum.Green, true, true, "Front desk"),
+                    (settings.CurrentTheme, settings.ShowSellerInfo, settings.StartWithFullscreen, settings.PrinterName));
+            }
+        }
+
+        [Fact]
+        public void AtolXmlSettingsWithANumericPortAtVersion61KeepThatPort()
+        {
+            using (var folder = new TempFolder())
+            {
+                var root = new TestApplicationCompositionRoot(folder.Path);
+                var xml = "<settings><value name=\"Model\">57</value><value name=\"Protocol\">0</value><value name=\"Port\">2</value><value name=\"AccessPassword\">0</value>"
+                    + "<value name=\"UserPassword\">30</value><value name=\"OfdPort\">NONE</value><value name=\"Parity\">0</value><value name=\"StopBits\">0</value><value name=\"MACAddress\"></value>"
+                    + "<value name=\"IPAddress\">127.0.0.1</value><value name=\"IPPort\">5555</value><value name=\"Bits\">8</value><value name=\"BaudRate\">115200</value><value name=\"DeviceName\">ATOL 30F</value></settings>";
+                WriteOldFile(Path.Combine(new TestAppFileSystemService(folder.Path).DatabaseFolder.FullName, "applicationBase.db"), 61,
+                    "create table ApplicationSettings(PrinterDriver integer, Atol10Settings varchar, ThumbnailItemsCount integer, CurrentTheme integer, ToggleTextSearchChecked integer, ShowSellerInfo integer, PhoneTabletModeOn integer, ShowExternalPaymentNotice integer, CheckCommentEnabled integer, PrintBarcodesOnCheck integer, StartOnStartup integer, StartWithFullscreen integer, AdditionalPaymentTypesJson varchar, ToggleTextSearchOn integer, ProductsViewMode integer, ShowHiddenPriceElementsOn integer, UcsPaymentOn integer, UcsSettingsSerialized varchar, FfdVersion integer, SoftKeyboardOn integer, ScaleOn integer, PriceListAreaWidth integer, SberbankPaymentOn integer, SberbankSettingsSerialized varchar, TaxNumber integer, KeepScreenOn integer, ScannerAlertOn integer, ItemAddedAlertOn integer, FastPhoneItemAdding integer, OfferReferralOn integer, LastPriceWindowTabNumber integer, TabletMode integer, PhoneModePriceListView integer, TabletModePriceListView integer, AtolSettings varchar, ShtrihSettings varchar, PrintDocumentOnOpenSession integer, PrinterName varchar, ClicheSerialized varchar, SigmaWasChecked integer, CheckPrintingEnabled integer, BarcodeScannerEnabled integer)",
+                    "insert into ApplicationSettings values (0, '', 0, 0, 1, 1, 0, 1, 1, 0, 0, 0, '[]', 1, 0, 0, 0, '', 0, 0, 0, 0, 0, '', 2, 1, 0, 1, 0, 0, 0, 0, 0, 1, '" + xml + "', null, 1, 'Front desk', null, 1, 1, 1)",
+                    "create table Account(LastUpdate bigint, AccountIdJson varchar primary key, UserJson varchar, PartnerJson varchar, Token varchar)",
+                    "create table Tenant(Name varchar primary key)");
+
+                var database = root.CreateAndConfigureResolver().Resolve<IApplicationDatabase>();
+
+                Assert.Equal(69, Version(database));
+                var atol10 = JObject.Parse(database.DatabaseConnection.Table<ApplicationSettings>().ToList().Single().Atol10Settings);
+                Assert.Equal((2, "127.0.0.1", "5555"), (atol10.Value<int>("Port"), atol10.Value<string>("IPAddress"), atol10.Value<string>("IPPort")));
+            }
+        }
+
+        [Theory]
+        [InlineData(59)]
+        [InlineData(68)]
+        public void AnAccountWithoutAPartnerSurvivesTheUpgradeWithoutOne(int version)
+        {
+            using (var folder = new TempFolder())
+            {
+                var root = new TestApplicationCompositionRoot(folder.Path);
+                WriteOldFile(Path.Combine(new TestAppFileSystemService(folder.Path).DatabaseFolder.FullName, "applicationBase.db"), version,
+                    "create table Account(LastUpdate bigint, AccountIdJson varchar primary key, UserJson varchar, PartnerJson varchar, Token varchar)",
+                    "insert into Account values (637000000000000000, '{\"Tenant\":\"shop\",\"Login\":\"anna@shop.example\"}', "
+                    + "'{\"Id\":\"11111111-1111-1111-1111-111111111111\",\"Name\":\"Anna\",\"Role\":2,\"PartnerId\":\"00000000-0000-0000-0000-000000000000\",\"ChangePriceAbility\":true,\"TimeDifference\":\"03:00:00\"}', null, null)",
+                    "create table Tenant(Name varchar primary key)",
+                    "insert into Tenant values ('shop')");
+
+                var database = root.CreateAndConfigureResolver().Resolve<IApplicationDatabase>();
+
+                Assert.Equal(69, Version(database));
+                var account = database.DatabaseConnection.Table<Account>().ToList().Single();
+                Assert.Equal(("anna@shop.example", "Anna"), (account.AccountId.Login, account.User.Name));
+                Assert.Null(account.Partner);
+                Assert.Equal("RUB", database.DatabaseConnection.Table<Tenant>().ToList().Single().Currency);
             }
         }
 
