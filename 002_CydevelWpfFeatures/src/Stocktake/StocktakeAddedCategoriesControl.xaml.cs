@@ -96,7 +96,7 @@ namespace Cydevel.Wpf.Features.Stocktake
         /// Runs the rebuild on a pool thread; the rebuild marshals its list changes to the UI
         /// thread itself.
         /// </summary>
-        private async void NeedReloadStocktakeItems()
+        private async void NeedReloadStocktakeCategories()
         {
             await Task.Factory.StartNew(ReloadStocktakeCategoriesList);
         }
@@ -133,7 +133,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 
         private void OnStocktakeCategoriesChanged(PropertyChangedEventArgs args)
         {
-            NeedReloadStocktakeItems();
+            NeedReloadStocktakeCategories();
         }
 
         #endregion
