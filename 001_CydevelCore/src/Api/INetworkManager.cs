@@ -238,7 +238,7 @@ namespace Cydevel.Core.Api
 
         Task<Result<List<Features.StoreDocuments.Models.Attachments.StoreDocumentAttachment>>> GetStoreDocumentFiles(Guid storeDocumentId);
         /// <summary>
-        /// Each file is sent as a name and content pair.
+        /// Each file is sent as its name and the path of the local file.
         /// </summary>
         Task<Result<List<Features.StoreDocuments.Models.Attachments.StoreDocumentAttachment>>> PostStoreDocumentFiles(Guid storeDocumentId, (string name, string file)[] files);
         Task<Result> DeleteStoreDocumentFiles(Guid storeDocumentId, Guid attachmentId);

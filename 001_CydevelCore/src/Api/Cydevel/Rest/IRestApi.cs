@@ -118,11 +118,12 @@ namespace Cydevel.Core.Api.Cydevel.Rest
         Task<DataPackage<DataPackageCode, List<StoreDocumentVersion>>> GetStoreDocumentVersions(Guid id);
         Task<DataPackage<DataPackageCode, List<StoreDocumentAttachment>>> GetStoreDocumentFiles(Guid storeDocumentId);
         /// <summary>
-        /// Each attachment is a name and content pair, and the call returns the attachment list.
+        /// Each attachment is its name and the path of the local file to upload, and the call
+        /// returns the attachment list.
         /// </summary>
         Task<DataPackage<DataPackageCode, List<StoreDocumentAttachment>>> PostStoreDocumentFiles(
             Guid storeDocumentId,
-            (string fileName, string fileContent)[] files);
+            (string fileName, string filePath)[] files);
         Task<DataPackage<DataPackageCode>> DeleteStoreDocumentFiles(Guid storeDocumentId, Guid attachmentId);
 
         // Прочее

@@ -471,14 +471,14 @@ namespace Cydevel.Core.Api.Cydevel.Rest
         /// goes as one part of a multipart body, named after the attachment.
         /// </summary>
         public Task<DataPackage<DataPackageCode, List<StoreDocumentAttachment>>> PostStoreDocumentFiles(Guid storeDocumentId,
-            (string fileName, string fileContent)[] files)
+            (string fileName, string filePath)[] files)
         {
             if (files == null)
                 throw new ArgumentNullException(nameof(files));
 
             return Request<DataPackageCode, List<StoreDocumentAttachment>>(Method.POST,
                 $"storedocuments/{storeDocumentId}/files",
-                files: files.Select(t => (t.fileName, t.fileContent)).ToArray());
+                files: files);
         }
 
         public Task<DataPackage<DataPackageCode>> DeleteStoreDocumentFiles(Guid storeDocumentId, Guid attachmentId)

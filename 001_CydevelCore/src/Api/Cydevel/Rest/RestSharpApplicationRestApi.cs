@@ -108,14 +108,14 @@ namespace Cydevel.Core.Api.Cydevel.Rest
                         content.Add(new StringContent(serialized, Encoding.UTF8, "application/json"));
                     }
 
-                    foreach (var fileName in files)
+                    foreach (var file in files)
                     {
-                        var name = fileName.Item1;
+                        var name = file.Item1;
                         // A file that cannot be opened is skipped silently, and the request still
                         // goes out without it.
                         try
                         {
-                            var filedata = new StreamContent(new FileStream(fileName.Item2, FileMode.Open));
+                            var filedata = new StreamContent(new FileStream(file.Item2, FileMode.Open));
                             filedata.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                             // The part name is used as the file name too.
                             content.Add(filedata, name, name);
