@@ -26,7 +26,7 @@ namespace CydevelServer
             url = $"{uri.Scheme}://127.0.0.1:{uri.Port}";
 
             var app = CydevelServerHost.Start(url, seedPath);
-            Console.WriteLine($"CydevelServer listening on {url}/api/v1/ (tenant URL: {url})");
+            Console.WriteLine($"CydevelServer listening on {url}{CydevelServerHost.ApiPrefix}/ (tenant URL: {url})");
             app.WaitForShutdown();
         }
     }

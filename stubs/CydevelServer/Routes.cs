@@ -59,9 +59,8 @@ namespace CydevelServer
             // Versions
             foreach (var platform in new[] { "android", "windows", "ios" })
             {
-                var p = platform;
-                On("GET", $"versions/{p}/actual", (c, b, u) => Answer.Ok(store.Versions[p]?["Latest"]?["Version"]));
-                On("GET", $"versions/{p}", (c, b, u) => VersionInfo(store, p, c));
+                On("GET", $"versions/{platform}/actual", (c, b, u) => Answer.Ok(store.Versions[platform]?["Latest"]?["Version"]));
+                On("GET", $"versions/{platform}", (c, b, u) => VersionInfo(store, platform, c));
             }
 
             // Account
@@ -185,7 +184,7 @@ namespace CydevelServer
         /// </summary>
         private static Answer Login(ServerStore store, HttpContext context, JObject form)
         {
-            JObject Error(int status, string error, int description) => new JObject
+            JObject Error(string error, int description) => new JObject
             {
                 ["error"] = error,
                 ["error_description"] = description
@@ -193,7 +192,7 @@ namespace CydevelServer
 
             var clientVersion = ClientVersion(context);
             if (clientVersion == null)
-                return new Answer(Wire.Unauthorized, Error(401, "invalid_client", 4), raw: true);
+                return new Answer(Wire.Unauthorized, Error("invalid_client", 4), raw: true);
 
             var grant = (string)form?["grant_type"];
             Guid userId;
@@ -201,14 +200,14 @@ namespace CydevelServer
             {
                 var account = store.FindAccount((string)form["username"]);
                 if (account == null || (string)account["Password"] != (string)form["password"])
-                    return new Answer(Wire.BadRequest, Error(400, "invalid_grant", 1), raw: true);
+                    return new Answer(Wire.BadRequest, Error("invalid_grant", 1), raw: true);
                 userId = Wire.Id(account, "UserId");
             }
             else if (grant == "refresh_token")
             {
                 var spent = store.SpendRefreshToken((string)form["refresh_token"]);
                 if (spent == null)
-                    return new Answer(Wire.BadRequest, Error(400, "invalid_grant", 1), raw: true);
+                    return new Answer(Wire.BadRequest, Error("invalid_grant", 1), raw: true);
                 userId = spent.Value;
             }
             else
@@ -217,9 +216,9 @@ namespace CydevelServer
             }
 
             if (!store.Users.TryGetValue(userId, out var user))
-                return new Answer(Wire.BadRequest, Error(400, "invalid_grant", 1), raw: true);
+                return new Answer(Wire.BadRequest, Error("invalid_grant", 1), raw: true);
             if ((bool?)user["IsBlocked"] == true)
-                return new Answer(Wire.BadRequest, Error(400, "invalid_grant", 2), raw: true);
+                return new Answer(Wire.BadRequest, Error("invalid_grant", 2), raw: true);
 
             return new Answer(Wire.Ok, store.IssueToken(userId, clientVersion), raw: true);
         }

@@ -94,7 +94,7 @@ namespace CydevelServer
 
             List<JObject> List(string name) => (seed[name] as JArray ?? new JArray()).OfType<JObject>().ToList();
 
-            var store = new ServerStore
+            return new ServerStore
             {
                 Tenant = seed["Tenant"] as JObject ?? new JObject(),
                 Accounts = List("Accounts"),
@@ -116,7 +116,6 @@ namespace CydevelServer
                 ReferralCards = List("ReferralCards").ToDictionary(c => (string)c["Number"]),
                 FranchiseOrders = List("InternetFranchiseOrders").ToDictionary(o => (long)o["Id"])
             };
-            return store;
         }
 
         /// <summary>The seed's sign-in (first account): e-mail and password.</summary>

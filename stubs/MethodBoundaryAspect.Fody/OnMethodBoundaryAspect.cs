@@ -1,4 +1,4 @@
-// Stand-in for MethodBoundaryAspect.Fody's aspect base class; the Fody weaver is not served by any registry, so aspects are declared but not woven.
+// Stand-in for MethodBoundaryAspect.Fody's aspect base class; the MethodBoundaryAspect.Fody weaver is not served by any registry, so aspects are declared but not woven.
 using System;
 
 namespace MethodBoundaryAspect.Fody.Attributes
