@@ -44,8 +44,8 @@ namespace Cydevel.Core.Tests.Refund
                     product.Barcodes, product.Article, false));
             }
 
-            // AddItemToSale keeps the lines in memory only (the sale screen's job mends that);
-            // store them as UpdateItemInSale does, so the registered sale has its lines.
+            // Store the sale with all its lines once more, as UpdateItemInSale does, before it is
+            // paid and registered.
             await account.Resolve<ISaleRepository>().InsertOrUpdateSale(sale, true);
             await sales.SetCashlessPaymentForSale(sale, cashless);
             await sales.SetCashPaymentForSale(sale, sale.Payment.Total - cashless);
