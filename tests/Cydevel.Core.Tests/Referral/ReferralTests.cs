@@ -10,6 +10,7 @@ using Cydevel.Core.Features.Sale.Domain;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
+using Cydevel.Core.Tests.Sale;
 using CydevelServer;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -220,7 +221,7 @@ namespace Cydevel.Core.Tests.Referral
 
         internal static SaleItem Milk(SignedInProgram program, decimal amount)
         {
-            var milk = program.AccountResolver.Resolve<IPriceList>().GetPriceListItemByServerId(Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1"));
+            var milk = program.AccountResolver.Resolve<IPriceList>().GetPriceListItemByServerId(SaleTests.Milk);
             var price = milk.TryGetPriceForUnit(milk.AccountingUnit).Value;
             return new SaleItem(Guid.NewGuid(), milk.Id, milk.Title, price, price, DiscountType.Percent, 0, amount,
                 milk.AccountingUnit.Title, 1, new SaleItemComponent[0], milk.Barcodes, milk.Article, false);

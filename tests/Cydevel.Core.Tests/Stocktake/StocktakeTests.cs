@@ -5,6 +5,7 @@ using Cydevel.Core.Api.Cydevel.Data;
 using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.Stocktake;
 using Cydevel.Core.Helpers.ViewModel;
+using Cydevel.Core.Tests.Sale;
 using Xunit;
 
 namespace Cydevel.Core.Tests.Stocktake
@@ -128,7 +129,7 @@ namespace Cydevel.Core.Tests.Stocktake
             {
                 var store = await OpenStocktake(program);
                 var service = program.AccountResolver.Resolve<IStocktakeService>();
-                var milk = Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1");
+                var milk = SaleTests.Milk;
                 service.AddStocktakeItem(milk, 3);
                 var storeView = program.AccountResolver.Resolve<StocktakeStoreViewModel>();
                 storeView.ConfirmDialogRequested.Subscribe(a => storeView.ConfirmDialogResultCommand(a.Tag, ConfirmDialogButton.Negative, false));

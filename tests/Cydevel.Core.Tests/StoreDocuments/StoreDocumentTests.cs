@@ -10,6 +10,7 @@ using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
+using Cydevel.Core.Tests.Sale;
 using Xunit;
 using static Cydevel.Core.Tests.Stocktake.StocktakeTests;
 
@@ -160,7 +161,7 @@ namespace Cydevel.Core.Tests.StoreDocuments
                 var service = program.AccountResolver.Resolve<IStoreDocumentService>();
                 var (id, hub) = await CreatePlacement(program);
                 var item = program.AccountResolver.Resolve<StoreDocumentItemViewModel>();
-                item.Init(StoreDocumentItemViewModel.Mode.Adding, id, Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1"), 2, null);
+                item.Init(StoreDocumentItemViewModel.Mode.Adding, id, SaleTests.Milk, 2, null);
                 item.ConfirmButtonClickedCommand();
                 var applied = false;
                 hub.CloseRequested.Subscribe(_ => applied = true);
@@ -209,7 +210,7 @@ namespace Cydevel.Core.Tests.StoreDocuments
                 var (id, hub) = await CreatePlacement(program);
                 hub.StopCommand();
                 var item = program.AccountResolver.Resolve<StoreDocumentItemViewModel>();
-                item.Init(StoreDocumentItemViewModel.Mode.Adding, id, Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1"), 2, null);
+                item.Init(StoreDocumentItemViewModel.Mode.Adding, id, SaleTests.Milk, 2, null);
                 item.ConfirmButtonClickedCommand();
                 var invoice = Path.Combine(program.Root.Folder, "invoice.txt");
                 service.AttachFilesToEditingStoreDocument(service.GetEditingStoreDocument(id), new[] { ("invoice.txt", invoice) });
@@ -244,7 +245,7 @@ namespace Cydevel.Core.Tests.StoreDocuments
             {
                 var (id, _) = await CreatePlacement(program);
                 var item = program.AccountResolver.Resolve<StoreDocumentItemViewModel>();
-                item.Init(StoreDocumentItemViewModel.Mode.Editing, id, Guid.Parse("751b5f59-b019-5d7e-b2c4-cb73d88294c1"), 2, Guid.NewGuid());
+                item.Init(StoreDocumentItemViewModel.Mode.Editing, id, SaleTests.Milk, 2, Guid.NewGuid());
 
                 item.CancelButtonClickedCommand();
 
