@@ -14,14 +14,14 @@ namespace Cydevel.Core.Helpers
         /// <summary>
         /// Maps to a Monday-first index: Monday 0 through Saturday 5, Sunday 6.
         /// </summary>
-        public static int GetRussianDayOfWeek(this DayOfWeek dateTime)
+        public static int GetRussianDayOfWeek(this DayOfWeek dayOfWeek)
         {
-            switch (dateTime)
+            switch (dayOfWeek)
             {
                     case DayOfWeek.Sunday:
                         return 6;
                     default:
-                        return (int)dateTime - 1;
+                        return (int)dayOfWeek - 1;
             }
         }
 

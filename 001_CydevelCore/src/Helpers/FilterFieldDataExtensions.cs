@@ -66,10 +66,10 @@ namespace Cydevel.Core.Helpers
             this FilterFieldData filterFieldData,
             int maxLineCount)
         {
-            var summNumberOfLines = filterFieldData.ForInsert.Count(c => c == '\n');
-            var willBeLines = filterFieldData.WillBe.Count(c => c == '\n');
+            var insertedNewlines = filterFieldData.ForInsert.Count(c => c == '\n');
+            var willBeNewlines = filterFieldData.WillBe.Count(c => c == '\n');
 
-            return willBeLines >= maxLineCount && summNumberOfLines > 0
+            return willBeNewlines >= maxLineCount && insertedNewlines > 0
                 ? filterFieldData.WithOtherInsert("")
                 : filterFieldData;
         }
