@@ -633,8 +633,7 @@ namespace Cydevel.Core.Api
                 // itself stays active.
                 case DataPackageCode.DepartmentBlocked:
                 case DataPackageCode.DepartmentNotLinkedToUser:
-                    var message1 = ApplicationNetworkManager.GetErrorMessage(dataPackage);
-                    OnCurrentDepartmentSwitchRequsted(message1);
+                    OnCurrentDepartmentSwitchRequsted(ApplicationNetworkManager.GetErrorMessage(dataPackage));
                     return true;
             }
 

@@ -154,7 +154,7 @@ namespace Cydevel.Core.Api.Cydevel.Data
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        #region COMPR-311 Методы связанные с ПЛ
+        #region Методы связанные с ПЛ
 
         public static decimal GetItemsPrice(IEnumerable<SaleItem> items)
         {
@@ -170,7 +170,7 @@ namespace Cydevel.Core.Api.Cydevel.Data
 
         #endregion
 
-        #region COMPR-2765 Переделать прайс-листы и продажи
+        #region Price list binding, prices, stock and search
 
         /// <summary>
         /// Binds the product to a price list exactly once. A second call throws

@@ -62,8 +62,7 @@ namespace Cydevel.Core.Api.Cydevel.Rest
         Task<DataPackage<DataPackageCode, StatisticSale>> GetSale(Guid id);
         Task<DataPackage<DataPackageCode>> PostRefund(Refund refund);
         /// <summary>
-        /// itemId and amount are nullable. The shown signature does not say how a null item or
-        /// amount changes the template.
+        /// itemId and amount are optional and narrow the template to one item or a partial amount.
         /// </summary>
         Task<DataPackage<DataPackageCode, RefundTemplate>> GetRefundTemplate(Guid saleId, long? itemId, decimal? amount);
         /// <summary>
