@@ -261,8 +261,8 @@ namespace Cydevel.Core.Features.Refund
 
 		public bool AdditionalRefundVisible
 		{
-			get => _additionalRefundVisible1;
-			set => Set(ref _additionalRefundVisible1, value);
+			get => _additionalRefundVisible;
+			set => Set(ref _additionalRefundVisible, value);
 		}
 
 		public bool CashRefundVisible
@@ -289,7 +289,7 @@ namespace Cydevel.Core.Features.Refund
 
 		public string SaleAdditionalPayment => ValuesConverter.GetFormatPriceWithCurrency(_sale.PaymentOther, _tenantContext.Tenant.GetCurrencySymbol());
 
-		private bool _additionalRefundVisible1;
+		private bool _additionalRefundVisible;
 
 		private bool _cashRefundVisible;
 
