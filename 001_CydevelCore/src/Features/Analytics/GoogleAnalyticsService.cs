@@ -21,10 +21,10 @@ namespace Cydevel.Core.Features.Analytics
         private string _timedGuideShowedLogin;
         private readonly Stopwatch _timedGuideShowedWatch = new Stopwatch();
 
-        public GoogleAnalyticsService(ITenantService accountService,
+        public GoogleAnalyticsService(ITenantService tenantService,
                                       IGoogleAnalyticsImplService googleAnalyticsImplService)
         {
-            _tenantService = accountService ?? throw new ArgumentNullException(nameof(accountService));
+            _tenantService = tenantService ?? throw new ArgumentNullException(nameof(tenantService));
             _googleAnalyticsImplService = googleAnalyticsImplService ?? throw new ArgumentNullException(nameof(googleAnalyticsImplService));
         }
 

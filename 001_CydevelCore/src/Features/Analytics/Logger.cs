@@ -31,18 +31,18 @@ namespace Cydevel.Core.Features.Analytics
                 throw new ArgumentNullException(nameof(appFileSystemService));
             }
 
-            string logFileName = Path.Combine(appFileSystemService.CommonFilesFolder.FullName, LogFileName);
+            string logFilePath = Path.Combine(appFileSystemService.CommonFilesFolder.FullName, LogFileName);
             // Sets the process-wide Serilog logger. The file rolls at 1048576 bytes (1 MiB) and
             // keeps up to 15 files, so the log stays near 15 MiB at most.
             Serilog.Log.Logger = new LoggerConfiguration().Enrich.FromLogContext().WriteTo
                                                           .Debug(outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}").WriteTo
-                                                          .File(path: logFileName,
+                                                          .File(path: logFilePath,
                                                                 outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",
                                                                 fileSizeLimitBytes: 1048576, rollOnFileSizeLimit: true, retainedFileCountLimit: 15)
                                                           .CreateLogger();
             // Lazy, so the subclass's CreateLogger is not called from the base constructor before
             // the subclass is constructed; it runs on the first Log call.
-            _logger = new Lazy<Microsoft.Extensions.Logging.ILogger>(() => CreateLogger(logFileName));
+            _logger = new Lazy<Microsoft.Extensions.Logging.ILogger>(() => CreateLogger(logFilePath));
         }
 
         /// <summary>
