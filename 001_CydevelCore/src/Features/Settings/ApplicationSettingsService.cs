@@ -95,11 +95,11 @@ namespace Cydevel.Core.Features.Settings
 
         public void SetOfferReferalOn(bool on) => Set(s => s.OfferReferralOn, (s, v) => s.OfferReferralOn = v, on);
 
-        public void SetFfdVersion(FfdVersion on)
+        public void SetFfdVersion(FfdVersion ffdVersion)
         {
-            if (Set(s => s.FfdVersion, (s, v) => s.FfdVersion = v, on))
+            if (Set(s => s.FfdVersion, (s, v) => s.FfdVersion = v, ffdVersion))
             {
-                _repository.SaveFiscalSetting(f => f.FfdVersion = on);
+                _repository.SaveFiscalSetting(f => f.FfdVersion = ffdVersion);
                 Ffd1_05Changed.OnNext();
             }
         }

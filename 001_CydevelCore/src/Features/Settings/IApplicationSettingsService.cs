@@ -40,7 +40,7 @@ namespace Cydevel.Core.Features.Settings
         void SetSigmaWasChecked(bool wasChecked);
         void SetCurrentTheme(AppThemeEnum currentTheme);
         void SetOfferReferalOn(bool on);
-        void SetFfdVersion(FfdVersion on);
+        void SetFfdVersion(FfdVersion ffdVersion);
         void SetSberbankPaymentOn(bool on);
         /// <summary>
         /// Terminal settings are whole objects with getters and setters, unlike the single-flag

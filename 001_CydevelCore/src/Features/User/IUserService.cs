@@ -96,7 +96,7 @@ namespace Cydevel.Core.Features.User
         void SetUcsPaymentOn(bool ucsPaymentOn);
         Task SetStocktakeCategoryId(Guid categoryId);
         void SetKeepScreenOn(bool keepScreenOn);
-        void SetFfdVersion(global::Fiscal.FfdVersion on);
+        void SetFfdVersion(global::Fiscal.FfdVersion ffdVersion);
         void SetCurrentTheme(AppThemeEnum appTheme);
         /// <summary>
         /// Replaces the user from a stored account, so the user, outlet and settings may all

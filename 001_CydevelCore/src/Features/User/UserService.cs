@@ -744,9 +744,9 @@ namespace Cydevel.Core.Features.User
 			_applicationSettingsService.SetLastPriceWindowTabNumber(lastPriceWindowTabNumber);
 		}
 
-		public void SetFfdVersion(FfdVersion on)
+		public void SetFfdVersion(FfdVersion ffdVersion)
 		{
-			_applicationSettingsService.SetFfdVersion(on);
+			_applicationSettingsService.SetFfdVersion(ffdVersion);
 		}
 
 		public void SetCurrentTheme(AppThemeEnum currentTheme)
