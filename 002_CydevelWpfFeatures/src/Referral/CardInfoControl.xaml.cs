@@ -60,7 +60,7 @@ namespace Cydevel.Wpf.Features.Referral
                 .ReadOnlyProperty(nameof(_viewModel.ClientEmail), ViewModelOnClientEmailChanged)
                 .ReadOnlyProperty(nameof(_viewModel.ClientGender), ViewModelOnClientGenderChanged)
                 .ReadOnlyProperty(nameof(_viewModel.CardBalance), ViewModelOnCardBalanceChanged)
-                .ReadOnlyProperty(nameof(_viewModel.ClientBirthDate), ViewModelOnClientBirthDateChanged)
+                .ReadOnlyProperty(nameof(_viewModel.ClientAge), ViewModelOnClientAgeChanged)
                 .ReadOnlyProperty(nameof(_viewModel.CardNumber), ViewModelOnCardNumberChanged)
                 .ReadOnlyProperty(nameof(_viewModel.CardCashflow), ViewModelOnCardCashflowChanged)
                 .ReadOnlyProperty(nameof(_viewModel.ClientCity), ViewModelOnClientCityChanged)
@@ -241,9 +241,9 @@ namespace Cydevel.Wpf.Features.Referral
         {
             Balance.Text = _viewModel.CardBalance + " " + _viewModel.CurrencySymbol;
         }
-        private void ViewModelOnClientBirthDateChanged(PropertyChangedEventArgs args)
+        private void ViewModelOnClientAgeChanged(PropertyChangedEventArgs args)
         {
-            Age.Text = _viewModel.ClientBirthDate;
+            Age.Text = _viewModel.ClientAge;
         }
         private void ViewModelOnCardNumberChanged(PropertyChangedEventArgs args)
         {

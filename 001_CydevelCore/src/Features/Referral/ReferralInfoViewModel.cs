@@ -27,7 +27,7 @@ namespace Cydevel.Core.Features.Referral
         private string _balance;
         private string _cashflow;
         private string _phone;
-        private string _birthDate;
+        private string _clientAge;
         private string _issueDate;
         private string _city;
         private bool _clientInfoVisible;
@@ -151,10 +151,10 @@ namespace Cydevel.Core.Features.Referral
             get => this._phone;
             private set => this.Set(ref this._phone, value);
         }
-        public string ClientBirthDate
+        public string ClientAge
         {
-            get => this._birthDate;
-            private set => this.Set(ref this._birthDate, value);
+            get => this._clientAge;
+            private set => this.Set(ref this._clientAge, value);
         }
         public string CardIssueDate
         {
@@ -332,10 +332,10 @@ namespace Cydevel.Core.Features.Referral
                 this.ClientPhone = referral.Client.Profile.Phone;
 
                 // Age in whole years: elapsed time is added to year 1, and then 1 is subtracted.
-                // Born 30 years and 2 days ago gives year 31, so "30". Despite its name,
-                // ClientBirthDate holds the age, and it is empty when BirthDate is null.
+                // Born 30 years and 2 days ago gives year 31, so "30". ClientAge is
+                // empty when BirthDate is null.
                 DateTime defaultDateTime = new DateTime();
-                this.ClientBirthDate = ((defaultDateTime + (DateTime.Now - referral.Client.Profile.BirthDate))?.Year - 1).ToString();
+                this.ClientAge = ((defaultDateTime + (DateTime.Now - referral.Client.Profile.BirthDate))?.Year - 1).ToString();
                 this.ClientCity = referral.Client.Profile.City;
                 this.ClientEmail = referral.Client.Profile.Email;
                 if (referral.Client.Profile.Sex == null)

@@ -314,7 +314,7 @@ namespace Cydevel.Core.Features.Referral
                     return;
                 }
 
-                var sessionResult = new Features.Sale.Domain.Referral(
+                var issuedReferral = new Features.Sale.Domain.Referral(
                     createSessionResult.Response,
                     getCardResult.Response,
                     cardStrategyResult.Response,
@@ -322,7 +322,7 @@ namespace Cydevel.Core.Features.Referral
                 // Only this path closes the screen with a result; the false flag separates it from
                 // the cancel and error closes, which pass true and null.
                 ToastRequested.OnNext(ReferralResources.BonusCardSuccessfullyIssued);
-                CloseRequest.OnNext(new ReferralIssueCardClosedArgs(false, sessionResult));
+                CloseRequest.OnNext(new ReferralIssueCardClosedArgs(false, issuedReferral));
             }
             finally
             {

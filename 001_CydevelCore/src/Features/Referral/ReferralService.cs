@@ -22,10 +22,10 @@ namespace Cydevel.Core.Features.Referral
             _networkManager = networkManager ?? throw new ArgumentNullException(nameof(networkManager));
             // Subscribed for the lifetime of the partner service and never removed, so this
             // instance stays reachable through that event.
-            _partnerService.PartnerChanged += UserServiceOnPartnerChanged;
+            _partnerService.PartnerChanged += PartnerServiceOnPartnerChanged;
         }
 
-        private void UserServiceOnPartnerChanged(object sender, PartnerChangedArgs partnerChangedArgs)
+        private void PartnerServiceOnPartnerChanged(object sender, PartnerChangedArgs partnerChangedArgs)
         {
             // Any partner change is reported as a possible change of ReferralEnabled, without
             // comparing old and new values.
