@@ -39,7 +39,7 @@ namespace Cydevel.Core.Features.Refund
         private readonly IRefundService _refundService;
         private readonly AccountContext _accountContext;
         private readonly INetworkManager _networkManager;
-        private readonly IUserService _currentDepartmentService;
+        private readonly IUserService _userService;
         private readonly IAppDeviceService _appDeviceService;
         private readonly IFullSynchronizationByUserService _fullSynchronizationByUserService;
         private readonly ICydevelFiscalService _cydevelFiscalService;
@@ -77,7 +77,7 @@ namespace Cydevel.Core.Features.Refund
             ITimeConverter timeConverter,
             AccountContext accountContext,
             INetworkManager networkManager,
-            IUserService currentDepartmentService,
+            IUserService userService,
             IAppDeviceService appDeviceService,
             IFullSynchronizationByUserService fullSynchronizationByUserService,
             ICydevelFiscalService cydevelFiscalService,
@@ -96,7 +96,7 @@ namespace Cydevel.Core.Features.Refund
             _accountContext = accountContext;
             TimeConverter = timeConverter;
             _networkManager = networkManager;
-            _currentDepartmentService = currentDepartmentService;
+            _userService = userService;
             _appDeviceService = appDeviceService;
             _fullSynchronizationByUserService = fullSynchronizationByUserService;
             _cydevelFiscalService = cydevelFiscalService;
@@ -173,7 +173,7 @@ namespace Cydevel.Core.Features.Refund
             set => Set(ref _progressBarInfo, value);
         }
 
-        public bool SoftKeyboardOn => _currentDepartmentService.ApplicationSettings.SoftKeyboardOn;
+        public bool SoftKeyboardOn => _userService.ApplicationSettings.SoftKeyboardOn;
 
         public string SearchQuery
         {
@@ -203,7 +203,7 @@ namespace Cydevel.Core.Features.Refund
             set => Set(ref _scannerButtonVisibility, value);
         }
 
-        public bool UcsReturnMoneyVisibility => _currentDepartmentService.ApplicationSettings.UcsPaymentOn;
+        public bool UcsReturnMoneyVisibility => _userService.ApplicationSettings.UcsPaymentOn;
 
         public int ColumnCount
         {
@@ -283,7 +283,7 @@ namespace Cydevel.Core.Features.Refund
 
             _filteredData.Filtered += FilteredDataOnFiltered;
 
-            _currentDepartmentService.CurrentDepartmentChanged += CurrentDepartmentProviderOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged += CurrentDepartmentProviderOnCurrentDepartmentChanged;
 
             _fullSynchronizationByUserService.FullSyncByUserStarted += FullSynchronizationByUserServiceOnFullSyncByUserStarted;
 
@@ -302,7 +302,7 @@ namespace Cydevel.Core.Features.Refund
         {
             _filteredData.Filtered -= FilteredDataOnFiltered;
 
-            _currentDepartmentService.CurrentDepartmentChanged -= CurrentDepartmentProviderOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged -= CurrentDepartmentProviderOnCurrentDepartmentChanged;
 
             _fullSynchronizationByUserService.FullSyncByUserStarted -= FullSynchronizationByUserServiceOnFullSyncByUserStarted;
 
@@ -396,13 +396,13 @@ namespace Cydevel.Core.Features.Refund
                 decimal.ToInt32(decimal.Parse(money) * 100), async (s) =>
                 {
                     Result<PrintCheckResult> result;
-                    switch (_currentDepartmentService.ApplicationSettings.UcsSettings.PinpadChecksCount)
+                    switch (_userService.ApplicationSettings.UcsSettings.PinpadChecksCount)
                     {
                         // One slip from the terminal. When a copy is needed, the same text is
                         // printed twice, and the paper is split between the two prints as the
                         // settings say.
                         case UcsPinpadChecksCount.One:
-                            if (_currentDepartmentService.ApplicationSettings.UcsSettings.PrintBankCheckCopy)
+                            if (_userService.ApplicationSettings.UcsSettings.PrintBankCheckCopy)
                             {
                                 result = await _cydevelFiscalService.PrintPaymentSlip(s).ConfigureAwait(false);
 
@@ -410,7 +410,7 @@ namespace Cydevel.Core.Features.Refund
                                 // result reported back is from the last print attempted.
                                 if (result.Success && result.Value == PrintCheckResult.Ok)
                                 {
-                                    switch (_currentDepartmentService.ApplicationSettings.UcsSettings.WayToCutCheckCopy)
+                                    switch (_userService.ApplicationSettings.UcsSettings.WayToCutCheckCopy)
                                     {
                                         case UcsWayToCutCheckCopy.None:
                                             result = await _cydevelFiscalService.PrintPaymentSlip(s).ConfigureAwait(false);
@@ -455,7 +455,7 @@ namespace Cydevel.Core.Features.Refund
 
                             if (result.Success && result.Value == PrintCheckResult.Ok)
                             {
-                                switch (_currentDepartmentService.ApplicationSettings.UcsSettings.WayToCutCheckCopy)
+                                switch (_userService.ApplicationSettings.UcsSettings.WayToCutCheckCopy)
                                 {
                                     case UcsWayToCutCheckCopy.None:
                                         result = await _cydevelFiscalService.PrintPaymentSlip(secondCheck).ConfigureAwait(false);
