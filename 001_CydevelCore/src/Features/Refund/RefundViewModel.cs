@@ -1047,7 +1047,7 @@ namespace Cydevel.Core.Features.Refund
                         await _refundService.GetSalesForRefund(_refundsScreenStartDate, _refundsScreenFinishDate);
                     break;
                 case SalesRangeType.Unselected:
-                    // Loads with no date bounds.
+                    // Loads the default window, from the start of yesterday to 23:59:59 today.
                     refundResult = await _refundService.GetSalesForRefund();
                     break;
                 default:
