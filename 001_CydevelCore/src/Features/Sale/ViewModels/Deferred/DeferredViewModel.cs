@@ -54,7 +54,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Deferred
         public ViewRequest<ToastRequestedArgs> ToastRequest { get; } = new ViewRequest<ToastRequestedArgs>();
 
         public DeferredViewModel(
-            ISynchronizationTimeRepository oldDatabase,
+            ISynchronizationTimeRepository synchronizationTimeRepository,
             ITimeConverter timeConverter,
             IPriceList priceList,
             IUserService userService,
@@ -62,7 +62,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Deferred
             IAppDeviceService appDeviceService,
             ICurrentSaleService currentSaleService)
         {
-            OldDatabase = oldDatabase;
+            SynchronizationTimeRepository = synchronizationTimeRepository;
             TimeConverter = timeConverter;
             PriceList = priceList;
             _userService = userService;
@@ -71,7 +71,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Deferred
             _currentSaleService = currentSaleService;
         }
 
-        public ISynchronizationTimeRepository OldDatabase { get; }
+        public ISynchronizationTimeRepository SynchronizationTimeRepository { get; }
 
         public ITimeConverter TimeConverter { get; private set; }
         
@@ -191,7 +191,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Deferred
 
             // The database check runs off the calling thread. Code after the await continues once
             // it finishes.
-            bool isBaseEmpty = await Task.Factory.StartNew(() => OldDatabase.IsLocalBaseEmpty());
+            bool isBaseEmpty = await Task.Factory.StartNew(() => SynchronizationTimeRepository.IsLocalBaseEmpty());
 
             // With an empty database, the sales are not loaded and the view offers a sync instead.
             if (isBaseEmpty)

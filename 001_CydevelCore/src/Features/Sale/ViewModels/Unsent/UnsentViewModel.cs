@@ -45,10 +45,10 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Unsent
         /// </summary>
         private const string _explanatoryEmptyBaseTag = "_explanatoryEmptyBaseTag";
 
-        public UnsentViewModel(ISynchronizationTimeRepository oldDatabase, ITimeConverter timeConverter, IPriceList priceList,
+        public UnsentViewModel(ISynchronizationTimeRepository synchronizationTimeRepository, ITimeConverter timeConverter, IPriceList priceList,
                                IUserService userService, ISaleRegistrationService saleRegistrationService, IAppDeviceService appDeviceService, IRefundRegistrationService refundRegistrationService)
         {
-            this.OldDatabase = oldDatabase;
+            this.SynchronizationTimeRepository = synchronizationTimeRepository;
             this.TimeConverter = timeConverter;
             this.PriceList = priceList;
             _userService = userService;
@@ -62,7 +62,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Unsent
             ApplySendButtonVisible();
         }
 
-        public ISynchronizationTimeRepository OldDatabase { get; }
+        public ISynchronizationTimeRepository SynchronizationTimeRepository { get; }
 
         public ITimeConverter TimeConverter { get; private set; }
 
@@ -269,7 +269,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Unsent
 
             // The empty-base check runs off the calling thread. The code after the await continues
             // on whatever context the caller had captured.
-            if (await Task.Factory.StartNew(() => this.OldDatabase.IsLocalBaseEmpty()))
+            if (await Task.Factory.StartNew(() => this.SynchronizationTimeRepository.IsLocalBaseEmpty()))
             {
                 // On an empty base, only the load prompt is shown. No lists are refreshed and
                 // nothing is force-sent until a sync is started from the prompt.
