@@ -120,8 +120,8 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
         #endregion
 
         #region Constructors and Destructors
-        AddItemViewModel(IPriceList priceList, ICydevelFiscalService cydevelFiscalService, ICurrentSaleService currentSaleService, IUserService userService, Product pricePriceListItem, decimal amount, DiscountType discountType, decimal discount, decimal? unitPrice, string unitTitle, decimal baseToUnitRatio, List<SaleItemComponent> components, IScale1CService scaleService, IGlobalAlertDialogService globalAlertDialogService, IAnalyticsService analyticsService, TenantContext tenantContext)
-            : base(priceList, cydevelFiscalService, currentSaleService, userService, pricePriceListItem, amount, discountType, discount, unitPrice, unitPrice, unitTitle, baseToUnitRatio, components, scaleService, globalAlertDialogService, analyticsService, tenantContext)
+        AddItemViewModel(IPriceList priceList, ICydevelFiscalService cydevelFiscalService, ICurrentSaleService currentSaleService, IUserService userService, Product priceListItem, decimal amount, DiscountType discountType, decimal discount, decimal? unitPrice, string unitTitle, decimal baseToUnitRatio, List<SaleItemComponent> components, IScale1CService scaleService, IGlobalAlertDialogService globalAlertDialogService, IAnalyticsService analyticsService, TenantContext tenantContext)
+            : base(priceList, cydevelFiscalService, currentSaleService, userService, priceListItem, amount, discountType, discount, unitPrice, unitPrice, unitTitle, baseToUnitRatio, components, scaleService, globalAlertDialogService, analyticsService, tenantContext)
         {
             // Title is recomputed whenever UnitPrice changes: ADD once a price is set, otherwise
             // the custom-price prompt.

@@ -37,10 +37,10 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
 				? currentSaleService.Sales.First(t => t.Id == deferredSaleId).Items.Select(x=>x.ToDomain()).First(item => item.Id == saleItemForEditingId).Copy()
 				: currentSaleService.CurrentSale.Items.First(item => item.Id == saleItemForEditingId).Copy();
 
-			var pricePriceListItem = priceList.GetPriceListItemByServerId(saleItemForEditing.ServerProductId);
+			var priceListItem = priceList.GetPriceListItemByServerId(saleItemForEditing.ServerProductId);
 
 			return new EditItemViewModel(priceList, cydevelFiscalService, currentSaleService,
-				userService, pricePriceListItem, saleItemForEditing, unitTitle, baseToUnitRatio, deferredSaleId,
+				userService, priceListItem, saleItemForEditing, unitTitle, baseToUnitRatio, deferredSaleId,
 				components, scaleService, globalAlertDialogService, analyticsService, tenantContext);
 		}
 
@@ -48,10 +48,10 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
 		private readonly Guid _deferredSaleId;
 
 		private EditItemViewModel(IPriceList priceList, ICydevelFiscalService cydevelFiscalService,
-			ICurrentSaleService currentSaleService, IUserService userService, Product pricePriceListItem,
+			ICurrentSaleService currentSaleService, IUserService userService, Product priceListItem,
 			Domain.SaleItem saleItemForEditing, string unitTitle, decimal baseToUnitRatio, Guid deferredSaleId,
 			List<SaleItemComponent> components, IScale1CService scaleService, IGlobalAlertDialogService globalAlertDialogService, IAnalyticsService analyticsService,TenantContext tenantContext)
-			: base(priceList, cydevelFiscalService, currentSaleService, userService, pricePriceListItem,
+			: base(priceList, cydevelFiscalService, currentSaleService, userService, priceListItem,
 				saleItemForEditing.Amount, saleItemForEditing.DiscountType, saleItemForEditing.Discount,
 				saleItemForEditing.SellPricePerUnit, saleItemForEditing.InitialPricePerUnit, unitTitle, baseToUnitRatio, components, scaleService,globalAlertDialogService, analyticsService,tenantContext)
 		{

@@ -63,7 +63,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             ICydevelFiscalService cydevelFiscalService,
             ICurrentSaleService currentSaleService,
             IUserService userService,
-            Product pricePriceListItem,
+            Product priceListItem,
             decimal amount,
             DiscountType discountType,
             decimal discount,
@@ -85,7 +85,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             Components = components;
             UnitTitle = unitTitle;
             BaseToUnitRatio = baseToUnitRatio;
-            PriceListItem = pricePriceListItem;
+            PriceListItem = priceListItem;
             _amount = amount;
             _discountType = discountType;
             _scaleService = scaleService;
