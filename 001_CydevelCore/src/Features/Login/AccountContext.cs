@@ -112,9 +112,8 @@ namespace Cydevel.Core.Features.Login
 			var accountIdString = Account.AccountId.ToString().IsTenantCustomUrl()
 				? Account.AccountId.ToString().Replace("/", string.Empty).Replace(":", string.Empty)
 				: Account.AccountId.ToString();
-			var account = string.Format("newAccountBase{0}.db", accountIdString);
-			var databasePath = Config.GetDatabasePath(Resolver.Resolve<IAppFileSystemService>().DatabaseFolder.FullName, account);
-			return databasePath;
+			var databaseFileName = string.Format("newAccountBase{0}.db", accountIdString);
+			return Config.GetDatabasePath(Resolver.Resolve<IAppFileSystemService>().DatabaseFolder.FullName, databaseFileName);
 		}
 	}
 }
