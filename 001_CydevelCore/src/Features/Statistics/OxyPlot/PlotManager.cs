@@ -333,12 +333,12 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
         /// </summary>
         private PieSeries GetSliceSeries(PaymentData payment)
         {
-            PieSlice cashSliceOne = new PieSlice("", Convert.ToDouble(payment.Cash))
+            PieSlice cashSlice = new PieSlice("", Convert.ToDouble(payment.Cash))
             {
                 Fill = OxyColor.Parse("#F04B56"),
             };
 
-            PieSlice cashSlice = new PieSlice("", Convert.ToDouble(payment.Cashless))
+            PieSlice cashlessSlice = new PieSlice("", Convert.ToDouble(payment.Cashless))
             {
                 Fill = OxyColor.Parse("#2196F3"),
             };
@@ -353,7 +353,7 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
 
             PieSeries pieSeries = new PieSeries
             {
-                Slices = { cashSliceOne, cashSlice, bonusSlice, otherSlice },
+                Slices = { cashSlice, cashlessSlice, bonusSlice, otherSlice },
                 Diameter = 0.9,
                 FontSize = 16,
                 TextColor = OxyColors.Transparent
