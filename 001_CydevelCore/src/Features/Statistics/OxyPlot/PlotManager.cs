@@ -39,7 +39,7 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
             AreaSeries areaSeries = GetMiniAreaSeries(plotSource);
             // With no positive takings the axis gets a ceiling of 10 so it keeps a non-zero
             // height.
-            Axis yAxis = GetMiniYLinearAxis(((DataPointSeries)areaSeries).Points.Max(t => t.Y) <= 0 ? 10 : ((DataPointSeries)areaSeries).Points.Max(t => t.Y));
+            Axis yAxis = GetMiniYLinearAxis(areaSeries.Points.Max(t => t.Y) <= 0 ? 10 : areaSeries.Points.Max(t => t.Y));
             return GetMiniPlotModel(xAxis, yAxis, areaSeries);
         }
 
@@ -212,9 +212,9 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
         {
             AreaSeries areaSeries = new AreaSeries();
 
-            ((LineSeries)areaSeries).StrokeThickness = 2.0;
-            ((LineSeries)areaSeries).LineStyle = LineStyle.Solid;
-            ((LineSeries)areaSeries).Color = OxyColor.Parse("#F04B56");
+            areaSeries.StrokeThickness = 2.0;
+            areaSeries.LineStyle = LineStyle.Solid;
+            areaSeries.Color = OxyColor.Parse("#F04B56");
             areaSeries.Color2 = OxyColors.Transparent;
             areaSeries.Fill = OxyColor.FromArgb(128, 240, 76, 76);
             areaSeries.DataFieldX2 = "X";
@@ -226,7 +226,7 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
             // GetSourceForRangeType guarantees by sorting before returning.
             var points = Interpolate(source, MathNet.Numerics.Interpolate.CubicSplineRobust(sourceX, sourceY));
 
-            ((DataPointSeries)areaSeries).Points.AddRange((IEnumerable<DataPoint>)points);
+            areaSeries.Points.AddRange(points);
             return areaSeries;
         }
 
