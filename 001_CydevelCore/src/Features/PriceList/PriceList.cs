@@ -504,7 +504,7 @@ namespace Cydevel.Core.Features.PriceList
 
         private void AppOnCurrentDepartmentPricesListChanged(object sender, AccountContext e)
         {
-            // These events start with empty delegates and are never set to null in the shown code,
+            // These events start with empty delegates and are never set to null in this class,
             // so Invoke without a null check does not throw.
             PriceChanged.Invoke(this, EventArgs.Empty);
             AmountChanged.Invoke(this, EventArgs.Empty);
@@ -526,7 +526,7 @@ namespace Cydevel.Core.Features.PriceList
             }
         }
 
-        private async void UserServiceOnSuppliersChanged(object sender, SuppliersChangedArgs suppliersChangedArgs)
+        private async void PartnerServiceOnSuppliersChanged(object sender, SuppliersChangedArgs suppliersChangedArgs)
         {
             var removedSuppliers = suppliersChangedArgs.PrevSuppliers.Select(t => t.Id).Except(suppliersChangedArgs.NewSuppliers.Select(t => t.Id)).ToList();
 
@@ -618,7 +618,7 @@ namespace Cydevel.Core.Features.PriceList
             _tenantDatabase = tenantDatabase ?? throw new ArgumentNullException(nameof(tenantDatabase));
             _priceListRepository = priceListRepository ?? throw new ArgumentNullException(nameof(priceListRepository));
 
-            var c = _accountService.GetCurrentAccountContext().Value;
+            var currentAccountContext = _accountService.GetCurrentAccountContext().Value;
 
             _localItemLoader = new PriceListListDataLoader(this, productRepository);
             _localItemLoader.CollectionChanged += LocalItemLoaderOnListChanged;
@@ -627,7 +627,7 @@ namespace Cydevel.Core.Features.PriceList
             _reloadDataCommonTask = new CommonTask(ReloadDataImpl);
 
             partnerService.PartnerChanged += PartnerServiceOnChanged;
-            partnerService.SuppliersChanged += UserServiceOnSuppliersChanged;
+            partnerService.SuppliersChanged += PartnerServiceOnSuppliersChanged;
 
             // Account switches are handled on a worker thread. The new context is loaded only if
             // it belongs to this instance's tenant; otherwise the old handlers are just detached.
@@ -645,7 +645,7 @@ namespace Cydevel.Core.Features.PriceList
                 }
             );
 
-            LoadAccountContext(c);
+            LoadAccountContext(currentAccountContext);
 
             // The reload is started and not awaited. Callers that need loaded data use
             // GetReadyList or ReloadDataAsync.
@@ -1643,7 +1643,7 @@ namespace Cydevel.Core.Features.PriceList
         public void Dispose()
         {
             PartnerService.PartnerChanged -= PartnerServiceOnChanged;
-            PartnerService.SuppliersChanged -= UserServiceOnSuppliersChanged;
+            PartnerService.SuppliersChanged -= PartnerServiceOnSuppliersChanged;
         }
     }
 }
