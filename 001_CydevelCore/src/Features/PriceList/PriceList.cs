@@ -24,7 +24,6 @@ using Cydevel.Core.Helpers;
 using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Helpers.Mvvm;
 using Nito.AsyncEx;
-using SQLite.Net;
 using Tools;
 
 namespace Cydevel.Core.Features.PriceList
@@ -674,7 +673,7 @@ namespace Cydevel.Core.Features.PriceList
 
                 using (_tenantDatabase.DatabaseConnection.Lock())
                 {
-                    var result = ((SQLiteConnection)_tenantDatabase.DatabaseConnection).Find<Product>(b => b.Id == itemServerId);
+                    var result = _tenantDatabase.DatabaseConnection.Find<Product>(b => b.Id == itemServerId);
                     if (result == null)
                     {
                         return null;
@@ -700,8 +699,8 @@ namespace Cydevel.Core.Features.PriceList
                 {
                     using (_tenantDatabase.DatabaseConnection.Lock())
                     {
-                        result = filterByInSale ? ((SQLiteConnection)_tenantDatabase.DatabaseConnection).Table<Product>().Where(b => b.BarcodesJson.Contains(barcode.SignificantBarcodeValue) && b.CanBeSold).ToList()
-                            : ((SQLiteConnection)_tenantDatabase.DatabaseConnection).Table<Product>().Where(b => b.BarcodesJson.Contains(barcode.SignificantBarcodeValue)).ToList();
+                        result = filterByInSale ? _tenantDatabase.DatabaseConnection.Table<Product>().Where(b => b.BarcodesJson.Contains(barcode.SignificantBarcodeValue) && b.CanBeSold).ToList()
+                            : _tenantDatabase.DatabaseConnection.Table<Product>().Where(b => b.BarcodesJson.Contains(barcode.SignificantBarcodeValue)).ToList();
                         result = filterByInSale ? result.Where(t => t.Barcodes.FirstOrDefault(barcode.AreSame) != null && t.CanBeSold).ToList()
                             : result.Where(t => t.Barcodes.FirstOrDefault(barcode.AreSame) != null).ToList();
 
@@ -735,7 +734,7 @@ namespace Cydevel.Core.Features.PriceList
 
                 using (_tenantDatabase.DatabaseConnection.Lock())
                 {
-                    var result = ((SQLiteConnection)_tenantDatabase.DatabaseConnection).Find<Product>(b => b.Article == article);
+                    var result = _tenantDatabase.DatabaseConnection.Find<Product>(b => b.Article == article);
                     if (result == null)
                     {
                         return null;
