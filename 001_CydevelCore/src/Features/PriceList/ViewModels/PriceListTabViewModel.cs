@@ -38,7 +38,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		private readonly IPriceElementHiddenService _priceElementHiddenService;
 		private Maybe<ExplanatoryInfo> _explanatory;
 		private string _lastSyncTimeString;
-		private string _tabTitle;
+		private string _categoryTitle;
 		private bool _categoryUpButtonVisible;
 		private Guid _lastCompletedSaleId = Guid.Empty;
 		private PriceListView _priceListView;
@@ -112,7 +112,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		public virtual void StartCommand ()
 		{
 			FullSynchronizationByUserService.FullSyncByUserFinished += OnFullSyncByUserFinished;
-			FullSynchronizationByUserService.FullSyncByUserStarted += SyncPriceListByUserServiceOnSyncStartedByUserService;
+			FullSynchronizationByUserService.FullSyncByUserStarted += OnFullSyncByUserStarted;
 			Tab.ProductsFilteredBySearchFiltered += PriceProductListFilteredBySearchOnFiltered;
 			_priceList.SynchronizeFinished += PriceListOnSynchronizeFinished;
 			Tab.ProductsGroupBy.Folders.CollectionChanged += PriceListOnCategoriesChanged;
@@ -219,7 +219,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		{
 			_startCommandDisposable.Dispose ();
 			FullSynchronizationByUserService.FullSyncByUserFinished -= OnFullSyncByUserFinished;
-			FullSynchronizationByUserService.FullSyncByUserStarted -= SyncPriceListByUserServiceOnSyncStartedByUserService;
+			FullSynchronizationByUserService.FullSyncByUserStarted -= OnFullSyncByUserStarted;
 			Tab.ProductsFilteredBySearchFiltered -= PriceProductListFilteredBySearchOnFiltered;
 			_priceList.SynchronizeFinished -= PriceListOnSynchronizeFinished;
 			Tab.ProductsGroupBy.Folders.CollectionChanged -= PriceListOnCategoriesChanged;
@@ -237,10 +237,10 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		/// </summary>
 		public void CategorySelectedCommand (Guid id)
 		{
-			var tempOrderList = Tab.ProductsFilteredBySearch.GetList ();
-			var positionForUpdate = Array.IndexOf (tempOrderList.OfType<IFolder> ().Select (t => t.Id).ToArray (), id);
+			var shownElements = Tab.ProductsFilteredBySearch.GetList ();
+			var positionForUpdate = Array.IndexOf (shownElements.OfType<IFolder> ().Select (t => t.Id).ToArray (), id);
 			if (SelectionModeEnabled) {
-				if (tempOrderList.FirstOrDefault (t => t.Id == id) is IFolder element && element.FolderType == FolderType.Category) {
+				if (shownElements.FirstOrDefault (t => t.Id == id) is IFolder element && element.FolderType == FolderType.Category) {
 					element.IsSelected = !element.IsSelected;
 					if (element.IsSelected) {
 						if (!SelectedPriceElements.Contains (id)) {
@@ -439,8 +439,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			try {
 				// The new position is the midpoint of the neighbours, so 2 and 3 give 2.5.
 				// Repeated moves into the same gap keep halving it.
-				var anotherFloat = (previous.Value + next.Value) / 2;
-				category.TruePosition = anotherFloat;
+				category.TruePosition = (previous.Value + next.Value) / 2;
 			} catch (Exception ex) {
 				ToastRequested.OnNext (new ToastRequestedArgs (CommonResources.order_categories_catch_exception));
 			}
@@ -910,7 +909,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			OnPropertyChanged (nameof (Refreshing));
 		}
 
-		private void SyncPriceListByUserServiceOnSyncStartedByUserService (object sender, EventArgs eventArgs)
+		private void OnFullSyncByUserStarted (object sender, EventArgs eventArgs)
 		{
 			ApplyExplanatory ();
 			OnPropertyChanged (nameof (Refreshing));
@@ -978,8 +977,8 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		}
 
 		public string CategoryTitle {
-			get => _tabTitle;
-			private set => Set(ref _tabTitle, value);
+			get => _categoryTitle;
+			private set => Set(ref _categoryTitle, value);
 		}
 
 		/// <summary>
