@@ -599,7 +599,7 @@ namespace Cydevel.Core.Features.Statistics
                     // Takes a snapshot so that a reload during printing cannot change the rows
                     // being iterated.
                     var products = ProductsListData.ToList();
-                    var overlayWasChecked = false;
+                    var overSessionChecked = false;
 
                     foreach (var product in products)
                     {
@@ -620,9 +620,9 @@ namespace Cydevel.Core.Features.Statistics
                         // reports one, printing stops and the user is offered to close the shift
                         // via _fiscalOverSessionDialogTag. Later products are checked only for
                         // failure.
-                        if (!overlayWasChecked)
+                        if (!overSessionChecked)
                         {
-                            overlayWasChecked = true;
+                            overSessionChecked = true;
                             if (checkPrintingResult.Value == PrintCheckResult.OverSession)
                             {
                                 ConfirmRequested.OnNext(new ConfirmDialogRequestedArgs(

@@ -768,7 +768,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             _accountContext.LoggedIn.Subscribe(
                 _ => { ClearSearchRequest.OnNext(EventArgs.Empty); }).AttachTo(_startDisposable);
             _fullSynchronizationByUserService.FullSyncByUserStarted += OnUpdateState;
-            _fullSynchronizationByUserService.FullSyncByUserFinished += SyncPriceListByUserServiceOnSyncStartedByUserFinished;
+            _fullSynchronizationByUserService.FullSyncByUserFinished += OnFullSyncByUserFinished;
             _priceList.PartSynchronized += OnUpdateState;
             _userService.CurrentDepartmentChanged += CurrentDepartmentServiceOnCurrentDepartmentChanged;
             _currentSaleService.SaleChanged += CurrentSaleServiceOnCurrentSaleChanged;
@@ -864,7 +864,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             // from reacting to scans or sync events.
             _cydevelFiscalService.RemoveBarcodeScannedHandler(CydevelFiscalServiceOnBarcodeScanned);
             _fullSynchronizationByUserService.FullSyncByUserStarted -= OnUpdateState;
-            _fullSynchronizationByUserService.FullSyncByUserFinished -= SyncPriceListByUserServiceOnSyncStartedByUserFinished;
+            _fullSynchronizationByUserService.FullSyncByUserFinished -= OnFullSyncByUserFinished;
             _priceList.PartSynchronized -= OnUpdateState;
             _userService.CurrentDepartmentChanged -= CurrentDepartmentServiceOnCurrentDepartmentChanged;
             _currentSaleService.SaleChanged -= CurrentSaleServiceOnCurrentSaleChanged;
@@ -885,7 +885,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             UpdateState();
         }
 
-        private void SyncPriceListByUserServiceOnSyncStartedByUserFinished(object sender, ResultEventArgs operationStatusArgs)
+        private void OnFullSyncByUserFinished(object sender, ResultEventArgs operationStatusArgs)
         {
             UpdateState();
 
@@ -1023,7 +1023,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
                     var products = new List<Product>(positiveProductList);
                     products.AddRange(negativeProductList);
 
-                    bool overlayWasChecked = false;
+                    bool overSessionChecked = false;
                     foreach (var product in products)
                     {
                         var result = await _cydevelFiscalService.PrintProductInfo(product).ConfigureAwait(false);
@@ -1036,9 +1036,9 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 
                         // Only the first print result is checked for an open-too-long shift. If it
                         // is, printing stops and the Z-report dialog is offered.
-                        if (!overlayWasChecked)
+                        if (!overSessionChecked)
                         {
-                            overlayWasChecked = true;
+                            overSessionChecked = true;
                             if (result.Value == PrintCheckResult.OverSession)
                             {
                                 ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(
