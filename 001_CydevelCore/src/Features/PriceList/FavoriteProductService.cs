@@ -11,13 +11,13 @@ namespace Cydevel.Core.Features.PriceList
     /// </summary>
     internal sealed class FavoriteProductService : IFavoriteProductService
     {
-        private readonly IProductFavoriteRepository _productRepository;
+        private readonly IProductFavoriteRepository _productFavoriteRepository;
         private readonly Lazy<Dictionary<Guid, ProductFavorite>> _favorites;
 
-        public FavoriteProductService(IProductFavoriteRepository productRepository)
+        public FavoriteProductService(IProductFavoriteRepository productFavoriteRepository)
         {
-            _productRepository = productRepository ?? throw new ArgumentNullException(nameof(productRepository));
-            _favorites = new Lazy<Dictionary<Guid, ProductFavorite>>(() => _productRepository.GetAll().ToDictionary(x => x.ProductId, x => x));
+            _productFavoriteRepository = productFavoriteRepository ?? throw new ArgumentNullException(nameof(productFavoriteRepository));
+            _favorites = new Lazy<Dictionary<Guid, ProductFavorite>>(() => _productFavoriteRepository.GetAll().ToDictionary(x => x.ProductId, x => x));
         }
 
         public void SetProductFavoriteState(ProductFavorite productFavorite)
@@ -43,7 +43,7 @@ namespace Cydevel.Core.Features.PriceList
                 value.IsFavorite = productFavorite.IsFavorite;
             }
 
-            _productRepository.Update(productFavorite.ProductId, productFavorite.IsFavorite);
+            _productFavoriteRepository.Update(productFavorite.ProductId, productFavorite.IsFavorite);
             OnProductFavoriteStateChanged(productFavorite);
         }
 
