@@ -16,7 +16,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
     {
         private readonly IAppDeviceService _appDeviceService;
         private readonly ICurrentSaleService _currentSaleService;
-        private readonly IApplicationSettingsService applicationSettingsService;
+        private readonly IApplicationSettingsService _applicationSettingsService;
         private bool _currentSaleVisible;
         private bool _saleScreenEnabled;
         private TabletModePriceListAreaWidth _priceListAreaWidth;
@@ -28,10 +28,10 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         public ViewRequest ClearLastPrintedSaleIdRequested { get; } = new ViewRequest();
         public ViewRequest<ConfirmDialogRequestedArgs> ConfirmDialogRequested { get; } = new ViewRequest<ConfirmDialogRequestedArgs>();
 
-        public PriceListViewModel(IAppDeviceService appDeviceService, ICurrentSaleService currentSaleService, IApplicationSettingsService userService)
+        public PriceListViewModel(IAppDeviceService appDeviceService, ICurrentSaleService currentSaleService, IApplicationSettingsService applicationSettingsService)
         {
-            applicationSettingsService = userService
-                ?? throw new ArgumentNullException(nameof(userService));
+            _applicationSettingsService = applicationSettingsService
+                ?? throw new ArgumentNullException(nameof(applicationSettingsService));
             _appDeviceService = appDeviceService
                 ?? throw new ArgumentNullException(nameof(appDeviceService));
             _currentSaleService = currentSaleService
@@ -45,7 +45,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 
         private void LeftHandModeChanged(object value)
         {
-            LeftHandedMode = applicationSettingsService.ApplicationSettings.LeftHandedMode;
+            LeftHandedMode = _applicationSettingsService.ApplicationSettings.LeftHandedMode;
             ApplyPriceListView();
         }
 
@@ -82,14 +82,14 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         {
             ExplanatoryInfo = new ExplanatoryInfo(CommonResources.pricelist_second_screen_title, string.Empty, "", null, null, ExplanatoryMessageType.CommonDocument);
             _currentSaleService.SaleChanged += CurrentSaleServiceOnCurrentSaleChanged;
-            applicationSettingsService.PhoneModePriceListViewChanged.Subscribe(UserServiceOnPriceListViewChanged)
+            _applicationSettingsService.PhoneModePriceListViewChanged.Subscribe(UserServiceOnPriceListViewChanged)
                 .AttachTo(_startCommandDisposable);
-            applicationSettingsService.TabletModePriceListViewChanged.Subscribe(UserServiceOnPriceListViewChanged)
+            _applicationSettingsService.TabletModePriceListViewChanged.Subscribe(UserServiceOnPriceListViewChanged)
                 .AttachTo(_startCommandDisposable);
-            applicationSettingsService.LeftHandModeChanged.Subscribe(LeftHandModeChanged)
+            _applicationSettingsService.LeftHandModeChanged.Subscribe(LeftHandModeChanged)
                 .AttachTo(_startCommandDisposable);
 
-            LeftHandedMode = applicationSettingsService.ApplicationSettings.LeftHandedMode;
+            LeftHandedMode = _applicationSettingsService.ApplicationSettings.LeftHandedMode;
             UpdateCurrentSaleVisible();
             ApplyPriceListView();
             GetLastPrintedSaleIdRequested.OnNext(null);
@@ -151,7 +151,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         private void ApplyPriceListView()
         {
             PriceListAreaWidth = _appDeviceService.IsSplitScreenMode && _appDeviceService.IsLandscapeOrientation
-                ? (TabletModePriceListAreaWidth)applicationSettingsService.ApplicationSettings.PriceListAreaWidth
+                ? (TabletModePriceListAreaWidth)_applicationSettingsService.ApplicationSettings.PriceListAreaWidth
                 : TabletModePriceListAreaWidth.Full;
         }
 
@@ -176,10 +176,8 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             var sale = _currentSaleService.CurrentSale;
             // The sale panel shows only for an unfinished sale with at least one item, so an empty
             // or completed sale hides it. CurrentSale is assumed non-null here.
-            var currentSaleVisible = sale.Items.Count > 0
+            CurrentSaleVisible = sale.Items.Count > 0
                 && !sale.IsCompleted;
-
-            CurrentSaleVisible = currentSaleVisible;
         }
 
         public TabletModePriceListAreaWidth PriceListAreaWidth
