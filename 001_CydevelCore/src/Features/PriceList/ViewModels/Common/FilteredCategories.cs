@@ -19,12 +19,12 @@ namespace Cydevel.Core.Features.PriceList.ViewModels.Common
 		{
 			_priceList = priceList
 			             ?? throw new ArgumentNullException(nameof(priceList));
-			_priceList.CollectionChanged += PriceListOnProductFavoriteStateChanged;
+			_priceList.CollectionChanged += PriceListOnCollectionChanged;
 
 			OnFiltered();
 		}
 
-		private void PriceListOnProductFavoriteStateChanged(object sender, EventArgs eventArgs)
+		private void PriceListOnCollectionChanged(object sender, EventArgs eventArgs)
 		{
 			OnListChanged();
 			OnFiltered();
