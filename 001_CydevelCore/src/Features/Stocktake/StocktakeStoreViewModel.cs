@@ -97,7 +97,7 @@ namespace  Cydevel.Core.Features.Stocktake
 
         public StocktakeStoreViewModel(Login.AccountContext accountContext,
             IStocktakeService stocktakeService,
-            ITransformedPriceListService sortedStocktakePriceListService,
+            ITransformedPriceListService transformedPriceListService,
             IPriceList priceList,
             ICydevelFiscalService cydevelFiscalService,
             IAnalyticsService analyticsService,
@@ -107,8 +107,8 @@ namespace  Cydevel.Core.Features.Stocktake
             IAppThemeService themeService)
         {
             _stocktakeService = stocktakeService ?? throw new ArgumentNullException(nameof(stocktakeService));
-            _transformedPriceListService = sortedStocktakePriceListService ??
-                throw new ArgumentNullException(nameof(sortedStocktakePriceListService));
+            _transformedPriceListService = transformedPriceListService ??
+                throw new ArgumentNullException(nameof(transformedPriceListService));
             _priceList = priceList ?? throw new ArgumentNullException(nameof(priceList));
             _cydevelFiscalService = cydevelFiscalService ?? throw new ArgumentNullException(nameof(cydevelFiscalService));
             _analyticsService = analyticsService ?? throw new ArgumentNullException(nameof(analyticsService));
@@ -198,12 +198,12 @@ namespace  Cydevel.Core.Features.Stocktake
         {
             get
             {
-                if ((int)_userService.ApplicationSettings.ThumbnailItemsCount != 0)
+                if (_userService.ApplicationSettings.ThumbnailItemsCount != Database.ApplicationDatabase.Entities.ThumbnailItemsCount.Auto)
                     return (int)_userService.ApplicationSettings.ThumbnailItemsCount;
 
                 if (_appDeviceService.IsSplitScreenMode && _appDeviceService.IsLandscapeOrientation)
                 {
-                    if ((int)_userService.ApplicationSettings.PriceListAreaWidth != 0)
+                    if (_userService.ApplicationSettings.PriceListAreaWidth != PriceListAreaWidth.Medium)
                     {
                         return _appDeviceService.DeviceSize != DeviceSize.BigTablet
                             ? 5
@@ -868,11 +868,10 @@ namespace  Cydevel.Core.Features.Stocktake
 
         public void ChangeDisplayModeClickedCommand()
         {
-            // The view toggles between modes: List becomes the mode with value 1, and anything
-            // else becomes the mode with value 0. The setting is saved for the current layout,
-            // tablet or phone, and the change comes back through the PriceListViewChanged
-            // subscriptions.
-            var displayMode = (PriceListView)(PriceListViewMode == PriceListView.List ? 1 : 0);
+            // The view toggles between modes: List becomes Thumbnail, and anything else becomes
+            // List. The setting is saved for the current layout, tablet or phone, and the change
+            // comes back through the PriceListViewChanged subscriptions.
+            var displayMode = PriceListViewMode == PriceListView.List ? PriceListView.Thumbnail : PriceListView.List;
 
             if (_appDeviceService.IsSplitScreenMode)
                 _userService.SetTabletModePriceListView(displayMode);

@@ -208,7 +208,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 // A stored count of zero means "automatic". The column count is then chosen from
                 // the split-screen state, orientation, the price list area width and the device
                 // size. Any non-zero setting is used as is.
-                if ((int)_userService.ApplicationSettings.ThumbnailItemsCount == 0)
+                if (_userService.ApplicationSettings.ThumbnailItemsCount == Database.ApplicationDatabase.Entities.ThumbnailItemsCount.Auto)
                 {
                     // In split-screen landscape the price list shares the screen. A wide area gets
                     // 5 columns, or 7 on a big tablet. A narrow area gets 4, or 5 on a big tablet.
