@@ -242,11 +242,11 @@ namespace Cydevel.Wpf.Features.Infrastructure
             ViewModel.StartSynchronizationCommand();
         }
 
-        public void OpenCurrentStocktakePage(AccountContext accountContext, Guid stocktakeId)
+        public void OpenCurrentStocktakePage(AccountContext accountContext, Guid storeId)
         {
             if (accountContext == null) throw new ArgumentNullException(nameof(accountContext));
 
-            var stocktakeScreenPage = new StocktakeScreenPage(accountContext, stocktakeId);
+            var stocktakeScreenPage = new StocktakeScreenPage(accountContext, storeId);
             NavigationPanel.FrameContainer.Navigate(stocktakeScreenPage);
         }
 

@@ -17,7 +17,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 
         NavigationWindow _navigationWindow;
 
-        public StocktakeScreenPage(AccountContext accountContext, Guid stocktakeId)
+        public StocktakeScreenPage(AccountContext accountContext, Guid storeId)
         {
             // Set before InitializeComponent so the Grid.Column bindings resolve against this
             // page.
@@ -26,9 +26,9 @@ namespace Cydevel.Wpf.Features.Stocktake
             _accountContext = accountContext;
             _viewModel = accountContext.Resolver.Resolve<StocktakingScreenViewModel>();
 
-            if (stocktakeId != Guid.Empty)
+            if (storeId != Guid.Empty)
             {
-                _viewModel.InitWithStocktaking(stocktakeId);
+                _viewModel.InitWithStocktaking(storeId);
             }
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;

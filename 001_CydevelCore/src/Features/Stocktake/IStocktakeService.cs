@@ -47,7 +47,7 @@ namespace Cydevel.Core.Features.Stocktake
         /// <summary>
         /// Resumes a locally kept stocktake. Check first with HasUnfinishedStocktaking.
         /// </summary>
-        void ContinueStocktake(Guid stocktakeId);
+        void ContinueStocktake(Guid storeId);
 
         void SaveCurrentStocktake();
 

@@ -420,11 +420,11 @@ namespace Cydevel.Core.Features.Stocktake
             StocktakeChanged?.Invoke(this, new StocktakeChangedArgs.ItemChanged());
         }
 
-        public void ContinueStocktake(Guid stocktakeId)
+        public void ContinueStocktake(Guid storeId)
         {
-            // When this user has no unfinished local count for the id, the current count becomes
+            // When this user has no unfinished local count for the store, the current count becomes
             // null and HasUnfinishedStocktaking returns false. Started is raised in either case.
-            _currentStocktaking = _stocktakeRepository.GetUnfinishedStocktaking(stocktakeId).ValueOr((Stocktake) null);
+            _currentStocktaking = _stocktakeRepository.GetUnfinishedStocktaking(storeId).ValueOr((Stocktake) null);
             StocktakeChanged?.Invoke(this, new StocktakeChangedArgs.Started());
         }
 
@@ -452,7 +452,7 @@ namespace Cydevel.Core.Features.Stocktake
                 _userService = userService ?? throw new ArgumentNullException(nameof(userService));
             }
 
-            public Maybe<Stocktake> GetUnfinishedStocktaking(Guid id)
+            public Maybe<Stocktake> GetUnfinishedStocktaking(Guid storeId)
             {
                 var user = _userService.User;
                 using (_accountDatabase.DatabaseConnection.Lock())
@@ -461,7 +461,7 @@ namespace Cydevel.Core.Features.Stocktake
                     // SaveStocktaking keeps only one row per store, so normally at most one
                     // matches. The items are loaded from their own table.
                     var stocktaking = _accountDatabase.DatabaseConnection.Table<Stocktake>()
-                                                      .Where(x => x.InspectorId == user.Id && x.StoreId == id)
+                                                      .Where(x => x.InspectorId == user.Id && x.StoreId == storeId)
                                                       .LastOrDefault();
                     if (stocktaking != null)
                         stocktaking.Items = GetStocktakePositions(stocktaking.Id);

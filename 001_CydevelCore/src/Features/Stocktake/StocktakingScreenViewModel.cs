@@ -70,11 +70,11 @@ namespace Cydevel.Core.Features.Stocktake
                 (TabletModePriceListAreaWidth)_userService.ApplicationSettings.PriceListAreaWidth : TabletModePriceListAreaWidth.Full;
         }
 
-        public void InitWithStocktaking(Guid stocktakeId)
+        public void InitWithStocktaking(Guid storeId)
         {
-            // Makes the given count the current one; StartCommand then closes the screen if no
-            // unfinished count exists.
-            _stocktakeService.ContinueStocktake(stocktakeId);
+            // Makes the store's unfinished count the current one; StartCommand then closes the
+            // screen if no unfinished count exists.
+            _stocktakeService.ContinueStocktake(storeId);
         }
 
         public void StartCommand()
