@@ -102,7 +102,7 @@ namespace Cydevel.Core.Features.Stocktake
                                     }
                                 }
                             }
-                            IEnumerable<StocktakeAddedCategory> cat_()
+                            IEnumerable<StocktakeAddedCategory> ToAddedCategories()
                             {
                                 foreach (var group in productsGroupedByCategories)
                                 {
@@ -134,7 +134,7 @@ namespace Cydevel.Core.Features.Stocktake
 
                             // The list is built while the lock is held, so the lazy iterator does
                             // not run after the lock is released.
-                            return cat_().ToList();
+                            return ToAddedCategories().ToList();
                         }
                     }, h => StocktakeChanged += h, h => StocktakeChanged -= h);
 

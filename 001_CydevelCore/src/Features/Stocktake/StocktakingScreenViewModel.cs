@@ -81,7 +81,7 @@ namespace Cydevel.Core.Features.Stocktake
         {
             // Handlers are registered before the unfinished-count check, so the removals in
             // StopCommand always match, even when the screen closes at once.
-            _stocktakeService.StocktakeChanged += StocktakeServiceOnStocktakeFinished;
+            _stocktakeService.StocktakeChanged += StocktakeServiceOnStocktakeChanged;
             _userService.CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
             // Both subscriptions are attached to one disposable, so StopCommand releases them
             // together.
@@ -109,7 +109,7 @@ namespace Cydevel.Core.Features.Stocktake
             IsClosed = true;
         }
 
-        private void StocktakeServiceOnStocktakeFinished(object sender, StocktakeChangedArgs eventArgs)
+        private void StocktakeServiceOnStocktakeChanged(object sender, StocktakeChangedArgs eventArgs)
         {
             // Finished, cancelled and saved end the screen. Any other change only refreshes the
             // title, which may show the item count.
@@ -128,7 +128,7 @@ namespace Cydevel.Core.Features.Stocktake
         public void StopCommand()
         {
             _startCommandDisposable.Dispose();
-            _stocktakeService.StocktakeChanged -= StocktakeServiceOnStocktakeFinished;
+            _stocktakeService.StocktakeChanged -= StocktakeServiceOnStocktakeChanged;
             _userService.CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
         }
 
