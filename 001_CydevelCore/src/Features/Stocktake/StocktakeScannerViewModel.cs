@@ -109,7 +109,7 @@ namespace Cydevel.Core.Features.Stocktake
             _stocktakeService.StocktakeChanged -= StocktakeServiceOnStocktakeChanged;
         }
 
-        public async Task ItemScannedCommand(string args)
+        public async Task ItemScannedCommand(string barcodeString)
         {
             try
             {
@@ -117,8 +117,6 @@ namespace Cydevel.Core.Features.Stocktake
                 // events raised inside can fire on a worker thread.
                 await Task.Factory.StartNew(() =>
                 {
-                    var barcodeString = args;
-
                     // Weighed-goods prefixes depend on the account's tenant; with no entry, null
                     // is passed and Barcode.Parse gets no weight prefixes.
                     var weightPrefixes = Config.WeightBarcodePrefixes.TryGetValue(_accountContext.Account.AccountId.Tenant, out var prefixes) ? prefixes : null;
