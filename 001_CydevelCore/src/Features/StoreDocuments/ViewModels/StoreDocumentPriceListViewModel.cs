@@ -591,11 +591,11 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             }
         }
 
-        public void PriceListItemScannedCommand(string brString)
+        public void PriceListItemScannedCommand(string barcode)
         {
             // A code from the camera scanner is wrapped as a regular barcode. It then goes through
             // the same lookup as a hardware scan, but no weight amount is extracted.
-            CydevelFiscalServiceOnBarcodeScanned(this, new BarcodeArgs(new Regular(brString)));
+            CydevelFiscalServiceOnBarcodeScanned(this, new BarcodeArgs(new Regular(barcode)));
         }
 
         public void PriceListItemClickCommand(Guid id)
@@ -738,9 +738,9 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         /// Hide keeps the draft and Delete removes it. Both close the screen. Unselected, meaning
         /// the dialog was dismissed, leaves the screen open.
         /// </summary>
-        public void SelectSaleClosingTypeDialogResultCommand(StoreDocumentPriceListViewModel.DocumentClosingType saleClosingType)
+        public void SelectSaleClosingTypeDialogResultCommand(StoreDocumentPriceListViewModel.DocumentClosingType documentClosingType)
         {
-            switch (saleClosingType)
+            switch (documentClosingType)
             {
                 case StoreDocumentPriceListViewModel.DocumentClosingType.Hide:
                     HideEditingDocument();
@@ -753,7 +753,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 case StoreDocumentPriceListViewModel.DocumentClosingType.Unselected:
                     break;
                 default:
-                    throw new ArgumentOutOfRangeException(nameof(saleClosingType), saleClosingType, null);
+                    throw new ArgumentOutOfRangeException(nameof(documentClosingType), documentClosingType, null);
             }
         }
 
