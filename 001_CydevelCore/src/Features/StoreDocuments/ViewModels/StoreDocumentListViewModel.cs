@@ -391,16 +391,16 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 case _unfinishedDocumentDialogTag:
                     if (button == ConfirmDialogButton.Positive)
                     {
-                        var document = await _storeDocumentService.GetEditingStoreDocuments().ConfigureAwait(false);
-                        if (document?.Count > 0)
+                        var documents = await _storeDocumentService.GetEditingStoreDocuments().ConfigureAwait(false);
+                        if (documents?.Count > 0)
                         {
-                            OpenUnfinishedDocumentRequested.OnNext(document[0].Id);
+                            OpenUnfinishedDocumentRequested.OnNext(documents[0].Id);
                         }
                     }
                     else if(button == ConfirmDialogButton.Cancel)
                     {
-                        var document = await _storeDocumentService.GetEditingStoreDocuments().ConfigureAwait(false);
-                        foreach (var item in document)
+                        var documents = await _storeDocumentService.GetEditingStoreDocuments().ConfigureAwait(false);
+                        foreach (var item in documents)
                         {
                             _storeDocumentService.DeleteEditingStoreDocument(item);
                         }
@@ -412,10 +412,10 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 case _deleteUnfinishedDocumentDialogTag:
                     if (button == ConfirmDialogButton.Positive)
                     {
-                        var document = await _storeDocumentService.GetEditingStoreDocuments().ConfigureAwait(false);
-                        if (document?.Count > 0)
+                        var documents = await _storeDocumentService.GetEditingStoreDocuments().ConfigureAwait(false);
+                        if (documents?.Count > 0)
                         {
-                            foreach (var item in document)
+                            foreach (var item in documents)
                             {
                                 _storeDocumentService.DeleteEditingStoreDocument(item);
                             }
