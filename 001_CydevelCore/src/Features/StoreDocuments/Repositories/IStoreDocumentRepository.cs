@@ -21,9 +21,9 @@ namespace Cydevel.Core.Features.StoreDocuments.Repositories
 
         void RemoveStoreDocument(Guid storeDocumentId);
 
-        (int rowsAdded, int rowsModifyed) SaveStoreDocumentItem(StoreDocument storeDocument, StoreDocumentItem storeDocumentItem);
+        (int oldIndex, int newIndex) SaveStoreDocumentItem(StoreDocument storeDocument, StoreDocumentItem storeDocumentItem);
 
-        (int rowsDeleted, StoreDocumentItem removedItem) RemoveStoreDocumentItem(StoreDocument storeDocument, Guid storeDocumentItemId);
+        (int index, StoreDocumentItem removedItem) RemoveStoreDocumentItem(StoreDocument storeDocument, Guid storeDocumentItemId);
 
         /// <summary>
         /// True when some locally edited document remains, for example after a restart.

@@ -85,7 +85,7 @@ namespace Cydevel.Core.Features.StoreDocuments.Repositories
         /// Adds the item, or replaces the one with the same id in place. Returns the item's index
         /// in ItemsList before (-1 for a new item) and after the save.
         /// </summary>
-        public (int rowsAdded, int rowsModifyed) SaveStoreDocumentItem(StoreDocument storeDocument, StoreDocumentItem storeDocumentItem)
+        public (int oldIndex, int newIndex) SaveStoreDocumentItem(StoreDocument storeDocument, StoreDocumentItem storeDocumentItem)
         {
             if (storeDocument == null)
                 throw new ArgumentNullException(nameof(storeDocument));
@@ -117,7 +117,7 @@ namespace Cydevel.Core.Features.StoreDocuments.Repositories
         /// Returns the index the item had in ItemsList and the item itself; (-1, null) when the
         /// document has no such item.
         /// </summary>
-        public (int rowsDeleted, StoreDocumentItem removedItem) RemoveStoreDocumentItem(StoreDocument storeDocument, Guid storeDocumentItemId)
+        public (int index, StoreDocumentItem removedItem) RemoveStoreDocumentItem(StoreDocument storeDocument, Guid storeDocumentItemId)
         {
             if (storeDocument == null)
                 throw new ArgumentNullException(nameof(storeDocument));
