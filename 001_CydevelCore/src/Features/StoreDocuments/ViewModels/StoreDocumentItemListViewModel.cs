@@ -91,11 +91,11 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
 
                         switch (a)
                         {
-                            case StoreDocumentChangedArgs.LocalDocumentChanged lDc:
+                            case StoreDocumentChangedArgs.LocalDocumentChanged localChange:
                                 // Replaces the held document before the list is refreshed, because
                                 // the proxy's lambda reads _storeDocument.ItemsList from this
                                 // field.
-                                _storeDocument = lDc.Document;
+                                _storeDocument = localChange.Document;
                                 break;
                         }
 
