@@ -70,9 +70,9 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 {
                     // Items are matched by reference, so only the exact instance that asked for
                     // the delete is removed.
-                    var mappedFiles = AttachmentsWrapper.Where(t => t != x.model).ToList();
+                    var remainingItems = AttachmentsWrapper.Where(t => t != x.model).ToList();
 
-                    AttachmentsWrapper.SetWrappedList(new ListDataProxy<StoreDocumentAttachmentItemViewModel>(() => mappedFiles));
+                    AttachmentsWrapper.SetWrappedList(new ListDataProxy<StoreDocumentAttachmentItemViewModel>(() => remainingItems));
                 }
             }
             else
@@ -103,7 +103,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             },
             () =>
             {
-                ProgressBar = (ProgressBarInfo)null;
+                ProgressBar = null;
             }))
             {
                 var getStoreDocument = await StoreDocumentService.GetStoreDocument(_storeDocumentId).ConfigureAwait(false);
@@ -118,7 +118,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                     return;
                 }
 
-                Explanatory = (ExplanatoryInfo)null;
+                Explanatory = null;
 
                 // The await above uses ConfigureAwait(false), so this code may run on any thread.
                 // The lock keeps the swap from overlapping with adds and deletes that replace the
