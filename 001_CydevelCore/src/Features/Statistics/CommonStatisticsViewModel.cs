@@ -302,11 +302,11 @@ namespace Cydevel.Core.Features.Statistics
 
 		public async void ReloadStatistics()
 		{
-			var i = _salesStatisticsService.SalesScreenRangeType == SalesRangeType.Unselected;
+			var rangeUnselected = _salesStatisticsService.SalesScreenRangeType == SalesRangeType.Unselected;
 			// Nothing is loaded when no range type is chosen, or when both dates are still
 			// DateTime.MinValue; here both dates must be unset to skip, whereas CreateCommand
 			// needs both dates set to load.
-			if (i || _salesStatisticsService.SalesScreenStartDate == DateTime.MinValue && _salesStatisticsService.SalesScreenFinishDate == DateTime.MinValue)
+			if (rangeUnselected || _salesStatisticsService.SalesScreenStartDate == DateTime.MinValue && _salesStatisticsService.SalesScreenFinishDate == DateTime.MinValue)
 			{
 				return;
 			}
@@ -530,8 +530,8 @@ namespace Cydevel.Core.Features.Statistics
 
 
 		/// <summary>
-		/// Local fetches the user's own payment types, any other SalesType fetches the whole
-		/// outlet; the local interval bounds are converted to UTC first.
+		/// SalesByMe fetches the user's own payment types, any other SalesType fetches the
+		/// whole outlet; the local interval bounds are converted to UTC first.
 		/// </summary>
 		private async Task<Result<PaymentType>> GetPaymentTypesDataByType(Tuple<DateTime, DateTime> interval)
 		{
@@ -696,8 +696,8 @@ namespace Cydevel.Core.Features.Statistics
 
 		private Task<Result<Series[]>> GetSeries(Tuple<DateTime, DateTime> interval)
 		{
-			// Same Local/outlet split as the payment type fetch, with the bounds converted to UTC;
-			// the returned block times are converted back to local time for the charts.
+			// Same SalesByMe/outlet split as the payment type fetch, with the bounds converted
+			// to UTC; the returned block times are converted back to local time for the charts.
 			return _salesType == SalesType.SalesByMe
 				? _salesStatisticsService.GetMyTimeSeries(_timeConverter.ToUtc(interval.Item1), _timeConverter.ToUtc(interval.Item2),
 														  _userService.User.Id, _userService.CurrentDepartment.Id, _userService.User.PartnerId)
