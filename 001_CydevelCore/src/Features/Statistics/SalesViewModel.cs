@@ -330,26 +330,26 @@ namespace Cydevel.Core.Features.Statistics
             // ignore the stored start and finish dates and are worked out from the device clock at
             // load time.
             Result result;
-            string analytics_suffix;
+            string reportName;
             if (_salesStatisticsService.SalesScreenRangeType == SalesRangeType.Today)
             {
                 // Each day range ends at 23:59:59 rather than the next midnight, so a sale stamped
                 // in the last second's fraction is not inside the range.
                 result = await DownloadSales(DateTime.Now.Date, DateTime.Now.Date + new TimeSpan(23, 59, 59))
                               .ConfigureAwait(false);
-                analytics_suffix = "Today Report";
+                reportName = "Today Report";
             }
             else if (_salesStatisticsService.SalesScreenRangeType == SalesRangeType.Yesterday)
             {
                 result = await DownloadSales((DateTime.Now.AddDays(-1)).Date,
                         (DateTime.Now.AddDays(-1)).Date + new TimeSpan(23, 59, 59)).ConfigureAwait(false);
-                analytics_suffix = "Yesterday Report";
+                reportName = "Yesterday Report";
             }
             else if (_salesStatisticsService.SalesScreenRangeType == SalesRangeType.ByDateRange)
             {
                 result = await DownloadSales(_salesStatisticsService.SalesScreenStartDate,
                     _salesStatisticsService.SalesScreenFinishDate).ConfigureAwait(false);
-                analytics_suffix = "Custom Date Report";
+                reportName = "Custom Date Report";
             }
             else if (_salesStatisticsService.SalesScreenRangeType == SalesRangeType.Week)
             {
@@ -359,7 +359,7 @@ namespace Cydevel.Core.Features.Statistics
                 result = await DownloadSales((DateTime.Now.AddDays(-(((int)DateTime.Now.DayOfWeek + 6) % 7))).Date,
                         (DateTime.Now.AddDays(-(((int)DateTime.Now.DayOfWeek + 6) % 7))).Date.AddDays(6) + new TimeSpan(23, 59, 59))
                     .ConfigureAwait(false);
-                analytics_suffix = "Week Report";
+                reportName = "Week Report";
             }
             else if (_salesStatisticsService.SalesScreenRangeType == SalesRangeType.Month)
             {
@@ -369,13 +369,13 @@ namespace Cydevel.Core.Features.Statistics
                         (DateTime.Now.AddDays(-DateTime.Now.Day + 1)).Date +
                         new TimeSpan(DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month) - 1, 23, 59, 59))
                     .ConfigureAwait(false);
-                analytics_suffix = "Month Report";
+                reportName = "Month Report";
             }
             else
             {
                 result = await DownloadSales(_salesStatisticsService.SalesScreenStartDate,
                     _salesStatisticsService.SalesScreenFinishDate).ConfigureAwait(false);
-                analytics_suffix = "Custom Date Range Report";
+                reportName = "Custom Date Range Report";
             }
 
             // The empty-result hint is chosen from the wrapped list after the download, so it
@@ -392,7 +392,7 @@ namespace Cydevel.Core.Features.Statistics
 
                 // Analytics is reported only for a successful load, including one that returned no
                 // sales.
-                _analyticsService.SalesReportShowed(_salesType == SalesType.SalesByMe, analytics_suffix);
+                _analyticsService.SalesReportShowed(_salesType == SalesType.SalesByMe, reportName);
             }
             else
             {
