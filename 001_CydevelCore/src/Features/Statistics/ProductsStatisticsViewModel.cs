@@ -454,22 +454,22 @@ namespace Cydevel.Core.Features.Statistics
 
         private SalesStatisticDetailInfo GetSalesInfo()
         {
-            var typesOfGoods = new SalesStatisticDetailInfo();
+            var salesDetailInfo = new SalesStatisticDetailInfo();
 
             // Rows are grouped by unit title using exact string comparison, so titles that differ
             // only in case or spacing form separate groups.
-            var salesDetailInfo = _listDataWrapper.GroupBy(k => k.Amount.UnitTitle, new FuncEqualityComparer<string>((a, b) => a == b,
+            var productsByUnitTitle = _listDataWrapper.GroupBy(k => k.Amount.UnitTitle, new FuncEqualityComparer<string>((a, b) => a == b,
                 x => x.GetHashCode()));
 
-            typesOfGoods.TotalCount = $"{ProductsListData.Count}";
+            salesDetailInfo.TotalCount = $"{ProductsListData.Count}";
 
-            typesOfGoods.SaleInfo = salesDetailInfo.Select(groupedProduct => new SalesStatisticDetailInfo.SaleStatisticDetailInfo
+            salesDetailInfo.SaleInfo = productsByUnitTitle.Select(groupedProduct => new SalesStatisticDetailInfo.SaleStatisticDetailInfo
             {
                 Type = groupedProduct.Key,
                 Count = ValuesConverter.GetFormatAmountWithUnit(groupedProduct.Sum(product => product.Amount.Total), string.Empty)
             }).ToArray();
 
-            return typesOfGoods;
+            return salesDetailInfo;
         }
 
         /// <summary>
@@ -765,7 +765,7 @@ namespace Cydevel.Core.Features.Statistics
                                                     $"{ValuesConverter.GetFormatPrice(_pieChartResult.Sales.Values.Sum(t => t.PaymentType == PieChartPaymentType.Cashless ? t.Amount : 0))} {_tenantContext.Tenant.GetCurrencyShortWord()}").ConfigureAwait(false);
                     // The "other" line appears only if some Other-type payment outside the six
                     // named services has a positive amount. Its sum covers only Advance,
-                    // CardToCardTransfer, Credit, Empty, and Other.
+                    // CardToCardTransfer, Credit, Regular, and Other.
                     if (_pieChartResult.Sales.Values.Any(t => t.PaymentType == PieChartPaymentType.Other && t.OtherPaymentType != OtherPaymentType.YandexEda &&
                                                               t.OtherPaymentType != OtherPaymentType.DeliveryClub && t.OtherPaymentType != OtherPaymentType.OkoloCheremushki && 
                                                               t.OtherPaymentType != OtherPaymentType.DD && t.OtherPaymentType != OtherPaymentType.Foodport && t.OtherPaymentType != OtherPaymentType.Megamarket && t.Amount > 0))
