@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace Cydevel.Core.Features.Tenant
 {
     /// <summary>
-    /// Builds per-account contexts and tracks the current one. CurrentTenantContextChanged fires
+    /// Builds per-tenant contexts and tracks the current one. CurrentTenantContextChanged fires
     /// when it switches.
     /// </summary>
     public interface ITenantService
@@ -16,7 +16,7 @@ namespace Cydevel.Core.Features.Tenant
         TenantContext GetTenantContext(Database.ApplicationDatabase.Entities.Tenant tenant);
         Task<TenantContext> GetTenantContextAsync(Database.ApplicationDatabase.Entities.Tenant tenant);
         /// <summary>
-        /// Empty when no account has been set.
+        /// Empty when no tenant has been set.
         /// </summary>
         Maybe<TenantContext> GetCurrentTenantContext();
         Task<Maybe<TenantContext>> GetCurrentTenantContextAsync();
@@ -25,13 +25,13 @@ namespace Cydevel.Core.Features.Tenant
         Event<TenantContextChangedArgs> CurrentTenantContextChanged { get; }
 
         /// <summary>
-        /// Устанавливает текущего пользователя.
+        /// Устанавливает текущего тенанта.
         /// </summary>
-        /// <param name="tenant">Пользователь.</param>
-        /// <returns>Контекст, созданный для установленного пользователя.</returns>
+        /// <param name="tenant">Тенант.</param>
+        /// <returns>Контекст, созданный для установленного тенанта.</returns>
         Task<TenantContext> SetCurrentTenant(Database.ApplicationDatabase.Entities.Tenant tenant);
         /// <summary>
-        /// Overloads take the account as a string instead of the entity.
+        /// Overloads take the tenant's name instead of the entity.
         /// </summary>
         TenantContext GetTenantContext(string tenant);
         Task<TenantContext> GetTenantContextAsync(string tenant);

@@ -91,21 +91,21 @@ namespace Cydevel.Core.Features.Tenant
         {
             // A cache hit is valid only while the weak target is still alive; otherwise a new
             // container is built and cached.
-            if (_tenantContexts.TryGetValue(tenantName, out var weakReferenceAccountContext) && weakReferenceAccountContext.TryGetTarget(out var accountContext))
+            if (_tenantContexts.TryGetValue(tenantName, out var weakTenantContext) && weakTenantContext.TryGetTarget(out var tenantContext))
             {
-                return accountContext;
+                return tenantContext;
             }
-            var account = getTenant();
-            accountContext = _tenantCompositionRootService.CreateAndConfigureContainer(_applicationResolver, account).Resolve<TenantContext>();
-            _tenantContexts[tenantName] = new WeakReference<TenantContext>(accountContext);
-            return accountContext;
+            var tenant = getTenant();
+            tenantContext = _tenantCompositionRootService.CreateAndConfigureContainer(_applicationResolver, tenant).Resolve<TenantContext>();
+            _tenantContexts[tenantName] = new WeakReference<TenantContext>(tenantContext);
+            return tenantContext;
         }
 
         /// <summary>
         /// Runs the synchronous lookup on a pool thread; callers hold _lock across it, and the
         /// inner method does not lock again.
         /// </summary>
-        private Task<TenantContext> GetTenantContextAsync(string accountId, Func<Entities.Tenant> getAccount) => System.Threading.Tasks.Task.Factory.StartNew(() => GetTenantContext(accountId, getAccount));
+        private Task<TenantContext> GetTenantContextAsync(string tenantName, Func<Entities.Tenant> getTenant) => System.Threading.Tasks.Task.Factory.StartNew(() => GetTenantContext(tenantName, getTenant));
 
         public Maybe<TenantContext> GetCurrentTenantContext()
         {
