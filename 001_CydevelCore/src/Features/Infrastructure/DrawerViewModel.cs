@@ -368,7 +368,7 @@ namespace Cydevel.Core.Features.Infrastructure
 				CydevelFiscalServiceOnCheckPrintingEnabledChanged;
 			_referralService.GetService(accountContext).ReferralEnabledChanged +=
 				ReferralServiceOnReferralEnabledChanged;
-			_userService.GetService(accountContext).CurrentDepartmentChanged += CurrentDepartmentProviderOnCurrentDepartmentChanged;
+			_userService.GetService(accountContext).CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
 			_userService.GetService(accountContext).DepartmentsChanged += UserServiceOnCurrentUserDepartmentsChanged;
 			_userService.GetService(accountContext).UserChanged += UserServiceOnUserChanged;
 			_userService.GetService(accountContext).PartnerDepartmentsChanged += OnPartnerDepartmentsChanged;
@@ -474,13 +474,13 @@ namespace Cydevel.Core.Features.Infrastructure
 				{
 					if (currentTenant.ReferralEnabled != result.Value.UseReferral || currentTenant.Currency != (result.Value.Currency ?? "RUB"))
 					{
-						var t = new Cydevel.Core.Database.ApplicationDatabase.Entities.Tenant
+						var tenant = new Cydevel.Core.Database.ApplicationDatabase.Entities.Tenant
 						{
 							Name = result.Value.Name,
 							Currency = result.Value.Currency ?? "RUB",
 							ReferralEnabled = result.Value.UseReferral,
 						};
-						await _tenantService.GetService(_currentAccountContext).SetCurrentTenant(t).ConfigureAwait(false);
+						await _tenantService.GetService(_currentAccountContext).SetCurrentTenant(tenant).ConfigureAwait(false);
 						ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs("tag_for_restart_app_dialog",
 							CommonResources.need_restart_app_after_tenant_changed, null, null, null, false));
 					}
@@ -525,9 +525,9 @@ namespace Cydevel.Core.Features.Infrastructure
 		/// </summary>
 		private void OnDeferredSalesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			var unsendOrdersCount = _currentSaleService.GetService(_currentAccountContext).Sales.Count;
-			DeferredCountVisible = unsendOrdersCount != 0;
-			DeferredCount = unsendOrdersCount < 99 ? unsendOrdersCount.ToString() : $"{99}+";
+			var deferredSalesCount = _currentSaleService.GetService(_currentAccountContext).Sales.Count;
+			DeferredCountVisible = deferredSalesCount != 0;
+			DeferredCount = deferredSalesCount < 99 ? deferredSalesCount.ToString() : $"{99}+";
 		}
 
 		/// <summary>
@@ -585,7 +585,7 @@ namespace Cydevel.Core.Features.Infrastructure
 				CydevelFiscalServiceOnCheckPrintingEnabledChanged;
 			_referralService.GetService(accountContext).ReferralEnabledChanged -=
 				ReferralServiceOnReferralEnabledChanged;
-			_userService.GetService(accountContext).CurrentDepartmentChanged -= CurrentDepartmentProviderOnCurrentDepartmentChanged;
+			_userService.GetService(accountContext).CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
 			_userService.GetService(accountContext).DepartmentsChanged -= UserServiceOnCurrentUserDepartmentsChanged;
 			_userService.GetService(accountContext).UserChanged -= UserServiceOnUserChanged;
 			_userService.GetService(accountContext).PartnerDepartmentsChanged -= OnPartnerDepartmentsChanged;
@@ -693,7 +693,7 @@ namespace Cydevel.Core.Features.Infrastructure
 		/// Uses the stored context, not the event argument. It also closes the drawer after an
 		/// outlet switch.
 		/// </summary>
-		private void CurrentDepartmentProviderOnCurrentDepartmentChanged(object sender, AccountContext e)
+		private void UserServiceOnCurrentDepartmentChanged(object sender, AccountContext e)
 		{
 			ApplyDepartments(_currentAccountContext);
 			ApplyCurrentDepartment(_currentAccountContext);
