@@ -54,13 +54,13 @@ namespace Cydevel.Core.Features.Partner
         /// Each tab keeps its own group-by unit and category, so switching tabs restores its
         /// selection.
         /// </summary>
-        Task SetPriceListAllTabGroupByUnitId(Guid categoryId);
+        Task SetPriceListAllTabGroupByUnitId(Guid unitId);
 
-        Task SetPriceListFavoritesTabGroupByUnitId(Guid categoryId);
+        Task SetPriceListFavoritesTabGroupByUnitId(Guid unitId);
 
-        Task SetPriceListStoreTabGroupByUnitId(Guid categoryId);
+        Task SetPriceListStoreTabGroupByUnitId(Guid unitId);
 
-        Task SetStocktakeGroupByUnitId(Guid categoryId);
+        Task SetStocktakeGroupByUnitId(Guid unitId);
 
         Task SetPriceListAllTabCategoryId(Guid categoryId);
 
