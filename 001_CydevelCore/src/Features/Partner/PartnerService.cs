@@ -86,11 +86,10 @@ namespace Cydevel.Core.Features.Partner
 			}
 			var partner = result.Value;
 			accountContext.Account.Partner = partner;
-			var p = partner;
 			var departments = partner.Outlets;
 			var suppliers = partner.Suppliers;
-			_partnerSettings = _partnerSettingsRepository.Get(p.Id);
-			var partnerArgs = SetPartner(p);
+			_partnerSettings = _partnerSettingsRepository.Get(partner.Id);
+			var partnerArgs = SetPartner(partner);
 			var depArgs = SetDepartments(departments, accountContext, user);
 			var supplArgs = SetSuppliers(suppliers);
 			// A null args value means that part is unchanged, so its event is skipped.
@@ -110,11 +109,10 @@ namespace Cydevel.Core.Features.Partner
 		public async Task SetPartner(AccountContext accountContext)
 		{
 			var partner = accountContext.Account.Partner;
-			var p = partner;
 			var departments = partner.Outlets;
 			var suppliers = partner.Suppliers;
-			_partnerSettings = _partnerSettingsRepository.Get(p.Id);
-			var partnerArgs = SetPartner(p);
+			_partnerSettings = _partnerSettingsRepository.Get(partner.Id);
+			var partnerArgs = SetPartner(partner);
 			var depArgs = SetDepartments(departments, accountContext, accountContext.Account.User);
 			var supplArgs = SetSuppliers(suppliers);
 			if (partnerArgs != null)

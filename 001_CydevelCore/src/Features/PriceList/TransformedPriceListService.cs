@@ -209,8 +209,7 @@ namespace Cydevel.Core.Features.PriceList
                         // An empty or blank query returns the source unchanged.
                         if (string.IsNullOrWhiteSpace(query)) return source;
 
-                        var matchedProducts = Product.Match(source, query, p => ProductsGroupBy.TestProductForCurrentFolderCriterion(p)).ToList();
-                        return matchedProducts;
+                        return Product.Match(source, query, p => ProductsGroupBy.TestProductForCurrentFolderCriterion(p)).ToList();
                     }
                 });
 
@@ -244,7 +243,7 @@ namespace Cydevel.Core.Features.PriceList
                     // reacts to the new query is already the one on screen. A blank query goes
                     // back to the folder view instead of showing the search results.
                     _listDataWrapper.SetWrappedList(string.IsNullOrWhiteSpace(value)
-                                                        ? (IListData<IFolderElement>)ProductsGroupBy.CurrentFolderElements
+                                                        ? ProductsGroupBy.CurrentFolderElements
                                                         : _productsFilteredBySearch);
 
                     _programSearcher.Query = value;

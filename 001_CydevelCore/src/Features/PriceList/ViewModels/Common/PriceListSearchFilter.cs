@@ -16,8 +16,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels.Common
         {
             if (searchQuery != string.Empty)
             {
-                var result = Product.Match(source, searchQuery).ToList();
-                return result;
+                return Product.Match(source, searchQuery).ToList();
             }
 
             return source;

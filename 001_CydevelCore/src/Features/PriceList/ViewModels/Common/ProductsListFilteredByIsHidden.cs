@@ -57,8 +57,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels.Common
             if (!_applicationSettingsService.ApplicationSettings.ShowHiddenPriceElementsOn &&
                 !_priceElementHiddenService.SelectionModeEnabled)
             {
-                var filtered = source.Where(t => t.IsHidden == false).ToList();
-                return filtered;
+                return source.Where(t => t.IsHidden == false).ToList();
             }
 
             // The source is returned as is, with no copy, when hidden items are to be shown.
