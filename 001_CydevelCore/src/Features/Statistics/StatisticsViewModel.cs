@@ -210,9 +210,7 @@ namespace Cydevel.Core.Features.Statistics
 
         public void DateRangeSelected(DateTime dateTimeBegin, DateTime dateTimeEnd, bool isRange)
         {
-            // isRange picks between two SalesRangeType values by their numeric value, so
-            // renumbering the enum changes what is stored here.
-            _salesRangeType = _salesStatisticsService.SalesScreenRangeType = (SalesRangeType) ( isRange ? 5 : 4);
+            _salesRangeType = _salesStatisticsService.SalesScreenRangeType = isRange ? SalesRangeType.ByDateRange : SalesRangeType.ByDate;
             _startRange = _salesStatisticsService.SalesScreenStartDate = dateTimeBegin;
             _finishRange = _salesStatisticsService.SalesScreenFinishDate = dateTimeEnd;
             _salesData = new SalesData(_salesRangeType, _startRange, _finishRange);
