@@ -87,11 +87,11 @@ namespace Cydevel.Wpf.Features.Refund
             // Convert.ToChar throws unless the culture's group separator is exactly one character.
             // Code 160 is the no-break space; it is mapped to a plain space so a typed space is
             // caught by the check below.
-            var currency = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
-            if (currency == 160) currency = ' ';
+            var groupSeparator = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
+            if (groupSeparator == 160) groupSeparator = ' ';
             // Text holding a group separator is refused before parsing, so "1 000" can't be
             // entered even if it would parse as a price.
-            if (e.Text.Contains(currency))
+            if (e.Text.Contains(groupSeparator))
             {
                 e.Handled = true;
                 return;
@@ -105,9 +105,9 @@ namespace Cydevel.Wpf.Features.Refund
 
         private void OnCashRefundTextChanged(object sender, PreviewTextChangedEventArgs e)
         {
-            var currency = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
-            if (currency == 160) currency = ' ';
-            if (e.Text.Contains(currency))
+            var groupSeparator = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
+            if (groupSeparator == 160) groupSeparator = ' ';
+            if (e.Text.Contains(groupSeparator))
             {
                 e.Handled = true;
                 return;

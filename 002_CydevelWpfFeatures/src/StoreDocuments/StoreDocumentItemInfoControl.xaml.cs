@@ -152,13 +152,13 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // The current culture's currency group separator is read; a no-break space (0xA0) is
             // swapped for a plain space so that a typed space is caught too. Any input holding it
             // is rejected before parsing.
-            char decimalSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
-            if (decimalSeparator == 0xA0)
+            char groupSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
+            if (groupSeparator == 0xA0)
             {
-                decimalSeparator = ' ';
+                groupSeparator = ' ';
             }
 
-            if (e.Text.Contains(decimalSeparator))
+            if (e.Text.Contains(groupSeparator))
             {
                 e.Handled = true;
                 return;
@@ -173,13 +173,13 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         private void UnitRatioOnPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            char decimalSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
-            if (decimalSeparator == 0xA0)
+            char groupSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
+            if (groupSeparator == 0xA0)
             {
-                decimalSeparator = ' ';
+                groupSeparator = ' ';
             }
 
-            if (e.Text.Contains(decimalSeparator))
+            if (e.Text.Contains(groupSeparator))
             {
                 e.Handled = true;
                 return;
@@ -202,13 +202,13 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         private void OnAmountTextChanged(object sender, PreviewTextChangedEventArgs e)
         {
-            char decimalSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
-            if (decimalSeparator == 0xA0)
+            char groupSeparator = Convert.ToChar(NumberFormatInfo.CurrentInfo.CurrencyGroupSeparator);
+            if (groupSeparator == 0xA0)
             {
-                decimalSeparator = ' ';
+                groupSeparator = ' ';
             }
 
-            if (e.Text.Contains(decimalSeparator))
+            if (e.Text.Contains(groupSeparator))
             {
                 e.Handled = true;
                 return;
