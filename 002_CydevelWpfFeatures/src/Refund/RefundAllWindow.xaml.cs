@@ -123,7 +123,7 @@ namespace Cydevel.Wpf.Features.Refund
             saleSelectAcuiringType.AcquiringTypeSelected += (o, args) => { ViewModel.AcquiringSelectedCommand(args); };
             saleSelectAcuiringType.AcquiringTypeSelected += (o, args) => _navigationWindow.HostGrid.Children.Remove(saleSelectAcuiringType);
             // Unlike the other dialogs, this one goes into the navigation window's host grid
-            // rather than this control's grid. It is not removed here.
+            // rather than this control's grid.
             _navigationWindow.HostGrid.Children.Add(saleSelectAcuiringType);
         }
 
