@@ -263,14 +263,14 @@ namespace Cydevel.Wpf.Features.Fiscal
         {
             // Hosted in the window's HostGrid rather than this page's grid, so it covers the whole
             // window. This needs _navigationWindow, which is only set once OnLoaded has run.
-            var issueCardControl = new FiscalCorrectionControl(_accountContext);
-            issueCardControl.OnCloseRequested += (o, args) =>
+            var correctionControl = new FiscalCorrectionControl(_accountContext);
+            correctionControl.OnCloseRequested += (o, args) =>
             {
                 // The view model is notified before the control is taken off the window.
                 _viewModel.CorrectionDialogResult();
-                _navigationWindow.HostGrid.Children.Remove(issueCardControl);
+                _navigationWindow.HostGrid.Children.Remove(correctionControl);
             };
-            _navigationWindow.HostGrid.Children.Add(issueCardControl);
+            _navigationWindow.HostGrid.Children.Add(correctionControl);
         }
         
         #endregion

@@ -250,12 +250,12 @@ namespace Cydevel.Wpf.Features.Infrastructure
             NavigationPanel.FrameContainer.Navigate(stocktakeScreenPage);
         }
 
-        public void OpenStoreDocumentPage(AccountContext accountContext, Guid storeDocumentIdId)
+        public void OpenStoreDocumentPage(AccountContext accountContext, Guid storeDocumentId)
         {
             if (accountContext == null) throw new ArgumentNullException(nameof(accountContext));
 
-            var stocktakeScreenPage = new EditStoreDocumentPage(accountContext, storeDocumentIdId);
-            NavigationPanel.FrameContainer.Navigate(stocktakeScreenPage);
+            var storeDocumentPage = new EditStoreDocumentPage(accountContext, storeDocumentId);
+            NavigationPanel.FrameContainer.Navigate(storeDocumentPage);
         }
 
         public string UserName

@@ -93,21 +93,21 @@ namespace Cydevel.Wpf.Features.Referral
         /// </summary>
         private void ViewModelOnEditCardRequest(Core.Features.Sale.Domain.Referral obj)
         {
-            EditCardControl issueCardControl = new EditCardControl(_accountContext, obj);
+            EditCardControl editCardControl = new EditCardControl(_accountContext, obj);
 
             // The result goes to the view model before the overlay is removed. The handler
             // captures this particular control instance, so only that overlay is taken out.
-            issueCardControl.OnCloseRequested += (o, args) =>
+            editCardControl.OnCloseRequested += (o, args) =>
             {
                 _viewModel.EditCardResultCommand(args.Cancelled, args.Result);
 
-                MainContainerGrid.Children.Remove(issueCardControl);
+                MainContainerGrid.Children.Remove(editCardControl);
             };
 
             // MainContainerGrid holds the DockPanel as its first child. A child added later to the
             // same cell is drawn over it, so the editor covers the whole info screen until it
             // closes.
-            MainContainerGrid.Children.Add(issueCardControl);
+            MainContainerGrid.Children.Add(editCardControl);
         }
 
         private void ViewModelOnWindowCloseRequested(ReferralInfoCloseArgs obj)

@@ -232,9 +232,9 @@ namespace Cydevel.Wpf.Features.Refund
             // Replace any open refund window with the refund-all window.
             if (RefundItem.Children.Count != 0)
                 RefundItem.Children.Clear();
-            var expenseCashInfoControl = new RefundAllWindow(AccountContext, e.Sale, e.Refund);
-            expenseCashInfoControl.OnRefunded += OnRefunded;
-            RefundItem.Children.Add(expenseCashInfoControl);
+            var refundAllWindow = new RefundAllWindow(AccountContext, e.Sale, e.Refund);
+            refundAllWindow.OnRefunded += OnRefunded;
+            RefundItem.Children.Add(refundAllWindow);
             RefundItem.Visibility = Visibility.Visible;
         }
 
@@ -257,9 +257,9 @@ namespace Cydevel.Wpf.Features.Refund
         /// </summary>
         private void ViewModelOnRefundDialogRequested(RefundOpenEventArgs e)
         {
-            var windows = new RefundItemWindow(AccountContext, e.Sale, e.SaleItemIndex);
-            windows.OnRefunded += OnRefunded;
-            RefundItem.Children.Add(windows);
+            var refundItemWindow = new RefundItemWindow(AccountContext, e.Sale, e.SaleItemIndex);
+            refundItemWindow.OnRefunded += OnRefunded;
+            RefundItem.Children.Add(refundItemWindow);
             RefundItem.Visibility = Visibility.Visible;
         }
 

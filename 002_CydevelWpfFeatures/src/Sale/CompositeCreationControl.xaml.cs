@@ -89,16 +89,16 @@ namespace Cydevel.Wpf.Features.Sale
 
         private void ViewModelOnShowCompositeCreationRequested((Core.Api.Cydevel.Data.Component[] components, Guid productId) obj)
         {
-            var compositeItemsControl = new CompositeCreationControl(_accountContext, obj.components, obj.productId);
-            compositeItemsControl.Margin = new Thickness(0, 0, 0, -50);
-            compositeItemsControl.DialogCloseRequested += tuple =>
+            var compositeCreationControl = new CompositeCreationControl(_accountContext, obj.components, obj.productId);
+            compositeCreationControl.Margin = new Thickness(0, 0, 0, -50);
+            compositeCreationControl.DialogCloseRequested += tuple =>
             {
                 _viewModel.CompositeCreationClosedCommand(tuple.components?.Concat(tuple.accessories).ToList(), tuple.product);
-                _navigationWindow.HostGrid.Children.Remove(compositeItemsControl);
+                _navigationWindow.HostGrid.Children.Remove(compositeCreationControl);
                 Dialog.IsOpen = true;
             };
             Dialog.IsOpen = false;
-            _navigationWindow.HostGrid.Children.Add(compositeItemsControl);
+            _navigationWindow.HostGrid.Children.Add(compositeCreationControl);
         }
 
         private void ToolbarSearchViewOnLostFocus(object sender, RoutedEventArgs e)

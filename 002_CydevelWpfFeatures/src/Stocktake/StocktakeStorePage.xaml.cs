@@ -209,13 +209,13 @@ namespace Cydevel.Wpf.Features.Stocktake
         {
             // On close the control is removed from HostGrid first, and only then is the view model
             // told.
-            var saleItemWindow = StocktakeItemInfoControl.CreateForAdding(_accountContext, obj.ProductServerId, obj.Amount);
-            saleItemWindow.StocktakeItemClosed += () =>
+            var itemInfoControl = StocktakeItemInfoControl.CreateForAdding(_accountContext, obj.ProductServerId, obj.Amount);
+            itemInfoControl.StocktakeItemClosed += () =>
             {
-                _navigationWindow.HostGrid.Children.Remove(saleItemWindow);
+                _navigationWindow.HostGrid.Children.Remove(itemInfoControl);
                 _viewModel.ItemClosedCommand();
             };
-            _navigationWindow.HostGrid.Children.Add(saleItemWindow);
+            _navigationWindow.HostGrid.Children.Add(itemInfoControl);
         }
 
         /// <summary>

@@ -101,15 +101,15 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // HostGrid children may only be changed on the UI thread.
             Application.Current.Dispatcher.RunOnUiThread(() =>
             {
-                var saleItemWindow = StoreDocumentItemInfoControl.NewInstanceForEditing(_accountContext, obj.ProductId, _storeDocumentId, obj.Amount, obj.Id);
+                var itemInfoControl = StoreDocumentItemInfoControl.NewInstanceForEditing(_accountContext, obj.ProductId, _storeDocumentId, obj.Amount, obj.Id);
 
-                saleItemWindow.WindowClosed += (o, e) =>
+                itemInfoControl.WindowClosed += (o, e) =>
                 {
-                    _navigationWindow.HostGrid.Children.Remove(saleItemWindow);
+                    _navigationWindow.HostGrid.Children.Remove(itemInfoControl);
                     _viewModel.ItemClosedCommand();
                 };
 
-                _navigationWindow.HostGrid.Children.Add(saleItemWindow);
+                _navigationWindow.HostGrid.Children.Add(itemInfoControl);
             });
         }
 

@@ -261,15 +261,15 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         private void ViewModelOnShowDateRangeTypeDialogRequested()
         {
-            SalesRangeTypeDialog rangeDatePickerDialog = new SalesRangeTypeDialog();
+            SalesRangeTypeDialog rangeTypeDialog = new SalesRangeTypeDialog();
 
-            rangeDatePickerDialog.SalesRangeTypeSelected += (sender, salesRange) =>
+            rangeTypeDialog.SalesRangeTypeSelected += (sender, salesRange) =>
             {
                 _viewModel.RangeTypeSelectedCommand(salesRange);
-                _navigationWindow.HostGrid.Children.Remove(rangeDatePickerDialog);
+                _navigationWindow.HostGrid.Children.Remove(rangeTypeDialog);
             };
 
-            _navigationWindow.HostGrid.Children.Add(rangeDatePickerDialog);
+            _navigationWindow.HostGrid.Children.Add(rangeTypeDialog);
         }
 
         private void ViewModelOnShowDialogRequested(ConfirmDialogRequestedArgs<StoreDocumentGet> obj)
@@ -283,20 +283,20 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         private void ViewModelOnDocumentCreatingTypeDialogRequested()
         {
-            StoreDocumentTypeDialog bonusCardTypeDialog = new StoreDocumentTypeDialog();
+            StoreDocumentTypeDialog documentTypeDialog = new StoreDocumentTypeDialog();
 
-            bonusCardTypeDialog.StoreDocumentTypeSelected += (o, args) =>
+            documentTypeDialog.StoreDocumentTypeSelected += (o, args) =>
             {
                 _viewModel.CreatingDocumentTypeSelectedCommand(args);
-                MainContainerGrid.Children.Remove(bonusCardTypeDialog);
+                MainContainerGrid.Children.Remove(documentTypeDialog);
             };
 
-            bonusCardTypeDialog.DialogClosed += (sender, cancelled) =>
+            documentTypeDialog.DialogClosed += (sender, cancelled) =>
             {
-                MainContainerGrid.Children.Remove(bonusCardTypeDialog);
+                MainContainerGrid.Children.Remove(documentTypeDialog);
             };
 
-            MainContainerGrid.Children.Add(bonusCardTypeDialog);
+            MainContainerGrid.Children.Add(documentTypeDialog);
         }
 
         private void ViewModelOnStartCreateDocumentWithTypeRequested(Guid obj)

@@ -348,15 +348,15 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
         }
 
         private void ViewModelOnShowItemRequested(ShowItemRequestedArgs obj) {
-            var saleItemWindow = StoreDocumentItemInfoControl.NewInstanceForAdding(this._accountContext,
+            var itemInfoControl = StoreDocumentItemInfoControl.NewInstanceForAdding(this._accountContext,
                 obj.ProductServerId, this._storeDocumentId, obj.Amount);
             // The item window is removed from HostGrid before the view model is told it closed.
-            saleItemWindow.WindowClosed += (o, e) => {
-                this._navigationWindow.HostGrid.Children.Remove(saleItemWindow);
+            itemInfoControl.WindowClosed += (o, e) => {
+                this._navigationWindow.HostGrid.Children.Remove(itemInfoControl);
                 this._viewModel.ItemClosedCommand();
             };
 
-            this._navigationWindow.HostGrid.Children.Add(saleItemWindow);
+            this._navigationWindow.HostGrid.Children.Add(itemInfoControl);
         }
 
         private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs obj) {

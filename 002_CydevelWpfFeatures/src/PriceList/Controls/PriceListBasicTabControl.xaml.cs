@@ -577,17 +577,17 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         private void ViewModelOnShowCompositeCreationRequested(
             (Cydevel.Core.Api.Cydevel.Data.Component[] itemComponents, Guid itemId) obj)
         {
-            var compositeItemsControl = new CompositeCreationControl(_accountContext, obj.itemComponents, obj.itemId);
+            var compositeCreationControl = new CompositeCreationControl(_accountContext, obj.itemComponents, obj.itemId);
 
-            compositeItemsControl.DialogCloseRequested += tuple =>
+            compositeCreationControl.DialogCloseRequested += tuple =>
             {
                 // If the first list is null, null is passed through and the third list is dropped.
                 // Otherwise the first and third lists are joined in that order.
                 ViewModel.CompositeCreationClosedCommand(tuple.Item1?.Concat(tuple.Item3).ToList(), tuple.Item2);
-                _navigationWindow.HostGrid.Children.Remove(compositeItemsControl);
+                _navigationWindow.HostGrid.Children.Remove(compositeCreationControl);
             };
 
-            _navigationWindow.HostGrid.Children.Add(compositeItemsControl);
+            _navigationWindow.HostGrid.Children.Add(compositeCreationControl);
         }
 
         private void ViewModelOnShowItemRequested(ShowItemRequestedArgs showItemRequestedArgs)

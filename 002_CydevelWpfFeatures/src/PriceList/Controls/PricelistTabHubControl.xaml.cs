@@ -300,17 +300,17 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
 
         private void ViewModelOnShowCompositeCreationRequested(Tuple<Cydevel.Core.Api.Cydevel.Data.Component[], Guid> obj)
         {
-            var compositeItemsControl =
+            var compositeCreationControl =
                 new CompositeCreationControl(_accountContext, obj.Item1, obj.Item2);
-            compositeItemsControl.DialogCloseRequested += tuple =>
+            compositeCreationControl.DialogCloseRequested += tuple =>
             {
                 // When Item1 is null, the null-conditional makes the whole expression null. When
                 // Item1 is not null, Item3 must not be null, because Concat throws on a null
                 // sequence.
                 _viewModel.CompositeCreationClosedCommand(tuple.Item1?.Concat(tuple.Item3).ToList(), tuple.Item2);
-                NavigationWindow.HostGrid.Children.Remove(compositeItemsControl);
+                NavigationWindow.HostGrid.Children.Remove(compositeCreationControl);
             };
-            NavigationWindow.HostGrid.Children.Add(compositeItemsControl);
+            NavigationWindow.HostGrid.Children.Add(compositeCreationControl);
         }
 
         private void ViewModelOnShowItemRequested(ShowItemRequestedArgs showItemRequestedArgs)
