@@ -505,8 +505,8 @@ namespace Cydevel.Wpf.Features.Sale
         {
             // The result goes back as a button index into obj, matching the index that
             // OnRadioDialogResult passes for the same tag.
-            SingleChoiseRequestedArgs Items = new SingleChoiseRequestedArgs(_additionalPaymentTag, obj, -1);
-            var dialog = new VerticalButtonsDialog(Items.Items.ToArray())
+            SingleChoiseRequestedArgs args = new SingleChoiseRequestedArgs(_additionalPaymentTag, obj, -1);
+            var dialog = new VerticalButtonsDialog(args.Items.ToArray())
             {
                 CloseOnClickAway = true
             };

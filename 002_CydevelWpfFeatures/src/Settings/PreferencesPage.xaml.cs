@@ -483,12 +483,12 @@ namespace Cydevel.Wpf.Features.Settings
 
       private void CheckPrintingOnClicked(object sender, RoutedEventArgs e)
       {
-         var radioDialog = new SingleChoiseRequestedArgs(_checkPrintingDialogTag, 
+         var args = new SingleChoiseRequestedArgs(_checkPrintingDialogTag, 
             _viewModel.ReceiptPrintingStates,
             _viewModel.SelectedReceiptPrintingState,
             _viewModel.FiscalPrintCheckPreferenceTitle);
          Application.Current.Dispatcher.RunOnUiThread(()=> {
-            var dialog = new RadioDialog(radioDialog, this);
+            var dialog = new RadioDialog(args, this);
             dialog.Dialog.CloseOnClickAway = true;
             MainContainerGrid.Children.Add(dialog);            
          });
