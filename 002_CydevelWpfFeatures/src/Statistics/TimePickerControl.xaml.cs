@@ -10,14 +10,14 @@ namespace Cydevel.Wpf.Features.Statistics
     /// </summary>
     public partial class TimePickerControl
     {
-        private readonly IOnTimePickerDialogResultListener _datePickerDialogListener;
+        private readonly IOnTimePickerDialogResultListener _timePickerDialogListener;
 
         /// <summary>
         /// The listener is stored before InitializeComponent, so it is in place before any control
         /// event can fire.
         /// </summary>
-        public TimePickerControl(DateTime selectedTime, IOnTimePickerDialogResultListener datePickerDialogListener) {
-            _datePickerDialogListener = datePickerDialogListener;
+        public TimePickerControl(DateTime selectedTime, IOnTimePickerDialogResultListener timePickerDialogListener) {
+            _timePickerDialogListener = timePickerDialogListener;
             InitializeComponent();
             TimeClock.Time = selectedTime;
             CancelButton.Content = CommonResources.common_cancel;
@@ -29,7 +29,7 @@ namespace Cydevel.Wpf.Features.Statistics
         /// calling the listener.
         /// </summary>
         private void ConfirmButtonClicked(object sender, RoutedEventArgs e) {
-            _datePickerDialogListener.OnDialogResult(this, TimeClock.Time);
+            _timePickerDialogListener.OnDialogResult(this, TimeClock.Time);
         }
         
         /// <summary>

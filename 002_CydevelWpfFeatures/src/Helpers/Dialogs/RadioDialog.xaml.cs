@@ -12,7 +12,7 @@ namespace Cydevel.Wpf.Features.Helpers.Dialogs
     public partial class RadioDialog
     {
         private SingleChoiseRequestedArgs Arguments { get; }
-        private readonly IOnRadioDialogResultListener _confirmDialogListener;
+        private readonly IOnRadioDialogResultListener _radioDialogListener;
 
         public string DialogTag => Arguments.Tag;
 
@@ -32,7 +32,7 @@ namespace Cydevel.Wpf.Features.Helpers.Dialogs
         public RadioDialog(SingleChoiseRequestedArgs args, IOnRadioDialogResultListener listener)
         {
             Arguments = args;
-            _confirmDialogListener = listener;
+            _radioDialogListener = listener;
             DataContext = Arguments;
             InitializeComponent();
             // SetupViews must follow InitializeComponent, because HostStackPanel is null until
@@ -61,7 +61,7 @@ namespace Cydevel.Wpf.Features.Helpers.Dialogs
                 {
                     // The listener is notified before the event, and both get the same index and
                     // tag.
-                    _confirmDialogListener?.OnRadioDialogResult(
+                    _radioDialogListener?.OnRadioDialogResult(
                         this,
                         HostStackPanel.Children.IndexOf((UIElement) sender),
                         Arguments.Tag
