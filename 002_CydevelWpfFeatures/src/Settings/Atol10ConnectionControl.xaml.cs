@@ -208,7 +208,7 @@ namespace Cydevel.Wpf.Features.Settings
         {
             InstallUsbDriverTitle.Text = FiscalResources.InstallUsbDriver;
             OfdPortTitle.Text = FiscalResources.SelectOfdComPort;
-            // Set once from the stored port. After this only InstallOfdComPort changes it.
+            // Set once from the stored port. After this only ShowOfdComPort changes it.
             OfdPortSubtitle.Text = $"COM{_viewModel.OfdComPort}";
         }
 
@@ -374,16 +374,16 @@ namespace Cydevel.Wpf.Features.Settings
         private void OfdPortOnClicked(object sender, RoutedEventArgs e)
         {
             int currentPort = _viewModel.OfdComPort;
-            var portsTemp = _accountContext.Resolver.Resolve<ISerialPortService>().GetAvailablePortsWpf();
+            var ports = _accountContext.Resolver.Resolve<ISerialPortService>().GetAvailablePortsWpf();
             // The stored port is added even when it isn't detected, so it stays selectable. For
             // example, stored port 5 with only COM3 present gives ports [3, 5].
-            if (!portsTemp.ContainsKey(currentPort))
-                portsTemp.Add(currentPort, $"COM{currentPort}");
+            if (!ports.ContainsKey(currentPort))
+                ports.Add(currentPort, $"COM{currentPort}");
 
             // Keys and Values are read in the same order, so index i refers to the same port in
             // both arrays.
-            var comPorts = portsTemp.Keys.ToArray();
-            var comPortsNames = portsTemp.Values.ToArray();
+            var comPorts = ports.Keys.ToArray();
+            var comPortsNames = ports.Values.ToArray();
             for (int i = 0; i < comPorts.Length; i++)
             {
                 // Ports with a blank device name fall back to "COMn", e.g. "COM5".
@@ -401,13 +401,13 @@ namespace Cydevel.Wpf.Features.Settings
                 // arg.Which indexes comPortsNames, which runs parallel to comPorts.
                 _viewModel.OfdComPort = comPorts[arg.Which];
                 // The subtitle isn't bound, so it is updated by hand.
-                InstallOfdComPort(comPorts[arg.Which]);
+                ShowOfdComPort(comPorts[arg.Which]);
             };
 
             MainContainerGrid.Children.Add(dialog);
         }
 
-        private void InstallOfdComPort(int port)
+        private void ShowOfdComPort(int port)
         {
             OfdPortSubtitle.Text = $"COM{port}";
         }
