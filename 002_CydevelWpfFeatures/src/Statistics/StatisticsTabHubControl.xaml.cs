@@ -44,8 +44,8 @@ namespace Cydevel.Wpf.Features.Statistics
 
             // Only the two rating tabs can ask for the date dialog. The overall sales panel is not
             // subscribed.
-            _productsStatisticsTabControl.ShowDateDialog += ValueOnShowDateDialog;
-            _componentsStatisticsTabControl.ShowDateDialog += ValueOnShowDateDialog;
+            _productsStatisticsTabControl.ShowDateDialog += TabOnShowDateDialog;
+            _componentsStatisticsTabControl.ShowDateDialog += TabOnShowDateDialog;
 
             // Must run before the named element Statistics is used, because XAML elements exist
             // only after this call.
@@ -63,7 +63,7 @@ namespace Cydevel.Wpf.Features.Statistics
             StaticticsLabel.Content = Core.Resources.Strings.CommonResources.common_statistics;
         }
 
-        private void ValueOnShowDateDialog(object sender, EventArgs eventArgs)
+        private void TabOnShowDateDialog(object sender, EventArgs eventArgs)
         {
             _viewModel.ShowRangeDialogCommand();
         }
