@@ -144,13 +144,13 @@ namespace Cydevel.Wpf.Features.Referral
 
         private void ViewModelOnBonusCardInfoScreenRequested(BonusCardInfoArgs arg)
         {
-            // OnClose gives the session first and the remove flag second. The command takes them
+            // OnClose gives the referral first and the remove flag second. The command takes them
             // in the reverse order.
             var cardInfoControl = new CardInfoControl(_accountContext, arg.Referral, arg.RemoveButtonEnabled);
 
-            cardInfoControl.OnClose += (session, isRemove) =>
+            cardInfoControl.OnClose += (referral, isRemove) =>
             {
-                _viewModel.BonusCardInfoScreenClosedCommand(isRemove, session);
+                _viewModel.BonusCardInfoScreenClosedCommand(isRemove, referral);
 
                 _navigationWindow.HostGrid.Children.Remove(cardInfoControl);
             };
