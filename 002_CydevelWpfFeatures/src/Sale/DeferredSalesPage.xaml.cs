@@ -95,7 +95,7 @@ namespace Cydevel.Wpf.Features.Sale
 				foreach (var i in Items2)
 				{
 					if (i is SaleListElementViewModel s)
-						s.Clicked -= StatisticsElementOnClicked;
+						s.Clicked -= SaleElementOnClicked;
 				}
 				
 				Items2.Clear();
@@ -107,7 +107,7 @@ namespace Cydevel.Wpf.Features.Sale
 					var sale = new SaleListElementViewModel(_viewModel.TimeConverter, _viewModel.PriceList, false, false) {Sale = x};
 
 					sale.SetWarningImageVisibleCommand(true);
-					sale.Clicked += StatisticsElementOnClicked;
+					sale.Clicked += SaleElementOnClicked;
 					Items2.Add(sale);
 
 					foreach (var i in sale.SaleItems)
@@ -119,7 +119,7 @@ namespace Cydevel.Wpf.Features.Sale
 			});
 		}
 
-		private void StatisticsElementOnClicked([CanBeNull] object sender, Core.Database.AccountDatabase.Entities.Sale e)
+		private void SaleElementOnClicked([CanBeNull] object sender, Core.Database.AccountDatabase.Entities.Sale e)
 		{
 			
 			_viewModel.ShowSaleCommand(e, false);
@@ -141,11 +141,11 @@ namespace Cydevel.Wpf.Features.Sale
 			RefreshItemsList();
 		}
 
-		private void OnStatisticsSaleClosed(object sender, EventArgs e)
+		private void OnSaleClosed(object sender, EventArgs e)
 		{
 			// The handler is detached first so that the closed panel keeps no reference to this
 			// page.
-			_deferredSale.OnClosed -= OnStatisticsSaleClosed;
+			_deferredSale.OnClosed -= OnSaleClosed;
 			
 			_viewModel.SaleClosedCommand();
 			
@@ -168,12 +168,12 @@ namespace Cydevel.Wpf.Features.Sale
 			if (_deferredSale != null)
 			{
 				UnsentSaleScreen.Children.Remove(_deferredSale);
-				_deferredSale.OnClosed -= OnStatisticsSaleClosed;
+				_deferredSale.OnClosed -= OnSaleClosed;
 				_deferredSale = null;
 			}
 
 			_deferredSale = new SaleWindow(_accountContext, _tenantContext, obj, false);
-			_deferredSale.OnClosed += OnStatisticsSaleClosed;
+			_deferredSale.OnClosed += OnSaleClosed;
 			UnsentSaleScreen.Children.Add(_deferredSale);
 			UnsentSaleScreen.Visibility = Visibility.Visible;
 		}

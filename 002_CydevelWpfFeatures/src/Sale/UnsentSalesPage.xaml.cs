@@ -30,7 +30,7 @@ namespace Cydevel.Wpf.Features.Sale
         private readonly Disposable _binds = new Disposable();
         private readonly UnsentViewModel _viewModel;
         private AccountContext _accountContext;
-        private CompletedSaleControl _statisticsSale;
+        private CompletedSaleControl _saleControl;
         private readonly ToolbarButtonModel _sendButtonModel;
 
         public UnsentSalesPage(AccountContext accountContext)
@@ -92,7 +92,7 @@ namespace Cydevel.Wpf.Features.Sale
                 // page.
                 foreach (var obj in Items2)
                     if (obj is Core.Features.Sale.ViewModels.Item.SaleListElementViewModel sale)
-                        sale.Clicked -= StatisticsElementOnClicked;
+                        sale.Clicked -= SaleElementOnClicked;
 
                 Items2.Clear();
 
@@ -104,7 +104,7 @@ namespace Cydevel.Wpf.Features.Sale
                     };
                     // Every row here is unsent, so each one shows the warning image.
                     viewModel.SetWarningImageVisibleCommand(true);
-                    viewModel.Clicked += StatisticsElementOnClicked;
+                    viewModel.Clicked += SaleElementOnClicked;
                     Items2.Add(viewModel);
 
                     foreach (var item in viewModel.SaleItems)
@@ -115,7 +115,7 @@ namespace Cydevel.Wpf.Features.Sale
             });
         }
 
-        private void StatisticsElementOnClicked(object sender, Core.Database.AccountDatabase.Entities.Sale e)
+        private void SaleElementOnClicked(object sender, Core.Database.AccountDatabase.Entities.Sale e)
         {
             _viewModel.ShowSaleCommand(e, false);
         }
@@ -143,27 +143,27 @@ namespace Cydevel.Wpf.Features.Sale
         {
             // Only one detail view is shown at a time, so the previous one is removed and unhooked
             // first.
-            if (_statisticsSale != null)
+            if (_saleControl != null)
             {
-                UnsentSaleScreen.Children.Remove(_statisticsSale);
-                _statisticsSale.OnClosed -= OnStatisticsSaleClosed;
-                _statisticsSale = null;
+                UnsentSaleScreen.Children.Remove(_saleControl);
+                _saleControl.OnClosed -= OnSaleClosed;
+                _saleControl = null;
             }
             
-            _statisticsSale = new CompletedSaleControl(_accountContext, Core.Features.Infrastructure.CydevelView.Sale, e, false);
-            _statisticsSale.OnClosed += OnStatisticsSaleClosed;
-            UnsentSaleScreen.Children.Add(_statisticsSale);
+            _saleControl = new CompletedSaleControl(_accountContext, Core.Features.Infrastructure.CydevelView.Sale, e, false);
+            _saleControl.OnClosed += OnSaleClosed;
+            UnsentSaleScreen.Children.Add(_saleControl);
             UnsentSaleScreen.Visibility = Visibility.Visible;
         }
 
-        private void OnStatisticsSaleClosed(object sender, EventArgs e)
+        private void OnSaleClosed(object sender, EventArgs e)
         {
             // Unhooked before the view model is told, so the handler cannot run twice for this
             // control.
-            _statisticsSale.OnClosed -= OnStatisticsSaleClosed;
+            _saleControl.OnClosed -= OnSaleClosed;
             _viewModel.SaleClosedCommand();
-            UnsentSaleScreen.Children.Remove(_statisticsSale);
-            _statisticsSale = null;
+            UnsentSaleScreen.Children.Remove(_saleControl);
+            _saleControl = null;
             
             UnsentSaleScreen.Visibility = Visibility.Collapsed;
         }
