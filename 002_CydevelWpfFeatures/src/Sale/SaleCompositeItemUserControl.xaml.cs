@@ -16,11 +16,11 @@ namespace Cydevel.Wpf.Features.Sale
         /// The property is registered as "AccountContext" through nameof, so bindings use that name
         /// rather than the field name.
         /// </summary>
-        public static readonly DependencyProperty TenantContextProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty AccountContextProperty = DependencyProperty.Register(
             nameof(AccountContext),
             typeof(AccountContext),
             typeof(SaleCompositeItemUserControl),
-            new PropertyMetadata(null, TenantPropertyChangedCallback)
+            new PropertyMetadata(null, AccountContextPropertyChangedCallback)
         );
 
         public SaleCompositeItemUserControl()
@@ -44,19 +44,19 @@ namespace Cydevel.Wpf.Features.Sale
 
         public AccountContext AccountContext
         {
-            get { return (AccountContext) GetValue(TenantContextProperty); }
-            set { SetValue(TenantContextProperty, value); }
+            get { return (AccountContext) GetValue(AccountContextProperty); }
+            set { SetValue(AccountContextProperty, value); }
         }
 
-        private static void TenantPropertyChangedCallback(
+        private static void AccountContextPropertyChangedCallback(
             DependencyObject dependencyObject,
             DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs
         )
         {
-            var tenantUserControl = (SaleCompositeItemUserControl) dependencyObject;
+            var control = (SaleCompositeItemUserControl) dependencyObject;
             // This writes back the value just set. WPF skips the callback when the value is
             // unchanged, so it does not recurse.
-            tenantUserControl.AccountContext = (AccountContext) dependencyPropertyChangedEventArgs.NewValue;
+            control.AccountContext = (AccountContext) dependencyPropertyChangedEventArgs.NewValue;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

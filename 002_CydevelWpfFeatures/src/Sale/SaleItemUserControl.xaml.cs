@@ -19,25 +19,25 @@ namespace Cydevel.Wpf.Features.Sale
         : UserControl, INotifyPropertyChanged
     {
         /// <summary>
-        /// Bound from XAML by the registered name "AccountContext", although the field holding the
-        /// registration is TenantContextProperty.
+        /// Bound from XAML by the registered name "AccountContext", the same name as the field
+        /// holding the registration, AccountContextProperty.
         /// </summary>
         public AccountContext AccountContext
         {
-            get => (AccountContext)GetValue(TenantContextProperty);
-            set => SetValue(TenantContextProperty, value);
+            get => (AccountContext)GetValue(AccountContextProperty);
+            set => SetValue(AccountContextProperty, value);
         }
 
         /// <summary>
         /// The <see cref="DependencyProperty" />'s one.
         /// </summary>
-        public static readonly DependencyProperty TenantContextProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty AccountContextProperty = DependencyProperty.Register(
             "AccountContext",
             typeof(AccountContext),
             typeof(SaleItemUserControl),
-            new PropertyMetadata(null, TenantPropertyChangedCallback));
+            new PropertyMetadata(null, AccountContextPropertyChangedCallback));
 
-        private static void TenantPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
+        private static void AccountContextPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
             var instance = (SaleItemUserControl)dependencyObject;
             instance.AccountContext = (AccountContext)dependencyPropertyChangedEventArgs.NewValue;

@@ -14,11 +14,11 @@ namespace Cydevel.Wpf.Features.Sale
         /// The property is registered under the CLR property name "AccountContext", which is the
         /// name bindings must use.
         /// </summary>
-        public static readonly DependencyProperty TenantContextProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty AccountContextProperty = DependencyProperty.Register(
             nameof(AccountContext),
             typeof(AccountContext),
             typeof(SaleItemWithoutImageUserControl),
-            new PropertyMetadata(null, TenantPropertyChangedCallback)
+            new PropertyMetadata(null, AccountContextPropertyChangedCallback)
         );
 
         public SaleItemWithoutImageUserControl()
@@ -28,19 +28,19 @@ namespace Cydevel.Wpf.Features.Sale
 
         public AccountContext AccountContext
         {
-            get { return (AccountContext) GetValue(TenantContextProperty); }
-            set { SetValue(TenantContextProperty, value); }
+            get { return (AccountContext) GetValue(AccountContextProperty); }
+            set { SetValue(AccountContextProperty, value); }
         }
 
-        private static void TenantPropertyChangedCallback(
+        private static void AccountContextPropertyChangedCallback(
             DependencyObject dependencyObject,
             DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs
         )
         {
-            var tenantUserControl = (SaleItemWithoutImageUserControl) dependencyObject;
+            var control = (SaleItemWithoutImageUserControl) dependencyObject;
             // This re-sets the value that just changed. Equal values raise no new change
             // notification, so the callback ends here.
-            tenantUserControl.AccountContext = (AccountContext) dependencyPropertyChangedEventArgs.NewValue;
+            control.AccountContext = (AccountContext) dependencyPropertyChangedEventArgs.NewValue;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

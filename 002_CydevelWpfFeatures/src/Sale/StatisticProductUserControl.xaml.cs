@@ -24,9 +24,9 @@ namespace Cydevel.Wpf.Features.Sale
         /// Registered under the name AccountContext, the same as the CLR property below. Bindings
         /// resolve by this registered name, not by the field name.
         /// </summary>
-        public static readonly DependencyProperty TenantContextProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty AccountContextProperty = DependencyProperty.Register(
             "AccountContext", typeof(AccountContext), typeof(StatisticProductUserControl),
-            new PropertyMetadata(default, TenantPropertyChangedCallback));
+            new PropertyMetadata(default, AccountContextPropertyChangedCallback));
 
         public StatisticProductUserControl()
         {
@@ -45,15 +45,15 @@ namespace Cydevel.Wpf.Features.Sale
 
         public AccountContext AccountContext
         {
-            get => (AccountContext)GetValue(TenantContextProperty);
-            set => SetValue(TenantContextProperty, value);
+            get => (AccountContext)GetValue(AccountContextProperty);
+            set => SetValue(AccountContextProperty, value);
         }
 
         /// <summary>
         /// Assigns the value the property already holds. Because it is unchanged, WPF raises no
         /// second callback.
         /// </summary>
-        private static void TenantPropertyChangedCallback(DependencyObject dependencyObject,
+        private static void AccountContextPropertyChangedCallback(DependencyObject dependencyObject,
             DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
             ((StatisticProductUserControl)dependencyObject).AccountContext =
