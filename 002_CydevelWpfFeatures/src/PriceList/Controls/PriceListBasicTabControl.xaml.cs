@@ -259,8 +259,8 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             // Tile sizing applies only to the tile view with images, the only list whose
             // LayoutTransform binds to TileItemsZoom. A zero or NaN width means the grid has not
             // been measured yet, so the last zoom is kept.
-            if (double.IsNaN(MainGrid.ActualWidth) || MainGrid.ActualWidth == 0 || (Core.Database.ApplicationDatabase.Entities.PriceListView)ViewModel.PriceListView != PriceListView.Thumbnail
-                || (ProductsViewMode)ViewModel.ProductsViewMode != Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
+            if (double.IsNaN(MainGrid.ActualWidth) || MainGrid.ActualWidth == 0 || ViewModel.PriceListView != PriceListView.Thumbnail
+                || ViewModel.ProductsViewMode != Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                 return;
 
             // Starting from 1 keeps a NaN or zero zoom from ever reaching the ScaleTransform.
@@ -435,10 +435,10 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                 // one of the four lists gets the collection, and the others are set to null so
                 // that hidden lists build no containers. Any products mode other than Images uses
                 // a list without pictures. An unknown view throws.
-                switch ((Core.Database.ApplicationDatabase.Entities.PriceListView)ViewModel.PriceListView)
+                switch (ViewModel.PriceListView)
                 {
                     case PriceListView.List:
-                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
+                        if (ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                         {
                             TileItemsList.ItemsSource = null;
                             ItemsWithoutImagesList.ItemsSource = null;
@@ -463,7 +463,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                         }
                         break;
                     case PriceListView.Thumbnail:
-                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
+                        if (ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                         {
                             ItemsWithoutImagesList.ItemsSource = null;
                             ItemsList.ItemsSource = null;
@@ -496,10 +496,10 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             // same choice of list.
             binder.ReadOnlyProperty(nameof(IPriceListTabViewModel.ProductsViewMode), _ =>
             {
-                switch ((Core.Database.ApplicationDatabase.Entities.PriceListView)ViewModel.PriceListView)
+                switch (ViewModel.PriceListView)
                 {
                     case PriceListView.List:
-                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
+                        if (ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                         {
                             TileItemsList.ItemsSource = null;
                             ItemsWithoutImagesList.ItemsSource = null;
@@ -524,7 +524,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
                         }
                         break;
                     case PriceListView.Thumbnail:
-                        if ((ProductsViewMode)ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
+                        if (ViewModel.ProductsViewMode == Core.Database.ApplicationDatabase.Entities.ProductsViewMode.WithImages)
                         {
                             ItemsWithoutImagesList.ItemsSource = null;
                             ItemsList.ItemsSource = null;
