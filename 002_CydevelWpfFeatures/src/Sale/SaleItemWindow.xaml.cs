@@ -320,9 +320,7 @@ namespace Cydevel.Wpf.Features.Sale
         /// </summary>
         private void ViewModelOnToastRequested(ToastRequestedArgs e)
         {
-            var d = Application.Current.Dispatcher;
-
-            d.RunOnUiThread(() =>
+            Application.Current.Dispatcher.RunOnUiThread(() =>
             {
                 Snackbar.MessageQueue.Enqueue(e.Message);
             });
@@ -500,7 +498,7 @@ namespace Cydevel.Wpf.Features.Sale
             decimal? amount, 
             List<SaleItemComponent> components = null)
         {
-            var window = new SaleItemWindow(
+            return new SaleItemWindow(
                 accountContext,
                 tenantContext,
                 unitTitle,
@@ -509,8 +507,6 @@ namespace Cydevel.Wpf.Features.Sale
                 productBarcode,
                 amount,
                 components);
-
-            return window;
         }
 
         public static SaleItemWindow CreateForEditing(
