@@ -131,13 +131,11 @@ namespace Cydevel.Wpf.Features.Referral
                 return;
             }
 
-            var regexForNumbers = _regexForNumbers;
-
-            if (regexForNumbers != null)
+            if (_regexForNumbers != null)
             {
                 // Handled becomes true when the text holds any character outside 0-9. The whole
                 // text is judged, not filtered: "12a3" matches, while "123" does not.
-                e.Handled = regexForNumbers.IsMatch(e.Text);
+                e.Handled = _regexForNumbers.IsMatch(e.Text);
             }
         }
 

@@ -99,10 +99,9 @@ namespace Cydevel.Wpf.Features.Referral
 				e.Handled = false;
 				return;
 			}
-			var regex = _regexForNumbers;
 			// Handled is true when e.Text has any non-digit, so a chunk such as "12a3" is judged
 			// as a whole.
-			e.Handled = regex.IsMatch(e.Text);
+			e.Handled = _regexForNumbers.IsMatch(e.Text);
 		}
 
 		private void OnPhoneNumberTextChanged(object sender, PreviewTextChangedEventArgs e)
@@ -112,9 +111,8 @@ namespace Cydevel.Wpf.Features.Referral
 				e.Handled = false;
 				return;
 			}
-			var regex = _regexForPhoneNumbers;
 			// Same as the card number, but '+' and '-' are also allowed, so "+7-900" passes.
-			e.Handled = regex.IsMatch(e.Text);
+			e.Handled = _regexForPhoneNumbers.IsMatch(e.Text);
 		}
 
 		public ObservableCollection<string> CardStrategies

@@ -59,8 +59,7 @@ namespace Cydevel.Wpf.Features.Refund
                 return;
             }
 
-            var regex = _regexForNumbers; //regex that matches disallowed text
-            e.Handled = regex.IsMatch(e.Text);
+            e.Handled = _regexForNumbers.IsMatch(e.Text); //regex that matches disallowed text
         }
 
         private void OnKeyDownHandler(object sender, KeyEventArgs e)

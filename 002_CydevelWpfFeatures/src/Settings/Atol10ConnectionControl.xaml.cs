@@ -198,10 +198,9 @@ namespace Cydevel.Wpf.Features.Settings
                 return;
             }
 
-            var regex = _regexForNumbers;
             // Input that holds any non-digit is marked handled. For example, "12a" is handled,
             // while "123" leaves Handled false.
-            e.Handled = regex.IsMatch(e.Text);
+            e.Handled = _regexForNumbers.IsMatch(e.Text);
         }
 
         private void ApplyLocalization()
