@@ -177,7 +177,7 @@ namespace Cydevel.Wpf.Features.Settings
         {
             // A click anywhere on the row flips the toggle here, before visibility is worked out
             // from the new state.
-            PrintCheckCopyToggleButton.IsChecked = !(PrintCheckCopyToggleButton.IsChecked ?? default(bool?));
+            PrintCheckCopyToggleButton.IsChecked = !PrintCheckCopyToggleButton.IsChecked;
             // SelectedPinpadChecksCount holds the index picked in the radio dialog, not a count.
             // Index 1 always shows the cut row, index 0 shows it only while the copy toggle is on,
             // and any other index hides it.
