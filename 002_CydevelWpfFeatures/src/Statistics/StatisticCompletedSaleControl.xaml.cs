@@ -74,8 +74,8 @@ namespace Cydevel.Wpf.Features.Statistics
         {
             _viewModel.StopCommand();
             // Runs after StopCommand so the view model stops before the subscriptions that update
-            // this control are released. The control can be loaded again, but _binds is not
-            // recreated here, so whether it can take new bindings depends on Disposable.
+            // this control are released. The control can be loaded again; _binds is not recreated,
+            // but Disposable.Dispose clears its list, so it takes new bindings.
             _binds.Dispose();
         }
 
