@@ -247,18 +247,8 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
                                                 // sub-components with amounts multiplied by the slot
                                                 // amount, e.g. 2 units of a composite holding 3 of X
                                                 // yields 6 of X.
-                                                return PriceList.GetPriceListItemByServerId(t.ProductId)
-                                                                    .ComponentsWithoutSubComposites()
-                                                                    .Select(x => new SaleItemComponent
-                                                                    {
-                                                                        Amount = x.Amount * t.Amount,
-                                                                        ProductId = x.ProductId,
-                                                                        SlotNumber = x.SlotNumber,
-                                                                        UnitTitle = x.UnitTitle,
-                                                                        BaseToUnitRatio = x.BaseToUnitRatio,
-                                                                        IsMarked = x.IsMarked,
-                                                                        IsExcisable = x.IsExcisable,
-                                                                    });
+                                                return ScaledComponentsWithoutSubComposites(
+                                                    PriceList.GetPriceListItemByServerId(t.ProductId), t.Amount);
                                             });
 
                     ResultCompositeItems.AddRange(components
@@ -402,17 +392,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             // A single-level composite picked directly is expanded here without a nested wizard.
             if (priceListItem.IsComposite)
             {
-                var expanded = priceListItem.ComponentsWithoutSubComposites()
-                    .Select(x => new SaleItemComponent
-                    {
-                        Amount = x.Amount * component.Amount,
-                        ProductId = x.ProductId,
-                        SlotNumber = x.SlotNumber,
-                        UnitTitle = x.UnitTitle,
-                        BaseToUnitRatio = x.BaseToUnitRatio,
-                        IsMarked = x.IsMarked,
-                        IsExcisable = x.IsExcisable,
-                    }).ToList();
+                var expanded = ScaledComponentsWithoutSubComposites(priceListItem, component.Amount).ToList();
                 if (_additionalComponents.TryGetValue(_currentStep, out _))
                 {
                     _additionalComponents[_currentStep] = expanded;
@@ -425,6 +405,24 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
 
             _currentStep++;
             ProcessStep();
+        }
+
+        /// <summary>
+        /// The composite's sub-components for one unit, multiplied by the amount taken of it.
+        /// </summary>
+        private static IEnumerable<SaleItemComponent> ScaledComponentsWithoutSubComposites(Product composite, decimal amount)
+        {
+            return composite.ComponentsWithoutSubComposites()
+                .Select(x => new SaleItemComponent
+                {
+                    Amount = x.Amount * amount,
+                    ProductId = x.ProductId,
+                    SlotNumber = x.SlotNumber,
+                    UnitTitle = x.UnitTitle,
+                    BaseToUnitRatio = x.BaseToUnitRatio,
+                    IsMarked = x.IsMarked,
+                    IsExcisable = x.IsExcisable,
+                });
         }
 
         private void FillCompositeItems()
