@@ -298,7 +298,7 @@ namespace Cydevel.Core.Features.Sale
                     }
                 }
 
-                //#148 update discount logic will work only if discount == 0
+                // update discount logic will work only if discount == 0
                 if (Math.Abs(saleItem.Discount) < 0.00001m)
                 {
                     // Only lines without a discount are merged. A discounted item always gets its
