@@ -38,7 +38,7 @@ namespace Cydevel.Core.Database.TenantDatabase.Migrations
                     PriceListAllTabCategoryId = old.PriceListAllTabCategoryId,
                     PriceListFavoritesTabCategoryId = old.PriceListFavoritesTabCategoryId,
                     PriceListStoreTabCategoryId = old.PriceListStoreTabCategoryId,
-                    StocktakeCategoryId = -3,
+                    StocktakeCategoryId = V20Entities.Category.RootCategoryId,
                 }
             );
 
