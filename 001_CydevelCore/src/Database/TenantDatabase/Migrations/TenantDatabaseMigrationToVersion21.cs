@@ -155,8 +155,7 @@ namespace Cydevel.Core.Database.TenantDatabase.Migrations
         
         private decimal FinalPriceForPercentDiscount(decimal percentDiscount, decimal amount, decimal sellPricePerUnit)
         {
-            decimal discount = ConvertToAbsoluteDiscount(percentDiscount, amount, sellPricePerUnit);
-            return FinalPriceForAbsoluteDiscount(discount, amount, sellPricePerUnit);
+            return FinalPriceForAbsoluteDiscount(ConvertToAbsoluteDiscount(percentDiscount, amount, sellPricePerUnit), amount, sellPricePerUnit);
         }
 
         /// <summary>
