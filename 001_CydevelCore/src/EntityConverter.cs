@@ -25,20 +25,19 @@ namespace Cydevel.Core
             decimal returnedCashless,
             decimal returnedBonus)
         {
-            var discountType = item.DiscountType;
             // An absolute discount is reported as it stands. A percent discount is turned into
             // money as Discount * Amount * SellPricePerUnit, so Discount is taken as a fraction
             // here. For example, 0.1 on 3 units at 50 gives 15.
-            var total = discountType == Database.AccountDatabase.Entities.DiscountType.Absolute
+            var absoluteDiscount = item.DiscountType == Database.AccountDatabase.Entities.DiscountType.Absolute
                 ? item.Discount
                 : (item.Discount * item.Amount) * item.SellPricePerUnit;
 
-            var returns = new Returns
+            return new Returns
             {
                 SaleId = saleId,
                 Amount = item.Amount,
                 ProductId = item.ProductServerId,
-                Discount = total,
+                Discount = absoluteDiscount,
                 Refund = new Helpers.Payment
                 {
                     Cash = returnedCash,
@@ -46,7 +45,6 @@ namespace Cydevel.Core
                     Bonus = returnedBonus
                 }
             };
-            return returns;
         }
 
         /// <summary>
@@ -214,7 +212,7 @@ namespace Cydevel.Core
                 throw new ArgumentNullException(nameof(sale));
             }
 
-            var saleEntity = new Database.AccountDatabase.Entities.Sale
+            return new Database.AccountDatabase.Entities.Sale
             {
                 Id = sale.Id,
                 CashPayment = sale.Payment.Cash,
@@ -245,8 +243,6 @@ namespace Cydevel.Core
                 Comment = sale.Comment,
                 EvotorReceiptUuid = sale.EvotorReceiptUuid
             };
-
-            return saleEntity;
         }
         /// <summary>
         /// The sale id is given by the caller because the domain item does not carry it. Gross
