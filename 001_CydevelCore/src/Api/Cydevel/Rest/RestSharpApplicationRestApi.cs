@@ -104,8 +104,7 @@ namespace Cydevel.Core.Api.Cydevel.Rest
                     var content = new MultipartFormDataContent();
                     if (body != null)
                     {
-                        var serialized = body.JsonSerialize();
-                        content.Add(new StringContent(serialized, Encoding.UTF8, "application/json"));
+                        content.Add(new StringContent(body.JsonSerialize(), Encoding.UTF8, "application/json"));
                     }
 
                     foreach (var file in files)
@@ -132,8 +131,7 @@ namespace Cydevel.Core.Api.Cydevel.Rest
                 }
                 else if (body != null)
                 {
-                    var serialized = body.JsonSerialize();
-                    request.Content = new StringContent(serialized, System.Text.Encoding.UTF8, "application/json");
+                    request.Content = new StringContent(body.JsonSerialize(), System.Text.Encoding.UTF8, "application/json");
                 }
 
                 try
