@@ -229,7 +229,7 @@ namespace Cydevel.Core.Api
         public async Task<Result<List<StatisticSale>>> GetSales(DateTime from, DateTime to, Guid[] partnerIds = null, Guid[] sellerIds = null, Guid[] outletIds = null, string search = null)
         {
             // All statistic sale pages are loaded in blocks of 999 items.
-            var dataPackage = await GetAllPages((int p, int pS) => _restApi.GetSales(p, pS, from, to, partnerIds, sellerIds, outletIds, search), 999).ConfigureAwait(false);
+            var dataPackage = await GetAllPages((int page, int pageSize) => _restApi.GetSales(page, pageSize, from, to, partnerIds, sellerIds, outletIds, search), 999).ConfigureAwait(false);
 
             if (dataPackage.Code == DataPackageCode.Ok)
             {
@@ -266,8 +266,7 @@ namespace Cydevel.Core.Api
         #region SalesSend
         public async Task<Result> SendSale(Features.Sale.Domain.Sale sale)
         {
-            var saleApi = EntityConverter.ToApiData(sale);
-            var dataPackage = await _restApi.SendSale(saleApi).ConfigureAwait(false);
+            var dataPackage = await _restApi.SendSale(EntityConverter.ToApiData(sale)).ConfigureAwait(false);
             return SaleDataPackageToResult(sale.Id, dataPackage, HandleGlobalErrors);
         }
         /// <summary>
@@ -626,8 +625,7 @@ namespace Cydevel.Core.Api
                 case DataPackageCode.Unauthorized:
                 case DataPackageCode.UpgradeRequired:
                 case DataPackageCode.UserBlocked:
-                    var message = ApplicationNetworkManager.GetErrorMessage(dataPackage);
-                    _loginHelper.Logout(new Force(false, _accountContext.Account, message), _accountContext);
+                    _loginHelper.Logout(new Force(false, _accountContext.Account, ApplicationNetworkManager.GetErrorMessage(dataPackage)), _accountContext);
                     return true;
                 // Department errors raise an event so the app can switch department; the session
                 // itself stays active.
