@@ -46,11 +46,11 @@ namespace Cydevel.Core.Api.Cydevel.Data
         }
         
         [Obsolete]
-        public bool IsEqualTo(Partner b)
+        public bool IsEqualTo(Partner other)
         {
-            return Id == b.Id && ReserveStoreId == b.ReserveStoreId &&
-                   InternetFranchiseAllowed == b.InternetFranchiseAllowed && IsBlocked == b.IsBlocked &&
-                   SalePriceListId == b.SalePriceListId;
+            return Id == other.Id && ReserveStoreId == other.ReserveStoreId &&
+                   InternetFranchiseAllowed == other.InternetFranchiseAllowed && IsBlocked == other.IsBlocked &&
+                   SalePriceListId == other.SalePriceListId;
         }
     }
 }
