@@ -13,24 +13,24 @@ public static class BarcodeParser
         if (barcode.Length >= 18)
         {
             var symbols = barcode.ToCharArray();
-            var indexOfGTIN = new List<int>();
+            var gtinIndexes = new List<int>();
             for (var i = 0; i < symbols.Length; i++)
             {
                 if (symbols.Length > i + 1)
                 {
-                    if (int.TryParse(symbols[i].ToString(), out var zero)
-                        && zero == 0
-                        && int.TryParse(symbols[i + 1].ToString(), out var one)
-                        && one == 1)
+                    if (int.TryParse(symbols[i].ToString(), out var firstDigit)
+                        && firstDigit == 0
+                        && int.TryParse(symbols[i + 1].ToString(), out var secondDigit)
+                        && secondDigit == 1)
                     {
-                        indexOfGTIN.Add(i);
+                        gtinIndexes.Add(i);
                     }
                 }
             }
 
-            for (var i = 0; i < indexOfGTIN.Count; i++)
+            for (var i = 0; i < gtinIndexes.Count; i++)
             {
-                var index = indexOfGTIN[i];
+                var index = gtinIndexes[i];
                 // Skips a candidate whose "21" would fall past the end of the code, so the
                 // index+17 read below stays in range.
                 if (symbols.Length > index + 17)
