@@ -577,17 +577,17 @@ namespace Cydevel.Core.Features.Fiscal
                         // visibility flags below decide whether the value is shown at all.
                         FnExpirationDate = expDateResult.Failure ? CommonResources.common_error_getting_data : expDateResult.Value.ToLongDateString();
 
-                        Result<int> result = await _cydevelFiscalService.GetOfdUnsentCount();
-                        OfdUnsentCount = result.Failure ? CommonResources.common_error_getting_data : result.Value.ToString();
+                        Result<int> unsentCountResult = await _cydevelFiscalService.GetOfdUnsentCount();
+                        OfdUnsentCount = unsentCountResult.Failure ? CommonResources.common_error_getting_data : unsentCountResult.Value.ToString();
 
-                        Result<DateTime> result1 = await _cydevelFiscalService.GetOfdFirstUnsentDate();
-                        OfdFirstUnsentDate = result1.Failure ? CommonResources.common_error_getting_data : result1.Value.ToLongDateString();
+                        Result<DateTime> firstUnsentDateResult = await _cydevelFiscalService.GetOfdFirstUnsentDate();
+                        OfdFirstUnsentDate = firstUnsentDateResult.Failure ? CommonResources.common_error_getting_data : firstUnsentDateResult.Value.ToLongDateString();
 
                         // The date is shown only when it was read, its year is after 2000, and
                         // more than one full day has passed. For example, a document unsent since
                         // three days ago gives Days = 3, so it is shown. One from 30 hours ago
                         // gives Days = 1, so it is hidden.
-                        OfdFirstUnsentDateVisible = result1.Success && result1.Value.Date.Year > 2000 && (DateTime.Now - result1.Value.Date).Days > 1;
+                        OfdFirstUnsentDateVisible = firstUnsentDateResult.Success && firstUnsentDateResult.Value.Date.Year > 2000 && (DateTime.Now - firstUnsentDateResult.Value.Date).Days > 1;
                         // A year of 2000 or earlier is treated as no usable date, so the field is
                         // hidden.
                         FnExpirationDateVisible = expDateResult.Success && expDateResult.Value.Date.Year > 2000;
@@ -595,7 +595,7 @@ namespace Cydevel.Core.Features.Fiscal
                         // The count read must be above zero and the EoT setting must be on. When
                         // shown, the button also starts a send attempt at once, with an
                         // informational dialog.
-                        TrySendOfdButtonVisible = OfdUnsentCountVisible && result.Value > 0 && _cydevelFiscalService.PrinterDriver == PrinterDriver.PilotNt && _userService.ApplicationSettings.IsOfdAtolEoT;
+                        TrySendOfdButtonVisible = OfdUnsentCountVisible && unsentCountResult.Value > 0 && _cydevelFiscalService.PrinterDriver == PrinterDriver.PilotNt && _userService.ApplicationSettings.IsOfdAtolEoT;
 
                         if (TrySendOfdButtonVisible)
                         {
@@ -606,7 +606,7 @@ namespace Cydevel.Core.Features.Fiscal
                         // The warning needs more than two full days since the first unsent
                         // document, which is a stricter threshold than the one for showing the
                         // date. For example, Days = 3 warns and Days = 2 does not.
-                        if (result.Success && result.Value > 0 && result1.Success && result1.Value.Date.Year > 2000 && (DateTime.Now - result1.Value.Date).Days > 2)
+                        if (unsentCountResult.Success && unsentCountResult.Value > 0 && firstUnsentDateResult.Success && firstUnsentDateResult.Value.Date.Year > 2000 && (DateTime.Now - firstUnsentDateResult.Value.Date).Days > 2)
                         {
                             ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs("ofd_unsent_warning", CommonResources.ofd_unsent_warning));
                         }
