@@ -163,28 +163,26 @@ namespace Cydevel.Core.Features.Fiscal
                 {
                     // If the shift time can't be read, nothing non-fiscal is printed and the
                     // caller goes on with the report as usual.
-                    Result<DateTime> openData = await _cydevelFiscalService.GetShiftExpiredTime().ConfigureAwait(false);
+                    Result<DateTime> shiftExpiredTimeResult = await _cydevelFiscalService.GetShiftExpiredTime().ConfigureAwait(false);
 
-                    if (openData.Success)
+                    if (shiftExpiredTimeResult.Success)
                     {
                         // The window starts 24 hours before the shift expiry time, which is taken
                         // as the shift's opening time. For example, an expiry of 10:00 on the 2nd
                         // gives a start of 10:00 on the 1st, and the range runs up to now.
-                        DateTime from = openData.Value.AddHours(-24);
+                        DateTime from = shiftExpiredTimeResult.Value.AddHours(-24);
 
                         Result<Api.Cydevel.Data.PieChart> pieChartResult = await _salesStatisticsService.GetPieChartByDateRange(from, DateTime.Now).ConfigureAwait(false);
 
                         if (pieChartResult.Success)
                         {
-                            Api.Cydevel.Data.PieChart pieChartData = pieChartResult.Value;
-
                             await _cydevelFiscalService.PrintParameterWithValue(CommonResources.printing_non_fiscal_types.ToUpper(), string.Empty).ConfigureAwait(false);
 
                             // The full layout (sales, refunds, totals) is printed only when at
                             // least one delivery-service payment type has a refund with a positive
                             // amount. Otherwise only the totals block is printed, followed by a
                             // blank line.
-                            if (pieChartData.Refunds.Values.Any(t => (t.PaymentType == Api.Cydevel.Data.PieChartPaymentType.Other)
+                            if (pieChartResult.Value.Refunds.Values.Any(t => (t.PaymentType == Api.Cydevel.Data.PieChartPaymentType.Other)
                                     && ((t.OtherPaymentType == Features.Sale.Domain.OtherPaymentType.YandexEda) || (t.OtherPaymentType == Features.Sale.Domain.OtherPaymentType.DeliveryClub) || (t.OtherPaymentType == Features.Sale.Domain.OtherPaymentType.OkoloCheremushki) || (t.OtherPaymentType == Features.Sale.Domain.OtherPaymentType.DD) || (t.OtherPaymentType == Features.Sale.Domain.OtherPaymentType.Foodport) || (t.OtherPaymentType == Features.Sale.Domain.OtherPaymentType.Megamarket))
                                     && t.Amount > 0))
                             {
