@@ -323,14 +323,14 @@ namespace Cydevel.Core.Features.Fiscal
                         if (!_userService.IsPrintingByRequest())
                         {
                             ProgressBar = new ProgressBarInfo(FiscalResources.ReportZPrinting, ProgressBarInfo.ProgressBarType.Dialog);
-                            var result2 = await _cydevelFiscalService.ReportZ(true).ConfigureAwait(false);
+                            var reportZResult = await _cydevelFiscalService.ReportZ(true).ConfigureAwait(false);
                             _logger.Log("Report-Z from FiscalCorrectionViewModel");
                             ProgressBar = null;
 
-                            if (result2.Failure)
+                            if (reportZResult.Failure)
                             {
                                 _logger.Log("Report-Z from FiscalCorrectionViewModel FAILED");
-                                ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(tag: _fiscalReportZErrorDialog, title: result2.Error));
+                                ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(tag: _fiscalReportZErrorDialog, title: reportZResult.Error));
                             }
                             else
                             {
