@@ -77,7 +77,7 @@ namespace Cydevel.Core.Features.Analytics
         {
         }
 
-        public void RegisterItemRemovedFromReport(Guid saleId, Guid saleItem)
+        public void RegisterItemRemovedFromReport(Guid saleId, Guid saleItemId)
         {
         }
 
