@@ -25,7 +25,7 @@ namespace Cydevel.Core.Features.Fiscal
         {
             var driver = _fiscalSettingsRepository.PrinterDriver;
 
-            return (IFiscalService)_localFiscalServices.FirstOrDefault(service => service.Driver == driver)
+            return _localFiscalServices.FirstOrDefault(service => service.Driver == driver)
                    ?? new NullFiscalService(driver);
         }
     }
