@@ -88,12 +88,12 @@ namespace Cydevel.Core.Features.Infrastructure
 		private int  _selectedTradePoint;
 		private AccountContext _currentAccountContext;
 		private int _selectedUser;
-		private IReadOnlyList<Account> _users;
+		private IReadOnlyList<Account> _accounts;
 		/// <summary>
 		/// Holds the account-switch subscription from CreateCommand and is released in
 		/// DestroyCommand.
 		/// </summary>
-		private readonly Disposable _startCommandSubscribtions = new Disposable();
+		private readonly Disposable _createCommandSubscriptions = new Disposable();
 		/// <summary>
 		/// Holds the Subscribe calls made in LoadTenant and is disposed at the start of
 		/// UnloadTenant.
@@ -294,12 +294,12 @@ namespace Cydevel.Core.Features.Infrastructure
 				LoadTenant(e.New.Value);
 				_notReloadScreen = true;
 				ReloadScreenRequested.OnNext(Tuple.Create(CydevelScreenId.PriceList, e.New.Value));
-			}).AttachTo(_startCommandSubscribtions);
+			}).AttachTo(_createCommandSubscriptions);
 		}
 
 		public void DestroyCommand()
 		{
-			_startCommandSubscribtions.Dispose();
+			_createCommandSubscriptions.Dispose();
 		}
 
 		/// <summary>
@@ -369,7 +369,7 @@ namespace Cydevel.Core.Features.Infrastructure
 			_referralService.GetService(accountContext).ReferralEnabledChanged +=
 				ReferralServiceOnReferralEnabledChanged;
 			_userService.GetService(accountContext).CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
-			_userService.GetService(accountContext).DepartmentsChanged += UserServiceOnCurrentUserDepartmentsChanged;
+			_userService.GetService(accountContext).DepartmentsChanged += UserServiceOnDepartmentsChanged;
 			_userService.GetService(accountContext).UserChanged += UserServiceOnUserChanged;
 			_userService.GetService(accountContext).PartnerDepartmentsChanged += OnPartnerDepartmentsChanged;
 			_userService.GetService(accountContext).CurrentDepartmentPricesListChanged +=
@@ -498,12 +498,12 @@ namespace Cydevel.Core.Features.Infrastructure
 		/// </summary>
 		private void UnsendedRefundsOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			var unsendOrdersCount = _saleRegistrationService.GetService(_currentAccountContext).UnsendedSales.Count +
-			                        _refundRegistrationService.GetService(_currentAccountContext).UnsendedRefunds.Count;
-			UnsendCountVisible = unsendOrdersCount != 0;
+			var unsentCount = _saleRegistrationService.GetService(_currentAccountContext).UnsendedSales.Count +
+			                  _refundRegistrationService.GetService(_currentAccountContext).UnsendedRefunds.Count;
+			UnsendCountVisible = unsentCount != 0;
 			// 0 hides the badge and 1 to 98 are shown as they are. 99 and above show "99+",
 			// because the test is < 99 and not <= 99.
-			UnsendCount = unsendOrdersCount < 99 ? unsendOrdersCount.ToString() : $"{99}+";
+			UnsendCount = unsentCount < 99 ? unsentCount.ToString() : $"{99}+";
 		}
 
 		private void UserServiceOnUserChanged(object sender, UserChangedArgs e)
@@ -563,10 +563,10 @@ namespace Cydevel.Core.Features.Infrastructure
 
 		private void UnsendedSalesOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
 		{
-			var unsendOrdersCount = _saleRegistrationService.GetService(_currentAccountContext).UnsendedSales.Count +
-			                        _refundRegistrationService.GetService(_currentAccountContext).UnsendedRefunds.Count;
-			UnsendCountVisible = unsendOrdersCount != 0;
-			UnsendCount = unsendOrdersCount < 99 ? unsendOrdersCount.ToString() : $"{99}+";
+			var unsentCount = _saleRegistrationService.GetService(_currentAccountContext).UnsendedSales.Count +
+			                  _refundRegistrationService.GetService(_currentAccountContext).UnsendedRefunds.Count;
+			UnsendCountVisible = unsentCount != 0;
+			UnsendCount = unsentCount < 99 ? unsentCount.ToString() : $"{99}+";
 		}
 
 		public void StopCommand()
@@ -586,7 +586,7 @@ namespace Cydevel.Core.Features.Infrastructure
 			_referralService.GetService(accountContext).ReferralEnabledChanged -=
 				ReferralServiceOnReferralEnabledChanged;
 			_userService.GetService(accountContext).CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
-			_userService.GetService(accountContext).DepartmentsChanged -= UserServiceOnCurrentUserDepartmentsChanged;
+			_userService.GetService(accountContext).DepartmentsChanged -= UserServiceOnDepartmentsChanged;
 			_userService.GetService(accountContext).UserChanged -= UserServiceOnUserChanged;
 			_userService.GetService(accountContext).PartnerDepartmentsChanged -= OnPartnerDepartmentsChanged;
 			_userService.GetService(accountContext).CurrentDepartmentPricesListChanged -=
@@ -619,7 +619,7 @@ namespace Cydevel.Core.Features.Infrastructure
 			ApplyDepartmentPricesLists(e);
 		}
 
-		private void UserServiceOnCurrentUserDepartmentsChanged(object sender, AccountContext e)
+		private void UserServiceOnDepartmentsChanged(object sender, AccountContext e)
 		{
 			ApplyDepartments(e);
 			ApplyCurrentDepartment(e);
@@ -682,9 +682,9 @@ namespace Cydevel.Core.Features.Infrastructure
 		private void ApplyUsers(AccountContext accountContext)
 		{
 			var accounts = new List<Account>(_accountService.GetAccounts());
-			var selectedUser = accountContext.Account;
-			accounts.RemoveAll(t => t.AccountId == selectedUser.AccountId);
-			accounts.Insert(0, selectedUser);
+			var currentAccount = accountContext.Account;
+			accounts.RemoveAll(t => t.AccountId == currentAccount.AccountId);
+			accounts.Insert(0, currentAccount);
 			Accounts = accounts;
 			UserArrowVisible = Accounts.Count > 1;
 		}
@@ -1387,8 +1387,8 @@ namespace Cydevel.Core.Features.Infrastructure
 		}
 		public IReadOnlyList<Account> Accounts
 		{
-			get { return _users; }
-			set { Set(ref _users, value); }
+			get { return _accounts; }
+			set { Set(ref _accounts, value); }
 		}
 
 		public int SelectedTradePoint
