@@ -204,7 +204,7 @@ namespace Cydevel.Core.Features.InternetFranchise
         /// Inactive blocks a second order from opening until OrderClosedCommand clears it, which
         /// prevents double taps from opening two screens.
         /// </summary>
-        public void OrderClickedCommand(Order e)
+        public void OrderClickedCommand(Order order)
         {
             if(Inactive)
             {
@@ -212,7 +212,7 @@ namespace Cydevel.Core.Features.InternetFranchise
             }
             Inactive = true;
 
-            OpenOrderActivity?.OnNext(e);
+            OpenOrderActivity?.OnNext(order);
         }
 
         public void OrderClosedCommand()
