@@ -37,15 +37,15 @@ namespace Cydevel.Core.Features.Ioc
                 throw new ArgumentNullException(nameof(tenant));
             }
 
-            var result = new Container();
+            var container = new Container();
 
             // All registrations must happen before the first GetInstance call, because
             // SimpleInjector locks the container once it resolves anything.
-            ConfigureContainer(result, applicationResolver, tenant);
+            ConfigureContainer(container, applicationResolver, tenant);
 
             // Resolving IResolver here is the first resolution and locks the container; it yields
             // the SimpleInjectorResolver singleton registered in ConfigureContainer.
-            return result.GetInstance<IResolver>();
+            return container.GetInstance<IResolver>();
         }
 
         /// <summary>
