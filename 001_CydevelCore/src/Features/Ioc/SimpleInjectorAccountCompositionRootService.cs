@@ -9,6 +9,7 @@ using Cydevel.Core.Database.AccountDatabase;
 using Cydevel.Core.Database.AccountDatabase.Migrations;
 using Cydevel.Core.Database.TenantDatabase;
 using Cydevel.Core.Features.Analytics;
+using Cydevel.Core.Features.DemoMode;
 using Cydevel.Core.Features.Fiscal;
 using Cydevel.Core.Features.Infrastructure;
 using Cydevel.Core.Features.InternetFranchise;
@@ -123,7 +124,7 @@ namespace Cydevel.Core.Features.Ioc
 
             // Only this one fixed demo account gets the demo network manager. Every other account
             // uses the real NetworkManager.
-            if (account.AccountId == new AccountId("AsA2aZBoLl", "demo@cydevel.com"))
+            if (account.AccountId == new AccountId(DemoData.Account.Tenant, DemoData.Account.Login))
             {
                 container.RegisterSingleton<INetworkManager, DemoNetworkManager>();
             }
