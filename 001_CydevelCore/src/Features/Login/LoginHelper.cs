@@ -35,9 +35,9 @@ namespace Cydevel.Core.Features.Login
         {
             using (await _locker.LockAsync().ConfigureAwait(false))
             {
-                if (loginMode is LoginMode.Login.LoginTo v && v.To.IsLoggedIn())
+                if (loginMode is LoginMode.Login.LoginTo loginTo && loginTo.To.IsLoggedIn())
                 {
-                    await _accountService.Login(v.To);
+                    await _accountService.Login(loginTo.To);
                     return;
                 }
 
