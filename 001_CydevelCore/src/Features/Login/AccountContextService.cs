@@ -29,10 +29,9 @@ namespace Cydevel.Core.Features.Login
 					CurrentService.OnNext(ResolveService(args.New));
 				}).AttachTo(_disposable);
 
-				var defaultContext = _resolver.Resolve<IAccountService>().GetCurrentAccountContext();
-				var service = ResolveService(defaultContext);
+				var currentContext = _resolver.Resolve<IAccountService>().GetCurrentAccountContext();
 
-				return new ReactiveProperty<Maybe<T>>(service);
+				return new ReactiveProperty<Maybe<T>>(ResolveService(currentContext));
 			});
 		}
 
