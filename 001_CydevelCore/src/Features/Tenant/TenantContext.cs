@@ -37,12 +37,11 @@ namespace Cydevel.Core.Features.Tenant
             // name; the same suffix is then appended to every name.
             var tenantName = (Tenant.Name.IsTenantCustomUrl() ? Tenant.Name.Replace("/", string.Empty).Replace(":", string.Empty) : Tenant.Name) + ".service.example";
             // For example, "shop" becomes "accountBaseshop.service.example.db".
-            var databaseFile = $"accountBase{tenantName}.db";
-            var path = Config.GetDatabasePath(Resolver.Resolve<IAppFileSystemService>()
+            var databaseFileName = $"accountBase{tenantName}.db";
+            return Config.GetDatabasePath(Resolver.Resolve<IAppFileSystemService>()
                 .DatabaseFolder
                 .FullName,
-                databaseFile);
-            return path;
+                databaseFileName);
         }
     }
 }
