@@ -42,8 +42,7 @@ namespace Cydevel.Core.Features.Tenant
         {
             using (await _lock.LockAsync().ConfigureAwait(false))
             {
-                var tenants = await _applicationDatabaseAsync.DatabaseConnection.Table<Entities.Tenant>().ToListAsync().ConfigureAwait(false);
-                _tenants = tenants;
+                _tenants = await _applicationDatabaseAsync.DatabaseConnection.Table<Entities.Tenant>().ToListAsync().ConfigureAwait(false);
             }
         }
 
