@@ -33,7 +33,7 @@ namespace Cydevel.Core.Features.Tenant
         /// <summary>
         /// Overloads take the tenant's name instead of the entity.
         /// </summary>
-        TenantContext GetTenantContext(string tenant);
-        Task<TenantContext> GetTenantContextAsync(string tenant);
+        TenantContext GetTenantContext(string tenantName);
+        Task<TenantContext> GetTenantContextAsync(string tenantName);
     }
 }

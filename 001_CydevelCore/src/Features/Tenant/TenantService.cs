@@ -69,21 +69,21 @@ namespace Cydevel.Core.Features.Tenant
         public TenantContext GetTenantContext(Entities.Tenant tenant) => GetTenantContext(tenant.Name);
         public Task<TenantContext> GetTenantContextAsync(Entities.Tenant tenant) => GetTenantContextAsync(tenant.Name);
 
-        public TenantContext GetTenantContext(string tenant)
+        public TenantContext GetTenantContext(string tenantName)
         {
             using (_lock.Lock())
             {
                 // First throws InvalidOperationException when no stored tenant has this name.
-                return GetTenantContext(tenant, () => _tenantRepository.GetTenants().First(t => t.Name == tenant));
+                return GetTenantContext(tenantName, () => _tenantRepository.GetTenants().First(t => t.Name == tenantName));
             }
         }
 
-        public async Task<TenantContext> GetTenantContextAsync(string tenant)
+        public async Task<TenantContext> GetTenantContextAsync(string tenantName)
         {
             using (await _lock.LockAsync().ConfigureAwait(false))
 
             {
-                return await GetTenantContextAsync(tenant, () => _tenantRepository.GetTenants().First(t => t.Name == tenant)).ConfigureAwait(false);
+                return await GetTenantContextAsync(tenantName, () => _tenantRepository.GetTenants().First(t => t.Name == tenantName)).ConfigureAwait(false);
             }
         }
 
