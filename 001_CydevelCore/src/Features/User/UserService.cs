@@ -55,7 +55,7 @@ namespace Cydevel.Core.Features.User
 		/// Id of the price list used for the current shop. It is the shop's main list, one of its
 		/// additional lists, or a list saved in SelectedPriceLists.
 		/// </summary>
-		private Guid? _currentDepartmentPricesList;
+		private Guid? _currentDepartmentPriceListId;
 		private IReadOnlyList<OutletPricesList> _pricesLists;
 
 		public UserService(
@@ -109,7 +109,7 @@ namespace Cydevel.Core.Features.User
 			// A saved choice counts only if it is this shop's main list or one of its additional
 			// lists. Otherwise the main list is used. For example, saved = X, main = M, additional
 			// = [A, B] gives M.
-			_currentDepartmentPricesList = _userSettings.HasValue && _userSettings.Value.SelectedPriceLists?.ContainsKey(newCurrentDepartment.Id) == true
+			_currentDepartmentPriceListId = _userSettings.HasValue && _userSettings.Value.SelectedPriceLists?.ContainsKey(newCurrentDepartment.Id) == true
 				&& (newCurrentDepartment.PriceListId == _userSettings.Value.SelectedPriceLists[newCurrentDepartment.Id]
 				|| newCurrentDepartment.AdditionalPriceListIds.ToList().Contains(_userSettings.Value.SelectedPriceLists[newCurrentDepartment.Id] ?? Guid.Empty))
 				? _userSettings.Value.SelectedPriceLists[newCurrentDepartment.Id]
@@ -119,12 +119,12 @@ namespace Cydevel.Core.Features.User
 			// the main list when it is loaded, else to the first loaded additional list, and write
 			// that choice back into the settings. If none of these is loaded, the value stays
 			// unchanged.
-			if (_userSettings.HasValue && _userSettings.Value.SelectedPriceLists != null && PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPricesList) == null)
+			if (_userSettings.HasValue && _userSettings.Value.SelectedPriceLists != null && PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPriceListId) == null)
 			{
 				if (PricesLists.FirstOrDefault(t => t.Id == _currentDepartment.PriceListId) != null)
 				{
 					_userSettings.Value.SelectedPriceLists[_currentDepartment.Id] = _currentDepartment.PriceListId;
-					_currentDepartmentPricesList = _currentDepartment.PriceListId;
+					_currentDepartmentPriceListId = _currentDepartment.PriceListId;
 				}
 				else if (_currentDepartment.AdditionalPriceListIds.Any())
 				{
@@ -133,7 +133,7 @@ namespace Cydevel.Core.Features.User
 						if (PricesLists.FirstOrDefault(t => t.Id == additionalPricesList) != null)
 						{
 							_userSettings.Value.SelectedPriceLists[_currentDepartment.Id] = additionalPricesList;
-							_currentDepartmentPricesList = additionalPricesList;
+							_currentDepartmentPriceListId = additionalPricesList;
 							break;
 						}
 					}
@@ -179,8 +179,8 @@ namespace Cydevel.Core.Features.User
 						// otherwise the first unlocked shop.
 						_currentDepartment = UnlockedDepartments.FirstOrDefault(d => d.Id == _userSettings.Value.CurrentDepartmentServerId) ?? UnlockedDepartments[0];
 
-						var oldPriceListGuid = _currentDepartmentPricesList;
-						_currentDepartmentPricesList = _userSettings.Value.SelectedPriceLists != null
+						var oldPriceListGuid = _currentDepartmentPriceListId;
+						_currentDepartmentPriceListId = _userSettings.Value.SelectedPriceLists != null
 							&& _userSettings.Value.SelectedPriceLists.ContainsKey(_currentDepartment.Id)
 							&& (_currentDepartment.PriceListId == _userSettings.Value.SelectedPriceLists[_currentDepartment.Id]
 							|| _currentDepartment.AdditionalPriceListIds.ToList()
@@ -189,12 +189,12 @@ namespace Cydevel.Core.Features.User
 							? _userSettings.Value.SelectedPriceLists[_currentDepartment.Id]
 							: _currentDepartment.PriceListId;
 
-						if (_userSettings.Value.SelectedPriceLists != null && PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPricesList) == null)
+						if (_userSettings.Value.SelectedPriceLists != null && PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPriceListId) == null)
 						{
 							if (PricesLists.FirstOrDefault(t => t.Id == _currentDepartment.PriceListId) != null)
 							{
 								_userSettings.Value.SelectedPriceLists[_currentDepartment.Id] = _currentDepartment.PriceListId;
-								_currentDepartmentPricesList = _currentDepartment.PriceListId;
+								_currentDepartmentPriceListId = _currentDepartment.PriceListId;
 							}
 							else if (_currentDepartment.AdditionalPriceListIds.Any())
 							{
@@ -203,7 +203,7 @@ namespace Cydevel.Core.Features.User
 									if (PricesLists.FirstOrDefault(t => t.Id == additionalPricesList) != null)
 									{
 										_userSettings.Value.SelectedPriceLists[_currentDepartment.Id] = additionalPricesList;
-										_currentDepartmentPricesList = additionalPricesList;
+										_currentDepartmentPriceListId = additionalPricesList;
 										break;
 									}
 								}
@@ -212,7 +212,7 @@ namespace Cydevel.Core.Features.User
 
 						// A null previous id always raises the event, so the first selection after
 						// start is announced even if it matches.
-						if (oldPriceListGuid == null || oldPriceListGuid != _currentDepartmentPricesList)
+						if (oldPriceListGuid == null || oldPriceListGuid != _currentDepartmentPriceListId)
 							CurrentDepartmentPricesListChanged?.Invoke(this, _accountContext);
 					}
 				}
@@ -309,10 +309,10 @@ namespace Cydevel.Core.Features.User
 			if (newCurrentDepartmentId != null)
 			{
 				_currentDepartment = UnlockedDepartments.First(d => d.Id == newCurrentDepartmentId.Value);
-				var oldPriceListGuid = _currentDepartmentPricesList;
+				var oldPriceListGuid = _currentDepartmentPriceListId;
 				// Same price list rule as elsewhere: the saved list if it belongs to this shop,
 				// otherwise the main list, then checked against the loaded lists.
-				_currentDepartmentPricesList = userSettings.SelectedPriceLists != null
+				_currentDepartmentPriceListId = userSettings.SelectedPriceLists != null
 					&& userSettings.SelectedPriceLists.ContainsKey(newCurrentDepartmentId)
 					&& (_currentDepartment.PriceListId == userSettings.SelectedPriceLists[newCurrentDepartmentId]
 					|| _currentDepartment.AdditionalPriceListIds.ToList()
@@ -322,12 +322,12 @@ namespace Cydevel.Core.Features.User
 					: _currentDepartment.PriceListId;
 
 				if (userSettings.SelectedPriceLists != null
-					&& PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPricesList) == null)
+					&& PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPriceListId) == null)
 				{
 					if (PricesLists.FirstOrDefault(t => t.Id == _currentDepartment.PriceListId) != null)
 					{
 						userSettings.SelectedPriceLists[_currentDepartment.Id] = _currentDepartment.PriceListId;
-						_currentDepartmentPricesList = _currentDepartment.PriceListId;
+						_currentDepartmentPriceListId = _currentDepartment.PriceListId;
 					}
 					else if (_currentDepartment.AdditionalPriceListIds.Any())
 					{
@@ -336,14 +336,14 @@ namespace Cydevel.Core.Features.User
 							if (PricesLists.FirstOrDefault(t => t.Id == additionalPricesList) != null)
 							{
 								userSettings.SelectedPriceLists[_currentDepartment.Id] = additionalPricesList;
-								_currentDepartmentPricesList = additionalPricesList;
+								_currentDepartmentPriceListId = additionalPricesList;
 								break;
 							}
 						}
 					}
 				}
 
-				if (oldPriceListGuid == null || oldPriceListGuid != _currentDepartmentPricesList)
+				if (oldPriceListGuid == null || oldPriceListGuid != _currentDepartmentPriceListId)
 					CurrentDepartmentPricesListChanged?.Invoke(this, _accountContext);
 			}
 
@@ -417,20 +417,20 @@ namespace Cydevel.Core.Features.User
 			if (newCurrentDepartmentId != null)
 			{
 				_currentDepartment = UnlockedDepartments.First(d => d.Id == newCurrentDepartmentId.Value);
-				var oldPriceListGuid = _currentDepartmentPricesList;
-				_currentDepartmentPricesList = userSettings.SelectedPriceLists != null
+				var oldPriceListGuid = _currentDepartmentPriceListId;
+				_currentDepartmentPriceListId = userSettings.SelectedPriceLists != null
 					&& userSettings.SelectedPriceLists.ContainsKey(newCurrentDepartmentId)
 					&& (_currentDepartment.PriceListId == userSettings.SelectedPriceLists[newCurrentDepartmentId]
 					|| _currentDepartment.AdditionalPriceListIds.ToList().Contains(userSettings.SelectedPriceLists[newCurrentDepartmentId] ?? Guid.Empty))
 					? userSettings.SelectedPriceLists[newCurrentDepartmentId]
 					: _currentDepartment.PriceListId;
 
-				if (userSettings.SelectedPriceLists != null && PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPricesList) == null)
+				if (userSettings.SelectedPriceLists != null && PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPriceListId) == null)
 				{
 					if (PricesLists.FirstOrDefault(t => t.Id == _currentDepartment.PriceListId) != null)
 					{
 						userSettings.SelectedPriceLists[_currentDepartment.Id] = _currentDepartment.PriceListId;
-						_currentDepartmentPricesList = _currentDepartment.PriceListId;
+						_currentDepartmentPriceListId = _currentDepartment.PriceListId;
 					}
 					else if (_currentDepartment.AdditionalPriceListIds.Any())
 					{
@@ -439,14 +439,14 @@ namespace Cydevel.Core.Features.User
 							if (PricesLists.FirstOrDefault(t => t.Id == additionalPricesList) != null)
 							{
 								userSettings.SelectedPriceLists[_currentDepartment.Id] = additionalPricesList;
-								_currentDepartmentPricesList = additionalPricesList;
+								_currentDepartmentPriceListId = additionalPricesList;
 								break;
 							}
 						}
 					}
 				}
 
-				if (oldPriceListGuid == null || oldPriceListGuid != _currentDepartmentPricesList)
+				if (oldPriceListGuid == null || oldPriceListGuid != _currentDepartmentPriceListId)
 					CurrentDepartmentPricesListChanged?.Invoke(this, _accountContext);
 			}
 
@@ -503,7 +503,7 @@ namespace Cydevel.Core.Features.User
 		public event EventHandler<AccountContext> CurrentDepartmentPricesListChanged;
 		public event EventHandler<AccountContext> PartnerDepartmentsChanged;
 
-		public Guid? CurrentDepartmentPriceList => _currentDepartmentPricesList;
+		public Guid? CurrentDepartmentPriceList => _currentDepartmentPriceListId;
 
 		public Event PhoneModePriceListViewChanged => _applicationSettingsService.PhoneModePriceListViewChanged;
 
@@ -597,8 +597,8 @@ namespace Cydevel.Core.Features.User
 		/// </summary>
 		public void SetCurrentDepartmentPriceList(Guid selectedPriceListId) => _lock.LockAsync(async () =>
 		{
-			var oldSelectedPriceListId = _currentDepartmentPricesList;
-			_currentDepartmentPricesList = selectedPriceListId;
+			var oldSelectedPriceListId = _currentDepartmentPriceListId;
+			_currentDepartmentPriceListId = selectedPriceListId;
 			_userSettings.Value.SelectedPriceLists[_currentDepartment.Id] = selectedPriceListId;
 
 			// The choice is written to storage even when it is unchanged.
@@ -819,19 +819,19 @@ namespace Cydevel.Core.Features.User
 			var departments = UnlockedDepartments;
 			_currentDepartment = departments.First(d => d.Id == departmentServerId);
 
-			_currentDepartmentPricesList = _userSettings.Value.SelectedPriceLists != null
+			_currentDepartmentPriceListId = _userSettings.Value.SelectedPriceLists != null
 				&& _userSettings.Value.SelectedPriceLists.ContainsKey(departmentServerId)
 				&& (_currentDepartment.PriceListId == _userSettings.Value.SelectedPriceLists[departmentServerId]
 				|| _currentDepartment.AdditionalPriceListIds.ToList().Contains(_userSettings.Value.SelectedPriceLists[departmentServerId] ?? Guid.Empty))
 				? _userSettings.Value.SelectedPriceLists[departmentServerId]
 				: _currentDepartment.PriceListId;
 
-			if (_userSettings.HasValue && _userSettings.Value.SelectedPriceLists != null && PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPricesList) == null)
+			if (_userSettings.HasValue && _userSettings.Value.SelectedPriceLists != null && PricesLists.FirstOrDefault(t => t.Id == _currentDepartmentPriceListId) == null)
 			{
 				if (PricesLists.FirstOrDefault(t => t.Id == _currentDepartment.PriceListId) != null)
 				{
 					_userSettings.Value.SelectedPriceLists[_currentDepartment.Id] = _currentDepartment.PriceListId;
-					_currentDepartmentPricesList = _currentDepartment.PriceListId;
+					_currentDepartmentPriceListId = _currentDepartment.PriceListId;
 				}
 				else if (_currentDepartment.AdditionalPriceListIds.Any())
 				{
@@ -840,7 +840,7 @@ namespace Cydevel.Core.Features.User
 						if (PricesLists.FirstOrDefault(t => t.Id == additionalPricesList) != null)
 						{
 							_userSettings.Value.SelectedPriceLists[_currentDepartment.Id] = additionalPricesList;
-							_currentDepartmentPricesList = additionalPricesList;
+							_currentDepartmentPriceListId = additionalPricesList;
 							break;
 						}
 					}
