@@ -65,17 +65,15 @@ namespace Cydevel.Core.Features.PriceList
             Guid criterion,
             string criterionTitle)
         {
-            var selectedCategoryId = criterion;
-
             // The "all" entry returns the input list itself without copying it.
-            if (selectedCategoryId == Category.AllCategoriesId) return products;
+            if (criterion == Category.AllCategoriesId) return products;
 
             // The capacity of one fifth of the input is only an initial size; the list grows if
             // more products match.
             var filteredProducts = new List<Product>(products.Count / 5);
-            filteredProducts.AddRange(selectedCategoryId == Category.WithoutCategoryId
+            filteredProducts.AddRange(criterion == Category.WithoutCategoryId
                 ? products.Where(t => t.Categories.Length == 0)
-                : products.Where(t => t.Categories.Contains(selectedCategoryId)));
+                : products.Where(t => t.Categories.Contains(criterion)));
 
             return filteredProducts;
         }
