@@ -483,25 +483,25 @@ namespace Cydevel.Core.Features.PriceList
             // The handlers are removed before being added, so that loading the same context twice
             // does not subscribe twice. Both handlers are then run once to apply the context's
             // current department and price list.
-            _userService.GetService(accountContext).CurrentDepartmentChanged -= AppOnCurrentDepartmentChanged;
-            _userService.GetService(accountContext).CurrentDepartmentChanged += AppOnCurrentDepartmentChanged;
+            _userService.GetService(accountContext).CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
+            _userService.GetService(accountContext).CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
 
-            _userService.GetService(accountContext).CurrentDepartmentPricesListChanged -= AppOnCurrentDepartmentPricesListChanged;
-            _userService.GetService(accountContext).CurrentDepartmentPricesListChanged += AppOnCurrentDepartmentPricesListChanged;
+            _userService.GetService(accountContext).CurrentDepartmentPricesListChanged -= UserServiceOnCurrentDepartmentPricesListChanged;
+            _userService.GetService(accountContext).CurrentDepartmentPricesListChanged += UserServiceOnCurrentDepartmentPricesListChanged;
             
-            AppOnCurrentDepartmentChanged(null, accountContext);
-            AppOnCurrentDepartmentPricesListChanged(null, accountContext);
+            UserServiceOnCurrentDepartmentChanged(null, accountContext);
+            UserServiceOnCurrentDepartmentPricesListChanged(null, accountContext);
         }
 
         private void UnloadAccountContext()
         {
             if (_currentAccountContext == null) return;
 
-            _userService.GetService(_currentAccountContext).CurrentDepartmentChanged -= AppOnCurrentDepartmentChanged;
-            _userService.GetService(_currentAccountContext).CurrentDepartmentPricesListChanged -= AppOnCurrentDepartmentPricesListChanged;
+            _userService.GetService(_currentAccountContext).CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
+            _userService.GetService(_currentAccountContext).CurrentDepartmentPricesListChanged -= UserServiceOnCurrentDepartmentPricesListChanged;
         }
 
-        private void AppOnCurrentDepartmentPricesListChanged(object sender, AccountContext e)
+        private void UserServiceOnCurrentDepartmentPricesListChanged(object sender, AccountContext e)
         {
             // These events start with empty delegates and are never set to null in this class,
             // so Invoke without a null check does not throw.
@@ -510,7 +510,7 @@ namespace Cydevel.Core.Features.PriceList
             OnListChanged();
         }
 
-        private void AppOnCurrentDepartmentChanged(object sender, AccountContext e)
+        private void UserServiceOnCurrentDepartmentChanged(object sender, AccountContext e)
         {
             var newDepartment = _userService.GetService(e).CurrentDepartment;
 
@@ -567,7 +567,7 @@ namespace Cydevel.Core.Features.PriceList
             }
         }
 
-        private async void PartnerServiceOnChanged(object sender, PartnerChangedArgs partnerChangedArgs)
+        private async void PartnerServiceOnPartnerChanged(object sender, PartnerChangedArgs partnerChangedArgs)
         {
             // The base is cleaned only when switching from one partner to a different one, not on
             // the first assignment.
@@ -625,7 +625,7 @@ namespace Cydevel.Core.Features.PriceList
             _commonSynchronizationTask = new CommonTask<Result>(SynchronizeImpl);
             _reloadDataCommonTask = new CommonTask(ReloadDataImpl);
 
-            partnerService.PartnerChanged += PartnerServiceOnChanged;
+            partnerService.PartnerChanged += PartnerServiceOnPartnerChanged;
             partnerService.SuppliersChanged += PartnerServiceOnSuppliersChanged;
 
             // Account switches are handled on a worker thread. The new context is loaded only if
@@ -1220,8 +1220,8 @@ namespace Cydevel.Core.Features.PriceList
                     // switch cannot reload prices in the middle of the run. Switches are instead
                     // picked up between product pages (see below). FinishSynchronizaion attaches
                     // the handlers again.
-                    _userService.GetService(currentAccountContext).CurrentDepartmentChanged -= AppOnCurrentDepartmentChanged;
-                    _userService.GetService(currentAccountContext).CurrentDepartmentPricesListChanged -= AppOnCurrentDepartmentPricesListChanged;
+                    _userService.GetService(currentAccountContext).CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
+                    _userService.GetService(currentAccountContext).CurrentDepartmentPricesListChanged -= UserServiceOnCurrentDepartmentPricesListChanged;
 
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -1535,8 +1535,8 @@ namespace Cydevel.Core.Features.PriceList
 
             // The handlers are attached to the account context that is current now, which may
             // differ from the one they were detached from at the start of the sync.
-            _userService.GetService(_accountService.GetCurrentAccountContext().Value).CurrentDepartmentChanged += AppOnCurrentDepartmentChanged;
-            _userService.GetService(_accountService.GetCurrentAccountContext().Value).CurrentDepartmentPricesListChanged += AppOnCurrentDepartmentPricesListChanged;
+            _userService.GetService(_accountService.GetCurrentAccountContext().Value).CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
+            _userService.GetService(_accountService.GetCurrentAccountContext().Value).CurrentDepartmentPricesListChanged += UserServiceOnCurrentDepartmentPricesListChanged;
         }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
@@ -1641,7 +1641,7 @@ namespace Cydevel.Core.Features.PriceList
         /// </summary>
         public void Dispose()
         {
-            PartnerService.PartnerChanged -= PartnerServiceOnChanged;
+            PartnerService.PartnerChanged -= PartnerServiceOnPartnerChanged;
             PartnerService.SuppliersChanged -= PartnerServiceOnSuppliersChanged;
         }
     }
