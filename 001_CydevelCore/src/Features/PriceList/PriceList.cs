@@ -210,17 +210,17 @@ namespace Cydevel.Core.Features.PriceList
                 foreach (var id in productsCategoriesIds)
                 {
                     parentCategoriesIds.Add(id);
-                    var folder = id;
-                    while (folder != Guid.Empty)
+                    var categoryId = id;
+                    while (categoryId != Guid.Empty)
                     {
-                        var category = _outer._categories.FirstOrDefault(t => t.Id == folder);
+                        var category = _outer._categories.FirstOrDefault(t => t.Id == categoryId);
                         if (category == null) break;
                         if (!parentCategoriesIds.Contains(category.ParentId))
                         {
                             parentCategoriesIds.Add(category.ParentId);
                         }
 
-                        folder = category.ParentId;
+                        categoryId = category.ParentId;
                     }
                 }
 
@@ -862,13 +862,13 @@ namespace Cydevel.Core.Features.PriceList
         private async Task<Result<IReadOnlyList<Category>>> UpdateCategories()
         {
             var currentAccountContext = _currentAccountContext;
-            var updateCatogories = await _networkManager.GetService(currentAccountContext).GetCatogoris().ConfigureAwait(false);
-            if (updateCatogories.Failure) return updateCatogories;
+            var categoriesResult = await _networkManager.GetService(currentAccountContext).GetCatogoris().ConfigureAwait(false);
+            if (categoriesResult.Failure) return categoriesResult;
 
-            var localList = updateCatogories.Value.GroupBy(t => t.ParentId).ToList();
+            var groupsByParent = categoriesResult.Value.GroupBy(t => t.ParentId).ToList();
 
             var resultList = new List<Category>();
-            foreach (var group in localList)
+            foreach (var group in groupsByParent)
             {
                 var items = group.OrderBy(t => t.Position).ThenBy(t => t.Title).ToList();
 
@@ -898,7 +898,7 @@ namespace Cydevel.Core.Features.PriceList
             InitCategoriesProviders();
             CategoriesChanged?.Invoke(this, EventArgs.Empty);
 
-            return updateCatogories;
+            return categoriesResult;
         }
 
         private async Task<Result<List<Price>>> UpdatePrices(Guid priceListId, SyncProgressManager syncProgressManager)
@@ -1067,8 +1067,8 @@ namespace Cydevel.Core.Features.PriceList
                     // each list earns its share in proportion to current/total. With two lists,
                     // each is worth 12.5. A list at 5000 of 10000 adds 6.25. A list whose total is
                     // 0 adds only 1% of its share.
-                    var _singleOutletPricesPart = _priceLists.Count == 0M ? 0M : _pricePart / _priceLists.Count;
-                    return _priceLists.Sum(t => (t.Value.PriceTotal == 0M ? 0.01M : t.Value.PriceCurrent / t.Value.PriceTotal) * _singleOutletPricesPart);
+                    var singlePriceListPart = _priceLists.Count == 0M ? 0M : _pricePart / _priceLists.Count;
+                    return _priceLists.Sum(t => (t.Value.PriceTotal == 0M ? 0.01M : t.Value.PriceCurrent / t.Value.PriceTotal) * singlePriceListPart);
                 }
             }
 
@@ -1079,8 +1079,8 @@ namespace Cydevel.Core.Features.PriceList
                     // A store earns its full share of the 25 amount points only when AmountTotal >
                     // 0. Here that means at least one amount row came back for it, so a store with
                     // no changes adds nothing.
-                    var _singleOutletAmountsPart = _stores.Count == 0M ? 0M : _amountPart / _stores.Count;
-                    return _stores.Sum(t => (t.Value.AmountTotal > 0 ? 1M : 0M) * _singleOutletAmountsPart);
+                    var singleStorePart = _stores.Count == 0M ? 0M : _amountPart / _stores.Count;
+                    return _stores.Sum(t => (t.Value.AmountTotal > 0 ? 1M : 0M) * singleStorePart);
                 }
             }
 
@@ -1235,13 +1235,13 @@ namespace Cydevel.Core.Features.PriceList
 
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    var updateCatogories = _needLogWithTime
+                    var categoriesResult = _needLogWithTime
                         ? await _logger.LogConfiguredTaskWithTimeAsync("Загрузка категорий - UpdateCategories()", UpdateCategories().ConfigureAwait(false))
                         : await UpdateCategories().ConfigureAwait(false);
-                    if (updateCatogories.Failure) return updateCatogories;
+                    if (categoriesResult.Failure) return categoriesResult;
 
-                    Synchronization = (true, syncProgressManager.SyncCategories(updateCatogories.Value.Count));
-                    Synchronization = (true, syncProgressManager.SyncUnits(updateCatogories.Value.Count));
+                    Synchronization = (true, syncProgressManager.SyncCategories(categoriesResult.Value.Count));
+                    Synchronization = (true, syncProgressManager.SyncUnits(categoriesResult.Value.Count));
 
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -1405,10 +1405,10 @@ namespace Cydevel.Core.Features.PriceList
 
                     foreach (var store in allStores.Where(t => t != currentStoreId))
                     {
-                        var pricesAmountResult = _needLogWithTime
+                        var amountsResult = _needLogWithTime
                             ? await _logger.LogConfiguredTaskWithTimeAsync($"Загрузка количества для других ТТ - UpdateAmounts(storeId = {store})", UpdateAmounts(store, syncProgressManager).ConfigureAwait(false))
                             : await UpdateAmounts(store, syncProgressManager).ConfigureAwait(false);
-                        if (pricesAmountResult.Failure) return pricesAmountResult;
+                        if (amountsResult.Failure) return amountsResult;
 
                         cancellationToken.ThrowIfCancellationRequested();
                     }
@@ -1424,9 +1424,9 @@ namespace Cydevel.Core.Features.PriceList
                     // old supplier time.
                     if (syncronizedAt != null)
                     {
-                        if (_needLogWithTime) await _logger.LogActionWithTime($"Сохранение категорий в БД - _categoryRepository.SaveCategories(updateCatogories.Value.Count = {updateCatogories.Value.Count}", () => _categoryRepository.SaveCategories(updateCatogories.Value).ConfigureAwait(false));
+                        if (_needLogWithTime) await _logger.LogActionWithTime($"Сохранение категорий в БД - _categoryRepository.SaveCategories(updateCatogories.Value.Count = {categoriesResult.Value.Count}", () => _categoryRepository.SaveCategories(categoriesResult.Value).ConfigureAwait(false));
                         else
-                            await _categoryRepository.SaveCategories(updateCatogories.Value).ConfigureAwait(false);
+                            await _categoryRepository.SaveCategories(categoriesResult.Value).ConfigureAwait(false);
 
                         _priceListRepository.UpdateOutletPricesLists(pricesResultLists.Value);
 
