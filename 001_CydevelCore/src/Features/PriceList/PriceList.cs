@@ -88,10 +88,9 @@ namespace Cydevel.Core.Features.PriceList
                 var priceListId = _outer._userService.GetService(_outer._currentAccountContext)?.CurrentDepartmentPriceList
                                   ?? _outer._currentTradePoint.PriceListId;
                 _outer._priceListsItemPrices.TryGetValue(priceListId, out var priceListItemPrices);
-                var goodId = _goodServerId;
                 if (priceListItemPrices != null)
                 {
-                    return priceListItemPrices.Where(outletPrice => outletPrice.Value.IsDeleted == false && outletPrice.Value.ProductId == goodId).Select(outletPrice => (outletPrice.Value, true)).ToList();
+                    return priceListItemPrices.Where(outletPrice => outletPrice.Value.IsDeleted == false && outletPrice.Value.ProductId == _goodServerId).Select(outletPrice => (outletPrice.Value, true)).ToList();
                 }
 
                 return new List<(Price price, bool canBeDeleted)>();
@@ -143,10 +142,9 @@ namespace Cydevel.Core.Features.PriceList
 
             private ProductUnit GetAccountingUnit()
             {
-                var accountingUnitId = AccountingUnitId;
                 // NullUnit stands in when the accounting unit id is not among the product's units,
                 // so callers never get null.
-                return _productUnits.FirstOrDefault(t => t.Id == accountingUnitId) ?? ProductUnit.NullUnit;
+                return _productUnits.FirstOrDefault(t => t.Id == AccountingUnitId) ?? ProductUnit.NullUnit;
             }
 
             private void ResetAccountingUnit()
@@ -193,8 +191,7 @@ namespace Cydevel.Core.Features.PriceList
 
             private IReadOnlyList<Category> GetProductCategories()
             {
-                var productCategoriesIds = ProductCategoriesIds;
-                return _outer._categories.Where(t => productCategoriesIds.Contains(t.Id)).ToArray();
+                return _outer._categories.Where(t => ProductCategoriesIds.Contains(t.Id)).ToArray();
             }
 
             private IReadOnlyList<Guid> GetParentCategories()
@@ -204,10 +201,9 @@ namespace Cydevel.Core.Features.PriceList
                 // under the root gives [A, B, Empty]. The walk stops early if a parent is not
                 // among the loaded categories. Ancestors are not repeated, but the product's own
                 // ids are added as given.
-                var productsCategoriesIds = ProductCategoriesIds;
                 var parentCategoriesIds = new List<Guid>();
 
-                foreach (var id in productsCategoriesIds)
+                foreach (var id in ProductCategoriesIds)
                 {
                     parentCategoriesIds.Add(id);
                     var categoryId = id;
@@ -323,13 +319,11 @@ namespace Cydevel.Core.Features.PriceList
             /// </summary>
             private decimal GetAmount(List<SaleItemComponent> selectedComponents = null)
             {
-                var outer = _outer;
-
                 if (selectedComponents != null && selectedComponents.Any())
                 {
                     return selectedComponents.GroupBy(x => x.ProductId).Select(z => new Tuple<Guid, decimal, decimal>(z.Key, z.ToList().First().BaseToUnitRatio, z.Sum(x => x.Amount))).Min(t =>
                     {
-                        var result = outer.GetPriceListItemByServerId(t.Item1).IsService
+                        var result = _outer.GetPriceListItemByServerId(t.Item1).IsService
                             ? Product.GetMaxAmountForProduct()
                             : ((_outer._tradePointsItemAmounts.TryGetValue(_outer._currentTradePoint.StoreId, out var tradePointAmounts)
                                   ? tradePointAmounts.TryGetValue(t.Item1, out var a) ? a : null
@@ -362,7 +356,7 @@ namespace Cydevel.Core.Features.PriceList
                 {
                     decimal GetComponentAmount(Component component)
                     {
-                        var product = outer.GetPriceListItemByServerId(component.ProductId);
+                        var product = _outer.GetPriceListItemByServerId(component.ProductId);
                         if (product == null) return 0m;
 
                         if (product.IsComposite) return GetCompositeAmount(product.Components);
@@ -786,8 +780,7 @@ namespace Cydevel.Core.Features.PriceList
                 {
                     using (await _loadSecondaryDataFromDatabaseMutex.LockAsync().ConfigureAwait(false))
                     {
-                        var categories = await _categoryRepository.GetCategoriesAsync().ConfigureAwait(false);
-                        _categories = categories;
+                        _categories = await _categoryRepository.GetCategoriesAsync().ConfigureAwait(false);
                         InitCategoriesProviders();
                         CategoriesChanged?.Invoke(this, EventArgs.Empty);
 
@@ -861,8 +854,7 @@ namespace Cydevel.Core.Features.PriceList
 
         private async Task<Result<IReadOnlyList<Category>>> UpdateCategories()
         {
-            var currentAccountContext = _currentAccountContext;
-            var categoriesResult = await _networkManager.GetService(currentAccountContext).GetCatogoris().ConfigureAwait(false);
+            var categoriesResult = await _networkManager.GetService(_currentAccountContext).GetCatogoris().ConfigureAwait(false);
             if (categoriesResult.Failure) return categoriesResult;
 
             var groupsByParent = categoriesResult.Value.GroupBy(t => t.ParentId).ToList();
@@ -970,9 +962,7 @@ namespace Cydevel.Core.Features.PriceList
 
         private async Task<Result<List<OutletPricesList>>> UpdatePricesLists()
         {
-            var currentAccountContext = _currentAccountContext;
-
-            var result = await _networkManager.GetService(currentAccountContext).GetOutletsPricesLists().ConfigureAwait(false);
+            var result = await _networkManager.GetService(_currentAccountContext).GetOutletsPricesLists().ConfigureAwait(false);
             if (result.Failure)
             {
                 return Result.Fail<List<OutletPricesList>>(result.Error);
@@ -1483,11 +1473,10 @@ namespace Cydevel.Core.Features.PriceList
             private set
             {
                 var old = Synchronization;
-                var @new = value;
 
                 // SynchronizationChanged is raised only when the state or percentage actually
                 // changes.
-                if (old.state == @new.state && old.percents == @new.percents)
+                if (old.state == value.state && old.percents == value.percents)
                 {
                     return;
                 }
