@@ -395,11 +395,11 @@ namespace Cydevel.Core.Features.PriceList
             }
 
             /// <summary>
-            /// "on" is in base units. A composite has no stock of its own, so the change is passed
+            /// The amount is in base units. A composite has no stock of its own, so the change is passed
             /// to each component product, multiplied by that component's amount. For example, +2 of
             /// an item needing 3 of X changes X by +6. A composite without components is rejected.
             /// </summary>
-            public void IncreaseAmount(decimal on, SaleItemComponent[] components)
+            public void IncreaseAmount(decimal amountInBaseUnits, SaleItemComponent[] components)
             {
                 if (_productType == ProductType.Composite && (components == null || components.Length == 0))
                     throw new InvalidOperationException();
@@ -408,7 +408,7 @@ namespace Cydevel.Core.Features.PriceList
                 {
                     foreach (var saleItemComponent in components)
                     {
-                        _outer.GetPriceListItemByServerId(saleItemComponent.ProductId)?.IncreaseAmount(on * saleItemComponent.Amount, null);
+                        _outer.GetPriceListItemByServerId(saleItemComponent.ProductId)?.IncreaseAmount(amountInBaseUnits * saleItemComponent.Amount, null);
                     }
 
                     _outer.AmountChanged?.Invoke(this, EventArgs.Empty);
@@ -419,7 +419,7 @@ namespace Cydevel.Core.Features.PriceList
                 if (_productType == ProductType.Service) return;
 
                 // No lower bound is applied, so stock can go below zero here.
-                var newAmount = Amount + on;
+                var newAmount = Amount + amountInBaseUnits;
                 var tradePointServerId = _outer._currentTradePoint.StoreId;
 
                 if (!_outer._tradePointsItemAmounts.TryGetValue(tradePointServerId, out var tradePointAmounts))

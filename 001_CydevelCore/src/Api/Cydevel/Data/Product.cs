@@ -414,9 +414,9 @@ namespace Cydevel.Core.Api.Cydevel.Data
             ProductAmountProvider.IncreaseAmount(saleItem);
         }
 
-        public void IncreaseAmount(decimal on, SaleItemComponent[] components)
+        public void IncreaseAmount(decimal amountInBaseUnits, SaleItemComponent[] components)
         {
-            ProductAmountProvider.IncreaseAmount(on, components);
+            ProductAmountProvider.IncreaseAmount(amountInBaseUnits, components);
         }
 
         public static IEnumerable<IFolderElement> Match(
