@@ -38,7 +38,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
                 ?? throw new ArgumentNullException(nameof(currentSaleService));
         }
 
-        private void UserServiceOnPriceListViewChanged(object value)
+        private void ApplicationSettingsServiceOnPriceListViewChanged(object value)
         {
             ApplyPriceListView();
         }
@@ -82,9 +82,9 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
         {
             ExplanatoryInfo = new ExplanatoryInfo(CommonResources.pricelist_second_screen_title, string.Empty, "", null, null, ExplanatoryMessageType.CommonDocument);
             _currentSaleService.SaleChanged += CurrentSaleServiceOnCurrentSaleChanged;
-            _applicationSettingsService.PhoneModePriceListViewChanged.Subscribe(UserServiceOnPriceListViewChanged)
+            _applicationSettingsService.PhoneModePriceListViewChanged.Subscribe(ApplicationSettingsServiceOnPriceListViewChanged)
                 .AttachTo(_startCommandDisposable);
-            _applicationSettingsService.TabletModePriceListViewChanged.Subscribe(UserServiceOnPriceListViewChanged)
+            _applicationSettingsService.TabletModePriceListViewChanged.Subscribe(ApplicationSettingsServiceOnPriceListViewChanged)
                 .AttachTo(_startCommandDisposable);
             _applicationSettingsService.LeftHandModeChanged.Subscribe(LeftHandModeChanged)
                 .AttachTo(_startCommandDisposable);
