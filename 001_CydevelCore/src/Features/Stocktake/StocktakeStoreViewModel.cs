@@ -370,8 +370,8 @@ namespace  Cydevel.Core.Features.Stocktake
             InfoViewVisibility = !_appDeviceService.IsSplitScreenMode;
             ApplyInfoView();
             _transformedPriceListService.StocktakingTab.ProductsGroupBy.Folders.CollectionChanged +=
-                PriceListOnCategoriesChanged;
-            PriceListElements.CollectionChanged += ProductListOnListChanged;
+                FoldersOnCollectionChanged;
+            PriceListElements.CollectionChanged += PriceListElementsOnCollectionChanged;
             _stocktakeService.StocktakeChanged += StocktakeServiceOnStocktakeChanged;
             _userService.CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
             _cydevelFiscalService.AddBarcodeScannedHandler(
@@ -428,7 +428,7 @@ namespace  Cydevel.Core.Features.Stocktake
             InfoView = new InfoViewData(string.Format("{0}", stocktakeItems.Count), null);
         }
 
-        private void ProductListOnListChanged(object sender, EventArgs e)
+        private void PriceListElementsOnCollectionChanged(object sender, EventArgs e)
         {
             ApplyExplanatory();
         }
@@ -449,8 +449,8 @@ namespace  Cydevel.Core.Features.Stocktake
             // are removed one by one.
             _startDisposable.Dispose();
             _transformedPriceListService.StocktakingTab.ProductsGroupBy.Folders.CollectionChanged -=
-                PriceListOnCategoriesChanged;
-            PriceListElements.CollectionChanged -= ProductListOnListChanged;
+                FoldersOnCollectionChanged;
+            PriceListElements.CollectionChanged -= PriceListElementsOnCollectionChanged;
             _stocktakeService.StocktakeChanged -= StocktakeServiceOnStocktakeChanged;
             _userService.CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
 
@@ -471,7 +471,7 @@ namespace  Cydevel.Core.Features.Stocktake
             _transformedPriceListService.StocktakingTab.SearchQuery = string.Empty;
         }
 
-        private void PriceListOnCategoriesChanged(object sender, EventArgs e)
+        private void FoldersOnCollectionChanged(object sender, EventArgs e)
         {
             ApplyCategory();
         }

@@ -55,7 +55,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			// Subscribed after base.StartCommand, on the assumption that the base sets up
 			// PriceListElements there; it is removed again in StopCommand so repeated start and
 			// stop calls do not stack handlers.
-			PriceListElements.CollectionChanged += ProductListOnListChanged;
+			PriceListElements.CollectionChanged += PriceListElementsOnCollectionChanged;
 
 			// Applied once on start as well, because the collection may already be filled and
 			// raise no change event.
@@ -69,14 +69,14 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		{
 			base.StopCommand();
 
-			PriceListElements.CollectionChanged -= ProductListOnListChanged;
+			PriceListElements.CollectionChanged -= PriceListElementsOnCollectionChanged;
 		}
 
 		/// <summary>
 		/// The help text depends on the tab's filtered products rather than on the changed items,
 		/// so any change simply recomputes it.
 		/// </summary>
-		private void ProductListOnListChanged(object sender, EventArgs eventArgs)
+		private void PriceListElementsOnCollectionChanged(object sender, EventArgs eventArgs)
 		{
 			ApplyHelpText();
 		}

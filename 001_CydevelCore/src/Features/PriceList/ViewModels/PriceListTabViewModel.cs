@@ -115,7 +115,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			FullSynchronizationByUserService.FullSyncByUserStarted += OnFullSyncByUserStarted;
 			Tab.ProductsFilteredBySearchFiltered += PriceProductListFilteredBySearchOnFiltered;
 			_priceList.SynchronizeFinished += PriceListOnSynchronizeFinished;
-			Tab.ProductsGroupBy.Folders.CollectionChanged += PriceListOnCategoriesChanged;
+			Tab.ProductsGroupBy.Folders.CollectionChanged += FoldersOnCollectionChanged;
 
 			_accountContext.LoggedOut
 				.Subscribe (LoginServiceOnLoggedOut)
@@ -134,7 +134,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 				.Subscribe (UserServiceOnProductsViewModeChanged)
 				.AttachTo (_startCommandDisposable);
 
-			PriceListElements.CollectionChanged += ProductListOnListChanged;
+			PriceListElements.CollectionChanged += PriceListElementsOnCollectionChanged;
 
 			_currentSaleService.SaleChanged += CurrentSaleServiceOnSaleChanged;
 			// The sale handler is removed through the disposable rather than directly in
@@ -184,14 +184,14 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			}
 		}
 
-		private void ProductListOnListChanged (object sender, EventArgs eventArgs)
+		private void PriceListElementsOnCollectionChanged (object sender, EventArgs eventArgs)
 		{
 			ApplyExplanatory ();
 			ApplyCategory ();
 			RefreshSelectedElements ();
 		}
 
-		private void PriceListOnCategoriesChanged (object sender, EventArgs eventArgs)
+		private void FoldersOnCollectionChanged (object sender, EventArgs eventArgs)
 		{
 			ApplyCategory ();
 		}
@@ -222,8 +222,8 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			FullSynchronizationByUserService.FullSyncByUserStarted -= OnFullSyncByUserStarted;
 			Tab.ProductsFilteredBySearchFiltered -= PriceProductListFilteredBySearchOnFiltered;
 			_priceList.SynchronizeFinished -= PriceListOnSynchronizeFinished;
-			Tab.ProductsGroupBy.Folders.CollectionChanged -= PriceListOnCategoriesChanged;
-			PriceListElements.CollectionChanged -= ProductListOnListChanged;
+			Tab.ProductsGroupBy.Folders.CollectionChanged -= FoldersOnCollectionChanged;
+			PriceListElements.CollectionChanged -= PriceListElementsOnCollectionChanged;
 		}
 
 		private void LoginServiceOnLoggedOut (object a)

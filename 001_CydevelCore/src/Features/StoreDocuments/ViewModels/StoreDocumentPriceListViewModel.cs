@@ -390,8 +390,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             InfoViewVisibility = !_appDeviceService.IsSplitScreenMode;
             ApplyInfoView();
 
-            _transformedPriceListService.StocktakingTab.ProductsGroupBy.Folders.CollectionChanged += PriceListOnCategoriesChanged;
-            PriceListElements.CollectionChanged += ProductListOnListChanged;
+            _transformedPriceListService.StocktakingTab.ProductsGroupBy.Folders.CollectionChanged += FoldersOnCollectionChanged;
+            PriceListElements.CollectionChanged += PriceListElementsOnCollectionChanged;
             _userService.CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
             // Registered with the stocktaking priority so this screen takes part in the fiscal
             // service's ordering of barcode handlers. Handlers check BarcodeArgs.Handled before
@@ -438,7 +438,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 ValuesConverter.GetFormatPriceWithCurrency(totalSum, _tenantContext.Tenant.GetCurrencySymbol()) ?? "");
         }
 
-        private void ProductListOnListChanged(object sender, EventArgs e)
+        private void PriceListElementsOnCollectionChanged(object sender, EventArgs e)
         {
             ApplyExplanatory();
         }
@@ -463,8 +463,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             // Unsubscription mirrors StartCommand. A handler that is added there but not removed
             // here keeps reacting after the screen stops.
             _startDisposable.Dispose();
-            _transformedPriceListService.StocktakingTab.ProductsGroupBy.Folders.CollectionChanged -= PriceListOnCategoriesChanged;
-            PriceListElements.CollectionChanged -= ProductListOnListChanged;
+            _transformedPriceListService.StocktakingTab.ProductsGroupBy.Folders.CollectionChanged -= FoldersOnCollectionChanged;
+            PriceListElements.CollectionChanged -= PriceListElementsOnCollectionChanged;
             _userService.CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
             _cydevelFiscalService.RemoveBarcodeScannedHandler(CydevelFiscalServiceOnBarcodeScanned);
             _cydevelFiscalService.BarcodeScannerEnabledChanged -= CydevelFiscalServiceOnBarcodeScannerEnabledChanged;
@@ -482,7 +482,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             _transformedPriceListService.StocktakingTab.SearchQuery = string.Empty;
         }
 
-        private void PriceListOnCategoriesChanged(object sender, EventArgs e)
+        private void FoldersOnCollectionChanged(object sender, EventArgs e)
         {
             ApplyCategory();
         }
