@@ -118,7 +118,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			Tab.ProductsGroupBy.Folders.CollectionChanged += FoldersOnCollectionChanged;
 
 			_accountContext.LoggedOut
-				.Subscribe (LoginServiceOnLoggedOut)
+				.Subscribe (AccountContextOnLoggedOut)
 				.AttachTo (_startCommandDisposable);
 
 			_userService.PhoneModePriceListViewChanged
@@ -226,7 +226,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			PriceListElements.CollectionChanged -= PriceListElementsOnCollectionChanged;
 		}
 
-		private void LoginServiceOnLoggedOut (object a)
+		private void AccountContextOnLoggedOut (object a)
 		{
 			Tab.SearchQuery = string.Empty;
 		}
