@@ -831,10 +831,9 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 					return;
 
 				var parentId = category?.ParentId;
-				var empty = Guid.Empty;
 				// A nested category shows its full path, like "Drinks \ Juice \ Apple". A
 				// top-level one shows only its own title.
-				var categoryTitle = parentId == empty ? category.Title : GetAllParentCategories (category.Id);
+				var categoryTitle = parentId == Guid.Empty ? category.Title : GetAllParentCategories (category.Id);
 				CategoryTitle = categoryTitle ?? "";
 			});
 		}
@@ -848,8 +847,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 
 			var category = _priceList.Categories.FirstOrDefault (t => t.Id == categoryId);
 			var parentId = category?.ParentId;
-			var empty = Guid.Empty;
-			if (category != null && parentId != empty) {
+			if (category != null && parentId != Guid.Empty) {
 				return GetAllParentCategories (
 					_priceList.Categories.FirstOrDefault (t => t.Id == categoryId)?.ParentId ?? System.Guid.Empty) + " \\ "
 					+ category?.Title;
@@ -879,13 +877,13 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		/// </summary>
 		private void UpdateLastSyncTimeString ()
 		{
-			var @string = string.Empty;
+			var lastSyncTimeString = string.Empty;
 			var lastSynchronizationTime = _synchronizationTimeRepository.GetLastSynchronizationTime ();
 			if (lastSynchronizationTime.HasValue) {
 				var newTime = _timeConverter.ToLocalTime ((DateTime)lastSynchronizationTime);
-				@string = CommonResources.common_price_list_subtitle + " " + ValuesConverter.ConvertDateToString (newTime) + ", " + newTime.ToShortTimeString ();
+				lastSyncTimeString = CommonResources.common_price_list_subtitle + " " + ValuesConverter.ConvertDateToString (newTime) + ", " + newTime.ToShortTimeString ();
 			}
-			LastSyncTimeString = @string;
+			LastSyncTimeString = lastSyncTimeString;
 		}
 
 		private void PriceProductListFilteredBySearchOnFiltered (object sender, EventArgs eventArgs)
