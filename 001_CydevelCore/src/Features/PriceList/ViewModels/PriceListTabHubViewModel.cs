@@ -770,7 +770,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             _fullSynchronizationByUserService.FullSyncByUserStarted += OnUpdateState;
             _fullSynchronizationByUserService.FullSyncByUserFinished += OnFullSyncByUserFinished;
             _priceList.PartSynchronized += OnUpdateState;
-            _userService.CurrentDepartmentChanged += CurrentDepartmentServiceOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
             _currentSaleService.SaleChanged += CurrentSaleServiceOnCurrentSaleChanged;
             _userService.PhoneModePriceListViewChanged.Subscribe(
                 UserServiceOnPriceListViewChanged).AttachTo(_startDisposable);
@@ -866,7 +866,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             _fullSynchronizationByUserService.FullSyncByUserStarted -= OnUpdateState;
             _fullSynchronizationByUserService.FullSyncByUserFinished -= OnFullSyncByUserFinished;
             _priceList.PartSynchronized -= OnUpdateState;
-            _userService.CurrentDepartmentChanged -= CurrentDepartmentServiceOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
             _currentSaleService.SaleChanged -= CurrentSaleServiceOnCurrentSaleChanged;
             _priceList.LocalBaseCleaned -= PriceListOnLocalBaseCleaned;
             _priceList.SynchronizeFinished -= PriceListOnSynchronizeFinished;
@@ -1183,7 +1183,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             }
         }
 
-        private void CurrentDepartmentServiceOnCurrentDepartmentChanged(object sender, AccountContext eventArgs)
+        private void UserServiceOnCurrentDepartmentChanged(object sender, AccountContext eventArgs)
         {
             UpdateState();
             ReloadSale();
