@@ -143,7 +143,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
                 CommonResources.explanatory_stocktake_awaiting_acceptance_title,
                 CommonResources.explanatory_stocktake_awaiting_acceptance_description,
                 CommonResources.explanatory_refresh_button,
-                RefreshTradePointsAsync,
+                RefreshStocktakingState,
                 null);
 
             _emptyPriceExplanatory = new ExplanatoryInfo(
@@ -250,7 +250,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
             set => _cydevelFiscalService.SetBarcodeScannerEnabled(value);
         }
 
-        private void RefreshTradePointsAsync()
+        private void RefreshStocktakingState()
         {
             _updatingStocktakingStateNow = true;
             UpdateState();
