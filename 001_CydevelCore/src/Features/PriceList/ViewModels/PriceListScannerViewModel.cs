@@ -137,7 +137,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			}).ConfigureAwait(false);
 		}
 
-		public void ProductByBarcodeSelectedCommand(Product priceListItem, Barcode smartBarcodeArgs)
+		public void ProductByBarcodeSelectedCommand(Product priceListItem, Barcode barcode)
 		{
 			// This error resumes scanning, like the stock error below.
 			if (!priceListItem.HasAllValidSuppliers())
@@ -158,7 +158,7 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 			}
 
 			// Only weight barcodes carry an amount; every other barcode type gives null.
-			var amount = (smartBarcodeArgs as Barcode.Weight)?.Amount;
+			var amount = (barcode as Barcode.Weight)?.Amount;
 
 			// With a single sale unit the unit picker is skipped and index 0 is used.
 			if (priceListItem.SaleUnits.Length == 1)
