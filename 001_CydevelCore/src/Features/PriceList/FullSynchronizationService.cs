@@ -14,7 +14,7 @@ namespace Cydevel.Core.Features.PriceList
     /// </summary>
     internal sealed class FullSynchronizationService : IFullSynchronizationService, IDisposable
     {
-        private readonly IApplicationNetworkManager _networkManager;
+        private readonly IApplicationNetworkManager _applicationNetworkManager;
         private readonly ISynchroniazationTimerService _synchroniazationTimerService;
         private readonly IAccountContextService<IUserService> _userService;
         private readonly IAccountContextService<ISaleRegistrationService> _saleRegistrationService;
@@ -24,7 +24,7 @@ namespace Cydevel.Core.Features.PriceList
         private readonly CommonTask<Result> _fullSynchronizationCommonTask;
 
         public FullSynchronizationService(
-            IApplicationNetworkManager networkManager,
+            IApplicationNetworkManager applicationNetworkManager,
             ISynchroniazationTimerService synchroniazationTimerService,
             IAccountContextService<IUserService> userService,
             IAccountContextService<ISaleRegistrationService> saleRegistrationService,
@@ -32,7 +32,7 @@ namespace Cydevel.Core.Features.PriceList
             IAccountService accountService,
             IAccountContextService<InternetFranchise.IInternetFranchiseOrderService> internetFranchiseOrderService)
         {
-            _networkManager = networkManager ?? throw new ArgumentNullException(nameof(networkManager));
+            _applicationNetworkManager = applicationNetworkManager ?? throw new ArgumentNullException(nameof(applicationNetworkManager));
             _synchroniazationTimerService = synchroniazationTimerService ??
                                             throw new ArgumentNullException(nameof(synchroniazationTimerService));
             _userService = userService ?? throw new ArgumentNullException(nameof(userService));
@@ -43,7 +43,7 @@ namespace Cydevel.Core.Features.PriceList
             _internetFranchiseOrderService = internetFranchiseOrderService ?? throw new ArgumentNullException(nameof(internetFranchiseOrderService));
             _fullSynchronizationCommonTask = new CommonTask<Result>(FullSynchronizationImpl);
             _synchroniazationTimerService.SynchronizationPeriodElapsed += SynchroniazationTimerServiceOnSynchronizationPeriodElapsed;
-            _networkManager.NetworkConnectionStatusChanged += NetworkManagerOnNetworkConnectionStatusChanged;
+            _applicationNetworkManager.NetworkConnectionStatusChanged += NetworkManagerOnNetworkConnectionStatusChanged;
         }
 
         private void NetworkManagerOnNetworkConnectionStatusChanged(object sender, NetworkConnectionStatusChangedArgs networkConnectionStatusChangedArgs)
@@ -124,7 +124,7 @@ namespace Cydevel.Core.Features.PriceList
         public void Dispose()
         {
             _synchroniazationTimerService.SynchronizationPeriodElapsed -= SynchroniazationTimerServiceOnSynchronizationPeriodElapsed;
-            _networkManager.NetworkConnectionStatusChanged -= NetworkManagerOnNetworkConnectionStatusChanged;
+            _applicationNetworkManager.NetworkConnectionStatusChanged -= NetworkManagerOnNetworkConnectionStatusChanged;
         }
     }
 }
