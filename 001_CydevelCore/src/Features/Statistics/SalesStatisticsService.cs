@@ -46,9 +46,7 @@ namespace Cydevel.Core.Features.Statistics
 			// filter by the signed-in user instead.
 			var departmentId = _userService.CurrentDepartment.Id;
 			
-			var result = await _networkManager.GetPieChart(startDate, finishDate, null, null, new Guid[] {departmentId});
-			
-			return result;
+			return await _networkManager.GetPieChart(startDate, finishDate, null, null, new Guid[] {departmentId});
 		}
 		
 		public async Task<Result<PieChart>> GetMyPieChartByDateRange(DateTime startDate, DateTime finishDate)
@@ -61,9 +59,7 @@ namespace Cydevel.Core.Features.Statistics
 			
 			var userId = _userService.User.Id;
 			
-			var result = await _networkManager.GetPieChart(startDate, finishDate, null, new Guid[] { userId}, null);
-			
-			return result;
+			return await _networkManager.GetPieChart(startDate, finishDate, null, new Guid[] { userId}, null);
 		}
 
 		public async Task<Result<List<StatisticProduct>>> GetProductsByDateRange(DateTime startDate, DateTime finishDate, ProductRatingMode mode)
@@ -75,8 +71,7 @@ namespace Cydevel.Core.Features.Statistics
 			finishDate = _timeConverter.ToUtc(finishDate);
 
 			var departmentId = _userService.CurrentDepartment.Id;
-			var result = await _networkManager.GetProducts(startDate, finishDate, mode, null, null, new Guid[] {departmentId}, null);
-			return result;
+			return await _networkManager.GetProducts(startDate, finishDate, mode, null, null, new Guid[] {departmentId}, null);
 		}
 		
 		public async Task<Result<List<StatisticProduct>>> GetMyProductsByDateRange(DateTime startDate, DateTime finishDate, ProductRatingMode mode)
@@ -88,8 +83,7 @@ namespace Cydevel.Core.Features.Statistics
 			finishDate = _timeConverter.ToUtc(finishDate);
 
 			var userId = _userService.User.Id;
-			var result = await _networkManager.GetProducts(startDate, finishDate, mode, null, new Guid[] { userId }, null, null);
-			return result;
+			return await _networkManager.GetProducts(startDate, finishDate, mode, null, new Guid[] { userId }, null, null);
 		}
 		
 		public async Task<Result<List<StatisticSale>>> GetMySalesByDateRange(DateTime startDate, DateTime finishDate)
@@ -101,8 +95,7 @@ namespace Cydevel.Core.Features.Statistics
 			finishDate = _timeConverter.ToUtc(finishDate);
 			
 			var userId = _userService.User.Id;
-			var result = await _networkManager.GetSales(startDate, finishDate, null, new Guid[] { userId }, null, null);
-			return result;
+			return await _networkManager.GetSales(startDate, finishDate, null, new Guid[] { userId }, null, null);
 		}
 
 		public async Task<Result<List<StatisticSale>>> GetSalesByDateRange(DateTime startDate, DateTime finishDate, bool needSaveDateRange)
@@ -119,9 +112,7 @@ namespace Cydevel.Core.Features.Statistics
 			finishDate = _timeConverter.ToUtc(finishDate);
 
 			var departmentId = _userService.CurrentDepartment.Id;
-			var result = await _networkManager.GetSales(startDate, finishDate, null, null, new Guid[]{departmentId}, null);
-			
-			return result;
+			return await _networkManager.GetSales(startDate, finishDate, null, null, new Guid[]{departmentId}, null);
 		}
 
 		/// <summary>
