@@ -133,62 +133,62 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
                     }
                     else if (totalDays < 4d)
                     {
-                        int stub = 0;
+                        int slot = 0;
 
-                        for (DateTime temp = startDate.Date; temp <= finishDate.Date; temp = temp.AddDays(1d))
+                        for (DateTime day = startDate.Date; day <= finishDate.Date; day = day.AddDays(1d))
                         {
                             // Pads the short range with zero-valued points so three or four days
                             // still give the spline enough knots: a one-day span (two days) puts
                             // zeros at 0, 2 and 4 around the real days at 1 and 3, and a zero is
                             // added before each real day, so slots alternate between padding and
                             // data.
-                            if (((int)totalDays == 1 && stub == 0) || stub == 2 || stub == 4 || ((int)totalDays == 2 && stub == 1) || stub == 3 || ((int)totalDays == 3 && stub == 2))
+                            if (((int)totalDays == 1 && slot == 0) || slot == 2 || slot == 4 || ((int)totalDays == 2 && slot == 1) || slot == 3 || ((int)totalDays == 3 && slot == 2))
                             {
                                 resultList.Add(new PlotSeriesBlock
                                 {
                                     Price = decimal.Zero,
-                                    Date = stub
+                                    Date = slot
                                 });
 
-                                stub++;
+                                slot++;
                             }
 
                             // Sums every block on this calendar day, unlike the hourly branches,
                             // which take only the first block in each hour.
-                            decimal value = source.Where(t => t.Date.Date == temp.Date).Sum(t => t.Price);
+                            decimal value = source.Where(t => t.Date.Date == day.Date).Sum(t => t.Price);
                             resultList.Add(new PlotSeriesBlock
                             {
                                 Price = value,
-                                Date = stub
+                                Date = slot
                             });
 
-                            stub++;
-                            // For a one-day span the loop leaves the last real value at 3 and stub
+                            slot++;
+                            // For a one-day span the loop leaves the last real value at 3 and slot
                             // at 4, so one more zero closes the series at 4 and the curve falls
                             // back to the baseline.
-                            if ((int)totalDays == 1 && stub == 4)
+                            if ((int)totalDays == 1 && slot == 4)
                             {
                                 resultList.Add(new PlotSeriesBlock
                                 {
                                     Price = decimal.Zero,
-                                    Date = stub
+                                    Date = slot
                                 });
                             }
                         }
                     }
                     else if (totalDays >= 4d)
                     {
-                        int stub = 0;
+                        int slot = 0;
 
-                        for (DateTime temp = startDate.Date; temp <= finishDate.Date; temp = temp.AddDays(1d))
+                        for (DateTime day = startDate.Date; day <= finishDate.Date; day = day.AddDays(1d))
                         {
                             resultList.Add(new PlotSeriesBlock
                             {
-                                Price = source.Where(t => t.Date.Date == temp.Date).Sum(t => t.Price),
-                                Date = stub
+                                Price = source.Where(t => t.Date.Date == day.Date).Sum(t => t.Price),
+                                Date = slot
                             });
 
-                            stub++;
+                            slot++;
                         }
                     }
 
