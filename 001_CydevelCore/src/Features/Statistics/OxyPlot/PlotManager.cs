@@ -270,7 +270,7 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
         /// </summary>
         private Axis GetMiniYLinearAxis(double maxValue)
         {
-            LinearAxis linearAxis = new LinearAxis
+            return new LinearAxis
             {
                 Position = AxisPosition.Left,
                 Maximum = maxValue + maxValue / 10d,
@@ -286,13 +286,11 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
                 IsZoomEnabled = false,
                 IsAxisVisible = false,
             };
-
-            return linearAxis;
         }
 
         private Axis GetMiniXLinearAxis(double maxXValue)
         {
-            LinearAxis linearAxis = new LinearAxis
+            return new LinearAxis
             {
                 Position = AxisPosition.Bottom,
                 Maximum = maxXValue < 0.1 ? 1 : maxXValue,
@@ -307,8 +305,6 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
                 IsZoomEnabled = false,
                 IsAxisVisible = false,
             };
-
-            return linearAxis;
         }
 
         private PlotModel GetMiniPlotModel(Axis xAxis, Axis yAxis, Series series)
@@ -351,15 +347,13 @@ namespace Cydevel.Core.Features.Statistics.OxyPlot
                 Fill = OxyColor.Parse("#FFCD56"),
             };
 
-            PieSeries pieSeries = new PieSeries
+            return new PieSeries
             {
                 Slices = { cashSlice, cashlessSlice, bonusSlice, otherSlice },
                 Diameter = 0.9,
                 FontSize = 16,
                 TextColor = OxyColors.Transparent
             };
-
-            return pieSeries;
         }
     }
 }
