@@ -408,18 +408,18 @@ namespace Cydevel.Core.Features.Statistics
 					// 6, Monday gives 0, Wednesday gives 2, so the week always starts on a Monday,
 					// even on Sundays.
 					var daysSinceMonday = ((int)_now.DayOfWeek + 6) % 7;
-					var stWeek = _now.AddDays(-daysSinceMonday).Date;
-					var endWeek = _now.AddDays(-daysSinceMonday).Date.AddDays(6);
-										return new Tuple<DateTime, DateTime>(stWeek,endWeek.Date + new TimeSpan(23, 59, 59));
+					var weekStart = _now.AddDays(-daysSinceMonday).Date;
+					var weekEnd = _now.AddDays(-daysSinceMonday).Date.AddDays(6);
+										return new Tuple<DateTime, DateTime>(weekStart,weekEnd.Date + new TimeSpan(23, 59, 59));
 
 				// если месяц - с первого числа до последнего в этом месяце
 				case SalesRangeType.Month:
 					// Steps back to the first of the month: on the 17th, AddDays(-16) lands on the
 					// 1st; adding DaysInMonth - 1 then gives the last day, e.g. 29 days on for a
 					// 30-day month.
-					var st = _now.AddDays(-_now.Day + 1).Date;
-					var end = _now.AddDays(-_now.Day + 1).Date.AddDays(DateTime.DaysInMonth(_now.Year,_now.Month) - 1);
-					return new Tuple<DateTime, DateTime>(st,end.Date + new TimeSpan(23,59,59));
+					var monthStart = _now.AddDays(-_now.Day + 1).Date;
+					var monthEnd = _now.AddDays(-_now.Day + 1).Date.AddDays(DateTime.DaysInMonth(_now.Year,_now.Month) - 1);
+					return new Tuple<DateTime, DateTime>(monthStart,monthEnd.Date + new TimeSpan(23,59,59));
 				// иначе, показываем по дате 
 				default:
 					// For a custom range the service dates are passed through as stored, without
@@ -617,11 +617,11 @@ namespace Cydevel.Core.Features.Statistics
 
 			var data = series.Value;
 
-			var total = data.Sum(t => t.Sales.Price);
+			var salesTotal = data.Sum(t => t.Sales.Price);
 			// This counts the Sales series, matching the numerator in the average below, which is
 			// the Sales price sum.
-			var totalUnitsSoldForAverage = data.Sum(t => t.Sales.Count);
-			SalesTotal = total.GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
+			var salesReceiptCount = data.Sum(t => t.Sales.Count);
+			SalesTotal = salesTotal.GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
 			RefundsTotal = data.Sum(t => t.Refunds.Price)
 								.GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
 			TotalTotal = data.Sum(t => t.Total.Price)
@@ -629,7 +629,7 @@ namespace Cydevel.Core.Features.Statistics
 			// Average receipt = sales total / Sales.Count over all blocks; a zero count is
 			// replaced by 1 so the division cannot throw, e.g. 0 sales and 0 count shows 0 instead
 			// of failing.
-			AverageReceiptTotal = (total / (totalUnitsSoldForAverage == 0 ? 1 : totalUnitsSoldForAverage)).GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
+			AverageReceiptTotal = (salesTotal / (salesReceiptCount == 0 ? 1 : salesReceiptCount)).GetFormatPriceWithCurrency(_tenantContext.Tenant.GetCurrencySymbol());
 
 			// Each block's UTC time is converted to local time so the chart points line up with
 			// the local range bounds passed to the plot manager.
