@@ -140,15 +140,15 @@ namespace Cydevel.Core.Features.Stocktake
 
             // A price list change can alter category membership and titles, so it is passed on as
             // ItemChanged to refresh both proxies. Dispose removes this handler.
-            _priceList.CollectionChanged += PriceListOnListChanged;
+            _priceList.CollectionChanged += PriceListOnCollectionChanged;
         }
 
         public void Dispose()
         {
-            _priceList.CollectionChanged -= PriceListOnListChanged;
+            _priceList.CollectionChanged -= PriceListOnCollectionChanged;
         }
 
-        private void PriceListOnListChanged(object sender, EventArgs eventArgs)
+        private void PriceListOnCollectionChanged(object sender, EventArgs eventArgs)
         {
             StocktakeChanged?.Invoke(this, new StocktakeChangedArgs.ItemChanged());
         }
