@@ -424,7 +424,7 @@ namespace Cydevel.Core.Features.Stocktake
         {
             // When this user has no unfinished local count for the store, the current count becomes
             // null and HasUnfinishedStocktaking returns false. Started is raised in either case.
-            _currentStocktaking = _stocktakeRepository.GetUnfinishedStocktaking(storeId).ValueOr((Stocktake) null);
+            _currentStocktaking = _stocktakeRepository.GetUnfinishedStocktaking(storeId).ValueOr(null);
             StocktakeChanged?.Invoke(this, new StocktakeChangedArgs.Started());
         }
 
