@@ -89,15 +89,15 @@ namespace Cydevel.Core.Features.Stocktake
                                 }
                                 else
                                 {
-                                    foreach (var cat in product.Categories)
+                                    foreach (var categoryId in product.Categories)
                                     {
-                                        if (productsGroupedByCategories.TryGetValue(cat, out List<(Product, StocktakeItem)> xs))
+                                        if (productsGroupedByCategories.TryGetValue(categoryId, out List<(Product, StocktakeItem)> xs))
                                         {
                                             xs.Add((product, item));
                                         }
                                         else
                                         {
-                                            productsGroupedByCategories[cat] = new List<(Product, StocktakeItem)> { (product, item) };
+                                            productsGroupedByCategories[categoryId] = new List<(Product, StocktakeItem)> { (product, item) };
                                         }
                                     }
                                 }
@@ -218,16 +218,16 @@ namespace Cydevel.Core.Features.Stocktake
                                                                    TradePointServerId = a.department.Id
                                                                })
                                                        .ToList();
-            foreach (var stocktakeState in stocktakeAll)
+            foreach (var storeStocktake in stocktakeAll)
             {
-                if (stocktakeState.State == StocktakingState.None)
+                if (storeStocktake.State == StocktakingState.None)
                 {
                     // A store the server reports with no state stays None, free for a new count,
                     // unless this user has an unfinished local count for it: then it is shown as
                     // AwaitingAcceptance.
-                    if (_stocktakeRepository.GetUnfinishedStocktaking(stocktakeState.StoreId).HasValue)
+                    if (_stocktakeRepository.GetUnfinishedStocktaking(storeStocktake.StoreId).HasValue)
                     {
-                        stocktakeState.State = StocktakingState.AwaitingAcceptance;
+                        storeStocktake.State = StocktakingState.AwaitingAcceptance;
                     }
                 }
             }
@@ -240,22 +240,22 @@ namespace Cydevel.Core.Features.Stocktake
                 var reserveStoreId = _partnerService.Partner.ReserveStoreId;
                 var reserveStocktake = stocktakes.Data.FirstOrDefault(stocktake => stocktake.StoreId == reserveStoreId);
 
-                var stocktakingState = new Stocktake
+                var reserveStoreStocktake = new Stocktake
                 {
                     State = reserveStocktake?.Status ?? StocktakingState.None,
                     StoreId = reserveStoreId,
                     StoreTitle = Resources.Strings.CommonResources.stocktake_reserve,
                     TradePointServerId = null
                 };
-                if (stocktakingState.State == StocktakingState.None)
+                if (reserveStoreStocktake.State == StocktakingState.None)
                 {
-                    if (_stocktakeRepository.GetUnfinishedStocktaking(stocktakingState.StoreId).HasValue)
+                    if (_stocktakeRepository.GetUnfinishedStocktaking(reserveStoreStocktake.StoreId).HasValue)
                     {
-                        stocktakingState.State = StocktakingState.AwaitingAcceptance;
+                        reserveStoreStocktake.State = StocktakingState.AwaitingAcceptance;
                     }
                 }
 
-                stocktakeAll.Add(stocktakingState);
+                stocktakeAll.Add(reserveStoreStocktake);
             }
 
             return Result.Ok(stocktakeAll);
