@@ -332,7 +332,7 @@ namespace Cydevel.Core.Features.Statistics
         public void StartCommand()
         {
             FirstStart();
-            PriceList.CollectionChanged += PriceCollectionOnCollectionChanged;
+            PriceList.CollectionChanged += PriceListOnCollectionChanged;
         }
 
         public void BackPressedCommand()
@@ -432,7 +432,7 @@ namespace Cydevel.Core.Features.Statistics
         /// <summary>
         /// Only asks the view to redraw the list. The sale totals are not recomputed here.
         /// </summary>
-        private void PriceCollectionOnCollectionChanged(object sender, EventArgs eventArgs)
+        private void PriceListOnCollectionChanged(object sender, EventArgs eventArgs)
         {
             RefreshListRequested?.OnNext(null);
         }
@@ -443,7 +443,7 @@ namespace Cydevel.Core.Features.Statistics
         /// </summary>
         public void StopCommand()
         {
-            PriceList.CollectionChanged -= PriceCollectionOnCollectionChanged;
+            PriceList.CollectionChanged -= PriceListOnCollectionChanged;
         }
 
         /// <summary>
