@@ -499,7 +499,7 @@ namespace Cydevel.Core.Features.Statistics
 
         private void Update()
         {
-            SetCountAndPriceView();
+            SetBonusViewForBaseOrHome();
             SetTotalPriceToView();
             SetBonusView();
             SetPaymentViews();
@@ -509,7 +509,7 @@ namespace Cydevel.Core.Features.Statistics
         /// <summary>
         /// Bonus text is filled here only for the Base and Home views.
         /// </summary>
-        private void SetCountAndPriceView()
+        private void SetBonusViewForBaseOrHome()
         {
             if (_cydevelView == CydevelView.Base ||
                 _cydevelView == CydevelView.Home)

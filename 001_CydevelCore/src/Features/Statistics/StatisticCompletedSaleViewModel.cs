@@ -387,14 +387,14 @@ namespace Cydevel.Core.Features.Statistics
         /// </summary>
         private void Update()
         {
-            SetCountAndPriceView();
+            SetBonusViewForBaseOrHome();
             SetTotalPriceToView();
             SetBonusView();
             SetPaymentViews();
             SetRefundViews();
         }
 
-        private void SetCountAndPriceView()
+        private void SetBonusViewForBaseOrHome()
         {
             if (_cydevelView == CydevelView.Base || _cydevelView == CydevelView.Home)
             {
