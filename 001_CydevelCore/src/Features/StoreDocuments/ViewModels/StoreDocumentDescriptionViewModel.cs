@@ -41,7 +41,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         private Maybe<ExplanatoryInfo> _explanatory;
 
         private string[] _documentVersions;
-        private Models.Get.StoreDocumentVersion[] _filteredDocumentVersions;
+        private Models.Get.StoreDocumentVersion[] _sortedDocumentVersions;
         private int _selectedDocumentVersion;
 
         private string _title;
@@ -216,7 +216,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
 
                 // Newest edit first; the display strings and SelectedDocumentVersion both index
                 // into this same ordering, so the two arrays must stay aligned.
-                _filteredDocumentVersions
+                _sortedDocumentVersions
                 = getVersionsResult
                 .Value
                 .OrderByDescending(t => t.EditedDate).ToArray();
@@ -224,7 +224,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 // Each entry reads as local short date, short time, then the editor, e.g. "date
                 // time - editor".
                 DocumentVersions
-                = _filteredDocumentVersions
+                = _sortedDocumentVersions
                     .Select(t => t.GetLocalEditDatetime(_timeConverter).ToShortDateString()
                         + " "
                         + t.GetLocalEditDatetime(_timeConverter).ToShortTimeString()
@@ -236,7 +236,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 // through the property setter runs its side effects whenever the index changes.
                 SelectedDocumentVersion
                     = Array.IndexOf(
-                        _filteredDocumentVersions
+                        _sortedDocumentVersions
                             .Select(t => t.SnapshotId)
                             .ToArray(),
                         _selectedSnapshotId);
@@ -337,7 +337,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                     return;
                 }
 
-                _selectedSnapshotId = _filteredDocumentVersions[_selectedDocumentVersion].SnapshotId;
+                _selectedSnapshotId = _sortedDocumentVersions[_selectedDocumentVersion].SnapshotId;
 
                 DocumentVersionSelectedRequest.OnNext(_selectedSnapshotId);
 
