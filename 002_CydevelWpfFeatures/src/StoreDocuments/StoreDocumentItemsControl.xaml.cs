@@ -123,7 +123,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         private void DocumentItemOnClicked(object sender, StoreDocumentItem e)
         {
-            _viewModel.StocktakeItemClicked(e);
+            _viewModel.StoreDocumentItemClicked(e);
         }
 
         private void ExplanatoryControl_OnButtonClicked(object sender, EventArgs e)

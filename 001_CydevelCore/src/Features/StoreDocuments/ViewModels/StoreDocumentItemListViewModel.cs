@@ -131,7 +131,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             CloseRequested.OnNext(null);
         }
 
-        public void StocktakeItemClicked(StoreDocumentItem item)
+        public void StoreDocumentItemClicked(StoreDocumentItem item)
         {
             // Inactive is set while an item dialog is open; it blocks a second dialog until
             // ItemClosedCommand clears it.
