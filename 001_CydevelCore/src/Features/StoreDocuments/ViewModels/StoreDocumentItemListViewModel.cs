@@ -80,16 +80,16 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         public void StartCommand()
         {
             _storeDocumentService.StoreDocumentChanged
-                .Subscribe(a =>
+                .Subscribe(e =>
                     {
                         // The change stream covers every document, so events for other documents
                         // are skipped.
-                        if (a.DocumentId != _storeDocument.Id)
+                        if (e.DocumentId != _storeDocument.Id)
                         {
                             return;
                         }
 
-                        switch (a)
+                        switch (e)
                         {
                             case StoreDocumentChangedArgs.LocalDocumentChanged localChange:
                                 // Replaces the held document before the list is refreshed, because
@@ -99,7 +99,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                                 break;
                         }
 
-                        switch (a)
+                        switch (e)
                         {
                             case StoreDocumentChangedArgs.LocalDocumentChanged.ItemAdded _:
                             case StoreDocumentChangedArgs.LocalDocumentChanged.ItemRemoved _:
