@@ -331,13 +331,13 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
             // Both choices pass the result to the view model and then remove the dialog from
             // HostGrid.
             dialog.OnHideClicked += (sender, args) => {
-                this._viewModel.SelectSaleClosingTypeDialogResultCommand(
+                this._viewModel.SelectDocumentClosingTypeDialogResultCommand(
                     StoreDocumentPriceListViewModel.DocumentClosingType.Hide);
                 this._navigationWindow.HostGrid.Children.Remove(dialog);
             };
 
             dialog.OnDeleteClicked += (sender, args) => {
-                this._viewModel.SelectSaleClosingTypeDialogResultCommand(
+                this._viewModel.SelectDocumentClosingTypeDialogResultCommand(
                     StoreDocumentPriceListViewModel.DocumentClosingType.Delete);
                 this._navigationWindow.HostGrid.Children.Remove(dialog);
             };

@@ -738,7 +738,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         /// Hide keeps the draft and Delete removes it. Both close the screen. Unselected, meaning
         /// the dialog was dismissed, leaves the screen open.
         /// </summary>
-        public void SelectSaleClosingTypeDialogResultCommand(StoreDocumentPriceListViewModel.DocumentClosingType documentClosingType)
+        public void SelectDocumentClosingTypeDialogResultCommand(StoreDocumentPriceListViewModel.DocumentClosingType documentClosingType)
         {
             switch (documentClosingType)
             {
