@@ -492,26 +492,26 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             // The barcode is ignored when a handler earlier in the chain has already consumed it.
             if (barcodeScannedArgs.Handled) return;
 
-            var itemsByBarcodes = _priceList.GetPriceListItemsByBarcode(barcodeScannedArgs.Barcode);
+            var productsByBarcode = _priceList.GetPriceListItemsByBarcode(barcodeScannedArgs.Barcode);
             // Services and composite products cannot be added to a store document, so barcode
             // matches of those kinds are dropped.
-            var itemsByBarcode = itemsByBarcodes?.Where(t => !t.IsService && !t.IsComposite).ToArray();
+            var addableProducts = productsByBarcode?.Where(t => !t.IsService && !t.IsComposite).ToArray();
 
-            _analyticsService.ScanningPriceListItemBarcode(itemsByBarcode != null && itemsByBarcode.Length > 0);
+            _analyticsService.ScanningPriceListItemBarcode(addableProducts != null && addableProducts.Length > 0);
 
             // No match shows a toast. Several matches are passed to the view so the user can
             // choose. A single match is opened directly.
-            if (itemsByBarcode == null || itemsByBarcode.Length == 0)
+            if (addableProducts == null || addableProducts.Length == 0)
             {
                 ToastRequested.OnNext(new ToastRequestedArgs(StocktakeResources.stocktaking_scanner_item_with_barcode_not_found));
             }
-            else if (itemsByBarcode.Length > 1)
+            else if (addableProducts.Length > 1)
             {
-                ProductsByBarcodeSelectionRequest.OnNext((itemsByBarcode, barcodeScannedArgs));
+                ProductsByBarcodeSelectionRequest.OnNext((addableProducts, barcodeScannedArgs));
             }
             else
             {
-                ProductByBarcodeSelectedCommand(itemsByBarcode[0], barcodeScannedArgs);
+                ProductByBarcodeSelectedCommand(addableProducts[0], barcodeScannedArgs);
             }
         }
 
