@@ -813,13 +813,13 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             else
             {
                 UpButtonVisibilty = true;
-                var curItem = _transformedPriceListService
+                var selectedFolder = _transformedPriceListService
                     .StocktakingTab
                     .ProductsGroupBy
                     .AllCriteria
                     .FirstOrDefault(t => t.Id == selectedCategoryId);
 
-                if (curItem == null)
+                if (selectedFolder == null)
                 {
                     CategoryTitleVisibility = false;
                 }
@@ -827,7 +827,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 {
                     // Nested categories show their full path. For example, a child B under A reads
                     // "A \ B".
-                    CategoryTitle = (curItem.ParentId.Equals(Guid.Empty) ? curItem.Title : GetAllParentCategories(curItem.Id)) ?? "";
+                    CategoryTitle = (selectedFolder.ParentId.Equals(Guid.Empty) ? selectedFolder.Title : GetAllParentCategories(selectedFolder.Id)) ?? "";
                     CategoryTitleVisibility = true;
                 }
             }
@@ -841,19 +841,19 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         /// </summary>
         private string GetAllParentCategories(Guid categoryId)
         {
-            var curItem = _priceList.Categories.FirstOrDefault(t => t.Id == categoryId);
+            var category = _priceList.Categories.FirstOrDefault(t => t.Id == categoryId);
 
-            if (curItem == null)
+            if (category == null)
             {
                 return null;
             }
 
-            if (curItem?.ParentId != Guid.Empty)
+            if (category?.ParentId != Guid.Empty)
             {
-                return GetAllParentCategories(_priceList.Categories.FirstOrDefault(t => t.Id == categoryId)?.ParentId ?? Guid.Empty) + " \\ " + curItem?.Title;
+                return GetAllParentCategories(_priceList.Categories.FirstOrDefault(t => t.Id == categoryId)?.ParentId ?? Guid.Empty) + " \\ " + category?.Title;
             }
 
-            return curItem.Title;
+            return category.Title;
         }
 
         private void ApplyExplanatory()
