@@ -416,16 +416,16 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             }
 
             _storeDocumentService.StoreDocumentChanged
-                .Subscribe(a =>
+                .Subscribe(e =>
                 {
                     // The held document is replaced only by a local change to the same document
                     // id, so later add, replace and remove calls act on the latest copy.
-                    if (a.DocumentId != _storeDocument.Id || !(a is StoreDocumentChangedArgs.LocalDocumentChanged l))
+                    if (e.DocumentId != _storeDocument.Id || !(e is StoreDocumentChangedArgs.LocalDocumentChanged localChange))
                     {
                         return;
                     }
 
-                    _storeDocument = l.Document;
+                    _storeDocument = localChange.Document;
                 })
                 .AttachTo(_disposable);
 
