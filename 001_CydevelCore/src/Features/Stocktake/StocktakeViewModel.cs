@@ -244,10 +244,10 @@ namespace Cydevel.Core.Features.Stocktake
 
         private async Task<Result> ReloadData()
         {
-            var stores = await _stocktakeService.GetAvailableStoresForStocktake();
+            var storesResult = await _stocktakeService.GetAvailableStoresForStocktake();
             // A failed load yields an empty list rather than null, keeping Stores non-null.
-            Stores = stores.Success ? stores.Value : new List<Api.Cydevel.Data.Stocktake>();
-            return stores;
+            Stores = storesResult.Success ? storesResult.Value : new List<Api.Cydevel.Data.Stocktake>();
+            return storesResult;
         }
 
         public void ExplanatoryButtonClickedCommand(string tag)
