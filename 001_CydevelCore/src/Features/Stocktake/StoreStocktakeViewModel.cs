@@ -12,14 +12,14 @@ namespace Cydevel.Core.Features.Stocktake
 
         public event EventHandler<Api.Cydevel.Data.Stocktake> OpenStoreStocktakeRequest;
 
-        public StoreStocktakeViewModel(Api.Cydevel.Data.Stocktake store)
+        public StoreStocktakeViewModel(Api.Cydevel.Data.Stocktake storeStocktake)
         {
-            _currentStoreStocktake = store;
-            Title = store.StoreTitle;
+            _currentStoreStocktake = storeStocktake;
+            Title = storeStocktake.StoreTitle;
 
             // Only in-progress counts and counts awaiting acceptance get a state label; every
             // other state shows blank.
-            switch (store.State)
+            switch (storeStocktake.State)
             {
                 case StocktakingState.InProgress:
                     State = StocktakeResources.stocktaking_in_progress;
