@@ -96,6 +96,6 @@ namespace Cydevel.Core.Features.StoreDocuments.Services
         /// <summary>
         /// Builds an attachment for a local file that has not been uploaded yet.
         /// </summary>
-        StoreDocumentAttachment CreateLocalAttachmentInstance((string file, string filePath) file);
+        StoreDocumentAttachment CreateLocalAttachmentInstance((string fileName, string filePath) file);
     }
 }
