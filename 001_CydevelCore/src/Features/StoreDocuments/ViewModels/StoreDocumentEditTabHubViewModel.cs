@@ -170,8 +170,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 if (_storeDocumentId != e.DocumentId)
                     return;
 
-                if (e is StoreDocumentChangedArgs.LocalDocumentChanged doc)
-                    _storeDocument = doc.Document;
+                if (e is StoreDocumentChangedArgs.LocalDocumentChanged localChange)
+                    _storeDocument = localChange.Document;
 
                 switch (e)
                 {

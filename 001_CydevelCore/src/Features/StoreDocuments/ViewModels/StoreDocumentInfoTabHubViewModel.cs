@@ -252,8 +252,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             }
             
             // The editing copy's id, not the server id, is passed to the edit dialog.
-            var result = _storeDocumentService.EditStoreDocument(_storeDocument.Value);
-            EditDocumentDialogRequested.OnNext(result.Id);
+            var editingDocument = _storeDocumentService.EditStoreDocument(_storeDocument.Value);
+            EditDocumentDialogRequested.OnNext(editingDocument.Id);
         }
 
         public void BackPressedCommand()

@@ -106,12 +106,12 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 ProgressBar = null;
             }))
             {
-                var getStoreDocument = await StoreDocumentService.GetStoreDocument(_storeDocumentId).ConfigureAwait(false);
+                var storeDocumentResult = await StoreDocumentService.GetStoreDocument(_storeDocumentId).ConfigureAwait(false);
 
-                if (getStoreDocument.Failure)
+                if (storeDocumentResult.Failure)
                 {
                     Explanatory = new ExplanatoryInfo(CommonResources.request_error,
-                        getStoreDocument.Error,
+                        storeDocumentResult.Error,
                         CommonResources.common_repeat, null, _getAttachmentsErrorTag,
                         ExplanatoryMessageType.BadConnection);
 
@@ -127,7 +127,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
                 {
                     // Loaded items are given a null upload handler. They are not local files, so
                     // they never upload.
-                    var items = getStoreDocument.Value.Item3.Select(t =>
+                    var items = storeDocumentResult.Value.Item3.Select(t =>
                             new StoreDocumentShowAttachmentItemViewModel(StoreDocumentService, x =>
 
                             {

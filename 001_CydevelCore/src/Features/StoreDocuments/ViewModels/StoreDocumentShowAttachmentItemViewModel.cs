@@ -44,17 +44,17 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             {
                 // For a local file, DownloadUrl holds the local path, and that path is what gets
                 // sent for upload.
-                var attach = await _storeDocumentService
+                var uploadResult = await _storeDocumentService
                     .AttachFilesToStoreDocument(_storeDocumentId, new[] { (_data.Title, _data.DownloadUrl) })
                     .ConfigureAwait(false);
 
-                _uploadAttachmentHandler?.Invoke((this, attach, _data.DownloadUrl));
+                _uploadAttachmentHandler?.Invoke((this, uploadResult, _data.DownloadUrl));
 
-                if (attach.Success)
+                if (uploadResult.Success)
                 {
                     // After a successful upload the row switches to the server's attachment, so
                     // later deletes use the server Id.
-                    _data = attach.Value[0];
+                    _data = uploadResult.Value[0];
                 }
                 else
                 {
