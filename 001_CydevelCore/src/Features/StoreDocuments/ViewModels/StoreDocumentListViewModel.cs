@@ -474,7 +474,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
 
         private async void GetStoreDocuments(bool isSwipe = false, bool silentMode = false)
         {
-            Result<StoreDocumentPagedDataResponse> status;
+            Result<StoreDocumentPagedDataResponse> result;
             
             // Silent reloads, started by a remote document change, show neither the progress bar
             // nor the pull-to-refresh spinner. The same flags decide which indicator is cleared
@@ -569,7 +569,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             // Always asks for page 1 with 100 items, so a period holding more documents shows only
             // the first 100. Sellers are limited to documents tied to their own user id. Other
             // roles pass null and see every document of the current department's store.
-            status = await _storeDocumentService.GetStoreDocuments(BeginDateRange, 
+            result = await _storeDocumentService.GetStoreDocuments(BeginDateRange, 
                                                                    EndDateRange,
                                                                    _userService.CurrentDepartment.StoreId,
                                                                    typeToServer,
@@ -582,8 +582,8 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             // converter and tenant it needs for display. Items sort newest first by applied time,
             // or by last edit time while not yet applied. A failed fetch yields an empty list, so
             // the counters below read zero rather than keeping old values.
-            _listDataWrapper.SetWrappedList(new ListDataProxy<StoreDocumentGet>(() => status.Success
-                ? status.Value.Data.Do(t =>
+            _listDataWrapper.SetWrappedList(new ListDataProxy<StoreDocumentGet>(() => result.Success
+                ? result.Value.Data.Do(t =>
                     {
                         t.TimeConverter = _timeConverter;
                         t.Tenant = _tenantContext.Tenant;
@@ -611,13 +611,13 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             // In demo mode the error is shown without a retry button. Otherwise the retry button
             // carries _getStoreDocumentsTag, which ExplanatoryButtonClickedCommand maps back to a
             // reload.
-            if (status.Failure)
+            if (result.Failure)
             {
                 Explanatory = _accountContext.IsDemoMode
-                    ? new ExplanatoryInfo(description: status.Error, tag: _getStoreDocumentsTag, explanatoryMessageType: ExplanatoryMessageType.BadConnection)
-                    : new ExplanatoryInfo(description: status.Error, buttonText: CommonResources.common_repeat, tag: _getStoreDocumentsTag, explanatoryMessageType: ExplanatoryMessageType.BadConnection);
+                    ? new ExplanatoryInfo(description: result.Error, tag: _getStoreDocumentsTag, explanatoryMessageType: ExplanatoryMessageType.BadConnection)
+                    : new ExplanatoryInfo(description: result.Error, buttonText: CommonResources.common_repeat, tag: _getStoreDocumentsTag, explanatoryMessageType: ExplanatoryMessageType.BadConnection);
             }
-            else if (status.Success)
+            else if (result.Success)
             {
                 // An empty result offers a change-of-period button. Clearing the value to null
                 // hides any earlier error or empty-state message.
