@@ -222,7 +222,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
         /// Reloads after this window closes, since the window may have added or changed documents.
         /// The info-close path below does not reload.
         /// </summary>
-        public void StocktakeStoreWindowClosedCommand()
+        public void StoreDocumentWindowClosedCommand()
         {
             Inactive = false;
             GetStoreDocuments();
@@ -367,7 +367,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             ShowStoreDocumentRequest.OnNext(id);
         }
 
-        public void OnDialogButtonClickedCommand(string tag, bool isPositive, StoreDocumentGet stocktakeStore)
+        public void OnDialogButtonClickedCommand(string tag, bool isPositive, StoreDocumentGet storeDocument)
         {
         }
 
