@@ -10,7 +10,6 @@ using Cydevel.Core.Helpers.DataList;
 using Cydevel.Core.Helpers.Mvvm;
 using Cydevel.Core.Helpers.ViewModel;
 using Cydevel.Core.Resources.Strings;
-using ProgressInfo = Cydevel.Core.Helpers.ViewModel.ProgressBarInfo;
 
 namespace Cydevel.Core.Features.StoreDocuments.ViewModels
 {
@@ -31,7 +30,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
 
         private Maybe<ExplanatoryInfo> _explanatory;
 
-        private Maybe<ProgressInfo> _progressBar;
+        private Maybe<ProgressBarInfo> _progressBar;
         
         private const string _getStoreDocumentErrorTag = nameof(_getStoreDocumentErrorTag);
         
@@ -87,7 +86,7 @@ namespace Cydevel.Core.Features.StoreDocuments.ViewModels
             // The progress bar is shown on entry and cleared when the block is disposed, so it
             // also goes away on the early returns after a failed request.
             using (new Block(
-                () => ProgressBar = new ProgressInfo(
+                () => ProgressBar = new ProgressBarInfo(
                     CommonResources.common_loading,
                     Helpers.ViewModel.ProgressBarInfo.ProgressBarType.FullScreen,
                     null),
