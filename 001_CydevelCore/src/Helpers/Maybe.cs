@@ -12,7 +12,7 @@ namespace Cydevel.Core.Helpers
 
         public static Maybe<T> AsMaybe<T>(this T value) where T : class
         {
-            return (Maybe<T>) value;
+            return value;
         }
 
         public static Maybe<T> None<T>() where T : class

@@ -354,7 +354,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
         {
             return CurrentSaleService.SaleItemCalculator.IsValid(DiscountType, InternalDiscount, amount,
                        UnitPrice ?? 0) &&
-                   (decimal)amount < _maxAmount;
+                   amount < _maxAmount;
         }
 
         public decimal Amount

@@ -299,7 +299,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Unsent
                                       CommonResources.explanatory_no_reports_description,
                                       "",
                                       explanatoryMessageType: ExplanatoryMessageType.NoReports)
-                : (ExplanatoryInfo)null;
+                : null;
 
             UpdateTitle();
         }
@@ -313,7 +313,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Unsent
                                       CommonResources.explanatory_no_reports_description,
                                       "",
                                       explanatoryMessageType: ExplanatoryMessageType.NoReports)
-                : (ExplanatoryInfo)null;
+                : null;
 
             UpdateTitle();
 
