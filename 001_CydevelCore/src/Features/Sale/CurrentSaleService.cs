@@ -65,13 +65,13 @@ namespace Cydevel.Core.Features.Sale
 
             // These subscriptions are undone in Dispose. Without that, the user service and the
             // price list would keep this instance alive and go on calling into it.
-            userService.CurrentDepartmentChanged += CurrentDepartmentServiceOnCurrentDepartmentChanged;
+            userService.CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
             // The login and logout subscriptions are attached to _constructorDisposable, so a
             // single Dispose call ends both.
             accountContext.LoggedOut.Subscribe(AccountContextOnLoggedOut)
                 .AttachTo(_constructorDisposable);
 
-            accountContext.LoggedIn.Subscribe(AccountContextOnLoginCompleted)
+            accountContext.LoggedIn.Subscribe(AccountContextOnLoggedIn)
                 .AttachTo(_constructorDisposable);
 
             // A change to the price list only re-announces the sales. The sale data itself is not
@@ -113,7 +113,7 @@ namespace Cydevel.Core.Features.Sale
         /// This repeats the constructor's load for a login that happens later. It then drops any
         /// sale Lazy left over from the previous session and tells listeners about the new one.
         /// </summary>
-        private void AccountContextOnLoginCompleted(object a)
+        private void AccountContextOnLoggedIn(object a)
         {
             // Deferred sales are kept as entities, ordered by DeferTimeUtc descending.
             // DeferCurrentSale depends on this order when it inserts at index 0.
@@ -165,9 +165,9 @@ namespace Cydevel.Core.Features.Sale
         /// A department change picks up that department's current sale and its deferred sales, so
         /// nothing from the previous department stays visible.
         /// </summary>
-        private void CurrentDepartmentServiceOnCurrentDepartmentChanged(object sender, AccountContext args)
+        private void UserServiceOnCurrentDepartmentChanged(object sender, AccountContext args)
         {
-            _logger.Log("CurrentDepartmentServiceOnCurrentDepartmentChanged ",
+            _logger.Log("UserServiceOnCurrentDepartmentChanged ",
                 objectParams: new System.Collections.Generic.Dictionary<string, object> 
                     {
                         ["UserId"] = args.Account.User.Id,
@@ -426,14 +426,14 @@ namespace Cydevel.Core.Features.Sale
                 // deferred list shows it.
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    if (s != null)
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    if (deferredSale != null)
                     {
-                        s.Comment = comment;
+                        deferredSale.Comment = comment;
                         // The entity is replaced at the same index, which keeps the deferral order
                         // of the list.
-                        _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                        _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                     }
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
@@ -485,8 +485,8 @@ namespace Cydevel.Core.Features.Sale
                 if (IsCurrentSaleEmpty(sale)) return;
 
                 // The local clock time is converted to UTC through the time converter.
-                var localNow = _timeConverter.ToUtc(DateTime.Now);
-                sale.RestoreCompleteSale(localNow);
+                var utcNow = _timeConverter.ToUtc(DateTime.Now);
+                sale.RestoreCompleteSale(utcNow);
                 LastSaleIdAfterSending = sale.Id;
 
                 _logger.Log("RegisterSale-CompleteSale",
@@ -535,10 +535,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.SetCashPayment(cashPayment);
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s?.SetCashPayment(cashPayment);
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale?.SetCashPayment(cashPayment);
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("SetCashPaymentForSale FINISHED", null);
@@ -568,10 +568,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.SetCashlessPayment(cashlessPayment);
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s?.SetCashlessPayment(cashlessPayment);
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale?.SetCashlessPayment(cashlessPayment);
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("SetCashlessPaymentForSale FINISHED", null);
@@ -604,10 +604,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.SetBonusPayment(bonusPayment);
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s?.SetBonusPayment(bonusPayment);
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale?.SetBonusPayment(bonusPayment);
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("SetBonusPaymentForSale FINISHED", null);
@@ -639,10 +639,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.SetOtherPayment(otherPayment, otherPaymentType);
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s?.SetOtherPayment(otherPayment, otherPaymentType);
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale?.SetOtherPayment(otherPayment, otherPaymentType);
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("SetOtherPaymentForSale FINISHED", null);
@@ -678,10 +678,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.Discount = discount;
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s.Discount = discount;
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale.Discount = discount;
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("SetDiscountForSale FINISHED", null);
@@ -714,10 +714,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.DiscountType = discountType;
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s.DiscountType = discountType;
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale.DiscountType = discountType;
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("SetDiscountTypeForSale FINISHED", null);
@@ -764,10 +764,10 @@ namespace Cydevel.Core.Features.Sale
                     sale.Discount = 0;
                     if (sale.Id != CurrentSale.Id)
                     {
-                        var p = _sales.FirstOrDefault(t => t.Id == sale.Id);
-                        var q = p != null ? EntityConverter.ToDomain(p) : null;
-                        q.Discount = 0;
-                        _sales[_sales.IndexOf(p)] = EntityConverter.ToEntity(q, true);
+                        var deferredSaleEntity = _sales.FirstOrDefault(t => t.Id == sale.Id);
+                        var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                        deferredSale.Discount = 0;
+                        _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                     }
                 }
 
@@ -776,10 +776,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.UpdateItem(saleItem);
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s?.UpdateItem(saleItem);
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale?.UpdateItem(saleItem);
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 // The save is awaited, so the database write has finished before the lock is
                 // released.
@@ -820,10 +820,10 @@ namespace Cydevel.Core.Features.Sale
                     sale.Discount = 0;
                     if (sale.Id != CurrentSale.Id)
                     {
-                        var p = _sales.FirstOrDefault(t => t.Id == sale.Id);
-                        var q = p != null ? EntityConverter.ToDomain(p) : null;
-                        q.Discount = 0;
-                        _sales[_sales.IndexOf(p)] = EntityConverter.ToEntity(q, true);
+                        var deferredSaleEntity = _sales.FirstOrDefault(t => t.Id == sale.Id);
+                        var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                        deferredSale.Discount = 0;
+                        _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                     }
                 }
 
@@ -835,10 +835,10 @@ namespace Cydevel.Core.Features.Sale
                 saleRemoved = sale.Items.Count == 0; 
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s.RemoveItem(saleItemId);
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale.RemoveItem(saleItemId);
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 // The sale is rewritten with its items, and the removed item row is then deleted
                 // explicitly. Rewriting items alone does not remove rows that no longer exist.
@@ -879,10 +879,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.CustomerEmailOrPhone = customerEmailOrPhone;
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s.CustomerEmailOrPhone = customerEmailOrPhone;
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale.CustomerEmailOrPhone = customerEmailOrPhone;
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("SetCustomerEmailOrPhone FINISHED", null);
@@ -927,10 +927,10 @@ namespace Cydevel.Core.Features.Sale
                             sale.UpdateItem(gift);
                             if (sale.Id != CurrentSale.Id)
                             {
-                                var p = _sales.FirstOrDefault(t => t.Id == sale.Id);
-                                var q = p != null ? EntityConverter.ToDomain(p) : null;
-                                q?.UpdateItem(gift);
-                                _sales[_sales.IndexOf(p)] = EntityConverter.ToEntity(q, true);
+                                var deferredSaleEntity = _sales.FirstOrDefault(t => t.Id == sale.Id);
+                                var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                                deferredSale?.UpdateItem(gift);
+                                _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                             }
                             // The save runs once for each gift, with items rewritten, so each
                             // reset discount is stored.
@@ -943,10 +943,10 @@ namespace Cydevel.Core.Features.Sale
                 sale.Referral = bonusCard;
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s.Referral = bonusCard;
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale.Referral = bonusCard;
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
                 _logger.Log("SetBonusCardForSale FINISHED", null);
@@ -989,10 +989,10 @@ namespace Cydevel.Core.Features.Sale
                             sale.UpdateItem(gift);
                             if (sale.Id != CurrentSale.Id)
                             {
-                                var p = _sales.FirstOrDefault(t => t.Id == sale.Id);
-                                var q = p != null ? EntityConverter.ToDomain(p) : null;
-                                q?.UpdateItem(gift);
-                                _sales[_sales.IndexOf(p)] = EntityConverter.ToEntity(q, true);
+                                var deferredSaleEntity = _sales.FirstOrDefault(t => t.Id == sale.Id);
+                                var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                                deferredSale?.UpdateItem(gift);
+                                _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                             }
                         }
                         await _saleRepository.InsertOrUpdateSale(sale, true).ConfigureAwait(false);
@@ -1037,10 +1037,10 @@ namespace Cydevel.Core.Features.Sale
 
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s.Referral.Value.Session = referralSessionResponse.Response;
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale.Referral.Value.Session = referralSessionResponse.Response;
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
             }
@@ -1106,10 +1106,10 @@ namespace Cydevel.Core.Features.Sale
 
                 if (sale.Id != CurrentSale.Id)
                 {
-                    var t = _sales.FirstOrDefault(x => x.Id == sale.Id);
-                    var s = t != null ? EntityConverter.ToDomain(t) : null;
-                    s?.SetTransactionInfo(transactionInfo);
-                    _sales[_sales.IndexOf(t)] = EntityConverter.ToEntity(s, true);
+                    var deferredSaleEntity = _sales.FirstOrDefault(x => x.Id == sale.Id);
+                    var deferredSale = deferredSaleEntity != null ? EntityConverter.ToDomain(deferredSaleEntity) : null;
+                    deferredSale?.SetTransactionInfo(transactionInfo);
+                    _sales[_sales.IndexOf(deferredSaleEntity)] = EntityConverter.ToEntity(deferredSale, true);
                 }
                 await _saleRepository.InsertOrUpdateSale(sale);
             }
@@ -1138,9 +1138,9 @@ namespace Cydevel.Core.Features.Sale
                 // it again.
                 if (sale.IsCompleted) throw new InvalidOperationException();
 
-                var localNow = _timeConverter.ToUtc(DateTime.Now);
+                var utcNow = _timeConverter.ToUtc(DateTime.Now);
                 // Completion is stamped with the current local time, converted to UTC.
-                sale.CompleteSale(localNow);
+                sale.CompleteSale(utcNow);
                 LastSaleIdAfterSending = sale.Id;
 
                 _logger.Log("RegisterSale-CompleteSale",
@@ -1265,7 +1265,7 @@ namespace Cydevel.Core.Features.Sale
         public void Dispose()
         {
             _constructorDisposable.Dispose();
-            _userService.CurrentDepartmentChanged -= CurrentDepartmentServiceOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
             _priceList.CollectionChanged -= PriceListOnListChanged;
         }
         #endregion
@@ -1278,17 +1278,17 @@ namespace Cydevel.Core.Features.Sale
         /// This is fire-and-forget, so its exceptions reach no caller. Products missing from the
         /// list are skipped.
         /// </summary>
-        private void LocalUpdateStoreAmounts(Domain.IReadOnlySale currentSale)
+        private void LocalUpdateStoreAmounts(Domain.IReadOnlySale sale)
         {
             Task.Factory.StartNew(() =>
             {
                 var pricelist = _priceList.GetList();
-                foreach (var reportItem in currentSale.Items)
+                foreach (var saleItem in sale.Items)
                 {
                     // Items are matched by their server product id. With duplicates in the price
                     // list, only the first match is decreased.
-                    var item = pricelist.FirstOrDefault(product => product.Id == reportItem.ServerProductId);
-                    item?.DecreaseAmount(EntityConverter.ToEntity(reportItem, currentSale.Id));
+                    var item = pricelist.FirstOrDefault(product => product.Id == saleItem.ServerProductId);
+                    item?.DecreaseAmount(EntityConverter.ToEntity(saleItem, sale.Id));
                 }
             });
         }
