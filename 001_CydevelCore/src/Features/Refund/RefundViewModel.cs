@@ -283,7 +283,7 @@ namespace Cydevel.Core.Features.Refund
 
             _filteredData.Filtered += FilteredDataOnFiltered;
 
-            _userService.CurrentDepartmentChanged += CurrentDepartmentProviderOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
 
             _fullSynchronizationByUserService.FullSyncByUserStarted += FullSynchronizationByUserServiceOnFullSyncByUserStarted;
 
@@ -302,7 +302,7 @@ namespace Cydevel.Core.Features.Refund
         {
             _filteredData.Filtered -= FilteredDataOnFiltered;
 
-            _userService.CurrentDepartmentChanged -= CurrentDepartmentProviderOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
 
             _fullSynchronizationByUserService.FullSyncByUserStarted -= FullSynchronizationByUserServiceOnFullSyncByUserStarted;
 
@@ -939,7 +939,7 @@ namespace Cydevel.Core.Features.Refund
             await ReloadListData();
         }
 
-        private async void CurrentDepartmentProviderOnCurrentDepartmentChanged(object sender, AccountContext e)
+        private async void UserServiceOnCurrentDepartmentChanged(object sender, AccountContext e)
         {
             await ReloadListData();
         }

@@ -137,7 +137,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Deferred
             // Subscriptions come before FirstStart, so changes made during its await still refresh
             // the list.
             PriceList.CollectionChanged += OnPriceListChanged;
-            _userService.CurrentDepartmentChanged += CurrentDepartmentProviderOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
 
             _currentSaleService.Sales.CollectionChanged += DeferredSalesOnCollectionChanged;
 
@@ -153,7 +153,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Deferred
         public void StopCommand()
         {
             PriceList.CollectionChanged -= OnPriceListChanged;
-            _userService.CurrentDepartmentChanged -= CurrentDepartmentProviderOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
             
             _currentSaleService.Sales.CollectionChanged -= DeferredSalesOnCollectionChanged;
         }
@@ -238,7 +238,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Deferred
             RefreshListRequested?.OnNext(null);
         }
 
-        private void CurrentDepartmentProviderOnCurrentDepartmentChanged(object sender, AccountContext e)
+        private void UserServiceOnCurrentDepartmentChanged(object sender, AccountContext e)
         {
             RefreshSales();
         }

@@ -184,7 +184,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Unsent
         public void StartCommand()
         {
             this.PriceList.CollectionChanged += OnPriceListChanged;
-            _userService.CurrentDepartmentChanged += CurrentDepartmentProviderOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged += UserServiceOnCurrentDepartmentChanged;
 
             _saleRegistrationService.SaleRegistered += SaleRegistrationServiceOnSaleRegistered;
             _saleRegistrationService.SaleDeletedManually += SaleRegistrationServiceOnSaleDeletedManually;
@@ -218,7 +218,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Unsent
         public void StopCommand()
         {
             this.PriceList.CollectionChanged -= OnPriceListChanged;
-            _userService.CurrentDepartmentChanged -= CurrentDepartmentProviderOnCurrentDepartmentChanged;
+            _userService.CurrentDepartmentChanged -= UserServiceOnCurrentDepartmentChanged;
 
             _saleRegistrationService.SaleRegistered -= SaleRegistrationServiceOnSaleRegistered;
             _saleRegistrationService.SaleDeletedManually -= SaleRegistrationServiceOnSaleDeletedManually;
@@ -340,7 +340,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Unsent
         /// <summary>
         /// A department switch changes both queues, so both are refreshed.
         /// </summary>
-        private void CurrentDepartmentProviderOnCurrentDepartmentChanged(object sender, AccountContext eventArgs)
+        private void UserServiceOnCurrentDepartmentChanged(object sender, AccountContext accountContext)
         {
             RefreshSales();
             RefreshRefunds();
