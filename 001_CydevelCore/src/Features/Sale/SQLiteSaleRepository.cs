@@ -271,7 +271,7 @@ namespace Cydevel.Core.Features.Sale
                 // The sale row and its items are deleted in one transaction, so no items are left
                 // pointing at a removed sale.
                 connection.Delete<Database.AccountDatabase.Entities.Sale>(sale.Id);
-                RemoveAllReportItemsForSale(connection, sale);
+                RemoveAllSaleItemsForSale(connection, sale);
             });
         }
 
@@ -293,7 +293,7 @@ namespace Cydevel.Core.Features.Sale
             return new Domain.Sale(Guid.NewGuid(), departmentServerId, userServerId);
         }
 
-        private static void RemoveAllReportItemsForSale(SQLiteConnection connection, Domain.Sale sale)
+        private static void RemoveAllSaleItemsForSale(SQLiteConnection connection, Domain.Sale sale)
         {
             if (connection == null)
                 throw new ArgumentNullException(nameof(connection));
@@ -309,7 +309,7 @@ namespace Cydevel.Core.Features.Sale
                 connection.Delete(itemEntity);
         }
 
-        private static void RemoveAllReportItemsForSale(SQLiteConnection connection, Guid saleId)
+        private static void RemoveAllSaleItemsForSale(SQLiteConnection connection, Guid saleId)
         {
             if (connection == null)
                 throw new ArgumentNullException(nameof(connection));
@@ -350,7 +350,7 @@ namespace Cydevel.Core.Features.Sale
                 // The sale and its items are removed by id together, because the failed sale could
                 // not be loaded as a domain object.
                 connection.Delete<Database.AccountDatabase.Entities.Sale>(saleId);
-                RemoveAllReportItemsForSale(connection, saleId);
+                RemoveAllSaleItemsForSale(connection, saleId);
             }).GetAwaiter().GetResult();
         }
 
@@ -429,7 +429,7 @@ namespace Cydevel.Core.Features.Sale
                         // Stored items are removed first, so items dropped from the domain sale do
                         // not survive. The full current set is then inserted in the same
                         // transaction.
-                        RemoveAllReportItemsForSale(connection, sale);
+                        RemoveAllSaleItemsForSale(connection, sale);
                         
                         connection.InsertAll(saleEntity.Items);
                     }
