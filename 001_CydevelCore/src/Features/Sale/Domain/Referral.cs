@@ -56,10 +56,10 @@ namespace Cydevel.Core.Features.Sale.Domain
         // Methods
         public Referral Copy()
         {
-            var reff = JsonConvert.SerializeObject(this);
+            var json = JsonConvert.SerializeObject(this);
             // Newtonsoft rebuilds through the constructor, so the copy is checked again and fails
             // when serialized strategies are empty.
-            return JsonConvert.DeserializeObject<Referral>(reff);
+            return JsonConvert.DeserializeObject<Referral>(json);
         }
     }
 }
