@@ -1088,19 +1088,19 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 			}
 		}
 
-		public void SuggestionClickCommand(int suggestion)
+		public void SuggestionClickCommand(int suggestionIndex)
 		{
 			// 0 and 1 pick the first two suggestions; any other value picks the third.
-			var suggestionClicked = suggestion == 0
+			var suggestionClicked = suggestionIndex == 0
 				? _cashAmountSuggestionsService.CurrentSuggestions.Item1
-				: suggestion == 1
+				: suggestionIndex == 1
 					? _cashAmountSuggestionsService.CurrentSuggestions.Item2
 					: _cashAmountSuggestionsService.CurrentSuggestions.Item3;
 			// A missing suggestion formats as zero.
-			var suggestion_formated = suggestionClicked.GetValueOrDefault().GetFormatPrice(true);
-			if (CashOnlyCash == suggestion_formated)
+			var formattedSuggestion = suggestionClicked.GetValueOrDefault().GetFormatPrice(true);
+			if (CashOnlyCash == formattedSuggestion)
 				return;
-			CashOnlyCash = suggestion_formated;
+			CashOnlyCash = formattedSuggestion;
 			OnPropertyChanged(nameof(CashOnlyCash));
 			OnPropertyChanged(nameof(Odd));
 		}
@@ -1374,9 +1374,9 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 		public bool IsValidBonus(string bonus)
 		{
 			var sale = _trueSale;
-			return bonus.TryParsePrice(out var minBonus) &&
-					minBonus >= 0 &&
-					minBonus <= Math.Min(sale.Referral.HasNoValue ? 0 : sale.Referral.Value.Card.Balance,
+			return bonus.TryParsePrice(out var bonusValue) &&
+					bonusValue >= 0 &&
+					bonusValue <= Math.Min(sale.Referral.HasNoValue ? 0 : sale.Referral.Value.Card.Balance,
 						_trueSale.Payment.Total);
 		}
 
@@ -2314,15 +2314,15 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 
 							// Without the copy option the slip is printed once and that result is
 							// returned.
-							var printBankCheckCopyResult2 = await _cydevelFiscalService.PrintPaymentSlip(s)
+							var printBankCheckResult = await _cydevelFiscalService.PrintPaymentSlip(s)
 								.ConfigureAwait(false);
 
 							return new Ucs.CheckPrintingResult()
 							{
-								CheckPrintingSuccess = printBankCheckCopyResult2.Success &&
-																		printBankCheckCopyResult2.Value ==
+								CheckPrintingSuccess = printBankCheckResult.Success &&
+																		printBankCheckResult.Value ==
 																		PrintCheckResult.Ok,
-								CheckPrintingData = printBankCheckCopyResult2
+								CheckPrintingData = printBankCheckResult
 							};
 						case UcsPinpadChecksCount.Two:
 							// The pinpad text holds two slips back to back and is split at half
@@ -2472,15 +2472,15 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 								};
 							}
 
-							var printBankCheckCopyResult2 = await _cydevelFiscalService.PrintPaymentSlip(s)
+							var printBankCheckResult = await _cydevelFiscalService.PrintPaymentSlip(s)
 								.ConfigureAwait(false);
 
 							return new Ucs.CheckPrintingResult()
 							{
-								CheckPrintingSuccess = printBankCheckCopyResult2.Success &&
-														printBankCheckCopyResult2.Value ==
+								CheckPrintingSuccess = printBankCheckResult.Success &&
+														printBankCheckResult.Value ==
 														PrintCheckResult.Ok,
-								CheckPrintingData = printBankCheckCopyResult2
+								CheckPrintingData = printBankCheckResult
 							};
 						case UcsPinpadChecksCount.Two:
 							// Same split as the other two-slip branches: first half is s.Length/2
@@ -2622,15 +2622,15 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 									};
 								}
 
-								var printBankCheckCopyResult2 =
+								var printBankCheckResult =
 									await _cydevelFiscalService.PrintPaymentSlip(s).ConfigureAwait(false);
 
 								return new PilotNt.CheckPrintingResult()
 								{
-									CheckPrintingSuccess = printBankCheckCopyResult2.Success &&
-															printBankCheckCopyResult2.Value ==
+									CheckPrintingSuccess = printBankCheckResult.Success &&
+															printBankCheckResult.Value ==
 															PrintCheckResult.Ok,
-									CheckPrintingData = printBankCheckCopyResult2
+									CheckPrintingData = printBankCheckResult
 								};
 							case SberbankPinpadChecksCount.Two:
 								// Two-slip split: with length 10 the first slip is characters 0 to
@@ -2774,15 +2774,15 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 									};
 								}
 
-								var printBankCheckCopyResult2 =
+								var printBankCheckResult =
 									await _cydevelFiscalService.PrintPaymentSlip(s).ConfigureAwait(false);
 
 								return new PilotNt.CheckPrintingResult()
 								{
-									CheckPrintingSuccess = printBankCheckCopyResult2.Success &&
-															printBankCheckCopyResult2.Value ==
+									CheckPrintingSuccess = printBankCheckResult.Success &&
+															printBankCheckResult.Value ==
 															PrintCheckResult.Ok,
-									CheckPrintingData = printBankCheckCopyResult2
+									CheckPrintingData = printBankCheckResult
 								};
 							case SberbankPinpadChecksCount.Two:
 								// Two-slip split: first slip takes s.Length/2 characters, second
@@ -3043,14 +3043,14 @@ namespace Cydevel.Core.Features.Sale.ViewModels.SaleView
 							};
 						}
 
-						var printBankCheckCopyResult2 =
+						var printBankCheckResult =
 							await _cydevelFiscalService.PrintPaymentSlip(s).ConfigureAwait(false);
 
 						return new PilotNt.CheckPrintingResult()
 						{
-							CheckPrintingSuccess = printBankCheckCopyResult2.Success &&
-													printBankCheckCopyResult2.Value == PrintCheckResult.Ok,
-							CheckPrintingData = printBankCheckCopyResult2
+							CheckPrintingSuccess = printBankCheckResult.Success &&
+													printBankCheckResult.Value == PrintCheckResult.Ok,
+							CheckPrintingData = printBankCheckResult
 						};
 					}
 					case SberbankPinpadChecksCount.Two:
