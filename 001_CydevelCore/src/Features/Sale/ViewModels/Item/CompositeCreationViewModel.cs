@@ -296,7 +296,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             // Claims the scan even when nothing matches, so lower-priority handlers never see it
             // while this screen is active.
             barcodeScannedArgs.Handled = true;
-            var item = _groupedCompositeItems[_currentStep].Where(t =>
+            var matchingComponents = _groupedCompositeItems[_currentStep].Where(t =>
             {
                 if (PriceList.GetPriceListItemByServerId(t.ProductId).Barcodes.FirstOrDefault(a => barcodeScannedArgs.Barcode.AreSame(a)) != null)
                 {
@@ -307,9 +307,9 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             }).ToList();
             // Only a unique match is selected automatically; zero or several matches put the
             // barcode into the search box instead.
-            if (item.Count == 1)
+            if (matchingComponents.Count == 1)
             {
-                ItemClickedCommand(item[0]);
+                ItemClickedCommand(matchingComponents[0]);
             }
             else
             {
@@ -328,7 +328,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
                 // Dropping the expansion of the step returned to keeps _additionalComponents in
                 // step with the steps still answered.
                 _currentStep--;
-                if (_additionalComponents.TryGetValue(_currentStep, out var x))
+                if (_additionalComponents.TryGetValue(_currentStep, out _))
                 {
                     _additionalComponents.Remove(_currentStep);
                 }
