@@ -120,7 +120,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
         /// plus a title.
         /// </summary>
         void MarkingCodeScannedCommand(string code);
-        void ComponentMarkingCodeScannedCommand(List<string> codes, string nameTitle);
+        void ComponentMarkingCodeScannedCommand(List<string> codes, string productTitle);
         string CurrencySymbol { get; }
 
         /// <summary>
