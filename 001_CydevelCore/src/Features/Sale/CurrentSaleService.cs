@@ -278,7 +278,7 @@ namespace Cydevel.Core.Features.Sale
 
                 // This is recorded before any merge, so it holds the product id even when the item
                 // is merged into an existing line.
-                LastUpdatedItemId = saleItem.ServerProductId;
+                LastUpdatedProductId = saleItem.ServerProductId;
                 // An absolute sale discount is cleared whenever the item set changes, so a fixed
                 // amount set for the old total does not carry over to the new one.
                 if (sale.DiscountType == DiscountType.Absolute)
@@ -1244,7 +1244,7 @@ namespace Cydevel.Core.Features.Sale
         /// </summary>
         public Guid? LastSaleIdBeforeSending { get; private set; }
         public Guid? LastSaleIdAfterSending { get; private set; }
-        public Guid LastUpdatedItemId { get; private set; }
+        public Guid LastUpdatedProductId { get; private set; }
         #endregion
 
         #region Metods

@@ -59,7 +59,7 @@ namespace Cydevel.Core.Features.Sale
         Task SetDiscountForSale(Domain.Sale sale, decimal discount);
         Guid? LastSaleIdBeforeSending { get; }
         Guid? LastSaleIdAfterSending { get; }
-        Guid LastUpdatedItemId { get; }
+        Guid LastUpdatedProductId { get; }
         event EventHandler ItemAddedToSale;
         Task SetOtherPaymentForSale(Domain.Sale sale, decimal otherPayment, OtherPaymentType otherPaymentType);
         void SetCommentForSale(Domain.Sale sale, string comment);
