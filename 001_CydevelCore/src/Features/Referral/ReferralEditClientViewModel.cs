@@ -480,7 +480,7 @@ namespace Cydevel.Core.Features.Referral
                 Inactive = false;
                 // Clears the loading dialog on every exit, including the early returns that raise
                 // a dialog.
-                ProgressBar = (ProgressBarInfo)null;
+                ProgressBar = null;
             }
         }
 

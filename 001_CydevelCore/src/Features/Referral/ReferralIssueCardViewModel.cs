@@ -327,7 +327,7 @@ namespace Cydevel.Core.Features.Referral
             finally
             {
                 Inactive = false;
-                ProgressBar = (ProgressBarInfo)null;
+                ProgressBar = null;
             }
         }
 
@@ -512,7 +512,7 @@ namespace Cydevel.Core.Features.Referral
             }
             finally
             {
-                ProgressBar = (ProgressBarInfo)null;
+                ProgressBar = null;
             }
         }
 

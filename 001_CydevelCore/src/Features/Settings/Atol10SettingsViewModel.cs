@@ -551,7 +551,7 @@ namespace Cydevel.Core.Features.Settings
 		{
 			// Block shows the full-screen loading bar on entry and clears it when disposed, so the
 			// bar is also removed on each early return below.
-			using (new Block(() => { ProgressBar = new ProgressBarInfo(CommonResources.common_loading, ProgressBarInfo.ProgressBarType.FullScreen); }, () => { ProgressBar = (ProgressBarInfo) null; }))
+			using (new Block(() => { ProgressBar = new ProgressBarInfo(CommonResources.common_loading, ProgressBarInfo.ProgressBarType.FullScreen); }, () => { ProgressBar = null; }))
 			{
 				// Every later step reads _atolSettings, so the saved JSON must be deserialized
 				// before any driver list is matched against it. If the stored settings are empty
