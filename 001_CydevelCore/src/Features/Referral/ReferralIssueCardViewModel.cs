@@ -53,7 +53,7 @@ namespace Cydevel.Core.Features.Referral
         private bool _referrerCardNumberScannerVisible;
         private readonly IGlobalAlertDialogService _globalAlertDialogService;
         private readonly IAnalyticsService _analyticsService;
-        private const string _scannerEmptyPriceMessageDialogTag = "_scannerEmptyPriceMessageDialogTag";
+        private const string _cameraPermissionDialogTag = "_cameraPermissionDialogTag";
 
         public ViewRequest<CheckPermissionRequestedResult> CheckPermissionRequested { get; } = new ViewRequest<CheckPermissionRequestedResult>();
         public ViewRequest<ReferralIssueCardClosedArgs> CloseRequest { get; } = new ViewRequest<ReferralIssueCardClosedArgs>();
@@ -413,7 +413,7 @@ namespace Cydevel.Core.Features.Referral
             }
             else
             {
-                AlertDialogRequest?.OnNext(new ConfirmDialogRequestedArgs(_scannerEmptyPriceMessageDialogTag,
+                AlertDialogRequest?.OnNext(new ConfirmDialogRequestedArgs(_cameraPermissionDialogTag,
                     PermissionCheckingResources.CameraPermissionRequestMessage,
                     null, CommonResources.common_ok));
                 ScannerClosedCommand();
