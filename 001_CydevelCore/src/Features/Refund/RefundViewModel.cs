@@ -61,7 +61,7 @@ namespace Cydevel.Core.Features.Refund
         private readonly CommonTask _reloadListDataCommonTask;
         private bool _withoutProgressBar;
         private readonly ListDataProxy<StatisticSale> _listDataLoader;
-        private readonly ProgramSearcher _searcherProvider = new ProgramSearcher();
+        private readonly ProgramSearcher _searcher = new ProgramSearcher();
         private readonly SearchFilteredListData<StatisticSale> _filteredData;
         private bool _inactive;
         private List<StatisticSale> _sales = new List<StatisticSale>();
@@ -115,7 +115,7 @@ namespace Cydevel.Core.Features.Refund
             _listDataLoader = new ListDataProxy<StatisticSale>(() => _sales);
 
 
-            _filteredData = new SearchFilteredListData<StatisticSale>(_listDataLoader, _searcherProvider, new RefundListSearchFilter());
+            _filteredData = new SearchFilteredListData<StatisticSale>(_listDataLoader, _searcher, new RefundListSearchFilter());
         }
 
         public ViewRequest StartSyncRequested { get; } = new ViewRequest();
@@ -177,14 +177,14 @@ namespace Cydevel.Core.Features.Refund
 
         public string SearchQuery
         {
-            get => _searcherProvider.Query;
+            get => _searcher.Query;
             set
             {
                 // Returns early when the query is unchanged, so a repeated scan of the same
                 // barcode raises no property change and does not filter again.
-                if (_searcherProvider.Query == value) return;
+                if (_searcher.Query == value) return;
 
-                _searcherProvider.Query = value;
+                _searcher.Query = value;
 
                 OnPropertyChanged();
             }
@@ -389,8 +389,7 @@ namespace Cydevel.Core.Features.Refund
         {
             // TryParse and Parse both use the current culture, so the decimal separator follows
             // the device locale.
-            bool parsed = decimal.TryParse(money, out decimal moneyAmount);
-            if (parsed)
+            if (decimal.TryParse(money, out decimal moneyAmount))
             {
                 UcsResult<PaymentResult> opResult = await _ucsService.Value.Refund(
                 decimal.ToInt32(decimal.Parse(money) * 100), async (s) =>
@@ -686,11 +685,11 @@ namespace Cydevel.Core.Features.Refund
 
         private async Task CydevelRefund()
         {
-            var refundStaticticSale = await CydevelRefundImpl(nameof(CydevelRefund));
+            var result = await CydevelRefundImpl(nameof(CydevelRefund));
 
-            if (refundStaticticSale.Success)
+            if (result.Success)
             {
-                RefundItemResultCommand(refundStaticticSale.Value);
+                RefundItemResultCommand(result.Value);
             }
         }
         class RefundAllData
