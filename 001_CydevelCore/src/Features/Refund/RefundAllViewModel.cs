@@ -489,17 +489,14 @@ namespace Cydevel.Core.Features.Refund
                 return;
             }
 
-            
-            var refund = _refund;
-
             // When both terminals are enabled and part of the refund is cashless, the user picks
             // the acquirer. That choice continues in AcquiringSelectedCommand.
-            if (_userService.ApplicationSettings.SberbankPaymentOn && refund.Payment.Cashless != 0 &&
+            if (_userService.ApplicationSettings.SberbankPaymentOn && _refund.Payment.Cashless != 0 &&
                 _userService.ApplicationSettings.UcsPaymentOn)
             {
                 SelectAcquiringTypeRequested.OnNext(null);
             }
-            else if (_userService.ApplicationSettings.SberbankPaymentOn && refund.Payment.Cashless != 0)
+            else if (_userService.ApplicationSettings.SberbankPaymentOn && _refund.Payment.Cashless != 0)
             {
                 // A card refund needs the original transaction number. If the sale has none, the
                 // user is asked to enter it, and entry continues in
@@ -509,7 +506,7 @@ namespace Cydevel.Core.Features.Refund
                 else
                     await RefundWithSberbankTerminal();
             }
-            else if (_userService.ApplicationSettings.UcsPaymentOn && refund.Payment.Cashless != 0)
+            else if (_userService.ApplicationSettings.UcsPaymentOn && _refund.Payment.Cashless != 0)
             {
                 if (string.IsNullOrWhiteSpace(_sale.PaymentTransactionNumber))
                     EnterUcsTransactionNumberRequested.OnNext(null);
@@ -1084,8 +1081,8 @@ namespace Cydevel.Core.Features.Refund
             }
             else
             {
-                if (result.Result?.PrintCheckResult?.CheckPrintingData is Result<PrintCheckResult> resultImp &&
-                    resultImp.Value == PrintCheckResult.OverSession)
+                if (result.Result?.PrintCheckResult?.CheckPrintingData is Result<PrintCheckResult> printCheckResult &&
+                    printCheckResult.Value == PrintCheckResult.OverSession)
                 {
                     ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(_fiscalOverSessionDialodTag,
                         FiscalResources.OverSessionDialogText, null,
