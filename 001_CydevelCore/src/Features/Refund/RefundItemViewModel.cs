@@ -473,8 +473,7 @@ namespace Cydevel.Core.Features.Refund
 		public void SaveStateCommand(Action<string> saveStateDelegate)
 		{
 			// A missing refund serializes as JSON null, which Init reads back as "no refund yet".
-			var state = JsonConvert.SerializeObject(_refund.ValueOr(null));
-			saveStateDelegate(state);
+			saveStateDelegate(JsonConvert.SerializeObject(_refund.ValueOr(null)));
 		}
 
 		public void PlusCommand()
@@ -764,8 +763,8 @@ namespace Cydevel.Core.Features.Refund
 		public void ComponentMarkingCodeScannedCommand(List<string> codes, string productTitle)
 		{
 			// Every scanned code has to be a DataMatrix; one invalid code rejects the whole batch.
-			var codesRules = codes.Any(code => !BarcodeParser.IsDataMatrixCode(code));
-			if (codesRules)
+			var hasInvalidCode = codes.Any(code => !BarcodeParser.IsDataMatrixCode(code));
+			if (hasInvalidCode)
 			{
 				ToastRequested?.OnNext(new ToastRequestedArgs(CommonResources.marking_code_invalid_format));
 				return;
@@ -1153,11 +1152,10 @@ namespace Cydevel.Core.Features.Refund
 				async s =>
 				{
 					_bankCheck = s;
-					var settings = _userService.ApplicationSettings.SberbankSettings;
 					// Checks-count One prints the slip once, or twice when a copy is wanted. Two
 					// prints the two halves of a split slip. Any other setting reports that
 					// printing failed.
-					switch (settings.PinpadChecksCount)
+					switch (_userService.ApplicationSettings.SberbankSettings.PinpadChecksCount)
 					{
 						case SberbankPinpadChecksCount.One:
 							if (_userService.ApplicationSettings.SberbankSettings.PrintBankCheckCopy)
@@ -1269,8 +1267,8 @@ namespace Cydevel.Core.Features.Refund
 				}, transactionNumber ?? _sale.PaymentTransactionNumber);
 			ProgressBar = null;
 			//обработка ошибки от фискального регистратора, при попытке печати чека
-			var result = sberbankResult.Result?.PrintCheckResult?.CheckPrintingData as Result<PrintCheckResult>;
-			if (result?.Value == PrintCheckResult.OverSession)
+			var printCheckResult = sberbankResult.Result?.PrintCheckResult?.CheckPrintingData as Result<PrintCheckResult>;
+			if (printCheckResult?.Value == PrintCheckResult.OverSession)
 			{
 				ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(tag: _fiscalOverSessionDialodTag,
 					FiscalResources.OverSessionDialogText,
@@ -1339,13 +1337,12 @@ namespace Cydevel.Core.Features.Refund
 			// This is cleared before the call so TryPrintUcsCheck can tell whether the terminal
 			// produced any slip during this attempt.
 			_ucsBankCheck = string.Empty;
-			var refundResult = await _ucsService.Value.Refund(
+			var ucsResult = await _ucsService.Value.Refund(
 				decimal.ToInt32(_refund.Value.Payment.Cashless * 100), async s =>
 				{
 					_ucsBankCheck = s;
-					var settings = _userService.ApplicationSettings.UcsSettings;
 
-					switch (settings.PinpadChecksCount)
+					switch (_userService.ApplicationSettings.UcsSettings.PinpadChecksCount)
 					{
 						case UcsPinpadChecksCount.One:
 							if (_userService.ApplicationSettings.UcsSettings.PrintBankCheckCopy)
@@ -1456,12 +1453,12 @@ namespace Cydevel.Core.Features.Refund
 				}, transactionNumber ?? _sale.PaymentTransactionNumber, decimal.ToInt32(_refund.Value.Payment.Cashless * 100));
 			ProgressBar = null;
 
-			if (refundResult.Success)
+			if (ucsResult.Success)
 			{
 				// The bank has already returned the money at this point. The error dialog offers
 				// to reprint, and its Cancel button still registers the refund, so the sale record
 				// is not left out of step with the bank.
-				if (!refundResult.Result.PrintCheckResult.CheckPrintingSuccess)
+				if (!ucsResult.Result.PrintCheckResult.CheckPrintingSuccess)
 				{
 					ConfirmDialogRequested?.OnNext(new ConfirmDialogRequestedArgs(
 						tag: _ucsBankCheckPrintingErrorTag,
@@ -1481,8 +1478,8 @@ namespace Cydevel.Core.Features.Refund
 			{
 				// On this terminal the over-long shift is only checked when the refund did not
 				// succeed, which is the opposite order from the Sberbank path above.
-				var result = refundResult.Result?.PrintCheckResult?.CheckPrintingData as Result<PrintCheckResult>;
-				if (result?.Value == PrintCheckResult.OverSession)
+				var printCheckResult = ucsResult.Result?.PrintCheckResult?.CheckPrintingData as Result<PrintCheckResult>;
+				if (printCheckResult?.Value == PrintCheckResult.OverSession)
 				{
 					ConfirmDialogRequested.OnNext(new ConfirmDialogRequestedArgs(tag: _fiscalOverSessionDialodTag,
 						FiscalResources.OverSessionDialogText,
@@ -1492,7 +1489,7 @@ namespace Cydevel.Core.Features.Refund
 				}
 				else
 					ConfirmDialogRequested?.OnNext(new ConfirmDialogRequestedArgs("cashlessOperationResult",
-						string.IsNullOrWhiteSpace(refundResult.Data) ? CommonResources.common_error : refundResult.Data,
+						string.IsNullOrWhiteSpace(ucsResult.Data) ? CommonResources.common_error : ucsResult.Data,
 						cancelable: true));
 			}
 		}
