@@ -414,7 +414,7 @@ namespace Cydevel.Core.Features.Referral
                     // profile exists.
                     case Mode.EditClient:
                         {
-                            var referralProfileClientProfile = new ReferralProfilePost
+                            var referralClientProfile = new ReferralProfilePost
                             {
                                 CardNumber = CardNumber,
                                 FirstName = FirstName,
@@ -429,17 +429,17 @@ namespace Cydevel.Core.Features.Referral
                             switch (SelectedGender)
                             {
                                 case 0:
-                                    referralProfileClientProfile.Sex = null;
+                                    referralClientProfile.Sex = null;
                                     break;
                                 case 1:
-                                    referralProfileClientProfile.Sex = ReferralSex.Female;
+                                    referralClientProfile.Sex = ReferralSex.Female;
                                     break;
                                 case 2:
-                                    referralProfileClientProfile.Sex = ReferralSex.Male;
+                                    referralClientProfile.Sex = ReferralSex.Male;
                                     break;
                             }
 
-                            var createClientResult = await _referralService.CreateReferralClient(referralProfileClientProfile);
+                            var createClientResult = await _referralService.CreateReferralClient(referralClientProfile);
                             if (createClientResult.Code != ReferralCode.Ok)
                             {
                                 AlertDialogRequest?.OnNext(new ConfirmDialogRequestedArgs(_nothingTag,
@@ -456,14 +456,14 @@ namespace Cydevel.Core.Features.Referral
                             }
                             // The formatted phone is copied, not the raw text, so the local copy
                             // matches what was sent.
-                            _editingReferral.Client.Profile.BirthDate = referralProfileClientProfile.BirthDate;
-                            _editingReferral.Client.Profile.City = referralProfileClientProfile.City;
-                            _editingReferral.Client.Profile.Email = referralProfileClientProfile.Email;
-                            _editingReferral.Client.Profile.Sex = referralProfileClientProfile.Sex;
-                            _editingReferral.Client.Profile.FirstName = referralProfileClientProfile.FirstName;
-                            _editingReferral.Client.Profile.Patronymic = referralProfileClientProfile.Patronymic;
-                            _editingReferral.Client.Profile.Phone = referralProfileClientProfile.Phone;
-                            _editingReferral.Client.Profile.LastName = referralProfileClientProfile.LastName;
+                            _editingReferral.Client.Profile.BirthDate = referralClientProfile.BirthDate;
+                            _editingReferral.Client.Profile.City = referralClientProfile.City;
+                            _editingReferral.Client.Profile.Email = referralClientProfile.Email;
+                            _editingReferral.Client.Profile.Sex = referralClientProfile.Sex;
+                            _editingReferral.Client.Profile.FirstName = referralClientProfile.FirstName;
+                            _editingReferral.Client.Profile.Patronymic = referralClientProfile.Patronymic;
+                            _editingReferral.Client.Profile.Phone = referralClientProfile.Phone;
+                            _editingReferral.Client.Profile.LastName = referralClientProfile.LastName;
 
                             ToastRequested?.OnNext(ReferralResources.BonusCardSccessfullyEdited);
                             CloseRequest?.OnNext(new ReferralViewModelCloseArgs(false, _editingReferral));

@@ -141,10 +141,10 @@ namespace Cydevel.Core.Features.Referral
                     return;
                 }
 
-                PostReferralArgs postReferralSession = this.GetPostReferralSession(this.CardKey);
-                if (!string.IsNullOrWhiteSpace(postReferralSession.Error))
+                PostReferralArgs postReferralArgs = this.GetPostReferralSession(this.CardKey);
+                if (!string.IsNullOrWhiteSpace(postReferralArgs.Error))
                 {
-                    this.ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(nameof(GetCardCommand), postReferralSession.Error));
+                    this.ConfirmDialogRequest.OnNext(new ConfirmDialogRequestedArgs(nameof(GetCardCommand), postReferralArgs.Error));
 
                     return;
                 }
@@ -158,7 +158,7 @@ namespace Cydevel.Core.Features.Referral
 
                 try
                 {
-                    DataPackage<ReferralCode, ReferralSession> createReferralSessionResult = await this._referralService.CreateReferralSession(postReferralSession.PostReferralSession);
+                    DataPackage<ReferralCode, ReferralSession> createReferralSessionResult = await this._referralService.CreateReferralSession(postReferralArgs.PostReferralSession);
 
                     if (createReferralSessionResult.Code != ReferralCode.Ok)
                     {
