@@ -560,7 +560,8 @@ namespace Cydevel.Core.Features.Settings
         }
 
         /// <summary>
-        /// Answers to the dialogs the page shows on its own.
+        /// Dialog answers the page does not handle itself; a positive answer to the UCS driver offer
+        /// requests the driver download.
         /// </summary>
         public void ConfirmDialogResultedCommand(string tag, ConfirmDialogButton button)
         {
