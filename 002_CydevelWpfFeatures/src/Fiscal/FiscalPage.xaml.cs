@@ -259,7 +259,7 @@ namespace Cydevel.Wpf.Features.Fiscal
 
         #region Для бинджинг-кишок, не вызывает сомнений по поводу использования
 
-        private void ViewModelOnCorrectionDialogRequested(object taxNumber)
+        private void ViewModelOnCorrectionDialogRequested(object obj)
         {
             // Hosted in the window's HostGrid rather than this page's grid, so it covers the whole
             // window. This needs _navigationWindow, which is only set once OnLoaded has run.
