@@ -123,13 +123,13 @@ namespace Cydevel.Wpf.Features.Fiscal
                 MainContainerGrid.Children.Remove(dialog);
             };
 
-            dialog.OnOkRequested += (s, w) =>
+            dialog.OnOkRequested += (s, checkNumber) =>
             {
                 // Only an entry of exactly four characters is passed on as the receipt number. Any
                 // other length closes the dialog without a request, and the characters themselves
                 // are not checked here.
-                if (w.Length == 4)
-                    _viewModel.CheckCopyCommand(w);
+                if (checkNumber.Length == 4)
+                    _viewModel.CheckCopyCommand(checkNumber);
                 MainContainerGrid.Children.Remove(dialog);
             };
 
