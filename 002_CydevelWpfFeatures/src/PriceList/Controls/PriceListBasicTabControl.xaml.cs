@@ -332,14 +332,14 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             });
             
             
-            binder.Subscribe(ViewModel.UpdateItemInPositionRequested, arg =>
+            binder.Subscribe(ViewModel.UpdateItemInPositionRequested, position =>
             {
                 // The index must be within the wrapped list. A Remove followed by an Add of the
                 // same item at the same index makes the bound list rebuild that one container, so
                 // the row redraws without a full reset.
-                var item = ItemsListCollection.GetList()[arg];
-                ItemsListCollection.OnListChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, arg));
-                ItemsListCollection.OnListChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, arg));
+                var item = ItemsListCollection.GetList()[position];
+                ItemsListCollection.OnListChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, position));
+                ItemsListCollection.OnListChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, position));
             });
 
             binder.Subscribe(ViewModel.SelectUnitRequest, arg =>
@@ -353,9 +353,9 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
 
                 // The choice and the two values from the request go back to the view model before
                 // the dialog is taken off the host grid.
-                dialog.VerticalButtonsDialogResulted += (args) =>
+                dialog.VerticalButtonsDialogResulted += (unitIndex) =>
                 {
-                    ViewModel.SelectUnitRequestResult(args, arg.Item2, arg.Item3);
+                    ViewModel.SelectUnitRequestResult(unitIndex, arg.Item2, arg.Item3);
                     _navigationWindow.HostGrid.Children.Remove(dialog);
                 };
 

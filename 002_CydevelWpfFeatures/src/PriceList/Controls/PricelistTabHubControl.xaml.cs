@@ -93,7 +93,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             // is handled. If the index is already equal, SelectionChanged does not fire, so the
             // call below navigates anyway. Without it the frame could stay empty.
             TabControl.SelectedIndex = _viewModel.LastPriceWindowTabNumber;
-            ContentFrame.LoadCompleted += ContentFrameOnNavigated;
+            ContentFrame.LoadCompleted += ContentFrameOnLoadCompleted;
 
             TabControl_OnSelected(TabControl, new RoutedEventArgs());
 
@@ -107,7 +107,7 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         /// A newly shown tab gets the current toolbar query, so the search filter survives tab
         /// switches.
         /// </summary>
-        private void ContentFrameOnNavigated(object sender, NavigationEventArgs e)
+        private void ContentFrameOnLoadCompleted(object sender, NavigationEventArgs e)
         {
             if (NavigationWindow.ToolbarSearchView != null)
             {
@@ -151,13 +151,13 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         /// </summary>
         private void ViewModelOnScanMarkingCodeRequest((string title, string scanData) obj)
         {
-            var mkView = new ScanMarkingCodeDialog(_accountContext, obj.title, false);
-            mkView.ScanDialogClosed += (s, a) =>
+            var dialog = new ScanMarkingCodeDialog(_accountContext, obj.title, false);
+            dialog.ScanDialogClosed += (s, a) =>
             {
                 _viewModel.MarkingCodeScannedCommand(obj.scanData, a);
-                NavigationWindow.HostGrid.Children.Remove(mkView);
+                NavigationWindow.HostGrid.Children.Remove(dialog);
             };
-            NavigationWindow.HostGrid.Children.Add(mkView);
+            NavigationWindow.HostGrid.Children.Add(dialog);
         }
 
         private void ViewModelOnProductsByBarcodeSelectionRequest((Product[] Products, BarcodeArgs) arg)
@@ -165,9 +165,9 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
             // Titles keep the order of Products, so the index returned by the dialog maps straight
             // back into the array.
             var dialog = new VerticalButtonsDialog(arg.Products.Select(t => t.Title).ToArray(), null) { CloseOnClickAway = true };
-            dialog.VerticalButtonsDialogResulted += args =>
+            dialog.VerticalButtonsDialogResulted += productIndex =>
             {
-                _viewModel.ProductByBarcodeSelectedCommand(arg.Products[args], arg.Item2);
+                _viewModel.ProductByBarcodeSelectedCommand(arg.Products[productIndex], arg.Item2);
                 NavigationWindow.HostGrid.Children.Remove(dialog);
             };
             NavigationWindow.HostGrid.Children.Add(dialog);
@@ -176,11 +176,11 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         private void ViewModelOnUnitSelectionRequest(Tuple<string[], Product, BarcodeArgs> arg)
         {
             var dialog = new VerticalButtonsDialog(arg.Item1, null) { CloseOnClickAway = true };
-            dialog.VerticalButtonsDialogResulted += args =>
+            dialog.VerticalButtonsDialogResulted += unitIndex =>
             {
                 // The unit index refers to the order of the titles in Item1. The product and
                 // barcode travel with it unchanged.
-                _viewModel.UnitIndexSelectedCommand(args, arg.Item2, arg.Item3);
+                _viewModel.UnitIndexSelectedCommand(unitIndex, arg.Item2, arg.Item3);
                 NavigationWindow.HostGrid.Children.Remove(dialog);
             };
             NavigationWindow.HostGrid.Children.Add(dialog);
@@ -392,12 +392,12 @@ namespace Cydevel.Wpf.Features.PriceList.Controls
         {
             // Only tabs derived from PriceListBasicTabControl accept a query. Any other frame
             // content ignores it.
-            var value = ContentFrame.Content as PriceListBasicTabControl;
-            if (value == null)
+            var tab = ContentFrame.Content as PriceListBasicTabControl;
+            if (tab == null)
             {
                 return;
             }
-            value.SearchQuery = searchQuery;
+            tab.SearchQuery = searchQuery;
         }
 
         private void ViewModelOnClearSearchRequest(object obj)
