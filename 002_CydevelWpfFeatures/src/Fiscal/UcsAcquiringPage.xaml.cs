@@ -74,8 +74,8 @@ namespace Cydevel.Wpf.Features.Fiscal
         {
             // The dialog overlays the page as a child of the main grid. OnDialogResult removes it
             // whatever button was pressed.
-            ConfirmDialog control = new ConfirmDialog(e, this);
-            MainContainerGrid.Children.Add(control);
+            ConfirmDialog dialog = new ConfirmDialog(e, this);
+            MainContainerGrid.Children.Add(dialog);
         }
 
 

@@ -144,14 +144,14 @@ namespace Cydevel.Wpf.Features.Referral
 
         private void ViewModelOnAlertDialogRequest(ConfirmDialogRequestedArgs args)
         {
-            var view = new ConfirmDialog(new ConfirmDialogRequestedArgs(args.Tag,
-                                                                        args.Message),
-                                         this);
+            var dialog = new ConfirmDialog(new ConfirmDialogRequestedArgs(args.Tag,
+                                                                          args.Message),
+                                           this);
 
             // This dialog stays closed while the alert is shown. OnDialogResult reopens it.
             Dialog.IsOpen = false;
             
-            MainContainerGrid.Children.Add(view);
+            MainContainerGrid.Children.Add(dialog);
         }
 
         private void ViewModelOnCloseRequest(ReferralViewModelCloseArgs args)

@@ -122,13 +122,13 @@ namespace Cydevel.Wpf.Features.Referral
 
         private void ViewModelOnAlertDialogRequest(ConfirmDialogRequestedArgs args)
         {
-            var view = new ConfirmDialog(new ConfirmDialogRequestedArgs(args.Tag,
-                                                                        args.Message),
-                                         this);
+            var dialog = new ConfirmDialog(new ConfirmDialogRequestedArgs(args.Tag,
+                                                                          args.Message),
+                                           this);
 
             // The alert is placed over this control, and ConfirmationDialog is left open while it
             // shows.
-            MainContainerGrid.Children.Add(view);
+            MainContainerGrid.Children.Add(dialog);
         }
 
         private void CancelButtonClicked(object sender,

@@ -130,11 +130,11 @@ namespace Cydevel.Wpf.Features.Referral
         {
             // This control is passed as the listener, so the answer comes back through
             // OnDialogResult. The phone dialog stays closed until then.
-            var cd = new ConfirmDialog(new ConfirmDialogRequestedArgs(args.Tag, args.Message), this);
+            var dialog = new ConfirmDialog(new ConfirmDialogRequestedArgs(args.Tag, args.Message), this);
             
             Dialog.IsOpen = false;
             
-            MainContainerGrid.Children.Add(cd);
+            MainContainerGrid.Children.Add(dialog);
         }
 
         private void ViewModelOnCloseRequest(ReferralViewModelCloseArgs args)
