@@ -49,7 +49,7 @@ namespace Cydevel.Wpf.Features.Sale
 			SetupNavigationButtons();
 			BindViewModel();
 			_viewModel.StartCommand();
-			UnsentSaleLabel.Content = Core.Resources.Strings.CommonResources.statistics_second_screen_title;
+			DeferredSaleLabel.Content = Core.Resources.Strings.CommonResources.statistics_second_screen_title;
 		}
 
 		private void OnUnloaded(object sender, RoutedEventArgs e)
@@ -149,11 +149,11 @@ namespace Cydevel.Wpf.Features.Sale
 			
 			_viewModel.SaleClosedCommand();
 			
-			UnsentSaleScreen.Children.Remove(_deferredSale);
+			DeferredSaleScreen.Children.Remove(_deferredSale);
 			
 			_deferredSale = null;
 			
-			UnsentSaleScreen.Visibility = Visibility.Hidden;
+			DeferredSaleScreen.Visibility = Visibility.Hidden;
 		}
 
 		private void ViewModelOnStartSyncRequested(object e)
@@ -167,15 +167,15 @@ namespace Cydevel.Wpf.Features.Sale
 			// the view model that it closed.
 			if (_deferredSale != null)
 			{
-				UnsentSaleScreen.Children.Remove(_deferredSale);
+				DeferredSaleScreen.Children.Remove(_deferredSale);
 				_deferredSale.OnClosed -= OnSaleClosed;
 				_deferredSale = null;
 			}
 
 			_deferredSale = new SaleWindow(_accountContext, _tenantContext, obj, false);
 			_deferredSale.OnClosed += OnSaleClosed;
-			UnsentSaleScreen.Children.Add(_deferredSale);
-			UnsentSaleScreen.Visibility = Visibility.Visible;
+			DeferredSaleScreen.Children.Add(_deferredSale);
+			DeferredSaleScreen.Visibility = Visibility.Visible;
 		}
 
 		private void ExplanatoryControl_OnButtonClicked(object sender, EventArgs e)
