@@ -65,24 +65,23 @@ namespace Cydevel.Wpf.Features.Sale
 
 		private void BindViewModel()
 		{
-			var vm = _viewModel;
-			Core.Helpers.Mvvm.Bind.CreateBuilder(vm, _binds, Dispatcher.RunOnUiThread)
-				.Subscribe(vm.RefreshListRequested, ViewModelOnRefreshListRequested)
-				.Subscribe(vm.ShowSaleRequested, ViewModelOnShowSaleRequested)
-				.Subscribe(vm.StartSyncRequested, ViewModelOnStartSyncRequested)
-				.ReadOnlyProperty(nameof(vm.Inactive), a => Inactive.Visibility = (vm.Inactive) ? Visibility.Visible : Visibility.Collapsed)
-				.Subscribe(vm.ToastRequest, e => Snackbar.MessageQueue.Enqueue(e.Message))
-				.ReadOnlyProperty(nameof(vm.ExplanatoryInfo), a =>
+			Core.Helpers.Mvvm.Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
+				.Subscribe(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested)
+				.Subscribe(_viewModel.ShowSaleRequested, ViewModelOnShowSaleRequested)
+				.Subscribe(_viewModel.StartSyncRequested, ViewModelOnStartSyncRequested)
+				.ReadOnlyProperty(nameof(_viewModel.Inactive), a => Inactive.Visibility = (_viewModel.Inactive) ? Visibility.Visible : Visibility.Collapsed)
+				.Subscribe(_viewModel.ToastRequest, e => Snackbar.MessageQueue.Enqueue(e.Message))
+				.ReadOnlyProperty(nameof(_viewModel.ExplanatoryInfo), a =>
 				{
-					if (vm.ExplanatoryInfo != null)
-						ExplanatoryControl.Show(vm.ExplanatoryInfo.Title, vm.ExplanatoryInfo.Description, vm.ExplanatoryInfo.ButtonText, null, vm.ExplanatoryInfo.Tag, vm.ExplanatoryInfo.MessageType);
+					if (_viewModel.ExplanatoryInfo != null)
+						ExplanatoryControl.Show(_viewModel.ExplanatoryInfo.Title, _viewModel.ExplanatoryInfo.Description, _viewModel.ExplanatoryInfo.ButtonText, null, _viewModel.ExplanatoryInfo.Tag, _viewModel.ExplanatoryInfo.MessageType);
 					else
 					{
 						ExplanatoryControl.Visibility = Visibility.Hidden;
 					}
 				})
-				.ReadOnlyProperty(nameof(vm.Title), a => NavigationWindow.ToolbarTitle = vm.Title)
-				.ReadOnlyProperty(nameof(vm.Subtitle), a => NavigationWindow.ToolbarSubtitle = vm.Subtitle);
+				.ReadOnlyProperty(nameof(_viewModel.Title), a => NavigationWindow.ToolbarTitle = _viewModel.Title)
+				.ReadOnlyProperty(nameof(_viewModel.Subtitle), a => NavigationWindow.ToolbarSubtitle = _viewModel.Subtitle);
 		}
 
 		private void RefreshItemsList()
