@@ -160,7 +160,7 @@ namespace Cydevel.Wpf.Features.Sale
 			NavigationWindow.StartSynchronization();
 		}
 
-		private void ViewModelOnShowSaleRequested(Guid obj)
+		private void ViewModelOnShowSaleRequested(Guid saleId)
 		{
 			// Only one sale panel exists at a time. A previous panel is dropped without notifying
 			// the view model that it closed.
@@ -171,7 +171,7 @@ namespace Cydevel.Wpf.Features.Sale
 				_deferredSale = null;
 			}
 
-			_deferredSale = new SaleWindow(_accountContext, _tenantContext, obj, false);
+			_deferredSale = new SaleWindow(_accountContext, _tenantContext, saleId, false);
 			_deferredSale.OnClosed += OnSaleClosed;
 			DeferredSaleScreen.Children.Add(_deferredSale);
 			DeferredSaleScreen.Visibility = Visibility.Visible;
