@@ -303,7 +303,7 @@ namespace Cydevel.Wpf.Features.Sale
             _propertyBinds.Dispose();
         }
 
-        private void ViewModelItemsAmountClicked(OpenItemAmountOnTradePointRequestedArgs e)
+        private void ViewModelOnOpenItemAmountOnTradePointRequested(OpenItemAmountOnTradePointRequestedArgs e)
         {
             var itemDetailsDialog = new ProductAmountOnTradePointsUserControl(AccountContext, e.ItemServerId);
 
@@ -390,9 +390,9 @@ namespace Cydevel.Wpf.Features.Sale
         /// </summary>
         private bool ValidateDiscountTextField(string now, string discountText)
         {
-            var price = string.IsNullOrEmpty(discountText) ? decimal.Zero : decimal.Parse(discountText);
+            var discount = string.IsNullOrEmpty(discountText) ? decimal.Zero : decimal.Parse(discountText);
 
-            return ViewModel.DiscountValidate(price);
+            return ViewModel.DiscountValidate(discount);
         }
 
         private void ApplyLocalization()
@@ -640,7 +640,7 @@ namespace Cydevel.Wpf.Features.Sale
                     if (ViewModel.SoftKeyboardOn)
                         AmountEditText.AreaGrid = DiscountEditText.AreaGrid = KeyboardGrid;
                 })
-                .Subscribe(ViewModel.OpenItemAmountOnTradePointRequested, ViewModelItemsAmountClicked)
+                .Subscribe(ViewModel.OpenItemAmountOnTradePointRequested, ViewModelOnOpenItemAmountOnTradePointRequested)
                 .Subscribe(ViewModel.CustomPriceDialogRequested, ViewModelCustomPriceDialogRequested)
                 .Subscribe(ViewModel.WindowCloseRequested, ViewModelOnWindowCloseRequested)
                 .Subscribe(ViewModel.ToastRequested, ViewModelOnToastRequested)
