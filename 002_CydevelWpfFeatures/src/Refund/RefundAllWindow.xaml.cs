@@ -119,12 +119,12 @@ namespace Cydevel.Wpf.Features.Refund
 
         private void ViewModelOnSelectAcquiringTypeRequested()
         {
-            var saleSelectAcuiringType = new SelectAcuiringDialog();
-            saleSelectAcuiringType.AcquiringTypeSelected += (o, args) => { ViewModel.AcquiringSelectedCommand(args); };
-            saleSelectAcuiringType.AcquiringTypeSelected += (o, args) => _navigationWindow.HostGrid.Children.Remove(saleSelectAcuiringType);
+            var dialog = new SelectAcuiringDialog();
+            dialog.AcquiringTypeSelected += (o, args) => { ViewModel.AcquiringSelectedCommand(args); };
+            dialog.AcquiringTypeSelected += (o, args) => _navigationWindow.HostGrid.Children.Remove(dialog);
             // Unlike the other dialogs, this one goes into the navigation window's host grid
             // rather than this control's grid.
-            _navigationWindow.HostGrid.Children.Add(saleSelectAcuiringType);
+            _navigationWindow.HostGrid.Children.Add(dialog);
         }
 
         private void ViewModelOnEnterUcsTransactionNumberRequested()
@@ -132,9 +132,9 @@ namespace Cydevel.Wpf.Features.Refund
             var transactionNumberDialog = new TransactionNumberControl(ViewModel.SoftKeyboardOn);
             transactionNumberDialog.OnCloseRequested += (s, a) => MainContainerGrid.Children.Remove(transactionNumberDialog);
             // OK passes the entered number on before the dialog is removed. Close only removes it.
-            transactionNumberDialog.OnOkRequested += (sender, s) =>
+            transactionNumberDialog.OnOkRequested += (sender, transactionNumber) =>
             {
-                ViewModel.UcsTransactionNumberEnteredCommand(s);
+                ViewModel.UcsTransactionNumberEnteredCommand(transactionNumber);
                 MainContainerGrid.Children.Remove(transactionNumberDialog);
             };
             MainContainerGrid.Children.Add(transactionNumberDialog);
@@ -144,9 +144,9 @@ namespace Cydevel.Wpf.Features.Refund
         {
             var transactionNumberDialog = new TransactionNumberControl(ViewModel.SoftKeyboardOn);
             transactionNumberDialog.OnCloseRequested += (s, a) => MainContainerGrid.Children.Remove(transactionNumberDialog);
-            transactionNumberDialog.OnOkRequested += (sender, s) =>
+            transactionNumberDialog.OnOkRequested += (sender, transactionNumber) =>
             {
-                ViewModel.TransactionNumberEnteredCommand(s);
+                ViewModel.TransactionNumberEnteredCommand(transactionNumber);
                 MainContainerGrid.Children.Remove(transactionNumberDialog);
             };
             MainContainerGrid.Children.Add(transactionNumberDialog);

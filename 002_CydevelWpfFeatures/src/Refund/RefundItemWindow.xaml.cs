@@ -202,9 +202,9 @@ namespace Cydevel.Wpf.Features.Refund
             // sends nothing to the view model.
             var dialog = new TransactionNumberControl(ViewModel.SoftKeyboardOn);
             dialog.OnCloseRequested += (s, a) => { MainContainerGrid.Children.Remove(dialog); };
-            dialog.OnOkRequested += (sender, s) =>
+            dialog.OnOkRequested += (sender, transactionNumber) =>
             {
-                ViewModel.UcsTransactionNumberEnteredCommand(s);
+                ViewModel.UcsTransactionNumberEnteredCommand(transactionNumber);
                 MainContainerGrid.Children.Remove(dialog);
             };
 
@@ -215,9 +215,9 @@ namespace Cydevel.Wpf.Features.Refund
         {
             var dialog = new TransactionNumberControl(ViewModel.SoftKeyboardOn);
             dialog.OnCloseRequested += (s, a) => { MainContainerGrid.Children.Remove(dialog); };
-            dialog.OnOkRequested += (sender, s) =>
+            dialog.OnOkRequested += (sender, transactionNumber) =>
             {
-                ViewModel.TransactionNumberEnteredCommand(s);
+                ViewModel.TransactionNumberEnteredCommand(transactionNumber);
                 MainContainerGrid.Children.Remove(dialog);
             };
             MainContainerGrid.Children.Add(dialog);

@@ -195,9 +195,9 @@ namespace Cydevel.Wpf.Features.Refund
             {
                 MainContainerGrid.Children.Remove(dialog);
             };
-            dialog.OnOkRequested += (sender, s) =>
+            dialog.OnOkRequested += (sender, sum) =>
             {
-                _viewModel.BackMoneyEnteredCommand(s);
+                _viewModel.BackMoneyEnteredCommand(sum);
                 MainContainerGrid.Children.Remove(dialog);
             };
 
@@ -220,7 +220,7 @@ namespace Cydevel.Wpf.Features.Refund
         private void ViewModelOnConfirmDialogRequested(ConfirmDialogRequestedArgs e)
         {
             var dialog = new ConfirmDialog(e, null);
-            dialog.ConfirmDialogResulted += tuple =>
+            dialog.ConfirmDialogResulted += result =>
             {
                 NavigationWindow.HostGrid.Children.Remove(dialog);
             };
