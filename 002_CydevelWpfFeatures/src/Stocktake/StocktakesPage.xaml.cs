@@ -91,7 +91,7 @@ namespace Cydevel.Wpf.Features.Stocktake
             _navigationWindow.ToolbarButtons.Clear();
             _navigationWindow.ToolbarButtons.Add(new ToolbarButtonModel(id: 100,
                 text: CommonResources.common_update,
-                imageName: PackIconKind.Reload,
+                icon: PackIconKind.Reload,
                 action: () => _viewModel.RefreshCommand()));
 
             // Hidden only while this page is shown; OnUnloaded makes it visible again.

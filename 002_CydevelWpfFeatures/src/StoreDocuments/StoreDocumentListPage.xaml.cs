@@ -61,14 +61,14 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             _refreshButtonModel = new ToolbarButtonModel(
                 id: 100,
                 text: CommonResources.common_update,
-                imageName: MaterialDesignThemes.Wpf.PackIconKind.Refresh,
+                icon: MaterialDesignThemes.Wpf.PackIconKind.Refresh,
                 action: OnRefreshButtonClicked
                 );
 
             _dateRangeButtonModel = new ToolbarButtonModel(
                id: 200,
                text: CommonResources.change_period,
-               imageName: MaterialDesignThemes.Wpf.PackIconKind.CalendarMonth,
+               icon: MaterialDesignThemes.Wpf.PackIconKind.CalendarMonth,
                action: OnDateRangeButtonClicked
                );
         }
@@ -133,7 +133,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             _filterButtonModel = new ToolbarButtonModel(
                 id: 300,
                 text: CommonResources.common_filtering,
-                imageName: MaterialDesignThemes.Wpf.PackIconKind.Filter,
+                icon: MaterialDesignThemes.Wpf.PackIconKind.Filter,
                 action: () =>
                 {
                     _viewModel.OnFilterClicked();

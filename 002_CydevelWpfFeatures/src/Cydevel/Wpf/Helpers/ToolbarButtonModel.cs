@@ -15,11 +15,11 @@ namespace Cydevel.Wpf.Helpers
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public ToolbarButtonModel(int id, string text, PackIconKind imageName, Action action)
+        public ToolbarButtonModel(int id, string text, PackIconKind icon, Action action)
         {
             Id = id;
             _name = text;
-            _icon = imageName;
+            _icon = icon;
             Action = action ?? throw new ArgumentNullException(nameof(action));
         }
 
