@@ -105,14 +105,14 @@ namespace Cydevel.Wpf.Features.Fiscal
         private void PaySumOnPreviewTextChanged(object sender, PreviewTextChangedEventArgs e)
         {
             // Convert.ToChar throws unless the group separator is exactly one character.
-            var currencySeparator = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
+            var groupSeparator = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
             // Cultures that group with a non-breaking space (char 160) are matched on an ordinary
             // space, the character keyboards type.
-            if (currencySeparator == (char)160) currencySeparator = ' ';
+            if (groupSeparator == (char)160) groupSeparator = ' ';
 
             // Text containing the group separator is rejected, so with a space separator "1 000"
             // cannot be entered.
-            if (e.Text.Contains(currencySeparator.ToString()))
+            if (e.Text.Contains(groupSeparator.ToString()))
             {
                 e.Handled = true;
                 return;
