@@ -446,8 +446,8 @@ namespace Cydevel.Wpf.Features.Infrastructure
 
         private void ToolbarOnMouseLeftButtonDown(object s, MouseButtonEventArgs e)
         {
-            if (MainMainWindow.WindowStyle == WindowStyle.None
-                    && MainMainWindow.WindowState == WindowState.Maximized) return;
+            if (MainWindow.WindowStyle == WindowStyle.None
+                    && MainWindow.WindowState == WindowState.Maximized) return;
 
             if (e.ClickCount == 2)
             {
@@ -465,8 +465,8 @@ namespace Cydevel.Wpf.Features.Infrastructure
 
         private void ToolbarOnMouseMove(object s, MouseEventArgs e)
         {
-            if (MainMainWindow.WindowStyle == WindowStyle.None
-                    && MainMainWindow.WindowState == WindowState.Maximized) return;
+            if (MainWindow.WindowStyle == WindowStyle.None
+                    && MainWindow.WindowState == WindowState.Maximized) return;
 
             try
             {
@@ -530,8 +530,8 @@ namespace Cydevel.Wpf.Features.Infrastructure
 
         private void MaximizeButton_OnClick(object sender, RoutedEventArgs e)
         {
-            var shouldMaximize = MainMainWindow.WindowStyle != WindowStyle.None
-                                || MainMainWindow.WindowState != WindowState.Maximized;
+            var shouldMaximize = MainWindow.WindowStyle != WindowStyle.None
+                                || MainWindow.WindowState != WindowState.Maximized;
 
             MaxMinToggled(shouldMaximize);
         }
@@ -540,28 +540,28 @@ namespace Cydevel.Wpf.Features.Infrastructure
         {
             if (!shouldMaximize)
             {
-                MainMainWindow.WindowStyle = _savedWindowStyle;
-                MainMainWindow.WindowState = _savedWindowState;
-                MainMainWindow.ResizeMode = ResizeMode.CanResize;
-                MainMainWindow.Topmost = false;
+                MainWindow.WindowStyle = _savedWindowStyle;
+                MainWindow.WindowState = _savedWindowState;
+                MainWindow.ResizeMode = ResizeMode.CanResize;
+                MainWindow.Topmost = false;
 
                 MaximizeIcon.Kind = PackIconKind.WindowMaximize;
             }
             else
             {
-                _savedWindowState = MainMainWindow.WindowState;
-                _savedWindowStyle = MainMainWindow.WindowStyle;
+                _savedWindowState = MainWindow.WindowState;
+                _savedWindowStyle = MainWindow.WindowStyle;
 
-                MainMainWindow.Visibility = Visibility.Collapsed;
+                MainWindow.Visibility = Visibility.Collapsed;
 
-                MainMainWindow.WindowStyle = WindowStyle.None;
-                MainMainWindow.ResizeMode = ResizeMode.NoResize;
-                MainMainWindow.WindowState = WindowState.Maximized;
+                MainWindow.WindowStyle = WindowStyle.None;
+                MainWindow.ResizeMode = ResizeMode.NoResize;
+                MainWindow.WindowState = WindowState.Maximized;
 
                 if (!ViewModel.IsAcquiringEnabled())
-                    MainMainWindow.Topmost = true;
+                    MainWindow.Topmost = true;
 
-                MainMainWindow.Visibility = Visibility.Visible;
+                MainWindow.Visibility = Visibility.Visible;
 
                 MaximizeIcon.Kind = PackIconKind.WindowRestore;
             }
@@ -629,9 +629,9 @@ namespace Cydevel.Wpf.Features.Infrastructure
             HostGrid.Children.Add(_percentProgressBar);
         }
 
-        private static void ShowLoginWindow(LoginMode options)
+        private static void ShowLoginWindow(LoginMode loginMode)
         {
-            var loginWindow = new LoginWindow(options);
+            var loginWindow = new LoginWindow(loginMode);
             loginWindow.ShowDialog();
         }
 
