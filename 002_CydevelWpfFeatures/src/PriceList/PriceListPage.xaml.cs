@@ -58,8 +58,8 @@ namespace Cydevel.Wpf.Features.PriceList
 
         private void ApplyLocalization()
         {
-            ReceiptLabel.Content = CommonResources.pricelist_second_screen_title;
-            ReceiptLabel2.Content = CommonResources.pricelist_second_screen_title;
+            ReceiptTitleLabel.Content = CommonResources.pricelist_second_screen_title;
+            ReceiptDescriptionLabel.Content = CommonResources.pricelist_second_screen_title;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
@@ -157,8 +157,8 @@ namespace Cydevel.Wpf.Features.PriceList
         {
             // Null until StartCommand; the captions from ApplyLocalization stay until then.
             if (_viewModel.ExplanatoryInfo == null) return;
-            ReceiptLabel.Content = _viewModel.ExplanatoryInfo.Title;
-            ReceiptLabel2.Content = _viewModel.ExplanatoryInfo.Description;
+            ReceiptTitleLabel.Content = _viewModel.ExplanatoryInfo.Title;
+            ReceiptDescriptionLabel.Content = _viewModel.ExplanatoryInfo.Description;
         }
 
         private void OnSaleScreenEnabledChanged(PropertyChangedEventArgs a)
