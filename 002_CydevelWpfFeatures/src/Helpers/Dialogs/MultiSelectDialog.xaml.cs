@@ -43,18 +43,18 @@ namespace Cydevel.Wpf.Features.Helpers.Dialogs
 
         private void SetupViews()
         {
-            foreach (var groups in Arguments.Items)
+            foreach (var group in Arguments.Items)
             {
                 // Null or blank titles add no label.
-                if (!string.IsNullOrWhiteSpace(groups.Item1))
+                if (!string.IsNullOrWhiteSpace(group.Item1))
                     this.HostStackPanel.Children.Add(new Label
                         {
                             FontSize = 14,
-                            Content = groups.Item1,
+                            Content = group.Item1,
                             Foreground = (SolidColorBrush) this.FindResource("PrimaryHueMidBrush")
                         }
                     );
-                foreach (var item in groups.Item2)
+                foreach (var item in group.Item2)
                 {
                     var checkBox = new CheckBox
                     {
