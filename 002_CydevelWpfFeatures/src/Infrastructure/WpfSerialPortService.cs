@@ -27,7 +27,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
                     new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Caption like '%(COM%'");
 
                 var portNames = System.IO.Ports.SerialPort.GetPortNames();
-                var portList = searcher
+                var captions = searcher
                     .Get().Cast<ManagementObject>()
                     .Select(p => p["Caption"].ToString()).ToList();
 
@@ -35,7 +35,7 @@ namespace Cydevel.Wpf.Features.Infrastructure
                 {
                     // Strips the leading "COM", so COM3 becomes key 3; the value is the first WMI
                     // caption containing the name, or null if none matches.
-                    availablePorts[int.Parse(portName.Remove(0, 3))] = portList.FirstOrDefault(s => s.Contains(portName));
+                    availablePorts[int.Parse(portName.Remove(0, 3))] = captions.FirstOrDefault(s => s.Contains(portName));
                 }
 
                 // An empty result still offers COM1, so callers always get at least one choice.
@@ -86,8 +86,8 @@ namespace Cydevel.Wpf.Features.Infrastructure
 
                         foreach (var s in portNames)
                         {
-                            var s1 = "COM";
-                            var portNo = s.Substring(s.IndexOf(s1) + s1.Length);
+                            var comPrefix = "COM";
+                            var portNo = s.Substring(s.IndexOf(comPrefix) + comPrefix.Length);
                             list.Add(GetDigitsFromString(portNo));
                         }
 
