@@ -163,7 +163,7 @@ namespace Cydevel.Wpf.Features.Sale
                 string.IsNullOrEmpty(FullSaleElectronCheckEditText.Text) ? Visibility.Visible : Visibility.Collapsed;
 
             MixedCashPaymentEditText.LostFocus += (o, args) => ViewModel.MixedCashLostFocusCommand();
-            MixedCashlessPaymentEditText.LostFocus += (ob, s) => ViewModel.MixedCashlessLostFocusCommand();
+            MixedCashlessPaymentEditText.LostFocus += (o, args) => ViewModel.MixedCashlessLostFocusCommand();
             BonusPaymentEditText.LostFocus += (o, args) => ViewModel.BonusLostFocusCommand();
 
             CommentTextBox.TextChanged += (s, e1) =>
@@ -306,7 +306,7 @@ namespace Cydevel.Wpf.Features.Sale
             _navigationWindow.Snackbar.MessageQueue.Enqueue(e.Message);
         }
 
-        private void ViewModelOnWindowCloseRequested(object sender)
+        private void ViewModelOnWindowCloseRequested(object obj)
         {
             // Parent is read before OnClosed is raised, so listeners run while the control is
             // still attached. A parent that is not a Grid makes this cast throw.
@@ -366,7 +366,7 @@ namespace Cydevel.Wpf.Features.Sale
             MainContainerGrid.Children.Add(cardInfoControl);
         }
 
-        private void ViewModelOnOpenIssueCardScreenRequested(object o1)
+        private void ViewModelOnOpenIssueCardScreenRequested(object obj)
         {
             var issueCardControl = new IssueCardControl(AccountContext);
             issueCardControl.OnCloseRequested += (o, args) =>
@@ -379,7 +379,7 @@ namespace Cydevel.Wpf.Features.Sale
             MainContainerGrid.Children.Add(issueCardControl);
         }
 
-        private void ViewModelOnSelectSaleClosingTypeDialogRequested(object sender)
+        private void ViewModelOnSelectSaleClosingTypeDialogRequested(object obj)
         {
             ShowSelectSaleClosingTypeDialog();
         }
@@ -400,7 +400,7 @@ namespace Cydevel.Wpf.Features.Sale
             MainContainerGrid.Children.Add(cardNumberDialog);
         }
 
-        private void ViewModelOnReferralGetCardByPhoneRequest(object o1)
+        private void ViewModelOnReferralGetCardByPhoneRequest(object obj)
         {
             var phoneNumberDialog = new PhoneNumberControl(AccountContext);
             phoneNumberDialog.OnCloseRequested += (o, args) =>
