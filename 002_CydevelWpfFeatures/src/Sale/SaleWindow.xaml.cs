@@ -467,11 +467,11 @@ namespace Cydevel.Wpf.Features.Sale
         /// A failure to persist the last printed sale id is swallowed, so the sale flow carries on
         /// either way.
         /// </summary>
-        private void ViewModelOnSaveLastPrintedSaleIdRequested(Guid obj)
+        private void ViewModelOnSaveLastPrintedSaleIdRequested(Guid saleId)
         {
             try
             {
-                Properties.Settings.Default.LastPrintedSaleId = obj;
+                Properties.Settings.Default.LastPrintedSaleId = saleId;
                 Properties.Settings.Default.Save();
             }
             catch
