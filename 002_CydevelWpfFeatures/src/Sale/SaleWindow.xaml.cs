@@ -67,7 +67,7 @@ namespace Cydevel.Wpf.Features.Sale
 
             InitializeComponent();
 
-            ListView.ItemsSource = Items3;
+            ListView.ItemsSource = SaleItemElements;
             ViewModel.SaleItems.CollectionChanged += SaleItemsOnCollectionChanged;
             SaleItemsOnCollectionChanged(ViewModel.SaleItems, null);
         }
@@ -80,7 +80,7 @@ namespace Cydevel.Wpf.Features.Sale
         public TenantContext TenantContext { get; }
 
         public IListData<SaleItemElement> Items2 { get; private set; }
-        public ObservableCollection<SaleItemElement> Items3 { get; private set; } = new ObservableCollection<SaleItemElement>();
+        public ObservableCollection<SaleItemElement> SaleItemElements { get; private set; } = new ObservableCollection<SaleItemElement>();
 
         private readonly Disposable _propertyBinds = new Disposable();
         private readonly Disposable _checkDiscountBinds = new Disposable();
@@ -119,15 +119,15 @@ namespace Cydevel.Wpf.Features.Sale
                 {
                     // The list is rebuilt in full on the UI thread. Every element is new and gets
                     // its own Clicked handler.
-                    Items3.Clear();
+                    SaleItemElements.Clear();
                     foreach (var item in itemsToAdd.Select(t => new SaleItemElement(ViewModel.PriceList, t, false)))
                     {
                         item.Clicked += SaleItemElementOnClicked;
-                        Items3.Add(item);
+                        SaleItemElements.Add(item);
                     }
 
                     // Only the last element shows the bottom marker. An empty cart sets no marker.
-                    if (Items3.Count > 0) Items3.Last().IsBottomCheckVisible = true;
+                    if (SaleItemElements.Count > 0) SaleItemElements.Last().IsBottomCheckVisible = true;
                     ItemsAddingInProcess.Visibility = Visibility.Hidden;
                 }), null);
             }, _saleItemsWasChangedCancellationTokenSource.Token);
@@ -183,12 +183,12 @@ namespace Cydevel.Wpf.Features.Sale
             if (ViewModel.CheckViewType == CheckViewType.WithoutImages)
             {
                 ListView.ItemsSource = null;
-                ListViewWithoutImage.ItemsSource = Items3;
+                ListViewWithoutImage.ItemsSource = SaleItemElements;
                 var items = ViewModel.SaleItems;
-                Items3.Clear();
+                SaleItemElements.Clear();
                 foreach (var saleItem in items)
                 {
-                    Items3.Add(new SaleItemElement(ViewModel.PriceList, saleItem, false));
+                    SaleItemElements.Add(new SaleItemElement(ViewModel.PriceList, saleItem, false));
                 }
 
                 ItemsAddingInProcess.Visibility = Visibility.Hidden;
