@@ -118,10 +118,9 @@ namespace Cydevel.Wpf.Features.Fiscal
                 return;
             }
 
-            decimal value;
             // Setting Handled to true rejects the change, so only text that TryParsePrice accepts
             // gets through.
-            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out value);
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
         }
 
         private void HandleKeyDown(object sender, KeyEventArgs e)

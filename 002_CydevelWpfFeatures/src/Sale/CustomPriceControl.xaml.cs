@@ -81,7 +81,7 @@ namespace Cydevel.Wpf.Features.Sale
 
             // Only text that TryParsePrice accepts is left unhandled; the parsed value is
             // discarded.
-            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out decimal result);
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
         }
 
         private void ApplyLocalization()

@@ -243,8 +243,7 @@ namespace Cydevel.Wpf.Features.Sale
             // The hint follows the proposed text before validation decides on it.
             BonusPaymentEditTextHint.Visibility =
                 string.IsNullOrEmpty(e.Text) ? Visibility.Visible : Visibility.Collapsed;
-            decimal res;
-            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out res);
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
             e.Handled = e.Handled ? e.Handled : !ViewModel.IsValidBonus(e.Text);
         }
 
@@ -261,8 +260,7 @@ namespace Cydevel.Wpf.Features.Sale
 
             CashPaymentEditTextHint.Visibility =
                 string.IsNullOrEmpty(e.Text) ? Visibility.Visible : Visibility.Collapsed;
-            decimal res;
-            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out res);
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
             e.Handled = e.Handled ? e.Handled : !ViewModel.IsValidCashOnlyCash(e.Text);
         }
         private void OnCashPaymentTextChanged(object sender, PreviewTextChangedEventArgs e)
@@ -278,8 +276,7 @@ namespace Cydevel.Wpf.Features.Sale
 
             MixedCashPaymentEditTextHint.Visibility =
                 string.IsNullOrEmpty(e.Text) ? Visibility.Visible : Visibility.Collapsed;
-            decimal res;
-            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out res);
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
             e.Handled = e.Handled ? e.Handled : !ViewModel.IsValidMixedCash(e.Text);
         }
 
@@ -296,8 +293,7 @@ namespace Cydevel.Wpf.Features.Sale
 
             MixedCashlessPaymentEditTextHint.Visibility =
                 string.IsNullOrEmpty(e.Text) ? Visibility.Visible : Visibility.Collapsed;
-            decimal res;
-            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out res);
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
             e.Handled = e.Handled ? e.Handled : !ViewModel.IsValidMixedCashless(e.Text);
         }
 
@@ -582,8 +578,7 @@ namespace Cydevel.Wpf.Features.Sale
                 return;
             }
 
-            decimal res;
-            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out res);
+            e.Handled = !ValuesConverter.TryParsePrice(e.Text, out _);
             e.Handled = e.Handled ? e.Handled : !ViewModel.IsValidDiscount(e.Text);
         }
 
