@@ -84,7 +84,7 @@ namespace Cydevel.Wpf.Features.Sale
 
         private void ViewModelOnCloseRequested((List<SaleItemComponent> components, Core.Api.Cydevel.Data.Product product, List<SaleItemComponent> accessories) obj)
         {
-            DialogCloseRequested?.Invoke((obj.components, obj.product, obj.accessories));
+            DialogCloseRequested?.Invoke(obj);
         }
 
         private void ViewModelOnShowCompositeCreationRequested((Core.Api.Cydevel.Data.Component[] components, Guid productId) obj)
@@ -167,10 +167,10 @@ namespace Cydevel.Wpf.Features.Sale
                 {
                     foreach (var item in Items2)
                     {
-                        var savedModel = item as SaleItemElement;
-                        if (savedModel != null)
+                        var oldElement = item as SaleItemElement;
+                        if (oldElement != null)
                         {
-                            savedModel.Clicked -= SaleItemElementOnClicked;
+                            oldElement.Clicked -= SaleItemElementOnClicked;
                         }
                     }
 
