@@ -102,7 +102,7 @@ namespace Cydevel.Wpf.Features.Sale
             { }
         }
 
-        private void ButtonContainer_OnMouseDown(object sender, MouseButtonEventArgs e)
+        private void MainGrid_OnMouseDown(object sender, MouseButtonEventArgs e)
         {
             try
             {
