@@ -20,14 +20,14 @@ namespace Cydevel.Wpf.Features.Sale
         public Action<string> CustomPriceControlConfirmed;
         private readonly Regex _regexForNumbers = new Regex("[^0-9]+");
         private readonly decimal? _initialPrice;
-        private readonly decimal? _recommendedPrice;
+        private readonly decimal? _unitPrice;
         private readonly TenantContext _tenantContext;
 
-        public CustomPriceControl(decimal? initialPrice, decimal? recommendedPrice, bool initialPricePerUnitVisible, bool softKeyboardOn, TenantContext tenantContext)
+        public CustomPriceControl(decimal? initialPrice, decimal? unitPrice, bool initialPricePerUnitVisible, bool softKeyboardOn, TenantContext tenantContext)
         {
             this.InitializeComponent();
             _initialPrice = initialPrice;
-            _recommendedPrice = recommendedPrice;
+            _unitPrice = unitPrice;
             _tenantContext = tenantContext;
 
             Loaded += OnLoaded;
@@ -43,9 +43,9 @@ namespace Cydevel.Wpf.Features.Sale
             ApplyLocalization();
 
             // The box starts with the current unit price, ready to be typed over.
-            if (_recommendedPrice != null)
+            if (_unitPrice != null)
             {
-                CustomPrice.Text = _recommendedPrice.Value.GetFormatPrice(true);
+                CustomPrice.Text = _unitPrice.Value.GetFormatPrice(true);
                 CustomPriceHint.Visibility = Visibility.Collapsed;
             }
         }
