@@ -72,8 +72,8 @@ namespace Cydevel.Wpf.Features.Sale
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             // Shows the search view again, since SetupNavigationButtons collapsed it.
-            if (NavigationWindow?.ToolbarSearchView is { } tbsv)
-                tbsv.Visibility = Visibility.Visible;
+            if (NavigationWindow?.ToolbarSearchView is { } searchView)
+                searchView.Visibility = Visibility.Visible;
 
             // Cleared so a late send-button visibility change does nothing after unload.
             NavigationWindow = null;
@@ -128,8 +128,8 @@ namespace Cydevel.Wpf.Features.Sale
             // Removes buttons left by the previous page; only the send button is added.
             NavigationWindow?.ToolbarButtons.Clear();
 
-            if (NavigationWindow?.ToolbarSearchView is { } tbsv)
-                tbsv.Visibility = Visibility.Collapsed;
+            if (NavigationWindow?.ToolbarSearchView is { } searchView)
+                searchView.Visibility = Visibility.Collapsed;
 
             NavigationWindow?.ToolbarButtons.Add(_sendButtonModel);
         }
