@@ -94,7 +94,7 @@ namespace Cydevel.Wpf.Features.Settings
             MacAddressTitle.Text = _viewModel.MacAddressTitle;
             KktPasswordTitle.Text = _viewModel.AccessPasswordTitle;
             UserPasswordTitle.Text = _viewModel.UserPasswordTitle;
-            ExpandPriceSettingsTitle.Text = CommonResources.common_additionally;
+            ExpandSettingsTitle.Text = CommonResources.common_additionally;
 
             Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
                 .ReadOnlyProperty(nameof(_viewModel.SelectedAtolModel), _ => ModelKktSubtitle.Text = ItemAt(_viewModel.AtolModels, _viewModel.SelectedAtolModel))
