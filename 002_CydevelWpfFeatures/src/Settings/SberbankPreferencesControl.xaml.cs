@@ -80,7 +80,7 @@ namespace Cydevel.Wpf.Features.Settings
 						: string.Empty;
 					// Same rule as a click on the copy switch: the cut-method row shows for two checks,
 					// or for one check with its copy printed.
-					WayToCutChecksGrid.Visibility = _viewModel.SelectedPinpadChecksCount == 1 || (_viewModel.SelectedPinpadChecksCount == 0 && PrintCheckCopyToggleButton.IsChecked == true)
+					WayToCutChecksGrid.Visibility = _viewModel.SelectedPinpadChecksCount == (int)SberbankPinpadChecksCount.Two || (_viewModel.SelectedPinpadChecksCount == (int)SberbankPinpadChecksCount.One && PrintCheckCopyToggleButton.IsChecked == true)
 						? Visibility.Visible
 						: Visibility.Collapsed;
 				})
@@ -235,9 +235,9 @@ namespace Cydevel.Wpf.Features.Settings
 		{
 			// The outer button toggles the switch by hand, so the whole row acts as one switch.
 			PrintCheckCopyToggleButton.IsChecked = !PrintCheckCopyToggleButton.IsChecked;
-			// The cut-method row shows when the selected checks-count index is 1, or when it is 0
+			// The cut-method row shows when the selected checks count is Two, or when it is One
 			// and the copy switch is on.
-			WayToCutChecksGrid.Visibility =  _viewModel.SelectedPinpadChecksCount == 1 || (_viewModel.SelectedPinpadChecksCount == 0 && PrintCheckCopyToggleButton.IsChecked == true)
+			WayToCutChecksGrid.Visibility =  _viewModel.SelectedPinpadChecksCount == (int)SberbankPinpadChecksCount.Two || (_viewModel.SelectedPinpadChecksCount == (int)SberbankPinpadChecksCount.One && PrintCheckCopyToggleButton.IsChecked == true)
 				? Visibility.Visible
 				: Visibility.Collapsed;
 		}
@@ -247,7 +247,7 @@ namespace Cydevel.Wpf.Features.Settings
 			// The toggle flips itself on click. Marking the event handled stops it from bubbling
 			// to the outer button, whose handler would flip it straight back.
 			e.Handled = true;
-			WayToCutChecksGrid.Visibility =  _viewModel.SelectedPinpadChecksCount == 1 || (_viewModel.SelectedPinpadChecksCount == 0 && PrintCheckCopyToggleButton.IsChecked == true)
+			WayToCutChecksGrid.Visibility =  _viewModel.SelectedPinpadChecksCount == (int)SberbankPinpadChecksCount.Two || (_viewModel.SelectedPinpadChecksCount == (int)SberbankPinpadChecksCount.One && PrintCheckCopyToggleButton.IsChecked == true)
 				? Visibility.Visible
 				: Visibility.Collapsed;
 		}

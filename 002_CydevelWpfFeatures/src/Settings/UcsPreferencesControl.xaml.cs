@@ -71,7 +71,7 @@ namespace Cydevel.Wpf.Features.Settings
                     PinpadCheckCountSubtitle.Text = _viewModel.SelectedPinpadChecksCount >= 0 && _viewModel.SelectedPinpadChecksCount < _viewModel.PinpadChecksCounts.Length
                         ? _viewModel.PinpadChecksCounts[_viewModel.SelectedPinpadChecksCount]
                         : string.Empty;
-                    WayToCutChecksGrid.Visibility = _viewModel.SelectedPinpadChecksCount == 1 || (_viewModel.SelectedPinpadChecksCount == 0 && PrintCheckCopyToggleButton.IsChecked == true)
+                    WayToCutChecksGrid.Visibility = _viewModel.SelectedPinpadChecksCount == (int)UcsPinpadChecksCount.Two || (_viewModel.SelectedPinpadChecksCount == (int)UcsPinpadChecksCount.One && PrintCheckCopyToggleButton.IsChecked == true)
                         ? Visibility.Visible
                         : Visibility.Collapsed;
                 })
@@ -179,10 +179,10 @@ namespace Cydevel.Wpf.Features.Settings
             // from the new state.
             PrintCheckCopyToggleButton.IsChecked = !PrintCheckCopyToggleButton.IsChecked;
             // SelectedPinpadChecksCount holds the index picked in the radio dialog, not a count.
-            // Index 1 always shows the cut row, index 0 shows it only while the copy toggle is on,
+            // Two always shows the cut row, One shows it only while the copy toggle is on,
             // and any other index hides it.
-            WayToCutChecksGrid.Visibility = _viewModel.SelectedPinpadChecksCount == 1 ||
-                    (_viewModel.SelectedPinpadChecksCount == 0 && PrintCheckCopyToggleButton.IsChecked == true) ?
+            WayToCutChecksGrid.Visibility = _viewModel.SelectedPinpadChecksCount == (int)UcsPinpadChecksCount.Two ||
+                    (_viewModel.SelectedPinpadChecksCount == (int)UcsPinpadChecksCount.One && PrintCheckCopyToggleButton.IsChecked == true) ?
                     Visibility.Visible : Visibility.Collapsed;
         }
 

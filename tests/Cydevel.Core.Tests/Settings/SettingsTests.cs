@@ -76,7 +76,7 @@ namespace Cydevel.Core.Tests.Settings
                 var sberbank = resolver.Resolve<SberbankSettingsViewModel>();
                 sberbank.CreateCommand();
                 sberbank.SelectedBaudRate = 1;
-                sberbank.SelectedPinpadChecksCount = 1;
+                sberbank.SelectedPinpadChecksCount = (int)SberbankPinpadChecksCount.Two;
                 sberbank.PrintBankCheckCopy = true;
                 sberbank.ApplySettings();
                 var settings = resolver.Resolve<SettingsViewModel>();
@@ -89,7 +89,7 @@ namespace Cydevel.Core.Tests.Settings
 
                 sberbank = resolver.Resolve<SberbankSettingsViewModel>();
                 sberbank.CreateCommand();
-                Assert.Equal((1, 1, true), (sberbank.SelectedBaudRate, sberbank.SelectedPinpadChecksCount, sberbank.PrintBankCheckCopy));
+                Assert.Equal((1, (int)SberbankPinpadChecksCount.Two, true), (sberbank.SelectedBaudRate, sberbank.SelectedPinpadChecksCount, sberbank.PrintBankCheckCopy));
                 settings = resolver.Resolve<SettingsViewModel>();
                 Assert.True(settings.UcsPaymentPreferenceChecked);
                 Assert.True(settings.ScaleEnabledPreferenceChecked);
