@@ -146,10 +146,10 @@ namespace Cydevel.Wpf.Features.Settings
                         }
                         break;
                     case 1:
-                        var installVikiUsbDrivers1 = await WindowsAtolConfigurator.InstalVikiUsbDrivers();
-                        if (!installVikiUsbDrivers1.IsOk)
+                        var installVikiUsbDriversResult = await WindowsAtolConfigurator.InstalVikiUsbDrivers();
+                        if (!installVikiUsbDriversResult.IsOk)
                         {
-                            MessageBox.Show(installVikiUsbDrivers1.Error);
+                            MessageBox.Show(installVikiUsbDriversResult.Error);
                         }
                             break;
                 }
