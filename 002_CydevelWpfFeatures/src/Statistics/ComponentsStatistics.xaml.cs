@@ -127,7 +127,7 @@ namespace Cydevel.Wpf.Features.Statistics
             NavigationWindow?.HostGrid?.Children.Add(dialog);
         }
 
-        private void ListModelOnRefreshListRequested(object se)
+        private void ViewModelOnRefreshListRequested(object obj)
         {
             // Reuses the collection handler with a Reset to rebuild the list from the view model.
             Application.Current.Dispatcher.RunOnUiThread(() => { ProductsOnCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)); });
@@ -217,7 +217,7 @@ namespace Cydevel.Wpf.Features.Statistics
         {
             Bind.CreateBuilder(_viewModel, _binds, Dispatcher.RunOnUiThread)
                 .Subscribe(_viewModel.LaunchSalesDetailScreen, ViewModelLaunchDetailsScreen)
-                .Subscribe(_viewModel.RefreshListRequested, ListModelOnRefreshListRequested)
+                .Subscribe(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested)
                 .ReadOnlyProperty(nameof(_viewModel.Info), ViewModelOnInfoChanged)
                 .ReadOnlyProperty(nameof(_viewModel.ProgressBarInfo), ViewModelOnProgressBarInfoChanged)
                 .ReadOnlyProperty(nameof(_viewModel.Refreshing), ViewModelOnRefreshingChanged)

@@ -41,7 +41,7 @@ namespace Cydevel.Wpf.Features.Statistics
 				.ReadOnlyProperty(nameof(_viewModel.SalesNamesLabel), a => SalesNamesLabelTextBlock.Text = _viewModel.SalesNamesLabel)
 				.ReadOnlyProperty(nameof(_viewModel.SalesNamesCount), a => NumberOfTitlesTextBlock.Text = _viewModel.SalesNamesCount)
 				.ReadOnlyProperty(nameof(_viewModel.SalesPrice), a => SumTextBlock.Text = _viewModel.SalesPrice)
-				.Subscribe(_viewModel.RefreshListRequested, ListModelOnRefreshListRequested)
+				.Subscribe(_viewModel.RefreshListRequested, ViewModelOnRefreshListRequested)
 				.Subscribe(_viewModel.RangeTypeDialogRequested, ViewModelOnRangeTypeDialogRequested)
 				.Subscribe(_viewModel.ConfirmRequested, ViewModelOnConfirmRequested)
 				.Subscribe(_viewModel.LaunchSalesDetailScreen, ViewModelLaunchDetailsScreen);

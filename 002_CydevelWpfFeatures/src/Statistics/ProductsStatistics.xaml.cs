@@ -104,7 +104,7 @@ namespace Cydevel.Wpf.Features.Statistics
 			NavigationWindow?.HostGrid?.Children.Add(confirmDialog);
 		}
 
-		private void ListModelOnRefreshListRequested(object se)
+		private void ViewModelOnRefreshListRequested(object obj)
 		{
 			// The event args are ignored by the handler, so Reset here just forces a full rebuild.
 			Application.Current.Dispatcher.RunOnUiThread(() => ProductsOnCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)));
