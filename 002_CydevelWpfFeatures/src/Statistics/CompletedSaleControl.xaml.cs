@@ -106,7 +106,7 @@ namespace Cydevel.Wpf.Features.Statistics
 
         private void InitItemsList()
         {
-            // Items3 is bound to ListView1, so it is changed only on the UI thread, whichever
+            // Items3 is bound to ItemsList, so it is changed only on the UI thread, whichever
             // thread asks for a refresh.
             Application.Current.Dispatcher.RunOnUiThread(() =>
             {
