@@ -161,13 +161,13 @@ namespace Cydevel.Wpf.Features.Stocktake
             var categories = new List<StocktakeAddedCategoryViewModel>();
             if (_viewModel.StocktakeCategories != null)
             {
-                foreach (var stocktakeItem in _viewModel.StocktakeCategories)
+                foreach (var category in _viewModel.StocktakeCategories)
                 {
                     var vm = new StocktakeAddedCategoryViewModel()
                     {
-                        ItemName = stocktakeItem.Title,
-                        ItemDescription = stocktakeItem.Description,
-                        PictureUrl = stocktakeItem.PictureUrl
+                        ItemName = category.Title,
+                        ItemDescription = category.Description,
+                        PictureUrl = category.PictureUrl
                     };
                     categories.Add(vm);
                 }
