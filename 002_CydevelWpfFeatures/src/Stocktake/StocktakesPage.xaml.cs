@@ -98,7 +98,7 @@ namespace Cydevel.Wpf.Features.Stocktake
             _navigationWindow.ToolbarSearchView.Visibility = Visibility.Collapsed;
         }
 
-        private void LoadStocks()
+        private void LoadStores()
         {
             // The change notice can arrive off the UI thread, and the bound collection may only be
             // changed on it.
@@ -134,9 +134,9 @@ namespace Cydevel.Wpf.Features.Stocktake
             StocktakeHelpText.Text = StocktakeResources.stocktaking_help.Replace("\\n", "\n");
         }
 
-        private void ViewModelOnStartStocktakeRequested(Guid s)
+        private void ViewModelOnStartStocktakeRequested(Guid storeId)
         {
-            _navigationWindow.OpenCurrentStocktakePage(_accountContext, s);
+            _navigationWindow.OpenCurrentStocktakePage(_accountContext, storeId);
         }
 
         private void ShowDialogRequested(ConfirmDialogRequestedArgs<Core.Api.Cydevel.Data.Stocktake> obj)
@@ -221,7 +221,7 @@ namespace Cydevel.Wpf.Features.Stocktake
 
         private void ViewModelOnStoresChanged(PropertyChangedEventArgs e)
         {
-            LoadStocks();
+            LoadStores();
         }
 
         private void ViewModelOnInactiveChanged(PropertyChangedEventArgs e)
