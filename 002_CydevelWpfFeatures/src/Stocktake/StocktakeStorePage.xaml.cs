@@ -163,9 +163,9 @@ namespace Cydevel.Wpf.Features.Stocktake
         private void ViewModelOnProductsByBarcodeSelectionRequest((Core.Api.Cydevel.Data.Product[], BarcodeArgs) arg)
         {
             VerticalButtonsDialog verticalButtonsDialog = new VerticalButtonsDialog(arg.Item1.Select(t => t.Title).ToArray()){CloseOnClickAway = true};
-            verticalButtonsDialog.VerticalButtonsDialogResulted += args =>
+            verticalButtonsDialog.VerticalButtonsDialogResulted += index =>
             {
-                _viewModel.ProductByBarcodeSelectedCommand(arg.Item1[args], arg.Item2);
+                _viewModel.ProductByBarcodeSelectedCommand(arg.Item1[index], arg.Item2);
                 _navigationWindow.HostGrid.Children.Remove(verticalButtonsDialog);
             };
 

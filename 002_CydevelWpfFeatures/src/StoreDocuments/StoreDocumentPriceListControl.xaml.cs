@@ -317,8 +317,8 @@ namespace Cydevel.Wpf.Features.StoreDocuments {
             // same product even when titles repeat.
             var dialog = new VerticalButtonsDialog(arg.Item1.Select(t => t.Title).ToArray(), null, false) { CloseOnClickAway = true };
 
-            dialog.VerticalButtonsDialogResulted += args => {
-                this._viewModel.ProductByBarcodeSelectedCommand(arg.Item1[args], arg.Item2);
+            dialog.VerticalButtonsDialogResulted += index => {
+                this._viewModel.ProductByBarcodeSelectedCommand(arg.Item1[index], arg.Item2);
                 this._navigationWindow.HostGrid.Children.Remove(dialog);
             };
 
