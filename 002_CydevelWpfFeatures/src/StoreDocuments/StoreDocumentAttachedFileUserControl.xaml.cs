@@ -12,7 +12,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             {
                 // The pattern check ignores clicks while DataContext is null or not an attachment
                 // item.
-                if ((DataContext as StoreDocumentAttachmentItemViewModel) is StoreDocumentAttachmentItemViewModel viewModel)
+                if (DataContext is StoreDocumentAttachmentItemViewModel viewModel)
                 {
                     viewModel.DeleteCommand();
                 }
@@ -23,7 +23,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             // ProgressVisible bindings decide which one shows.
             RetryButton.Click += (sender,args) =>
             {
-                if ((DataContext as StoreDocumentAttachmentItemViewModel) is StoreDocumentAttachmentItemViewModel viewModel)
+                if (DataContext is StoreDocumentAttachmentItemViewModel viewModel)
                 {
                     viewModel.ErrorButtonClickCommand();
                 }
@@ -32,7 +32,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
         
         private void OnButtonContainerOnClick(object sender, System.Windows.RoutedEventArgs args)
         {
-            if ((DataContext as StoreDocumentAttachmentItemViewModel) is StoreDocumentAttachmentItemViewModel viewModel)
+            if (DataContext is StoreDocumentAttachmentItemViewModel viewModel)
             {
                 viewModel.ClickCommand();
             }
