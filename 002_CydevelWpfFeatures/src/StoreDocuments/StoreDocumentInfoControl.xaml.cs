@@ -142,7 +142,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
 
         private void OnVersionTitleChanged(PropertyChangedEventArgs args)
         {
-            StoryTitle.Text = _viewModel.VersionTitle;
+            VersionTitle.Text = _viewModel.VersionTitle;
         }
 
         private void OnTitleChanged(PropertyChangedEventArgs args)
@@ -251,29 +251,29 @@ namespace Cydevel.Wpf.Features.StoreDocuments
             DocumentVersions = new ObservableCollection<string>(_viewModel.DocumentVersions);
             // The index is set after the list is replaced, because new items leave the ComboBox
             // without a selection. It is a position in DocumentVersions, with -1 meaning none.
-            CardTypesCombobox.SelectedIndex = _viewModel.SelectedDocumentVersion;
+            DocumentVersionsCombobox.SelectedIndex = _viewModel.SelectedDocumentVersion;
         }
 
         private void OnSelectedDocumentVersionChanged(PropertyChangedEventArgs args)
         {
-            CardTypesCombobox.SelectedIndex = _viewModel.SelectedDocumentVersion;
+            DocumentVersionsCombobox.SelectedIndex = _viewModel.SelectedDocumentVersion;
         }
 
         private void OnDocumentVersionSelectionChanged(SelectionChangedEventArgs args)
         {
             // Writes the picked position back to the view model. Setting SelectedIndex from the
             // view model raises this event too.
-            _viewModel.SelectedDocumentVersion = CardTypesCombobox.SelectedIndex;
+            _viewModel.SelectedDocumentVersion = DocumentVersionsCombobox.SelectedIndex;
         }
 
         private void AddSelectionChangedHandler(SelectionChangedEventHandler handler)
         {
-            CardTypesCombobox.SelectionChanged += handler;
+            DocumentVersionsCombobox.SelectionChanged += handler;
         }
 
         private void RemoveSelectionChangedHandler(SelectionChangedEventHandler handler)
         {
-            CardTypesCombobox.SelectionChanged -= handler;
+            DocumentVersionsCombobox.SelectionChanged -= handler;
         }
 
         private void SetupBinds()
@@ -301,7 +301,7 @@ namespace Cydevel.Wpf.Features.StoreDocuments
                         (SelectionChangedEventArgs args) =>
                         {
                             // Replacing the versions clears the selection (-1), which is not a version.
-                            if (CardTypesCombobox.SelectedIndex >= 0) OnDocumentVersionSelectionChanged(args);
+                            if (DocumentVersionsCombobox.SelectedIndex >= 0) OnDocumentVersionSelectionChanged(args);
                         },
                         Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
                                       AddSelectionChangedHandler, RemoveSelectionChangedHandler)
