@@ -19,7 +19,7 @@ namespace Atol.Drivers10.Fptr
         private bool _destroyed;
 
         /// <summary>
-        /// Keeps the connection settings (the driver's JSON) used by the next <see cref="open"/>.
+        /// Keeps the connection settings (the driver's JSON); <see cref="open"/> does not read them.
         /// </summary>
         public int setSettings(string settings)
         {

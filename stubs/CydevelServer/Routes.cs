@@ -124,7 +124,7 @@ namespace CydevelServer
 
         /// <summary>
         /// JSON bodies are parsed; form bodies become { field: value, …, "Files": [{ Name,
-        /// FileName, Length, Content (base64) }] }.
+        /// FileName, ContentType, Content (base64) }] }.
         /// </summary>
         private static async Task<JToken> ReadRequest(HttpContext context)
         {
