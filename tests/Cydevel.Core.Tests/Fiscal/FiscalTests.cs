@@ -21,7 +21,7 @@ namespace Cydevel.Core.Tests.Fiscal
             using (var program = await SignedInProgram.SignIn())
             {
                 var printer = UseAtol10(program);
-                program.AccountResolver.Resolve<SettingsViewModel>().SelectedTaxOnItemState = 2;
+                program.AccountResolver.Resolve<SettingsViewModel>().SelectedTaxOnItemState = (int)TaxNumber.TaxNumber2;
                 var fiscal = program.AccountResolver.Resolve<ICydevelFiscalService>();
                 var sale = await RingUpTwoMilk(program);
                 await program.AccountResolver.Resolve<ICurrentSaleService>().SetCashPaymentForSale(sale, 158M);
@@ -213,7 +213,7 @@ namespace Cydevel.Core.Tests.Fiscal
                 screen.TaxSystem = screen.TaxSystem.Select(t => t.Item == TaxCode.USN_In ? t.SetChecked(true) : t).ToArray();
 
                 await screen.RegistrationCommand();
-                screen.SelectedCorrectionReason = 3;
+                screen.SelectedCorrectionReason = (int)CorrectionReason.ChangeOfUserDetails;
                 await screen.CorrectionCommand();
 
                 Assert.Empty(dialogs);
