@@ -12,7 +12,7 @@ namespace Cydevel.Core.Tests.Stocktake
 {
     public class StocktakeTests
     {
-        private const string Milk = "4600000000024";
+        private const string MilkBarcode = "4600000000024";
 
         internal static async Task<SignedInProgram> SignInAndSync()
         {
@@ -68,8 +68,8 @@ namespace Cydevel.Core.Tests.Stocktake
                     item.ConfirmButtonClickedCommand();
                     storeView.ItemClosedCommand();
                 });
-                screen.UsbScannerInputCommand(Milk);
-                screen.UsbScannerInputCommand(Milk);
+                screen.UsbScannerInputCommand(MilkBarcode);
+                screen.UsbScannerInputCommand(MilkBarcode);
                 var milk = service.CurrentStocktakeItems.GetList().Single();
                 Assert.Equal(2m, milk.Amount);
 
@@ -97,7 +97,7 @@ namespace Cydevel.Core.Tests.Stocktake
 
         /// <summary>The camera scanner counts a known barcode and refuses an unknown one and a composite item's.</summary>
         [Theory]
-        [InlineData(Milk, true)]
+        [InlineData(MilkBarcode, true)]
         [InlineData("4600000000999", false)]
         [InlineData("4600000000079", false)]
         public async Task ScannerCountsOnlyKnownCountableBarcodes(string barcode, bool counted)

@@ -18,7 +18,7 @@ namespace Cydevel.Core.Tests.StoreDocuments
 {
     public class StoreDocumentTests
     {
-        private const string Milk = "4600000000024";
+        private const string MilkBarcode = "4600000000024";
 
         /// <summary>Starts a placement from the list and opens its edit screen, as the list's requests ask the view to.</summary>
         private static async Task<(Guid Id, StoreDocumentEditTabHubViewModel Hub)> CreatePlacement(SignedInProgram program)
@@ -67,7 +67,7 @@ namespace Cydevel.Core.Tests.StoreDocuments
                     item.ConfirmButtonClickedCommand();
                     priceList.ItemClosedCommand();
                 });
-                screen.UsbScannerInputCommand(Milk);
+                screen.UsbScannerInputCommand(MilkBarcode);
 
                 var description = program.AccountResolver.Resolve<StoreDocumentEditDescriptionViewModel>();
                 description.Init(id);
