@@ -91,13 +91,13 @@ namespace Cydevel.Wpf.Features.Statistics
 
             switch (TabControl.SelectedIndex)
             {
-                case 0:
+                case (int)SelectedTab.Products:
                     ProductsFrame.Navigate(_productsStatisticsTabControl);
 
                     _productsStatisticsTabControl?.RefreshData();
                     break;
 
-                case 1:
+                case (int)SelectedTab.Components:
                     ProductsFrame.Navigate(_componentsStatisticsTabControl);
 
                     _componentsStatisticsTabControl?.RefreshData();
