@@ -149,13 +149,13 @@ namespace Cydevel.Wpf.Features.Statistics
                 {
                     // The first row is a summary element for the whole sale; its line items follow
                     // it in Items3, in the order SaleItems gives them.
-                    var view = new StatisticSaleListElementViewModel(_accountContext,
+                    var element = new StatisticSaleListElementViewModel(_accountContext,
                         _accountContext.Resolver.Resolve<ITimeConverter>(), _tenantContext,  true, false)
                     {
                         Sale = _viewModel.Sale
                     };
-                    Items3.Add(view);
-                    foreach (var item in  view.SaleItems)
+                    Items3.Add(element);
+                    foreach (var item in  element.SaleItems)
                     {
                         Items3.Add(item);
                     }
