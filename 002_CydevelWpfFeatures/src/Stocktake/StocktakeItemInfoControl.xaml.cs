@@ -138,14 +138,14 @@ namespace Cydevel.Wpf.Features.Stocktake
 		{
 			// Convert.ToChar throws unless the culture's currency group separator is exactly one
 			// character.
-			var sep = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
+			var groupSeparator = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyGroupSeparator);
 			// Char 160 is the non-breaking space. For such cultures, a plain typed space is
 			// rejected instead.
-			if (sep == 160)
+			if (groupSeparator == 160)
 			{
-				sep = ' ';
+				groupSeparator = ' ';
 			}
-			if (e.Text.Contains(sep))
+			if (e.Text.Contains(groupSeparator))
 			{
 				e.Handled = true;
 				return;
