@@ -29,11 +29,11 @@ namespace Cydevel.Wpf.Features.Stocktake
             {
                 // The unit title is read only on Loaded. A later DataContext change does not
                 // update it.
-                ApplyLocalization();
+                ShowAmountWithUnit();
             };
         }
 
-        private void ApplyLocalization()
+        private void ShowAmountWithUnit()
         {
             try
             {
