@@ -235,8 +235,8 @@ namespace Cydevel.Wpf.Features.StoreDocuments
         private void ProductImage_OnMouseDown(object sender, MouseButtonEventArgs e)
         {
             // Opens a separate window with the full-size image for the current product.
-            var detailed = new WpfItemFullsizeImageControl(_viewModel.UrlImage, _viewModel.ItemName);
-            detailed.Show();
+            var fullsizeImageControl = new WpfItemFullsizeImageControl(_viewModel.UrlImage, _viewModel.ItemName);
+            fullsizeImageControl.Show();
         }
 
         private void UnitInfoButtonOnClick(object sender, RoutedEventArgs e)
