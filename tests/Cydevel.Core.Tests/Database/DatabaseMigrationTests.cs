@@ -170,12 +170,14 @@ namespace Cydevel.Core.Tests.Database
         }
 
         [Fact]
-        public async Task TenantDatabaseAtVersion25IsMigratedWithItsRows()
+        public async Task TenantDatabaseAtVersion24IsMigratedWithItsRows()
         {
             using (var program = await SignedInProgram.SignIn())
             {
                 var path = Path.Combine(program.Application.Resolve<IAppFileSystemService>().DatabaseFolder.FullName, "accountBaseoldshop.service.example.db");
-                WriteOldFile(path, 25,
+                WriteOldFile(path, 24,
+                    "create table Sale(Id varchar(36) primary key, DepartmentServerId bigint, UserServerId bigint, IsCompleted integer, SellTimeUtc bigint, CashPayment float, CashlessPayment float, BonusPayment float, GoSwiffTransactionNumber varchar, GoSwiffTransactionRef varchar, ReferralDiscountEnabled integer, ReferralJson varchar, CustomerEmailOrPhone varchar)",
+                    "insert into Sale values ('55555555-5555-5555-5555-555555555555', 3, 7, 1, 637000000000000000, 100, 0, 0, null, null, 0, null, 'a@b.c')",
                     "create table User(UserServerId bigint primary key, UserName varchar, Role integer, PartnerServerId bigint, UtcOffsetTicks bigint, AvatarURL varchar)",
                     "insert into User values (7, 'Anna', 2, 9, 0, 'a.png')",
                     "create table SaleItem(Id varchar(36) primary key, SaleId varchar(36), ProductServerId bigint, Discount float, DiscountType integer, SellPricePerUnit float, IsGift integer, Amount float)",
@@ -188,6 +190,7 @@ namespace Cydevel.Core.Tests.Database
                 Assert.Equal(1, database.DatabaseConnection.ExecuteScalar<int>("select count(*) from User where UserServerId = 7 and UserName = 'Anna' and PartnerServerId = 9 and ChangePriceAbility = 1"));
                 Assert.Equal(42.5, database.DatabaseConnection.ExecuteScalar<double>(
                     "select InitialPricePerUnit from SaleItem where Id = '33333333-3333-3333-3333-333333333333' and Amount = 3 and ProductServerId = 15"));
+                Assert.Equal("a@b.c", database.DatabaseConnection.ExecuteScalar<string>("select CustomerEmailOrPhone from Sale where CashPayment = 100"));
             }
         }
 

@@ -32,7 +32,7 @@ namespace Cydevel.Core.Database.TenantDatabase.Migrations
                     GoSwiffTransactionRef = old.GoSwiffTransactionRef,
                     DiscountType = V16Entities.DiscountType.Percent,
                     Discount = old.ReferralDiscountEnabled && old.Referral != null ? old.Referral.CardStrategy.InternalDiscount : decimal.Zero,
-                    CustomerEmailOrPhone = string.Empty,
+                    CustomerEmailOrPhone = old.CustomerEmailOrPhone,
                     Referral = old.Referral
                 }
             );
