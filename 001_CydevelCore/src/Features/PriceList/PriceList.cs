@@ -87,10 +87,13 @@ namespace Cydevel.Core.Features.PriceList
                 // returned.
                 var priceListId = _outer._userService.GetService(_outer._currentAccountContext)?.CurrentDepartmentPriceList
                                   ?? _outer._currentTradePoint.PriceListId;
-                _outer._priceListsItemPrices.TryGetValue(priceListId, out var priceListItemPrices);
-                if (priceListItemPrices != null)
+                using (_outer._loadSecondaryDataFromDatabaseMutex.Lock())
                 {
-                    return priceListItemPrices.Where(outletPrice => outletPrice.Value.IsDeleted == false && outletPrice.Value.ProductId == _goodServerId).Select(outletPrice => (outletPrice.Value, true)).ToList();
+                    _outer._priceListsItemPrices.TryGetValue(priceListId, out var priceListItemPrices);
+                    if (priceListItemPrices != null)
+                    {
+                        return priceListItemPrices.Where(outletPrice => outletPrice.Value.IsDeleted == false && outletPrice.Value.ProductId == _goodServerId).Select(outletPrice => (outletPrice.Value, true)).ToList();
+                    }
                 }
 
                 return new List<(Price price, bool canBeDeleted)>();
@@ -323,12 +326,18 @@ namespace Cydevel.Core.Features.PriceList
                 {
                     return selectedComponents.GroupBy(x => x.ProductId).Select(z => new Tuple<Guid, decimal, decimal>(z.Key, z.ToList().First().BaseToUnitRatio, z.Sum(x => x.Amount))).Min(t =>
                     {
-                        var result = _outer.GetPriceListItemByServerId(t.Item1).IsService
-                            ? Product.GetMaxAmountForProduct()
-                            : ((_outer._tradePointsItemAmounts.TryGetValue(_outer._currentTradePoint.StoreId, out var tradePointAmounts)
-                                  ? tradePointAmounts.TryGetValue(t.Item1, out var a) ? a : null
-                                  : null)?.Amount ?? 0) / t.Item3;
-                        return Math.Floor(result);
+                        // The product is looked up before the lock is taken, since the lookup takes
+                        // the same lock.
+                        var isService = _outer.GetPriceListItemByServerId(t.Item1).IsService;
+                        using (_outer._loadSecondaryDataFromDatabaseMutex.Lock())
+                        {
+                            var result = isService
+                                ? Product.GetMaxAmountForProduct()
+                                : ((_outer._tradePointsItemAmounts.TryGetValue(_outer._currentTradePoint.StoreId, out var tradePointAmounts)
+                                      ? tradePointAmounts.TryGetValue(t.Item1, out var a) ? a : null
+                                      : null)?.Amount ?? 0) / t.Item3;
+                            return Math.Floor(result);
+                        }
                     });
                 }
 
@@ -340,9 +349,12 @@ namespace Cydevel.Core.Features.PriceList
                 if (_productType == ProductType.Service) return Product.GetMaxAmountForProduct();
 
                 StoreProductAmount tradePointAmount = null;
-                if (_outer._tradePointsItemAmounts.TryGetValue(_outer._currentTradePoint.StoreId, out var dictionary))
+                using (_outer._loadSecondaryDataFromDatabaseMutex.Lock())
                 {
-                    dictionary.TryGetValue(_goodServerId, out tradePointAmount);
+                    if (_outer._tradePointsItemAmounts.TryGetValue(_outer._currentTradePoint.StoreId, out var dictionary))
+                    {
+                        dictionary.TryGetValue(_goodServerId, out tradePointAmount);
+                    }
                 }
 
                 return tradePointAmount?.Amount ?? 0m;
@@ -422,36 +434,40 @@ namespace Cydevel.Core.Features.PriceList
                 var newAmount = Amount + amountInBaseUnits;
                 var tradePointServerId = _outer._currentTradePoint.StoreId;
 
-                if (!_outer._tradePointsItemAmounts.TryGetValue(tradePointServerId, out var tradePointAmounts))
+                // The amounts are shared with the sync, which writes them on another thread.
+                using (_outer._loadSecondaryDataFromDatabaseMutex.Lock())
                 {
-                    tradePointAmounts = new Dictionary<Guid, StoreProductAmount>();
-                    _outer._tradePointsItemAmounts.Add(tradePointServerId, tradePointAmounts);
-                }
-
-                tradePointAmounts.TryGetValue(_goodServerId, out var tradePointAmount);
-                if (tradePointAmount != null)
-                {
-                    tradePointAmount.Amount = newAmount;
-                    // Changes are written straight to the repository only when a local base exists
-                    // and no sync is running. While a sync runs, the values it downloaded are
-                    // saved by the sync itself.
-                    if (_outer.IsSynchronized && !_outer.Synchronization.Item1)
+                    if (!_outer._tradePointsItemAmounts.TryGetValue(tradePointServerId, out var tradePointAmounts))
                     {
-                        _outer._priceListRepository.UpdateTradePointItemAmount(new[] {tradePointAmount});
+                        tradePointAmounts = new Dictionary<Guid, StoreProductAmount>();
+                        _outer._tradePointsItemAmounts.Add(tradePointServerId, tradePointAmounts);
                     }
-                }
-                else
-                {
-                    tradePointAmount = new StoreProductAmount
+
+                    tradePointAmounts.TryGetValue(_goodServerId, out var tradePointAmount);
+                    if (tradePointAmount != null)
                     {
-                        Amount = newAmount,
-                        ProductServerId = _goodServerId,
-                        StoreServerId = tradePointServerId
-                    };
-                    tradePointAmounts.Add(tradePointAmount.ProductServerId, tradePointAmount);
-                    if (_outer.IsSynchronized && !_outer.Synchronization.Item1)
+                        tradePointAmount.Amount = newAmount;
+                        // Changes are written straight to the repository only when a local base
+                        // exists and no sync is running. While a sync runs, the values it
+                        // downloaded are saved by the sync itself.
+                        if (_outer.IsSynchronized && !_outer.Synchronization.Item1)
+                        {
+                            _outer._priceListRepository.UpdateTradePointItemAmount(new[] {tradePointAmount});
+                        }
+                    }
+                    else
                     {
-                        _outer._priceListRepository.UpdateTradePointItemAmount(new[] {tradePointAmount});
+                        tradePointAmount = new StoreProductAmount
+                        {
+                            Amount = newAmount,
+                            ProductServerId = _goodServerId,
+                            StoreServerId = tradePointServerId
+                        };
+                        tradePointAmounts.Add(tradePointAmount.ProductServerId, tradePointAmount);
+                        if (_outer.IsSynchronized && !_outer.Synchronization.Item1)
+                        {
+                            _outer._priceListRepository.UpdateTradePointItemAmount(new[] {tradePointAmount});
+                        }
                     }
                 }
 
@@ -899,9 +915,12 @@ namespace Cydevel.Core.Features.PriceList
 
             // The price list's dictionary is created on first use so that pages can be merged into
             // it.
-            if (!_priceListsItemPrices.Keys.Contains(priceListId))
+            using (await _loadSecondaryDataFromDatabaseMutex.LockAsync().ConfigureAwait(false))
             {
-                _priceListsItemPrices[priceListId] = new Dictionary<(Guid, Guid), Price>();
+                if (!_priceListsItemPrices.Keys.Contains(priceListId))
+                {
+                    _priceListsItemPrices[priceListId] = new Dictionary<(Guid, Guid), Price>();
+                }
             }
 
             var updates = new List<Price>();
@@ -929,16 +948,20 @@ namespace Cydevel.Core.Features.PriceList
                     syncronizedAt = itemsPricesPart.Value.SyncronizedAt;
                 }
 
-                var outletPricesDictionary = _priceListsItemPrices[priceListId];
-
-                foreach (var price in itemsPricesPart.Value.Data)
+                // The page is merged under the lock that readers of the prices take.
+                using (await _loadSecondaryDataFromDatabaseMutex.LockAsync().ConfigureAwait(false))
                 {
-                    if (price.IsDeleted)
-                    {
-                        outletPricesDictionary.Remove((price.ProductId, price.UnitId));
-                    }
+                    var outletPricesDictionary = _priceListsItemPrices[priceListId];
 
-                    outletPricesDictionary[(price.ProductId, price.UnitId)] = price;
+                    foreach (var price in itemsPricesPart.Value.Data)
+                    {
+                        if (price.IsDeleted)
+                        {
+                            outletPricesDictionary.Remove((price.ProductId, price.UnitId));
+                        }
+
+                        outletPricesDictionary[(price.ProductId, price.UnitId)] = price;
+                    }
                 }
 
                 updates.AddRange(itemsPricesPart.Value.Data);
@@ -977,9 +1000,12 @@ namespace Cydevel.Core.Features.PriceList
 
             // The store's dictionary is created on first use. Amount rows are keyed by product id,
             // and a later row replaces an earlier one.
-            if (!_tradePointsItemAmounts.Keys.Contains(storeId))
+            using (await _loadSecondaryDataFromDatabaseMutex.LockAsync().ConfigureAwait(false))
             {
-                _tradePointsItemAmounts[storeId] = new Dictionary<Guid, StoreProductAmount>();
+                if (!_tradePointsItemAmounts.Keys.Contains(storeId))
+                {
+                    _tradePointsItemAmounts[storeId] = new Dictionary<Guid, StoreProductAmount>();
+                }
             }
 
             var updates = new List<StoreProductAmount>();
@@ -1005,11 +1031,15 @@ namespace Cydevel.Core.Features.PriceList
                     syncronizedAt = storeProductAmountsPart.Value.SyncronizedAt;
                 }
 
-                var productAmountsDictionary = _tradePointsItemAmounts[storeId];
-
-                foreach (var item in storeProductAmountsPart.Value.Data)
+                // The page is merged under the lock that sales take to change the same amounts.
+                using (await _loadSecondaryDataFromDatabaseMutex.LockAsync().ConfigureAwait(false))
                 {
-                    productAmountsDictionary[item.ProductServerId] = item;
+                    var productAmountsDictionary = _tradePointsItemAmounts[storeId];
+
+                    foreach (var item in storeProductAmountsPart.Value.Data)
+                    {
+                        productAmountsDictionary[item.ProductServerId] = item;
+                    }
                 }
 
                 updates.AddRange(storeProductAmountsPart.Value.Data);
