@@ -62,7 +62,14 @@ namespace Cydevel.Core.Features.PriceList.ViewModels
 		public string ItemImage
 		{
 			get => _itemImage;
-			set => Set(ref _itemImage, value);
+			set
+			{
+				if (Set(ref _itemImage, value))
+				{
+					OnPropertyChanged(nameof(CategoryMarkerVisible));
+					OnPropertyChanged(nameof(DefaultImageVisible));
+				}
+			}
 		}
 
 		/// <summary>
