@@ -117,7 +117,7 @@ namespace Cydevel.Core.Tests.Rest
             var refused = await RestSharpApplicationRestApi.MakeRequest<Dictionary<string, int>>(() => new HttpClient(),
                 $"http://127.0.0.1:{FreePort()}/api/v1/", "goods", Method.GET);
             Assert.False(refused.IsSuccess);
-            Assert.Equal(DataPackageCode.NotAcceptable, refused.StatusCode);
+            Assert.Equal(DataPackageCode.RequestedHostUnavailable, refused.StatusCode);
             Assert.False(string.IsNullOrWhiteSpace(refused.Message));
         }
     }

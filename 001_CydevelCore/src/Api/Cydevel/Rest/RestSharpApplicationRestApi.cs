@@ -231,6 +231,13 @@ namespace Cydevel.Core.Api.Cydevel.Rest
                         Message = webException.Message
                     };
                 }
+                // HttpClient reports DNS and connection failures as HttpRequestException.
+                case HttpRequestException _:
+                    return new Response<T>
+                    {
+                        StatusCode = DataPackageCode.RequestedHostUnavailable,
+                        Message = exception.Message
+                    };
                 // HttpClient reports its timeout as a TaskCanceledException, so this case becomes
                 // RequestTimeout.
                 case TaskCanceledException _:
