@@ -121,6 +121,19 @@ namespace Cydevel.Core.Tests.Sale
         }
 
         [Fact]
+        public async Task CustomPriceTextThatIsNoPriceLeavesThePriceAsItWas()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                var apple = program.OpenItem(Apple);
+                apple.CustomPriceDialogResulted("1 000");
+                await apple.RightButtonClickedCommand();
+
+                Assert.Equal(19.5m, program.Sales.CurrentSale.Items.Single().SellPricePerUnit);
+            }
+        }
+
+        [Fact]
         public async Task CompositeItemTakesItsComponentsFromStockAndAChosenComponentIntoTheSale()
         {
             using (var program = await SaleProgram.Start())

@@ -863,9 +863,12 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
                 return;
             }
 
-            // If parsing fails, the out value is the default 0, which is then applied as the
-            // price.
-            ValuesConverter.TryParsePrice(newPrice, out var newPriceDecimal);
+            // Text that does not parse as a price leaves the price as it was.
+            if (!ValuesConverter.TryParsePrice(newPrice, out var newPriceDecimal))
+            {
+                return;
+            }
+
             // The price counts as manual only when it differs from the initial price, so entering
             // the initial price again clears the flag.
             IsPriceSetManually = InitialUnitPrice != newPriceDecimal;
