@@ -421,5 +421,18 @@ namespace Cydevel.Core.Tests.Sale
                 Assert.Equal(20m, program.Sales.CurrentSale.Items.Single().Amount);
             }
         }
+
+        [Fact]
+        public async Task AFractionalAmountIsCheckedAgainstTheStockAsItIs()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                // 25.5 kg of bananas are in stock.
+                var bananas = program.OpenItem(Bananas);
+
+                Assert.True(bananas.AmountValidate(25.4m));
+                Assert.False(bananas.AmountValidate(25.6m));
+            }
+        }
     }
 }

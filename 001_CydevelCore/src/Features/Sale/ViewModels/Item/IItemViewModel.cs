@@ -21,7 +21,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
         bool IsFavoriteProduct { get; set; }
 
         // Amount
-        bool AmountValidate(int amount);
+        bool AmountValidate(decimal amount);
 
         // Commands
 

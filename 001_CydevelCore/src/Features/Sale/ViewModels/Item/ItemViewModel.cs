@@ -350,7 +350,7 @@ namespace Cydevel.Core.Features.Sale.ViewModels.Item
             }
         }
 
-        public bool AmountValidate(int amount)
+        public bool AmountValidate(decimal amount)
         {
             return CurrentSaleService.SaleItemCalculator.IsValid(DiscountType, InternalDiscount, amount,
                        UnitPrice ?? 0) &&
