@@ -33,6 +33,23 @@ namespace Cydevel.Core.Tests.Sale
             Assert.Equal(absolute, sent.Sum(i => i.Discount));
         }
 
+        /// <summary>
+        /// An absolute receipt discount is one sum whatever the lines: 5 off 30.00 leaves 35.00 due
+        /// once a 10.00 line is added, and 25.00 again once it is removed.
+        /// </summary>
+        [Fact]
+        public void AnAbsoluteReceiptDiscountStaysOneSumWhenLinesAreAddedAndRemoved()
+        {
+            var sale = new Features.Sale.Domain.Sale(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+            sale.AddItem(Line(3, 10m));
+            sale.SetDiscount(5m, DiscountType.Absolute);
+            var line = Line(1, 10m);
+            sale.AddItem(line);
+            Assert.Equal(35m, sale.Payment.Total);
+            sale.RemoveItem(line.Id);
+            Assert.Equal(25m, sale.Payment.Total);
+        }
+
         [Fact]
         public void LineGrossIsRoundedOnceAndAPercentLineDiscountToKopecks()
         {

@@ -308,7 +308,8 @@ namespace Cydevel.Core.Features.Sale.Domain
 
         /// <summary>
         /// New items go to the front of the list. The payment grows by the item price after the
-        /// current percent-equivalent discount.
+        /// current percent discount. An absolute discount is taken once from the total, so then
+        /// the payment grows by the whole net price.
         /// </summary>
         public void AddItem(SaleItem saleItem)
         {
@@ -404,7 +405,7 @@ namespace Cydevel.Core.Features.Sale.Domain
 
         private decimal GetFinalItemPrice(SaleItem saleItem)
         {
-            return GetFinalItemPrice(saleItem, PercentDiscount);
+            return DiscountType == DiscountType.Absolute ? saleItem.NetPrice : GetFinalItemPrice(saleItem, PercentDiscount);
         }
 
         /// <summary>
