@@ -50,6 +50,20 @@ namespace Cydevel.Core.Tests.Sale
             Assert.Equal(25m, sale.Payment.Total);
         }
 
+        /// <summary>
+        /// A refused discount of the other type leaves the receipt as it was: 5 off 30.00 stays 5
+        /// off, 25.00 due, after a percent of 200 is refused.
+        /// </summary>
+        [Fact]
+        public void ARefusedDiscountOfTheOtherTypeLeavesTheDiscountAsItWas()
+        {
+            var sale = new Features.Sale.Domain.Sale(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+            sale.AddItem(Line(3, 10m));
+            sale.SetDiscount(5m, DiscountType.Absolute);
+            Assert.Throws<ArgumentOutOfRangeException>(() => sale.SetDiscount(2m, DiscountType.Percent));
+            Assert.Equal((DiscountType.Absolute, 5m, 25m), (sale.DiscountType, sale.Discount, sale.Payment.Total));
+        }
+
         [Fact]
         public void LineGrossIsRoundedOnceAndAPercentLineDiscountToKopecks()
         {

@@ -201,6 +201,13 @@ namespace Cydevel.Core.Features.Sale.Domain
                         throw new ArgumentOutOfRangeException("unknowm DiscountType");
                 }
             }
+            catch (ArgumentOutOfRangeException)
+            {
+                // A refused value or type leaves the old type, so the old discount keeps its
+                // meaning.
+                discountType = _discountType;
+                throw;
+            }
             finally
             {
                 _discountType = discountType;
