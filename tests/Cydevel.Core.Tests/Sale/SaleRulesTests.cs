@@ -64,6 +64,20 @@ namespace Cydevel.Core.Tests.Sale
             Assert.Equal((DiscountType.Absolute, 5m, 25m), (sale.DiscountType, sale.Discount, sale.Payment.Total));
         }
 
+        /// <summary>
+        /// Switching a percent to money caps it at the total even when the number stays the same:
+        /// 50 % off a 0.50 receipt becomes 0.50 off, with nothing due.
+        /// </summary>
+        [Fact]
+        public void APercentSwitchedToTheSameNumberInMoneyIsTakenInMoney()
+        {
+            var sale = new Features.Sale.Domain.Sale(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+            sale.AddItem(Line(1, 0.5m));
+            sale.SetDiscount(0.5m, DiscountType.Percent);
+            sale.DiscountType = DiscountType.Absolute;
+            Assert.Equal((0.5m, 0m), (sale.Discount, sale.Payment.Total));
+        }
+
         [Fact]
         public void LineGrossIsRoundedOnceAndAPercentLineDiscountToKopecks()
         {

@@ -172,7 +172,7 @@ namespace Cydevel.Core.Features.Sale.Domain
                         // discount must lie in 0..1.
                         if (discount < 0 || discount > GetTotalPayment(Items, 0, DiscountType.Absolute))
                             throw new ArgumentOutOfRangeException("discount");
-                        if (_discount == discount)
+                        if (_discount == discount && _discountType == discountType)
                             return;
                         // RemoveDiscount reads DiscountType, which is still the old type at this
                         // point. That is why _discountType is only assigned in the finally block
@@ -187,7 +187,7 @@ namespace Cydevel.Core.Features.Sale.Domain
                     case DiscountType.Percent:
                         if (discount < 0 || discount > 1)
                             throw new ArgumentOutOfRangeException("discount");
-                        if (_discount == discount)
+                        if (_discount == discount && _discountType == discountType)
                             return;
                         if (_discount > 0)
                             RemoveDiscount();
