@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Cydevel.Core.Api.Cydevel.Data;
+using Cydevel.Core.Features.Partner;
 using Cydevel.Core.Features.PriceList;
 using Cydevel.Core.Features.Stocktake;
 using Cydevel.Core.Helpers.ViewModel;
@@ -153,6 +154,25 @@ namespace Cydevel.Core.Tests.Stocktake
                 Assert.False(screen.IsClosed);
                 Assert.Equal((milk, 3m), service.CurrentStocktakeItems.GetList().Select(t => (t.ProductId, t.Amount)).Single());
                 screen.StopCommand();
+            }
+        }
+
+        /// <summary>The remove button of the leave question cancels a count that has items.</summary>
+        [Fact]
+        public async Task RemoveAnswerCancelsStocktake()
+        {
+            using (var program = await SignInAndSync())
+            {
+                await OpenStocktake(program);
+                var service = program.AccountResolver.Resolve<IStocktakeService>();
+                service.AddStocktakeItem(SaleTests.Milk, 3);
+                var rootCategorySet = false; // the cancel's last step
+                program.AccountResolver.Resolve<IPartnerService>().StocktakeCategoryIdChanged += (_, _) => rootCategorySet = true;
+                var storeView = program.AccountResolver.Resolve<StocktakeStoreViewModel>();
+                storeView.ConfirmDialogRequested.Subscribe(a => storeView.ConfirmDialogResultCommand(a.Tag, ConfirmDialogButton.Positive, false));
+                storeView.CancelStocktakeCommand();
+                await Until(() => rootCategorySet);
+                Assert.False(service.HasUnfinishedStocktaking());
             }
         }
     }

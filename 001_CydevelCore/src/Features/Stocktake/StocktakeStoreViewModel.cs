@@ -839,7 +839,7 @@ namespace  Cydevel.Core.Features.Stocktake
 
         /// <summary>
         /// In this overload a Negative answer to the cancel question saves the count and closes the
-        /// screen. Only the Cancel button actually cancels the stocktake.
+        /// screen. Only the Positive (remove) button actually cancels the stocktake.
         /// </summary>
         public async void ConfirmDialogResultCommand(
             string tag, ConfirmDialogButton button, bool canceled)
@@ -855,7 +855,7 @@ namespace  Cydevel.Core.Features.Stocktake
                     break;
 
                 case _cancelStocktakeConfirmDialogTag:
-                    if (button == ConfirmDialogButton.Cancel)
+                    if (button == ConfirmDialogButton.Positive)
                         await CancelStocktake();
                     break;
 
