@@ -350,6 +350,29 @@ namespace Cydevel.Core.Tests.Sale
         }
 
         /// <summary>
+        /// Edits still waiting for the sale lock when a deferred sale is made current are made in
+        /// their order, not overtaken by the move.
+        /// </summary>
+        [Fact]
+        public async Task EditsQueuedOnADeferredSaleSurviveItsMoveToCurrent()
+        {
+            using (var program = await SaleProgram.Start())
+            {
+                await program.AddByTap(Apple, 2);
+                var sales = program.Sales;
+                sales.DeferCurrentSale();
+                var deferred = EntityConverter.ToDomain(sales.Sales.GetList().Single());
+                var first = sales.SetCustomerEmailOrPhone(deferred, "first@shop.example");
+                var second = sales.SetCustomerEmailOrPhone(deferred, "second@shop.example");
+                sales.MoveDeferSaleToCurrent(deferred.Id);
+                await Task.WhenAll(first, second);
+                await SaleProgram.Until(() => sales.CurrentSale.Id == deferred.Id);
+
+                Assert.Equal("second@shop.example", sales.CurrentSale.CustomerEmailOrPhone);
+            }
+        }
+
+        /// <summary>
         /// A deferred sale paid from the deferred list leaves it: the list screen is refreshed
         /// and, with no deferred sale left, shows the empty-list hint. The sale holds a service,
         /// which changes no stock, so no price-list change refreshes the list instead.

@@ -1182,19 +1182,22 @@ namespace Cydevel.Core.Features.Sale
         public IListData<Entities.Sale> Sales => _deferredSalesListData;
 
         /// <summary>
-        /// Moves the current sale into the deferred list and starts a new empty current sale. This
-        /// method does not take the lock.
+        /// Moves the current sale into the deferred list and starts a new empty current sale. The
+        /// move waits for the lock, so it never runs between the steps of another sale edit.
         /// </summary>
-        public void DeferCurrentSale()
+        public async void DeferCurrentSale()
         {
-            CurrentSale.IsDeferred = true;
-            CurrentSale.DeferTimeUTC = _timeConverter.ToUtc(DateTime.Now);
-            // The save is not awaited, so the in-memory move goes ahead before the write finishes.
-            _saleRepository.InsertOrUpdateSale(CurrentSale, true, true);
-            // Inserting at index 0 keeps the list newest first, because this deferral is the
-            // latest.
-            _sales.Insert(0, EntityConverter.ToEntity(CurrentSale, true));
-            ResetSaleToEmpty();
+            using (await _objectMutex.LockAsync().ConfigureAwait(false))
+            {
+                CurrentSale.IsDeferred = true;
+                CurrentSale.DeferTimeUTC = _timeConverter.ToUtc(DateTime.Now);
+                // The save is not awaited, so the in-memory move goes ahead before the write finishes.
+                _saleRepository.InsertOrUpdateSale(CurrentSale, true, true);
+                // Inserting at index 0 keeps the list newest first, because this deferral is the
+                // latest.
+                _sales.Insert(0, EntityConverter.ToEntity(CurrentSale, true));
+                ResetSaleToEmpty();
+            }
             // The handlers already see the new empty sale as CurrentSale. The flags mark this
             // change as a deferral.
             OnCurrentSaleChanged(new SaleChangedArgs(CurrentSale, false, true));
@@ -1203,28 +1206,31 @@ namespace Cydevel.Core.Features.Sale
         }
 
         /// <summary>
-        /// Makes a deferred sale current. An unknown id is ignored. This method does not take the
-        /// lock.
+        /// Makes a deferred sale current. An unknown id is ignored. The move waits for the lock, as
+        /// DeferCurrentSale does.
         /// </summary>
-        public void MoveDeferSaleToCurrent(Guid saleId)
+        public async void MoveDeferSaleToCurrent(Guid saleId)
         {
-            var entSale = _sales.FirstOrDefault(t => t.Id == saleId);
-            var sale = entSale != null ? EntityConverter.ToDomain(entSale) : null;
-            if (sale == null)
+            using (await _objectMutex.LockAsync().ConfigureAwait(false))
             {
-                return;
+                var entSale = _sales.FirstOrDefault(t => t.Id == saleId);
+                var sale = entSale != null ? EntityConverter.ToDomain(entSale) : null;
+                if (sale == null)
+                {
+                    return;
+                }
+
+                sale.IsDeferred = false;
+                // DateTime.MinValue is the DeferTimeUTC written for a sale that is no longer deferred.
+                sale.DeferTimeUTC = DateTime.MinValue;
+
+                _saleRepository.InsertOrUpdateSale(sale, true, false);
+                // The Lazy already holds the converted sale, so no repository lookup is made. The sale
+                // that was current before is no longer referenced from here.
+                _currentSale = new Lazy<Domain.Sale>(() => sale);
+
+                _sales.RemoveAll(t => t.Id == saleId);
             }
-
-            sale.IsDeferred = false;
-            // DateTime.MinValue is the DeferTimeUTC written for a sale that is no longer deferred.
-            sale.DeferTimeUTC = DateTime.MinValue;
-
-            _saleRepository.InsertOrUpdateSale(sale, true, false);
-            // The Lazy already holds the converted sale, so no repository lookup is made. The sale
-            // that was current before is no longer referenced from here.
-            _currentSale = new Lazy<Domain.Sale>(() => sale);
-
-            _sales.RemoveAll(t => t.Id == saleId);
 
             OnCurrentSaleChanged(new SaleChangedArgs(CurrentSale));
 
