@@ -12,6 +12,7 @@ using Cydevel.Core.Features.Sale.ViewModels.Item;
 using Cydevel.Core.Features.Sale.ViewModels.SaleView;
 using Cydevel.Core.Features.User;
 using Cydevel.Core.Helpers.ViewModel;
+using Database.Mobile.Sqlite;
 
 namespace Cydevel.Core.Tests.Sale
 {
@@ -156,9 +157,8 @@ namespace Cydevel.Core.Tests.Sale
         {
             for (var i = 0; i < 100 && ThreadPool.PendingWorkItemCount > 0; i++)
                 Thread.Sleep(20);
-            using (Resolve<IAccountDatabase>().DatabaseConnection.Lock())
-            {
-            }
+            // A no-op queued behind the saves already asked for ends only after they have.
+            new SQLiteDatabaseAsyncDecorator(Resolve<IAccountDatabase>()).DatabaseConnection.RunInTransactionAsync(_ => { }).Wait();
         }
     }
 }
