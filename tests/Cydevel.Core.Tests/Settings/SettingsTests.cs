@@ -15,6 +15,16 @@ using static Cydevel.Core.Tests.Fiscal.FiscalDevice;
 
 namespace Cydevel.Core.Tests.Settings
 {
+    /// <summary>
+    /// The log goes to the folder of the program whose logger was made last, process-wide, so the
+    /// feedback test that reads the log runs with no other program starting beside it.
+    /// </summary>
+    [CollectionDefinition(nameof(SettingsTests), DisableParallelization = true)]
+    public class SettingsTestsRunAlone
+    {
+    }
+
+    [Collection(nameof(SettingsTests))]
     public class SettingsTests
     {
         [Fact]
